@@ -1,0 +1,17 @@
+/// <summary>
+/// Decor has no level text.
+/// </summary>
+public class Decor : BuilderMapObject {
+    public override MapObjectType GetObjectType() {
+        return MapObjectType.Decor;
+    }
+
+    public override ObjectPrefabType GetPrefabType() {
+        return ObjectPrefabType.Decor;
+    }
+
+    public override string GetStringLevel() {
+        return string.Empty;
+    }
+
+}

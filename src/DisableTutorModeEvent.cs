@@ -1,0 +1,23 @@
+using UnityEngine;
+
+using CinemaDirector;
+
+/// <summary>
+/// Cutscene actor event: does nothing unless the actor carries a GameCamera.
+/// </summary>
+[CutsceneItem("Tutor events", "DisableTutorMode", CutsceneItemGenre.ActorItem)]
+public class DisableTutorModeEvent : CinemaActorEvent
+{
+    public override void Trigger(GameObject Actor)
+    {
+        if (Actor != null)
+        {
+            var gameCamera = Actor.GetComponent<GameCamera>();
+
+            if (!gameCamera)
+                return;
+
+            gameCamera.DisableTutorMode();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// It adds nothing beyond BattleMapObject.
+/// </summary>
+public class DronBayBattleMapObject : BattleMapObject {
+}

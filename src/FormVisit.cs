@@ -1,0 +1,81 @@
+using PureGUI;
+using UnityEngine;
+
+public class FormVisit : PureForm
+{
+	public Callback ReturnHomeCallback;
+
+	public PureFXFLabelWidget ReturnHomeText;
+
+	public PureButton ReturnHomeButton;
+
+	public SmoothTextCounter CounterMinerals;
+
+	public PureFXFLabelWidget CounterMineralsMax;
+
+	public SmoothScale MineralsScale;
+
+	public SmoothTextCounter CounterUranium;
+
+	public PureFXFLabelWidget CounterUraniumMax;
+
+	public SmoothScale UraniumScale;
+
+	public PureFXFLabelWidget MineralsLabelMax;
+
+	public PureFXFLabelWidget UraniumLabelMax;
+
+	public bool CounterMineralsMaxToDigitNumber;
+
+	public bool CounterUraniumMaxToDigitNumber;
+
+	public bool ExperienceCounterToDigitNumber;
+
+	public bool LevelCounterToDigitNumber;
+
+	public bool FameCounterToDigitNumber;
+
+	public PureProgressWidgetBase ExperienceWidget;
+
+	public FormVisit()
+	{
+		this.CounterMineralsMaxToDigitNumber = true;
+		this.CounterUraniumMaxToDigitNumber = true;
+		this.ExperienceCounterToDigitNumber = true;
+		this.LevelCounterToDigitNumber = true;
+		this.FameCounterToDigitNumber = true;
+	}
+
+	private void ReturnHomeButtonClicked_PureMessage(object sender)
+	{
+		if (this.ReturnHomeCallback != null)
+		{
+			this.ReturnHomeCallback();
+		}
+	}
+
+	protected override void OnEnable()
+	{
+		this.ReturnHomeText.Text = GlobalConstants.FormVisitConstants.ReturnHome;
+		this.MineralsLabelMax.Text = GlobalConstants.GuiButtons.MaxText;
+		// Base OnEnable is not called here, unlike the other forms.
+		this.UraniumLabelMax.Text = GlobalConstants.GuiButtons.MaxText;
+	}
+
+	public override void UpdateWidgets()
+	{
+		int fromOurWorldNoDry = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "resources", "minerals");
+		int num = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "minerals");
+		int fromOurWorldNoDry1 = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "resources", "uranium");
+		int num1 = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "uranium");
+		// Values are clamped to 0..limit so the counter never shows more than the storage allows;
+		// the bar gets the raw value with the same range.
+		this.CounterMinerals.CounterValue = Mathf.Clamp(fromOurWorldNoDry, 0, num);
+		this.CounterUranium.CounterValue = Mathf.Clamp(fromOurWorldNoDry1, 0, num1);
+		// The limit shows in the short digit format unless the flag for it is turned off.
+		this.CounterMineralsMax.Text = (!this.CounterMineralsMaxToDigitNumber ? num.ToString() : PureTextHelper.ToDigitNumber(num));
+		this.CounterUraniumMax.Text = (!this.CounterUraniumMaxToDigitNumber ? num1.ToString() : PureTextHelper.ToDigitNumber(num1));
+		this.MineralsScale.SetValue((float)fromOurWorldNoDry, 0f, (float)num);
+		this.UraniumScale.SetValue((float)fromOurWorldNoDry1, 0f, (float)num1);
+	}
+}

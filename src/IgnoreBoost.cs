@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no members. Other code can test for its presence.
+/// </summary>
+public class IgnoreBoost : MonoBehaviour {
+}

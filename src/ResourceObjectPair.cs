@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Pairs a resource type with the map object that holds it.
+/// </summary>
+public class ResourceObjectPair
+{
+    public ResourceObjectPair(ResourceType resource,MapObject obj)
+    {
+        Resource = resource;
+        Obj = obj;
+    }
+
+    public ResourceType Resource { get; private set; }
+
+    public MapObject Obj { get; private set; }
+}

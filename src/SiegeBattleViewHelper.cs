@@ -1,0 +1,9 @@
+/// <summary>
+/// Adds nothing to the base helper.
+/// </summary>
+public class SiegeBattleViewHelper : BattleViewHelperBase
+{
+	public SiegeBattleViewHelper()
+	{
+	}
+}
