@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class AIAction
 {
-    public AIAction(long at, Vector3 destination, CallbackL action, long period, bool keepLastAnimationSpeed, bool checkAnimations, bool useRotateTo, Vector3 rotateTo)
+    public AIAction(long at, Vector3 destination, CallbackL action, long period = 0, bool keepLastAnimationSpeed = false, bool checkAnimations = false, bool useRotateTo = false, Vector3 rotateTo = default(Vector3))
     {
         At = at;
         Destination = destination;

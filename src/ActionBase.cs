@@ -50,6 +50,13 @@ public abstract class ActionBase
         At = (int) Parameters["at"];
     }
 
+    /// <summary>
+    /// For commands on no map object; they use the same code, state and id as the other such commands.
+    /// </summary>
+    public ActionBase() : this(40101, -1, 1)
+    {
+    }
+
     public static int GetActionId()
     {
         // The result is non-negative, but it is not guaranteed to be unique.

@@ -57,7 +57,7 @@ public static class AllStatues
         return _statuesList;
     }
     
-	public static StatueItemData GetStatueDataByCode(int code, MapObject techLab)
+	public static StatueItemData GetStatueDataByCode(int code, MapObject techLab = null)
 	{
 		var itemConfig = LibProcessor.GetConfigItemByCode(code);
 		

@@ -543,7 +543,7 @@ public class App : MonoSingleton<App>
         Config.instance.KillLoadConfigAndLocaleJobs();
     }
 
-    public void SetBlurScreen(string text, bool disableCurrentView, bool showButton = true, bool isScan = false)
+    public void SetBlurScreen(string text, bool disableCurrentView = true, bool showButton = true, bool isScan = false)
     {
         if (IsSyncInProgress) return;
 
@@ -1599,7 +1599,7 @@ public class App : MonoSingleton<App>
 
     private int _sentActionsCounter = 0;
     
-    public void SendRequest(SyncData.SystemRequest request, ActionType type = ActionType.normal)
+    public void SendRequest(SyncData.SystemRequest request, ActionType type = ActionType.user)
     {   
         if (SyncQueue.isInstantinated)
         {
@@ -1628,7 +1628,7 @@ public class App : MonoSingleton<App>
 	    
 	Job _needWorldRequestJob = null;
 
-	public void SendNeedWorldRequest(bool loadActionsFromDisc, bool tellAboutSavedCommands = false)
+	public void SendNeedWorldRequest(bool loadActionsFromDisc = false, bool tellAboutSavedCommands = false)
 	{
 		fxLog.Debug(this, "Requesting need world. Load actions from disc?:" + loadActionsFromDisc);
 		StopAll();
@@ -2438,7 +2438,7 @@ public class App : MonoSingleton<App>
         return false;
     }
 
-    public void ShowPopups(PopupParameters[] parameters)
+    public void ShowPopups(params PopupParameters[] parameters)
     {   
         fxLog.Debug(this, "Showing popups");
         DisableBlurScreen3DModelAndHideText();

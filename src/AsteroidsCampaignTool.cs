@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HoneyFramework;
 using UnityEngine;
 /// <summary>
 /// Map tool for the asteroid campaign screen: selects asteroids, runs their click actions and

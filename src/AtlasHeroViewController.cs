@@ -161,9 +161,9 @@ public class AtlasHeroViewController : DefenceBuildingEffectControllerBase
     {
         switch (in_strobeType)
         {
-            case STROBE_TYPE_ENUM.ATTACK_SINGLE:
+            case STROBE_TYPE_ENUM.EveryAttack:
             {
-                // The gun warms while a single attack strobe is on and cools once it is disabled.
+                // The gun warms while a per-attack strobe is on and cools once it is disabled.
                 m_isGunBurnWarming = !in_isOnDisable;
                 break;
             }

@@ -360,8 +360,7 @@ public class AttackHistoryItemWidget : PureScrollItem
         if (crystal != CrystalType.none)
         {
             var cost = new CrystalCost(1, crystal);
-            CrystalCounter.Setup(alignment: TextAnchor.MiddleLeft, cost: cost, textScale: 1.0f,
-                                     fontStyles: null, unlockedCrystalsChangeable: false);
+            CrystalCounter.Setup(TextAnchor.MiddleLeft, cost, 1.0f);
             CrystalCounter.Active = true;
         }
     }
@@ -468,7 +467,7 @@ public class DeployedUnits : IScrollItemData, System.IComparable
     
     public string LayerName = "PureGUI";
     
-    public DeployedUnits(int unitClass, int unitsCount, int unitsLost, int unitLevel, string layerName, bool showLostUnits = true,
+    public DeployedUnits(int unitClass, int unitsCount, int unitsLost, int unitLevel, string layerName = "PureGUI_Clipping", bool showLostUnits = true,
                             bool energy = false, bool isHero = false)
     {
         UnitClass = unitClass;

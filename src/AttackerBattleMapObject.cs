@@ -770,7 +770,7 @@ public class AttackerBattleMapObject : BattleMapObject
 		}
 	}
 
-	public virtual void InstantiateDamageEffectAnyway(bool useInPos, Vector3 inPos, Transform targetTransform = null)
+	public virtual void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null)
 	{
 		Vector3 targetPos = inPos;
 		if (splashCoord != (Int2)null)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using PureGUI;
-using ex2D.Anchor;
 
 public class AvailableTechnologyItem : IScrollItemData
 {

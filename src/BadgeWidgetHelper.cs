@@ -19,7 +19,7 @@ public class BadgeWidgetHelper
 	/// Does nothing when either argument is null. The sprite size follows the texture, so a 128x64
 	/// texture at scale 0.75 gives a 96x48 sprite.
 	/// </summary>
-	public static void SetCustomTextureToSpriteResize(PureGUI.PureState state, Texture texture, float in_scale)
+	public static void SetCustomTextureToSpriteResize(PureGUI.PureState state, Texture texture, float in_scale = 1.0f)
 	{
 		if (texture == null || state == null)
             return;

@@ -667,7 +667,7 @@ public class BaseEditorTool : ToolBase
 	/// at startIndex, wrapping to 0 when startIndex is out of range. Example: when the group at
 	/// index 2 of 3 empties, 2 of 2 remaining is out of range, so index 0 is used.
 	/// </summary>
-	public void PickNextObj(int startIndex, EditObjectData currentObj)
+	public void PickNextObj(int startIndex = -1, EditObjectData currentObj = null)
 	{
 		if (_objects.Count > 0)
 		{
@@ -895,7 +895,7 @@ public class BaseEditorTool : ToolBase
 		return ChildTool != null && ChildTool is SelectObjectTool && (ChildTool as SelectObjectTool).SelectedObject == selectedObject;
 	}
 
-	public void RefreshDeletedAndScroll(MapObject obj)
+	public void RefreshDeletedAndScroll(MapObject obj = null)
 	{
 		if (obj != null)
 		{
@@ -959,11 +959,11 @@ public class BaseEditorTool : ToolBase
 	private IEnumerator LoadingStateRoutine()
 	{
 		if (GUIBehaviour.Instance != null)
-			GUIBehaviour.Instance.ShowLoadingProgress();
+			GUIBehaviour.Instance.ShowLoadingWithMessage();
 
-		BaseEditorHelper.LoadBaseEditState();
+		Dictionary<string, object> editState = BaseEditorHelper.GetBaseEditState();
 
-		Dictionary<string, object>.Enumerator iter = BaseEditorHelper.EditState.GetEnumerator();
+		Dictionary<string, object>.Enumerator iter = editState.GetEnumerator();
 		KeyValuePair<string, object> current;
 
 		float frameStart = Time.realtimeSinceStartup;
@@ -990,9 +990,9 @@ public class BaseEditorTool : ToolBase
 				// or ids no longer on the map are skipped.
 				if (int.TryParse(current.Key.ToString(), out x))
 				{
-					if (View.GameObjects.ContainsKey(x))
+					if (View.MapObjects.ContainsKey(x))
 					{
-						gameObject = View.GameObjects[x];
+						gameObject = View.MapObjects[x];
 
 						dict = current.Value as Dictionary<string, object>;
 						// x is reused: it first holds the object id, then the saved x. When "x" or
@@ -1030,16 +1030,17 @@ public class BaseEditorTool : ToolBase
 			}
 		}
 
-		BaseEditorHelper.LoadCreationTime();
+		// The save keeps the edit's start time under the state key (see SaveCurrentState).
+		int creationTime = (int)DictionaryUtils.GetValueOrDefault(editState, BaseEditorHelper.BASE_EDITOR_STATE_KEY, (object)0);
 
 		// An edit resumed from a save keeps its original start time. The shared server clock is
 		// also set to that time.
-		if (BaseEditorHelper.CreationTime > 0)
-			_editStartedAt = BaseEditorHelper.CreationTime;
+		if (creationTime > 0)
+			_editStartedAt = creationTime;
 		else
 			_editStartedAt = downloadStarted;
 
-		MonoSingleton<SyncQueue>.Instance.serverTimeSec = _editStartedAt;
+		MonoSingleton<SyncQueue>.Instance.UpdateServerTime(_editStartedAt * 1000L);
 
 		RefreshAfterWorkingWithGroupOfObjects();
 
@@ -1047,12 +1048,12 @@ public class BaseEditorTool : ToolBase
 		BaseEditorHelper.ResetSavedState();
 
 		if (GUIBehaviour.Instance != null)
-			GUIBehaviour.Instance.SetupBlackouts();
+			GUIBehaviour.Instance.HideLoadingWithMessage();
 
 		_initialized = true;
 	}
 
-	public void RefreshSelectObjectHint(bool enable)
+	public void RefreshSelectObjectHint(bool enable = true)
 	{
 		SetSelectObjectHint(enable && ChildTool == null && _objects.Count > 0);
 	}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Communication;
 
 /// <summary>
 /// Builds the "battle" command; which parameters are sent depends on dry mode, PvP versus mission,

@@ -59,10 +59,10 @@ public class BattleLogBuilder {
 
         // Start must be logged before unit or building entries, because their times are stored
         // relative to _battleStartedTime.
-        if (action == BattleLogAction.Start) {
+        if (action == BattleLogAction.S) {
             _logEnded = false;
             _battleStartedTime = timeStamp;
-        } else if (action == BattleLogAction.End)
+        } else if (action == BattleLogAction.E)
             _battleEndTime = timeStamp;
 
         // Replay comparison runs only on stage builds, after each battle entry.
@@ -86,12 +86,12 @@ public class BattleLogBuilder {
         }
         LogEntryUnit entry;
 
-        if (action == UnitLogAction.Attack) {
+        if (action == UnitLogAction.A) {
             // For Attack, param must be a boxed int, or the cast throws.
             entry = new LogEntryUnitAttack(timeStamp - _battleStartedTime, action, (int)param);
             UnitsLog[key].Add(entry);
-        } else if (action == UnitLogAction.Deploy || action == UnitLogAction.Move || action == UnitLogAction.Creature_Deploy) {
-            if (action == UnitLogAction.Deploy)
+        } else if (action == UnitLogAction.D || action == UnitLogAction.M || action == UnitLogAction.De) {
+            if (action == UnitLogAction.D)
                 UnitsDeployed++;
 
             // For these actions param must be an Int2, or coords is null and the line below
@@ -116,7 +116,7 @@ public class BattleLogBuilder {
         string key = unitCode + "i" + unitNumber;
 
         // Only the last squad deploy is kept. It is neither added to UnitsLog nor written to LOG.
-        if (action == UnitLogAction.Squad_Deploy) {
+        if (action == UnitLogAction.Sq) {
             Int2 coords = param as Int2;
             SquadDeploy = new LogEntrySquadDeploy(timeStamp - _battleStartedTime, action, period, badge, coords.x, coords.y, key);
         }
@@ -135,7 +135,7 @@ public class BattleLogBuilder {
 
         LogEntryBuilding entry;
 
-        if (action == BuildingLogAction.Attack) {
+        if (action == BuildingLogAction.A) {
             entry = new LogEntryBuildingAttack(timeStamp - _battleStartedTime, action, param.ToString());
             BuildingsLog[key].Add(entry);
         } else {

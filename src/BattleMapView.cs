@@ -2915,8 +2915,8 @@ public class BattleMapView : MapView
 			if (_unit == null)
 			{
 				_unit = MapObject.CreateUnit(unitCode);
-				_unit.InstantiateUnit(point);
-				_unit.SetAlpha(DEPLOY_ALPHA);
+				_unit.InstantiateUnit(point, true);
+				_unit.SetAlpha(DEPLOY_ALPHA, false);
 				_unit.Position = new Int2(point);
 				(_unit as Unit).UnitIndex = _currentJob;
 				(_unit as Unit).UpdatePositionOffset();
@@ -3023,7 +3023,7 @@ public class BattleMapView : MapView
 		
 		if (_unit != null)
 		{
-			_unit.SetAlpha(1);
+			_unit.SetAlpha(1, true);
 			_unit.SetState(new FreezeState(_unit));	
 			_unit.Clear();
 			_unit.ReleaseGameObject();

@@ -311,7 +311,7 @@ public static class BattleModifier {
 							// the next delta is inflated.
 							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_cc;
 						} else {
-							value_res = (int)action2.CollectValue;
+							value_res = action2.CollectValue.Value;
 						}
 					}
 					
@@ -337,7 +337,7 @@ public static class BattleModifier {
 						if (ClassSingleton<LibModel>.get.DryMode) {
 							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_u;
 						} else {
-							value_res = (int)action2.CollectValue;
+							value_res = action2.CollectValue.Value;
 						}
 					}
 					attack_loot = (int)Math.Floor(amplifier * Math.Floor(value_res * max_collector_percent / 100.0));
@@ -360,7 +360,7 @@ public static class BattleModifier {
 						if (ClassSingleton<LibModel>.get.DryMode) {
 							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_o;
 						} else {
-							value_res = (int)action2.CollectValue;
+							value_res = action2.CollectValue.Value;
 						}
 					}
 					// Ore collectors use ore_collectors_percent, not max_collector_percent, and

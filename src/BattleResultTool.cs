@@ -1,5 +1,4 @@
 using UnityEngine;
-using IDataProtectorNamespace;
 
 /// <summary>
 /// Shows the battle result form and handles leaving the battle and sharing its replay.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SyncData = Syncano.Data;
 
 /// <summary>
 /// Battle helper for live attacks: snapshots the attacker's state before the fight, saves progress
@@ -229,11 +228,11 @@ public class BattleViewHelper : BattleViewHelperBase
 
 	public static void SaveAttackerBuffs(List<SyncData.DeployAction> attackerBuffs)
 	{
-		Dictionary<string, object> ourBuffs = ClassSingleton<LibModel>.instance.our_world.GetValueOrDefault(LibModel.BUFFS_KEY) as Dictionary<string, object>;
+		Dictionary<string, object> ourBuffs = ClassSingleton<LibModel>.instance.our_world.GetValueOrDefault(GlobalConstants.WorldSections.Buffs) as Dictionary<string, object>;
 		// Without buffs in our world nothing is added, not even the ignore marker.
 		if (ourBuffs == null)
 			return;
-		attackerBuffs.Add(new SyncData.DeployAction() { { BattleAction.RESOURCES_IGNORE_KEY, 1 } });
+		attackerBuffs.Add(new SyncData.DeployAction() { { "ignore", 1 } });
 		Dictionary<string, object> buffs1 = new Dictionary<string, object>();
 		attackerBuffs.Add(new SyncData.DeployAction() { { BattleAction.ATTACKER_BUFFS_KEY, buffs1 } });
 		foreach (KeyValuePair<string, object> pair in ourBuffs)
@@ -437,7 +436,7 @@ public class BattleViewHelper : BattleViewHelperBase
 		var ourWorld = ClassSingleton<LibModel>.instance.our_world;
 		if (ourWorld == null)
 			return 0;
-		var mapAll = ourWorld.GetValueOrDefault<string, object>(LibModel.MAP_KEY, null) as Dictionary<string, object>;
+		var mapAll = ourWorld.GetValueOrDefault<string, object>(GlobalConstants.WorldSections.Map, null) as Dictionary<string, object>;
 		if (mapAll == null)
 			return 0;
 		foreach (KeyValuePair<string, object> mapOne1 in mapAll)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IDataProtectorNamespace;
 
 /// <summary>
 /// Shows the active mission's briefing, with buttons to start it or open the full mission list.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IDataProtectorNamespace;
 
 /// <summary>
 /// Shows the mission list and totals the loot still available across all its missions.

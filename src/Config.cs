@@ -90,7 +90,7 @@ public class Config : MonoSingleton<Config> {
 		_opponentBuffedEffectsCache.Clear();
 	}
 
-	public static void InitBuffs(Dictionary<string, object> ourWorld, Dictionary<string, object> opponentWorld) {
+	public static void InitBuffs(Dictionary<string, object> ourWorld, Dictionary<string, object> opponentWorld = null) {
 		// Both caches are cleared on every call, so a side passed as null ends up with no boosts
 		// at all, not the boosts left from the previous call.
 		ResetBuffCache();

@@ -83,7 +83,7 @@ public class CrystalDropEffectViewController : MonoBehaviour {
     /// <summary>
     /// Release runs before setup, so the pooled crystal is returned under the previous type's key.
     /// </summary>
-    public void SetupAnimationByCrystalType(CrystalType in_type, bool in_isForReclaim) {
+    public void SetupAnimationByCrystalType(CrystalType in_type, bool in_isForReclaim = false) {
         TryInit();
 
         Release();

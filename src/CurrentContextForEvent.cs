@@ -4,7 +4,7 @@ using System.Linq;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using SyncData;
+using static SyncData;
 using Sfs2X.Entities;
 
 /// <summary>

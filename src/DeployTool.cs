@@ -316,7 +316,7 @@ public class DeployTool : ToolBase
 			}
 
 			formPlayer.Reset();
-			formPlayer.SetupFormValues((View as BattleMapView).PVP ? FormPlayer.Mode.PVP : FormPlayer.Mode.PVE, 
+			formPlayer.SetupFormValues((View as BattleMapView).PVP ? FormPlayer.Mode.BattlePVP : FormPlayer.Mode.CampaignBattle, 
 			                           nextLevelExp,
 			                           prevLevelExp,
 			                           experience, 

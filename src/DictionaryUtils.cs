@@ -15,6 +15,11 @@ public static class DictionaryUtils{
 		return dictionary.TryGetValue(key, out value) ? value : defaultValue;
 	}
 
+	public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+	{
+		return GetValueOrDefault(dictionary, key, default(TValue));
+	}
+
 
 	//только для случая, когда объект не может содержать вложенных словарей на глубину даже 2 уровня
 	//вместо стандартного Serialize, Propellerhead ругается Serialize не поддерживается

@@ -1,8 +1,6 @@
 using UnityEngine;
 using PureGUI;
 
-public delegate void CallbackDCS(DynamicClippingSetup setup);
-
 public class DynamicClippingSetup : MonoBehaviour, IClipingSetupInterface
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PureGUI;
-using IDataProtectorNamespace;
 
 /// <summary>
 /// Holds the data behind one editable map item; starts with one object in Objects, and the list can

@@ -294,3 +294,227 @@ public enum ObjectPrefabType
     BasicEffect,
     Unknown
 }
+public enum OffsetControlType
+{
+    TargetHeightChanged,
+    TargetOffsetControled
+}
+public enum OffsetType
+{
+    AsCurve,
+    AtFirstPoint
+}
+public enum OverheatLevel
+{
+    no_over_heat,
+    overheat1,
+    overheat2
+}
+/// <summary>
+/// Sent to the server as a number (get_client_platform), which the code does not show: the members
+/// are numbered in the order of their first use in src/ (files in name order).
+/// </summary>
+public enum Platforms
+{
+    android,
+    iphone,
+    amazon,
+    canvas,
+    win8,
+    editor,
+    NONE
+}
+public enum PreloaderState
+{
+    Initializing,
+    InitializingGUI,
+    WaitingForServerData,
+    UpdatingConfig,
+    LoadingScene,
+    Final
+}
+/// <summary>
+/// The model's quest "status" number: 1 is an active (started) quest (LibModel.IsQuestActive).
+/// The other numbers are not shown by the code and follow in this order.
+/// </summary>
+public enum QuestStatus
+{
+    NotAvailable = -1,
+    NotStarted,
+    Started,
+    Finished
+}
+/// <summary>
+/// Parsed by name from a quest's config "type"; undefined is the default.
+/// </summary>
+public enum QuestType
+{
+    undefined,
+    quest,
+    daily,
+    achievement,
+    campaign,
+    earn_redmin,
+    tutorial
+}
+public enum QueueStatus
+{
+    Executing,
+    Completed,
+    Failed
+}
+public enum RequestType
+{
+    GET,
+    POST
+}
+public enum ResourceDownloadState
+{
+    Success,
+    Failure
+}
+/// <summary>
+/// Parsed by name from the config, so the names are the config's resource keys. The number is
+/// stored in the model (map/&lt;id&gt;/resource_type) and is not shown by the code: none is 0 (the
+/// default, MapView), the others are numbered in the order of their first use in src/.
+/// </summary>
+public enum ResourceType
+{
+    none,
+    minerals,
+    uranium,
+    gold_ore,
+    spice,
+    builders,
+    currency,
+    energy
+}
+/// <summary>
+/// Rounding names in config commands (percent_of_total "round").
+/// </summary>
+public enum RoundOperators
+{
+    _ceil,
+    _floor
+}
+public enum RTT_POT_RENDER_TYPE
+{
+    POT_NONE,
+    POT_TEXTURE_OBJECT_PERFECT_PIXEL
+}
+public enum ScanYesParam
+{
+    ApproveScan
+}
+public enum SelectMode
+{
+    Normal,
+    Full,
+    InfoOnly,
+    EditBase
+}
+/// <summary>
+/// Parsed by name from the config and the shop tiles; None is the default.
+/// </summary>
+public enum ShopCategory
+{
+    None,
+    Supply,
+    Resources,
+    Army,
+    Defences,
+    Specials,
+    Shield,
+    Decorations,
+    Drones,
+    Req
+}
+/// <summary>
+/// Sides of a wall rectangle in the test packs, combined with |.
+/// </summary>
+[System.Flags]
+public enum Side
+{
+    Left = 1,
+    Right = 2,
+    Top = 4,
+    Bottom = 8
+}
+public enum SocialProviderKey
+{
+    twitter
+}
+public enum SocialType
+{
+    fb,
+    gc,
+    fb_invite,
+    gc_invite,
+    twitter
+}
+/// <summary>
+/// A squad member's "type" number from the server: 0 is the commander (SquadTool: role 0 edits the
+/// squad), 3 an invitee; the ranks between follow in this order.
+/// </summary>
+public enum SquadMemberRole
+{
+    commander,
+    sergeant,
+    recruit,
+    apprentice
+}
+/// <summary>
+/// The role given when the member list does not name the player: the general, i.e. the commander.
+/// </summary>
+public enum SquadRole
+{
+    genereal = (int)SquadMemberRole.commander
+}
+/// <summary>
+/// A squad's "type" number: 2 is closed to joining (SquadInfoTool). 0 (join freely) and 1 (join by
+/// request) have no name in the code.
+/// </summary>
+public enum SquadType
+{
+    closed = 2
+}
+public enum StatueType
+{
+    None,
+    Entity,
+    Shadow,
+    Spirit,
+    Impulse
+}
+public enum TimeMemberType
+{
+    day,
+    hour,
+    minute,
+    second
+}
+/// <summary>
+/// Unit codes used by the test packs.
+/// </summary>
+public enum UnitCodes
+{
+    Marine = 101,
+    Thor = 401,
+    Ghost = 701,
+    Devastator = 901
+}
+/// <summary>
+/// Short codes written to the battle log by name (BattleLog).
+/// </summary>
+public enum UnitLogAction
+{
+    A,
+    D,
+    De,
+    M,
+    Sq
+}
+public enum YesParam
+{
+    SkipTutorial
+}

@@ -306,7 +306,7 @@ public class FXF_Text : MonoBehaviour {
     /// The size is measured in internal pixels. When in_isLocalScale is false, the result is
     /// divided by the pixel unit size.
     /// </summary>
-    public Vector2 GetTextDimension(bool in_isLocalScale)
+    public Vector2 GetTextDimension(bool in_isLocalScale = false)
     {
         UpdateIfDirty();
         if (in_isLocalScale)
@@ -317,7 +317,7 @@ public class FXF_Text : MonoBehaviour {
         return retDim;
     }
 
-    public Vector2 GetTextDimensionWithSpace(bool in_isLocalScale)
+    public Vector2 GetTextDimensionWithSpace(bool in_isLocalScale = false)
     {
         UpdateIfDirty();
         if (in_isLocalScale)

@@ -1,5 +1,4 @@
 using System;
-using GameData;
 
 /// <summary>
 /// One labelled text field on an info panel, with an icon and a preformatted value string.

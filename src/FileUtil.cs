@@ -29,5 +29,3 @@ public class FileUtil {
         }
     }
 }
-
-public class MD5CryptoServiceProvider : MD5 { }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Reflection;
 using System;
+using PureGUI;
 
 /// <summary>
 /// Marks a label field with a localization key whose localized value becomes that label's regex

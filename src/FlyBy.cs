@@ -323,7 +323,7 @@ public class FlyBy : MonoSingleton<FlyBy> {
 		// Converts a percent to a height fraction. For example, 50 with scaleFactor 2 gives 0.25.
 		float startPoint = startPointParam / GameCamera.get.heightControl.scaleFactor / 100.0f;
 		float endPoint = endPercent / GameCamera.get.heightControl.scaleFactor / 100.0f;
-		bool movement = PerformanceMonitor.get.CurrentStatus == PerformanceStatus.Normal
+		bool movement = PerformanceMonitor.get.CurrentStatus == PerformanceStatus.High
 			&& ClassSingleton<LibModel>.get.TutorialCompleted();
 		if (movement)
 		while (Time.time - startAt < interval) {

@@ -1,4 +1,3 @@
-using Mothership;
 using PureGUI;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using PureGUI;
-using PureFX;
 
 public class FormConnectMessage : PureForm
 { 

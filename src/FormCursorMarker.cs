@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mothership;
 using PureGUI;
 
 /// <summary>

@@ -1,6 +1,3 @@
-using ex2D.Maths;
-using FX.Deprecated.Architecture;
-using IFacebook;
 using Pathfinding.Serialization.JsonFx;
 using PureGUI;
 using System;
@@ -617,7 +614,7 @@ public class FormDebugPanel : PureForm
     this.BackButton.Active = this._currentMenuLevel != this._rootHashcode;
     this.HomeButton.Active = this._currentMenuLevel != this._rootHashcode;
     this._currentScrollList.Clear();
-    this.Scroll.ItemsData = (IScrollItemData[]) null;
+    this.Scroll.ItemsData = null;
     foreach (DebugPanelElement allScrollElement in this._totalScrollElements)
     {
       if (allScrollElement.MenuLevel == this._currentMenuLevel)

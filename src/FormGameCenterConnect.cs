@@ -1,6 +1,5 @@
 using System;
 using PureGUI;
-using PureFX;
 using UnityEngine;
 
 public class FormGameCenterConnect : PureForm

@@ -1469,7 +1469,7 @@ public class FormInfoAndUpgrade : PureGUI.PureForm
         data.CounterNextValue = Mathf.Abs((int)DictionaryUtils.GetValueOrDefault(NextLevelItemConfig, "Damage", 0)) * nextLevelAttacksBeforeDie;
         data.MaxCounterValue = Mathf.Abs((int)DictionaryUtils.GetValueOrDefault(MaxLevelItemConfig, "Damage", 0)) * maxLevelAttacksBeforeDie;
 
-        float buffedValue = Math.Abs(Config.GetBuffedValueForItem((int)DictionaryUtils.GetValueOrDefault(CurrentObjectData, "class_id", 0), data.ConfigPropertyName, CurrentObjectData, _ourWorld, absValues: false));
+        float buffedValue = Math.Abs(Config.GetBuffedValueForItem((int)DictionaryUtils.GetValueOrDefault(CurrentObjectData, "class_id", 0), data.ConfigPropertyName, CurrentObjectData, _ourWorld));
 
         if (_info)
         {
@@ -1623,7 +1623,7 @@ public class FormInfoAndUpgrade : PureGUI.PureForm
         else
         {
             buffedValue = Math.Abs(Config.GetBuffedValueForItem((int)DictionaryUtils.GetValueOrDefault(
-                    CurrentObjectData, "class_id", 0), data.ConfigPropertyName, CurrentObjectData, _ourWorld, absValues: false));
+                    CurrentObjectData, "class_id", 0), data.ConfigPropertyName, CurrentObjectData, _ourWorld));
         }
 
         // Damage is shown per second unless the line asks for per-shot damage. The buffed value is

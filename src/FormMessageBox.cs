@@ -135,7 +135,7 @@ public class FormMessageBox : PureForm
         return false;
     }
 
-    public void SetupForm(string title, string message, string button, bool error, object callbackObjParam = null, CostValueType applyCostValue = null, bool showResourceIconInMessage = false, ResourceType resourceIconTypeInMessage = ResourceType.none, bool costCounterTextAvailableFontStyle = true)
+    public void SetupForm(string title, string message, string button, bool error = false, object callbackObjParam = null, CostValueType applyCostValue = null, bool showResourceIconInMessage = false, ResourceType resourceIconTypeInMessage = ResourceType.none, bool costCounterTextAvailableFontStyle = true)
     {
         _showResourceTypeIcon = showResourceIconInMessage;
         // An explicit icon type wins; otherwise the cost's own resource type is used, or none when

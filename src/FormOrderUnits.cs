@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ex;
 using PureGUI;
 using UnityEngine;
-using P31RestKit;
 
 /// <summary>
 /// Factory screen: lists orderable units with price and lock state, and shows the production and

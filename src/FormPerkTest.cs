@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using PDollarGestureRecognizer;
 using PureGUI;
 
 public class FormPerkTest : PureForm {

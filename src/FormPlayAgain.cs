@@ -1,5 +1,4 @@
 using PureGUI;
-using ex2D.Detail;
 using UnityEngine;
 
 /// <summary>

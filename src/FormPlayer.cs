@@ -169,9 +169,9 @@ public class FormPlayer : PureGUI.PureForm
 	                            int in_currentLvl,
 	                            int in_fame, 
 	                            string in_userName,
-	                            SyncData.Badge in_badge,
-	                            string in_squad_name,
-	                            bool noClipForPlayerName
+	                            SyncData.Badge in_badge = null,
+	                            string in_squad_name = null,
+	                            bool noClipForPlayerName = false
 								)
 	{
 		// Setting CurrentMode switches the active group right away. The other values only reach

@@ -280,7 +280,7 @@ public class FormPopupWarning : PureForm, PopupInterface
 	    // seconds.
 	    var percentage = Mathf.Clamp01((float)_warningParams.current_time / (float)_warningParams.total_time);
 	    var totalTimeLeft = _warningParams.total_time - _warningParams.current_time;
-	    var currentTime = _warningParams.current_time;
+	    float currentTime = _warningParams.current_time;
   
 	    SetProgressText(_warningParams.total_time - currentTime);
 	    SetProgressScale(percentage);

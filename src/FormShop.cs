@@ -92,7 +92,7 @@ public class FormShop : PureForm
         // long.
         int shopCat = 0;
         foreach (PureFXFLabelWidget categoryTitle in this.CategoryTitles_)
-            categoryTitle.Text = L10N.GetLocalizedEnumTypeValueShopCategory((object) categoryTitle.Content.ContentString);
+            categoryTitle.Text = L10N.GetLocalizedEnumTypeValueShopCategory(categoryTitle.Content.ContentString);
         foreach (PureWidget category in this.Categories)
         {
             int valueOrDefault = DictionaryUtils.GetValueOrDefault<ShopCategory, int>(this.AvailableItemsPerCategory, (ShopCategory) shopCat, 0);
@@ -158,7 +158,7 @@ public class FormShop : PureForm
                 // same category keeps the user's place.
                 bool flag = this.currentCategory != shopCategory;
                 this.currentCategory = shopCategory;
-                this.TitleText.Text = L10N.GetLocalizedEnumTypeValueShopCategory((object) this.currentCategory);
+                this.TitleText.Text = L10N.GetLocalizedEnumTypeValueShopCategory(this.currentCategory);
                 foreach (ShopItemDetails shopItemDetails in shopItems[shopCategory])
                     shopItemDetails.Disabled = shopItemDetails.DisableAction != null && shopItemDetails.DisableAction(shopItemDetails);
                 if (flag)

@@ -37,7 +37,7 @@ public class FormShopButton : PureForm
     private void OnButtonStateChange(PureWidget in_targetWidget, WIDGET_VISUAL_STATE_ENUM in_fromState, WIDGET_VISUAL_STATE_ENUM in_toState)
     {
         float? yBottomPure = null;
-        GlobalConstants.GuiButtons.SetupButtonTextYPositionAndCounterGroup((PureTransform)null, this._buttonInitialY, this.Button, this._buttonInitialY, in_toState, yBottomPure);
+        GlobalConstants.GuiButtons.SetupButtonTextYPositionAndCounterGroup(null, this._buttonInitialY, this.Button, this._buttonInitialY, in_toState, yBottomPure);
     }
 
     public void SetNumberOfAvailableShopBuildings(int number)

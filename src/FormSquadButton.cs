@@ -101,7 +101,7 @@ public class FormSquadButton : PureForm
     private void OnButtonStateChange(PureWidget in_targetWidget, WIDGET_VISUAL_STATE_ENUM in_fromState, WIDGET_VISUAL_STATE_ENUM in_toState)
     {
         float? yBottomPure = null;
-        GlobalConstants.GuiButtons.SetupButtonTextYPositionAndCounterGroup((PureTransform)null, 0f, this.SquadButton, this._buttonInitialY, in_toState, yBottomPure);
+        GlobalConstants.GuiButtons.SetupButtonTextYPositionAndCounterGroup(null, 0f, this.SquadButton, this._buttonInitialY, in_toState, yBottomPure);
     }
 
     public void SetSquadButtonColor(BTN_VISUAL_GREY_STATE_ENUM state)

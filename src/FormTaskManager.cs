@@ -186,7 +186,7 @@ public class FormTaskManager : PureForm
 	/// The true argument is passed through to ScrollTo, and scrolledCb is handed to it along with
 	/// the index.
 	/// </summary>
-	public void ScrollToAchievement(int achievementToClaimIndex, Action scrolledCb)
+	public void ScrollToAchievement(int achievementToClaimIndex, Action scrolledCb = null)
 	{
 		AllQuestsScrollList.ScrollTo(achievementToClaimIndex,true ,scrolledCb);
 	}

@@ -419,7 +419,7 @@ public class FormUtility : MonoBehaviour
     /// are 0. Zero, negative input, or only seconds with includeSeconds false all give an empty
     /// string.
     /// </summary>
-    public static string FormatSecondsTwoMaxNoZeros(int seconds, bool fullName, bool includeSeconds = true)
+    public static string FormatSecondsTwoMaxNoZeros(int seconds, bool fullName = false, bool includeSeconds = true)
     {
         var result = string.Empty;
 
@@ -835,7 +835,7 @@ public class FormUtility : MonoBehaviour
         textSprite.Transform.Width = 0;
         textSprite.Transform.Height = 0;
         textSprite.SetTextAlignment(TextAnchor.MiddleLeft);
-        iconSpr.anchor = exPlane.Anchor.MIDDLE_LEFT;
+        iconSpr.anchor = exPlane.Anchor.MidLeft;
 
         float textWidth = textSprite.GetTextWidth();
         float fullWidth = iconSpr.Size.x + iconFromTextOffset + textWidth;

@@ -172,7 +172,7 @@ public class FriendsTool : ToolBase
         {
             if (SocialAPI.get.SocialAPIImpl is SocialAPI_Android)
             {
-                ((SocialAPI.get.SocialAPIImpl as SocialAPI_Android).sendGPSGift("invite", GlobalConstants.ShareStrings.GPSInviteGiftMessage));
+                (SocialAPI.get.SocialAPIImpl as SocialAPI_Android).sendGPSGift("invite", GlobalConstants.ShareStrings.GPSInviteGiftMessage);
             }
             else
             {

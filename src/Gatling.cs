@@ -93,7 +93,7 @@ public class Gatling : AttackerBattleMapObject
         _splashCoords.Add(new Int2(splashCoord.x + xOffset, splashCoord.y + yOffset), Damage);
     }
 
-    public override void InstantiateDamageEffectAnyway(bool useInPos, Vector3 inPos, Transform targetTransform = null)
+    public override void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null)
     {
         Vector3 position = splashCoord.ToVector3_XZ();
 

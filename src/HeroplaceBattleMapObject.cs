@@ -64,7 +64,7 @@ public class HeroplaceBattleMapObject : AttackerBattleMapObject, IHeroplaceMapOb
 		bool defendActive = true;
 		// "dont_defend" is read inside the opponent world; any non-zero value means the platform
 		// is not defending.
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(ClassSingleton<LibModel>.Get().opponent, () => defendActive = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "dont_defend") == 0);
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(ClassSingleton<LibModel>.Get.opponent, () => defendActive = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "dont_defend") == 0);
 
 		return defendActive;
 	}

@@ -110,33 +110,33 @@ public class HeroplaceBuilderMapObject : BuilderMapObject, IHeroplaceMapObject
 		}
 		
 		// In visit mode the flag is read from the visited player's world, otherwise from our own.
-		Dictionary<string, System.Object> world = ClassSingleton<LibModel>.Get().our_world;
-        if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		Dictionary<string, System.Object> world = ClassSingleton<LibModel>.Get.our_world;
+        if (MonoSingleton<App>.Get.AppState == AppState.Visit)
         {
-            world = ClassSingleton<LibModel>.Get().visit_world;
+            world = ClassSingleton<LibModel>.Get.visit_world;
         }
 		
 		bool defendActive = true;
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(world, () => defendActive = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "dont_defend") == 0);
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(world, () => defendActive = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "dont_defend") == 0);
 
 		return defendActive;
 	}
 	
 	public int GetHeroCode()
 	{
-		Dictionary<string, System.Object> world = ClassSingleton<LibModel>.Get().our_world;
-        if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		Dictionary<string, System.Object> world = ClassSingleton<LibModel>.Get.our_world;
+        if (MonoSingleton<App>.Get.AppState == AppState.Visit)
         {
-            world = ClassSingleton<LibModel>.Get().visit_world;
+            world = ClassSingleton<LibModel>.Get.visit_world;
         }
 		
 		int heroId = 0;
 		// Two lookups: the map entry gives the hero id, and the heroes table gives its code. Any
 		// missing step yields 0.
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(world, () => heroId = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "hero_id"));
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(world, () => heroId = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "hero_id"));
 		
 		var heroCode = 0;
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(world, () => heroCode = ClassSingleton<LibModel>.Get().Get("heroes", heroId.ToString(), "code"));
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(world, () => heroCode = ClassSingleton<LibModel>.Get.Get("heroes", heroId.ToString(), "code"));
 		
 		return heroCode;
 	}
@@ -180,7 +180,7 @@ public class HeroplaceBuilderMapObject : BuilderMapObject, IHeroplaceMapObject
 	public void SetHeroState()
 	{
 		// Only the builder and visit views move the hero; in battle this does nothing.
-		if(!MonoSingleton<App>.isInstantinated || !MonoSingleton<App>.Get().BuilderOrVisit())
+		if(!MonoSingleton<App>.isInstantinated || !MonoSingleton<App>.Get.BuilderOrVisit())
 		{
 			return;
 		}

@@ -23,9 +23,9 @@ public class InputImpl_Mobile : MonoBehaviour, InputInterface
     bool _completeInputSuchAsEnterKeyPressed = false;
     string _inputResult = string.Empty;
 
-    public State _state = State.dontwork;
+    public FormLoginInputCursor.State _state = FormLoginInputCursor.State.dontwork;
 
-    public State GetState()
+    public FormLoginInputCursor.State GetState()
     {
         return _state;
     }
@@ -88,13 +88,13 @@ public class InputImpl_Mobile : MonoBehaviour, InputInterface
         _restart = false;
         _completeInputSuchAsEnterKeyPressed = false;
 
-        _state = State.dontwork;
+        _state = FormLoginInputCursor.State.dontwork;
     }
 
     #region Unity callbacks
     void Awake()
     {
-        _state = State.dontwork;
+        _state = FormLoginInputCursor.State.dontwork;
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class InputImpl_Mobile : MonoBehaviour, InputInterface
             yield break;
         }
 
-        _state = State.work;
+        _state = FormLoginInputCursor.State.work;
 
         if (delayInSeconds != 0)
         {
@@ -187,7 +187,7 @@ public class InputImpl_Mobile : MonoBehaviour, InputInterface
             {
                 if (MobileKeyboard.Done)
                 {
-                    _state = State.dontwork;
+                    _state = FormLoginInputCursor.State.dontwork;
                 }
 
                 if (InputCompletedByEnterKey != null)
@@ -201,7 +201,7 @@ public class InputImpl_Mobile : MonoBehaviour, InputInterface
 
         yield return null;
 
-        _state = State.dontwork;
+        _state = FormLoginInputCursor.State.dontwork;
 
         // Break and cancel skip both the restart and InputCompleted and report only through the
         // cancel event.

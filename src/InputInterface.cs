@@ -12,7 +12,7 @@ public interface InputInterface
     void Stop();
     void SendEnterKeyUpMessage();
     void SetCurrentString(string str);
-    State GetState();
+    FormLoginInputCursor.State GetState();
 
     event OnInputStarted InputStarted;
     /// <summary>

@@ -157,10 +157,10 @@ public class InstantFinishUnitsTool : ToolBase
             {_spiceNeeded.Type, _spiceNeeded}
         };
 
-        // The dictionary always holds one entry here, so the Spice mode is always chosen.
+        // The dictionary always holds one entry here, so the one-cost-button mode is always chosen.
         form.SetupForm(spiceNeeded.Count == 1
-            ? FormReinforceConfirmation.Mode.Spice
-            : FormReinforceConfirmation.Mode.Mixed,
+            ? FormReinforceConfirmation.Mode.ScrollOneCostButton
+            : FormReinforceConfirmation.Mode.ScrollCostCounterOneTextButton,
             _ship ? GlobalConstants.FormReinforceConfirmationConstants.ShipFinishTitle : GlobalConstants.FormReinforceConfirmationConstants.FinishTitle,
             _ship ? GlobalConstants.DialogStrings.Recharge : GlobalConstants.FormReinforceConfirmationConstants.ReinforceButtonText,
             spiceNeeded,

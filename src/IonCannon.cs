@@ -47,8 +47,8 @@ public class IonCannon : TowerWithLimitedShots
 			// it disabled.
 			if(lvl > 0.0f)
 			{
-				m_viewController.SetChargeValue(CanAttackAll() ? IonCannonViewController.ATTACK_TYPE_ENUM.ALL 
-				                                : IonCannonViewController.ATTACK_TYPE_ENUM.GROUND, smooth);
+				m_viewController.SetChargeValue(CanAttackAll() ? IonCannonViewController.ATTACK_TYPE_ENUM.GROUND_AND_AIR 
+				                                : IonCannonViewController.ATTACK_TYPE_ENUM.GROUND_ONLY, smooth);
 			}
 			else
 			{
@@ -114,17 +114,17 @@ public class IonCannon : TowerWithLimitedShots
 	{
 		// The world depends on the app state: visit uses the visited world, battle or replay uses
 		// the opponent, and anything else uses our own.
-		Dictionary<string, object> world = ClassSingleton<LibModel>.Get().our_world;
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
-			world = ClassSingleton<LibModel>.Get().visit_world;
-		else if(MonoSingleton<App>.Get().BattleOrReplay())
-			world = ClassSingleton<LibModel>.Get().opponent;
+		Dictionary<string, object> world = ClassSingleton<LibModel>.Get.our_world;
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
+			world = ClassSingleton<LibModel>.Get.visit_world;
+		else if(MonoSingleton<App>.Get.BattleOrReplay())
+			world = ClassSingleton<LibModel>.Get.opponent;
 
 		bool canAttackAll = true;
 
 		// "attack_ground" is 0 when the cannon attacks all targets; a non-zero value limits it to
 		// ground.
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(world, () => canAttackAll = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "attack_ground") == 0);
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(world, () => canAttackAll = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "attack_ground") == 0);
 
 		return canAttackAll;
 	}

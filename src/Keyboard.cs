@@ -171,22 +171,22 @@ public class Keyboard : MonoBehaviour
 
 
 
-    public State GetInputState()
+    public FormLoginInputCursor.State GetInputState()
     {
         if (!MonoSingleton<GUIBehaviour>.isInstantinated)
         {
-            return State.dontwork;
+            return FormLoginInputCursor.State.dontwork;
         }
         if (!MonoSingleton<GUIBehaviour>.get.Initialized)
         {
-            return State.dontwork;
+            return FormLoginInputCursor.State.dontwork;
         }
 
         // Reports dontwork when this instance has not subscribed, even if the shared manager is
         // running input for another Keyboard.
         if (Manager == null || MessageLbl == null || !_subscribedToEvets)
         {
-            return State.dontwork;
+            return FormLoginInputCursor.State.dontwork;
         }
         return _input.manager.GetState();
     }
@@ -504,11 +504,11 @@ public class Keyboard : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops the cursor only when it already reports Disable.
+    /// Stops the cursor only when it already reports dontwork.
     /// </summary>
     public void StopCursor(bool force = true)
     {
-        if (Cursor.state == FormLoginInputCursor.State.Disable)
+        if (Cursor.state == FormLoginInputCursor.State.dontwork)
         {
             Cursor.StopCursor(force);
         }

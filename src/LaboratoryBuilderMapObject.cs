@@ -20,7 +20,7 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
     {
         // The hint appears only in builder mode, when the lab is not selected and is idle.
         if (CanResearch() && !Selected && !(ObjState is BuildingProcessState) && !(ObjState is WorkingProcessState)
-			&& (MonoSingleton<App>.Get().AppState == AppState.Builder) && ObjectTransform != null)
+			&& (MonoSingleton<App>.Get.AppState == AppState.Builder) && ObjectTransform != null)
         {
 			//бабл ареда создается только для локального мира
 			if(_hintBubble == null)
@@ -59,13 +59,13 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
 
         // Each factory's upgrade entry holds a config item code, and that item's CanBuildClasses
         // decides which units count.
-        int attackFactoriesLevel = ClassSingleton<LibModel>.Get().Get("user", "upgrades", (50100).ToString());
+        int attackFactoriesLevel = ClassSingleton<LibModel>.Get.Get("user", "upgrades", (50100).ToString());
         var attackFactoryConfig = LibProcessor.GetConfigItemByCode(attackFactoriesLevel);
 
-        int defenceFactoriesLevel = ClassSingleton<LibModel>.Get().Get("user", "upgrades", (90100).ToString());
+        int defenceFactoriesLevel = ClassSingleton<LibModel>.Get.Get("user", "upgrades", (90100).ToString());
         var defenceFactoryConfig = LibProcessor.GetConfigItemByCode(defenceFactoriesLevel);
 
-        int supportFactoriesLevel = ClassSingleton<LibModel>.Get().Get("user", "upgrades", (50200).ToString());
+        int supportFactoriesLevel = ClassSingleton<LibModel>.Get.Get("user", "upgrades", (50200).ToString());
         var supportFactoryConfig = LibProcessor.GetConfigItemByCode(supportFactoriesLevel);
 
         List<string> canBuildClasses = new List<string>();
@@ -92,7 +92,7 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
 			    }
 
 
-			    int unitTypeCode = ClassSingleton<LibModel>.Get().Get("user", "upgrades", rec.Key);
+			    int unitTypeCode = ClassSingleton<LibModel>.Get.Get("user", "upgrades", rec.Key);
 
 			    // With no upgrade recorded, the unit's first level is assumed to be its key plus
 			    // 1.
@@ -124,7 +124,7 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
 			    // afford it, and the lab level reaches the ResearchLevel of the upgraded unit.
 			    if (upgradeResource != ResourceType.none && 
 					upgradePrice > 0 && 
-					ClassSingleton<LibModel>.Get().Get("user", "resources", upgradeResource.ToString()) >= upgradePrice &&
+					ClassSingleton<LibModel>.Get.Get("user", "resources", upgradeResource.ToString()) >= upgradePrice &&
 			        upgradeLvl <= level)
 			    {
 					_canResearch = true;
@@ -151,7 +151,7 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
 	
 	private int GetMaxFactoryLevel(string factoryClass)
 	{
-		var factoryClassLevel  =  ClassSingleton<LibModel>.Get().Get("user", "upgrades", factoryClass);
+		var factoryClassLevel  =  ClassSingleton<LibModel>.Get.Get("user", "upgrades", factoryClass);
 		
 		var factoryConfig = LibProcessor.GetConfigItemByCode(factoryClassLevel);
 		int factoryLevel = 0;
@@ -183,7 +183,7 @@ public class LaboratoryBuilderMapObject : BuilderMapObject
 			var iconClass = -1;
 			if (Array.IndexOf(Classes, "laboratory") != -1)
 			{
-				iconClass = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "upgrade_class");
+				iconClass = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "upgrade_class");
 			}
 
 			// The icon is set again only when the researched class changes. The value is still

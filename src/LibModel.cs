@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
-using ShopCategory      = System.String;
 using ShopItemName      = System.String;
 
 public class LibModel : ClassSingleton <LibModel>
@@ -867,7 +866,7 @@ public class LibModel : ClassSingleton <LibModel>
     // Shop information
     //------------------------------------------
     
-    public bool CategoryEnabled (ShopCategory shopCategory)
+    public bool CategoryEnabled (string shopCategory)
     {
         var usermap = world["user"] as Dictionary <string, object>;
         var enabledCategories = usermap.GetValueOrDefault("shop_categories_enabled");
@@ -1035,10 +1034,6 @@ public class LibModel : ClassSingleton <LibModel>
                 case AppState.Battle:
                     if (OurSquadBasicInfo != null) atackerBadge = OurSquadBasicInfo.badge;
                     break;
-
-                case AppState.Lobby:
-                case AppState.Preloader:
-                    break;
             }
         }
 
@@ -1061,10 +1056,6 @@ public class LibModel : ClassSingleton <LibModel>
                     break;
                 case AppState.Battle:
                     if (UserInfo.isInstantinated) defenderBadge = UserInfo.Instance.visitSquadBadge;
-                    break;
-
-                case AppState.Lobby:
-                case AppState.Preloader:
                     break;
             }
         }

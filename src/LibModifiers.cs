@@ -636,12 +636,12 @@ public class LibModifiers : ClassSingleton<LibModifiers>
 
     public Dictionary<string, object> give_fame(Dictionary<string, object> params_, Dictionary<string, object> cmd, Dictionary<string, object> item)
     {
-        int fame = ClassSingleton<LibModel>.get.Get("user", "resources", "fame");
+        int fame = ClassSingleton<LibModel>.get.Get("user", "stats", "fame");
         
         // Needs a "destroyed" count above 30 to award 10 fame.
         if(params_.ContainsKey("destroyed") == true && int.Parse(params_["destroyed"].ToString()) > 30)
         {
-            ClassSingleton<LibModel>.get.Set("user", "resource", "fame", fame + 10);
+            ClassSingleton<LibModel>.get.Set("user", "stats", "fame", fame + 10);
         }
         
         return null;

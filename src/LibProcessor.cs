@@ -686,7 +686,7 @@ public class LibProcessor : ClassSingleton<LibProcessor>
 				ClassSingleton<LibModel>.instance.Rollback();
 			}
 			fxLog.Error(ex);
-			modifiers.Add("exception", ex.Message);
+			modifiers.Add("exception", new Dictionary<string, object> { { "exception", ex.Message } });
 		}
 
         return modifiers;

@@ -558,7 +558,7 @@ public class LoginInputTool : ToolBase
 
             // When the input manager is not running, no completion event will come, so the check
             // is started here directly.
-            if (_input.manager.GetState() == State.dontwork)
+            if (_input.manager.GetState() == FormLoginInputCursor.State.dontwork)
             {
 
                 _loginInputForm.GoToDisabledOkButtonState();

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using PureGUI;
 
 /// <summary>
 /// Tool for the main base screen. It wires the HUD forms to their handlers, builds the shop

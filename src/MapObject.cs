@@ -5,10 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PureGUI;
 
-public delegate void CallbackMapObject (MapObject mapObject);
-public delegate void CallbackMapObjectLong(MapObject mapObject, long time);
-public delegate void CallbackMapObjectBool(MapObject mapObject, bool forceReleaseGO);
-
 public class MapObject
 {
 	private const float HEIGHT_EPSILON = 0.0001f;
@@ -2897,7 +2893,7 @@ public class MapObject
 
 		if (this.m_needUpdateRepairCircleEffectOnMove)
 		{
-			SubsystemMgrBase<SelectRepairPlateRenderMgr>.instance.UpdateWaveCenterPos (this.GameObject.transform.position);
+			SubsystemMgrBase<SelectRepairPlateRenderMgr>.instance.UpdateWaveCenterPos (this.GameObject.transform.position, false);
 		}
 	}
 
@@ -4850,7 +4846,7 @@ public class MapObject
 		return CoordIsInsideObject(this.Position, coord, this.Width, this.Height, strict);
 	}
 
-	public static bool CoordIsInsideObject(Int2 objectPosition, Int2 coord, int width, int height, bool strict)
+	public static bool CoordIsInsideObject(Int2 objectPosition, Int2 coord, int width, int height, bool strict = false)
 	{	
 		Int2 leftCorner, rightCorner;
 		GetRect(objectPosition, out leftCorner, out rightCorner, width, height, strict);
@@ -4958,7 +4954,7 @@ public class MapObject
 		return result;
 	}
 
-	public void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, bool strict)
+	public void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, bool strict = true)
 	{
 		GetRect(pos, out leftCorner, out rightCorner, this.Width, this.Height, strict);
 	}
@@ -4968,7 +4964,7 @@ public class MapObject
 	/// width 3 spans 9..11 and width 2 spans 9..10, because even sizes extend one cell less on the
 	/// high side. Non-strict mode widens each side by one cell, giving 8..12 for width 3.
 	/// </summary>
-	public static void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, int width, int height, bool strict)
+	public static void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, int width, int height, bool strict = true)
 	{	
 		int halfx = width / 2;
 		int halfy = height / 2;
@@ -5169,6 +5165,8 @@ public class MapObject
 			{
 				if(stateProps != null)
 				{
+					// Merged into a copy: the config's own state entry must not gain the "-1" commands.
+					stateProps = new Dictionary<string, object>(stateProps);
 					foreach(KeyValuePair<string, object> kvp in props["-1"] as Dictionary<string, object>)
 					{
 						if(!stateProps.ContainsKey(kvp.Key))
@@ -5567,7 +5565,7 @@ public class MapObject
     bool _collectChecked = false;
     public int RefreshCollectCounter = 0;
 
-    public void UnregisterBoost(bool fade)
+    public void UnregisterBoost(bool fade = false)
     {
         SubsystemMgrBase<BoostGameObjectRenderMgr>.instance.UnregisterMapObject(this, fade);
     }

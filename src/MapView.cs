@@ -1250,7 +1250,7 @@ public partial class MapView : MonoBehaviour
 	/// Recomputes buff plates for every drone bay except the one given. The plates are cleared once
 	/// first, so each bay redraws from a clean slate.
 	/// </summary>
-	public void RefreshDroneBaysBuffs(bool resetAllObjects, MapObject in_exceptDroneBay)
+	public void RefreshDroneBaysBuffs(bool resetAllObjects = false, MapObject in_exceptDroneBay = null)
 	{
 		if (!Feature.DroneBayBuff())
 		{
@@ -4140,7 +4140,7 @@ public partial class MapView : MonoBehaviour
 	/// When not destroyed, only cells still owned by this object are cleared, so a move over
 	/// another object's cells leaves them intact.
 	/// </summary>
-	public void RebuildMapObjectRemoved(MapObject removedObj, bool destroyed)
+	public void RebuildMapObjectRemoved(MapObject removedObj, bool destroyed = false)
 	{
 		int rows, cols;
 		int wNumAdded = removedObj.Width%2;
@@ -4735,7 +4735,7 @@ public partial class MapView : MonoBehaviour
 		}
 	}
 
-	public void SendActions(bool notifyNow)
+	public void SendActions(bool notifyNow = true)
 	{
 		ClassSingleton<LibProcessor>.get.ProcessRequests(notifyNow);
 	}
@@ -5698,7 +5698,7 @@ public partial class MapView : MonoBehaviour
 	private void SetUV(int vertFirstIndex, MapBorder.BorderMesh m, ref Vector2[] uvs)
 	{
 		int size = m.size * 10;
-		if (m.type == MapBorder.BorderType.Horizontal || m.type == MapBorder.BorderType.HorizontalDown)
+		if (m.type == MapBorder.BorderType.HorizontalUp || m.type == MapBorder.BorderType.HorizontalDown)
 		{
 			uvs[vertFirstIndex] = new Vector2(0, 0);
 			uvs[vertFirstIndex+1] = new Vector2(0, 1);

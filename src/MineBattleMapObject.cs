@@ -3,7 +3,7 @@ public class MineBattleMapObject : ResourceBattleMapObject
 	public override void ReceiveDamage(int damage, long time, bool splash, int attackerCode, bool attacker)
 	{
 		// The steal sound plays on every hit before the damage is applied.
-		this.MapView.PlaySound2D(string.Format("{0}.{1}", this.ClassId.ToString(), "steal"));
+		MapView.PlaySound2D(string.Format("{0}.{1}", this.ClassId.ToString(), "steal"));
 		base.ReceiveDamage(damage, time, splash, attackerCode, attacker);
 	}
 }

@@ -227,7 +227,7 @@ private struct DisableEffectData {
     /// pool limit is reached, or when no prefab is found. With an owner, the owner's position
     /// overrides the given position.
     /// </summary>
-    public GameObject request_effect_instantiation(string code, string asset_version, Vector3 position, Quaternion rotation, int target_id, Transform ownerTransform, string soundName, float time_to_live_external = 0) {
+    public GameObject request_effect_instantiation(string code, string asset_version, Vector3 position, Quaternion rotation, int target_id = -1, Transform ownerTransform = null, string soundName = null, float time_to_live_external = 0) {
         bool has_copies_id = copies_by_id.ContainsKey(target_id);
         bool has_copies_code = has_copies_id? copies_by_id[target_id].ContainsKey(code) : false;
 

@@ -281,7 +281,7 @@ public class OrderUnitsTool : ToolBase
 			// replace the production values.
 			form.TrainingGroupMode = (reinforceAvailable 
 				? FormOrderUnits.TrainingPanelMode.Reinforce 
-				: FormOrderUnits.TrainingPanelMode.Train);
+				: FormOrderUnits.TrainingPanelMode.Production);
 			_lineIsFull = !_factoryObject.CanProduce();
 			FinishProductionNow action = new FinishProductionNow(_factoryObject.Code, _factoryObject.State, _factoryObject.ObjectId);
             // Run as a check only, to read the finish-now time, cost and any "military base is

@@ -301,7 +301,7 @@ public class PathFinderFixed
 		}
 		_locationX = (ushort)(location & _gridXMinus1);
 		_locationY = (ushort)(location >> _gridYLog2);
-		if (OriginalMap[_locationX, _locationY] == MapObjectType.None)
+		if (OriginalMap[_locationX, _locationY] == MapObjectType.Closed)
 		{
 			return false;
 		}

@@ -55,7 +55,7 @@ public class PathFinderWalls
 			{
 				continue;
 			}
-			if (_grid[newX, newY] != NodeColor.Orange && _grid[newX, newY] != NodeColor.Black && _grid[newX, newY] != NodeColor.None)
+			if (_grid[newX, newY] != NodeColor.Orange && _grid[newX, newY] != NodeColor.Black && _grid[newX, newY] != NodeColor.White)
 			{
 				allsAreInside = false;
 				break;
@@ -164,7 +164,7 @@ public class PathFinderWalls
 		{
 			if (waveColor == NodeColor.Orange)
 			{
-				if (_grid[x, y] != NodeColor.None)
+				if (_grid[x, y] != NodeColor.White)
 				{
 					return false;
 				}
@@ -177,7 +177,7 @@ public class PathFinderWalls
 						continue;
 					}
 					var cell = _grid[newX, newY];
-					if (cell != NodeColor.Black && cell != NodeColor.None && cell != NodeColor.Orange)
+					if (cell != NodeColor.Black && cell != NodeColor.White && cell != NodeColor.Orange)
 					{
 						return false;
 					}

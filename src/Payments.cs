@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Globalization;
-using ExitGames.Client.Photon;
-using ru.privetor.core.library.json;
 using PureGUI;
 
 public class Payments : MonoSingleton<Payments>{

@@ -81,7 +81,7 @@ public class PerformanceMonitor : MonoSingleton<PerformanceMonitor>
         if (!App.isInstantinated || App.@get.IsSyncInProgress)
             return;
             
-        MapView map = App.@get.CityMapView ?? App.@get.BattleMapView;
+        MapView map = (MapView)App.@get.CityMapView ?? App.@get.BattleMapView;
 
         // Waits until a map has been loaded long enough so loading spikes don't lower quality.
         if (map == null || !map.Initialized || !SyncQueue.isInstantinated || SyncQueue.@get.serverTime - map.SceneLoadedTime < MIN_TIME_SCENE_ACTIVE_TO_START_UPDATING_PERFORMANCE)

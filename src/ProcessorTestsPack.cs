@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
-using PathologicalGames;
 using System;
-using Pathfinding;
 using Path = System.IO.Path;
 
 /// <summary>

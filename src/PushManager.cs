@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using gc;
 
 /// <summary>
 /// Builds the device's local notification schedule from the current world state, and keeps custom

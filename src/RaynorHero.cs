@@ -10,7 +10,7 @@ public class RaynorHero : Hero
 
 	protected override void PlayDeploySound()
 	{
-		this.MapView.PlaySound2D(string.Format("{0}.{1}", this.ClassId.ToString(), "deploy"));
+		MapView.PlaySound2D(string.Format("{0}.{1}", this.ClassId.ToString(), "deploy"));
 	}
 
 	public override void EnablePerkEffect(HeroPerk perk)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PureGUI;
 
 /// <summary>
 /// Tool that shows the recommended-achievement tutorial dialog and, on OK, points the builder view

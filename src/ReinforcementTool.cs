@@ -149,8 +149,8 @@ public class ReinforcementTool : ToolBase
 				// missing up to the ship's limit.
 				deployedUnits.Add(new DeployedUnits(/*classId*/ -1,/*count*/ energy, 0,/*level*/ 0, "PureGUI_Clipping",/*alpha*/ false, /*energy*/ true));			
 			}
-			// A single cost entry gets the wide layout.
-			form.SetupForm(_reinforceData.ReinforceCost.Count == 1 ? FormReinforceConfirmation.Mode.WIDE : FormReinforceConfirmation.Mode.NORMAL,
+			// A single cost entry is shown on the button itself.
+			form.SetupForm(_reinforceData.ReinforceCost.Count == 1 ? FormReinforceConfirmation.Mode.ScrollOneCostButton : FormReinforceConfirmation.Mode.ScrollCostCounterTwoTextButtons,
 				_ship ? GlobalConstants.FormReinforceConfirmationConstants.ShipTitleText : GlobalConstants.FormReinforceConfirmationConstants.TitleText, 
 				_ship ? GlobalConstants.DialogStrings.Recharge : GlobalConstants.FormReinforceConfirmationConstants.ReinforceButtonText,_reinforceData.ReinforceCost, deployedUnits);		
 			

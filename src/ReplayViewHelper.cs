@@ -287,40 +287,16 @@ public class ReplayViewHelper : BattleViewHelperBase
 						if (deployAction.ContainsKey("limits"))
 						{
 							dictionary3["limits"] = deployAction["limits"];
-							MonoSingleton<UserInfo>.get.uraniumLimit = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"limits",
-								"uranium"
-							});
-							MonoSingleton<UserInfo>.get.mineralsLimit = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"limits",
-								"minerals"
-							});
-							MonoSingleton<UserInfo>.get.goldOreLimit = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"limits",
-								"gold_ore"
-							});
+							MonoSingleton<UserInfo>.get.uraniumLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "uranium");
+							MonoSingleton<UserInfo>.get.mineralsLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "minerals");
+							MonoSingleton<UserInfo>.get.goldOreLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "gold_ore");
 						}
 						else if (deployAction.ContainsKey("resources"))
 						{
 							dictionary3["resources"] = deployAction["resources"];
-							MonoSingleton<UserInfo>.get.minerals = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"resources",
-								"minerals"
-							});
-							MonoSingleton<UserInfo>.get.uranium = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"resources",
-								"uranium"
-							});
-							MonoSingleton<UserInfo>.get.gold_ore = ClassSingleton<LibModel>.get.Get("user", new string[]
-							{
-								"resources",
-								"gold_ore"
-							});
+							MonoSingleton<UserInfo>.get.minerals = ClassSingleton<LibModel>.get.Get("user", "resources", "minerals");
+							MonoSingleton<UserInfo>.get.uranium = ClassSingleton<LibModel>.get.Get("user", "resources", "uranium");
+							MonoSingleton<UserInfo>.get.gold_ore = ClassSingleton<LibModel>.get.Get("user", "resources", "gold_ore");
 						}
 					}
 					else if (current.Key == BattleAction.HEROES_KEY)

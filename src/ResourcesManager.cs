@@ -157,7 +157,7 @@ public class ResourcesManager : MonoSingleton<ResourcesManager>
 			return GetPrefab(ASTEROIDS_FOLDER_NAME, code, string.Empty, string.Empty);
 		}
 
-		public static GameObject FindPrefabForOtherObj(string code, string asset_version)
+		public static GameObject FindPrefabForOtherObj(string code, string asset_version = "1")
 		{
 			return GetPrefab(OTHER_FOLDER_NAME, code, asset_version, string.Empty);
 		}
@@ -273,7 +273,7 @@ public class ResourcesManager : MonoSingleton<ResourcesManager>
 			StartCoroutine(DownloadRoutine(handle));
 		}
 
-		public ResourceDownloadHandle DownloadSync(string path, string default_path, CallbackResourceDownload cb)
+		public ResourceDownloadHandle DownloadSync(string path, string default_path, CallbackResourceDownload cb = null)
 		{
 			ResourceDownloadHandle handle = ResourceDownloadHandle.GetHandle(path, false, 0);
 			// A handle with a replacement is returned at once; one whose requested prefab was

@@ -149,7 +149,7 @@ public class ScanAndHistoryTool : ToolBase
 		KillDefenceAttacksLoadingJob();
 		KillAttacksByUsLoadingJob();
 
-		if (ClassSingleton<LibModel>.get.AttacksLoadingState == LoadingStateEnum.INIT)
+		if (ClassSingleton<LibModel>.get.AttacksLoadingState == LoadingStateEnum.EMPTY)
 		{
 			fxLog.Debug(this, "Last attacks was not loaded. Loading");
 
@@ -176,7 +176,7 @@ public class ScanAndHistoryTool : ToolBase
 		KillDefenceAttacksLoadingJob();
 		KillAttacksByUsLoadingJob();
 
-		if (ClassSingleton<LibModel>.get.AttacksByUsLoadingState == LoadingStateEnum.INIT)
+		if (ClassSingleton<LibModel>.get.AttacksByUsLoadingState == LoadingStateEnum.EMPTY)
 		{
 			fxLog.Debug(this, "Last attacks by us were not loaded. Loading");
 
@@ -226,10 +226,10 @@ public class ScanAndHistoryTool : ToolBase
 		var form = FindForm<FormScanAndHistory>();
 		if (form != null)
 		{
-			// preserveState: true makes this a read-only probe. The same 1/null/1 arguments as
+			// A dry run makes this a read-only probe. The same 1/null/1 arguments as
 			// OnScan are used, so the cost shown matches what a plain scan would charge.
 			ScanAction action = new ScanAction(1, null, 1);
-			action.Execute(retrieve: true, preserveState: true);
+			action.Execute(true, true);
 			CostValueType cost = action.ScanCost;
 			if (cost != null)
 			{
@@ -562,11 +562,11 @@ public class ScanAndHistoryTool : ToolBase
 
 		ResetFlags();
 
-		errors = _action.Execute(retrieve: true);
+		errors = _action.Execute(true);
 
 		if (String.IsNullOrEmpty(errors))
 		{
-			_action.Execute(retrieve: false);
+			_action.Execute(false);
 			ScanStarted(null);
 		}
 		else if (_action.ErrorCode(_action.GetFirstError()) == "you have active shield")

@@ -52,7 +52,7 @@ public class SceneChessViewController : MonoBehaviour
 	/// Only acts from DISABLE. From ENABLE this is a no-op, and a running fade is first snapped to
 	/// its end state.
 	/// </summary>
-	public void ShowChess(bool in_smooth)
+	public void ShowChess(bool in_smooth = true)
 	{
 		if(m_isInited == false)
 		{
@@ -85,7 +85,7 @@ public class SceneChessViewController : MonoBehaviour
 	/// Only acts from ENABLE. A fade in progress is completed before the check, so a half-faded
 	/// grid can still be hidden.
 	/// </summary>
-	public void HideChess(bool in_smooth)
+	public void HideChess(bool in_smooth = true)
 	{
 		if(m_isInited == false)
 		{

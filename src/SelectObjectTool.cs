@@ -1151,7 +1151,7 @@ public class SelectObjectTool : ToolBase
                     SelectedObject.ObjectId,
                     (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", (object)0));
                 string errors = repairAction.Execute();
-                if (!string.IsNullOrEmpty(errors) && repairAction.ErrorCode(repairAction.GetFirstError() as string) != "insufficient_resource")
+                if (!string.IsNullOrEmpty(errors) && repairAction.ErrorCode(repairAction.GetFirstError()) != "insufficient_resource")
                 {
                     _availableActions.Remove("repair");
                 }
@@ -1318,7 +1318,7 @@ public class SelectObjectTool : ToolBase
 
                 // Enabled when not full and either there is no error or the only error is missing
                 // resources, so the player can still be offered a purchase.
-                bool enableButton = !isFull && (string.IsNullOrEmpty(errors) || reloadAction.ErrorCode(reloadAction.GetFirstError() as string) == "insufficient_resource");
+                bool enableButton = !isFull && (string.IsNullOrEmpty(errors) || reloadAction.ErrorCode(reloadAction.GetFirstError()) == "insufficient_resource");
                 form.SetButtonState(enableButton, action);
             }
         }
@@ -1575,7 +1575,7 @@ public class SelectObjectTool : ToolBase
 
                 // Any error other than missing resources means this bomb can not be rearmed, and
                 // it is left out of the total.
-                if (!string.IsNullOrEmpty(errors) && rearmAction.ErrorCode(rearmAction.GetFirstError() as string) != "insufficient_resource")
+                if (!string.IsNullOrEmpty(errors) && rearmAction.ErrorCode(rearmAction.GetFirstError()) != "insufficient_resource")
                 {
                     continue;
                 }
@@ -3129,7 +3129,7 @@ public class SelectObjectTool : ToolBase
                 var obj = SelectedObject;
                 Destroy();
                 editorTool.ResetObjectsStates();
-                editorTool.MarkDeleted(obj, true);
+                editorTool.MarkDeleted(obj, true, true, true);
                 editorTool.RefreshDeletedAndScroll();
                 editorTool.RefreshSelectObjectHint(true);
             }

@@ -217,7 +217,7 @@ public class SelectRepairPlateRenderMgr : SubsystemMgrBase<SelectRepairPlateRend
 		m_targetStateIsShow = true;
 	}
 
-	public void Hide(bool in_smooth)
+	public void Hide(bool in_smooth = true)
 	{
 		m_targetStateReached = false;
 		m_targetStateIsShow = false;

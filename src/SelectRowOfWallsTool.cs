@@ -421,7 +421,7 @@ public class SelectRowOfWallsTool : ToolBase
                     linkedTool.ResetObjectsStates();
                     foreach (MapObject objRow in wallRow)
                     {
-                        linkedTool.MarkDeleted(objRow);
+                        linkedTool.MarkDeleted(objRow, true, false, false);
                     }
                     linkedTool.PlayRemoveSound();
                     linkedTool.RefreshDeletedAndScroll(null);

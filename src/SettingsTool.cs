@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using fastJSON;
 
 /// <summary>
 /// Tool behind the settings screen. It links the form to the social, audio, support and FAQ

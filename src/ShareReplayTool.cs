@@ -1,6 +1,4 @@
-using com.ootii.Messages;
 using UnityEngine;
-using ex.Platform;
 using System;
 using System.Collections.Generic;
 using Hashtable = System.Collections.Generic.Dictionary<System.Object, System.Object>;

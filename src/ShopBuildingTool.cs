@@ -305,7 +305,7 @@ public class ShopBuildingTool : ToolBase
 		{
 			Int2 leftTopOfBuildingPos, rightBottomOfBuildingPos;
 			Int2 buildPos = new Int2(View.PreviewObject.DestinationXZ.x, View.PreviewObject.DestinationXZ.z);
-			bool inBounds = ShopBuildingTool.CheckBounds(buildPos, width, height, out leftTopOfBuildingPos, out rightBottomOfBuildingPos);
+			bool inBounds = CheckBounds(buildPos, width, height, out leftTopOfBuildingPos, out rightBottomOfBuildingPos);
 			if (!inBounds)
 			{
 				FormMessages formMessages = View.ActiveTool.FindForm<FormMessages>();
@@ -668,7 +668,7 @@ public class ShopBuildingTool : ToolBase
 		{
 			// A research center purchase upgrades the existing center with the smallest x. If no
 			// center is found, a limit message is shown instead.
-			MapObject centerObj = View.FindResearchCenterWithMinX();
+			MapObject centerObj = View.FindResearchCenterWithMinX(true);
 			if (centerObj == null)
 			{
 				ShowMessage("can't get more than limit");
@@ -796,6 +796,6 @@ public class ShopBuildingTool : ToolBase
 			return;
 		}
 
-		formShop.SubCategoryScroll.ScrollTo(indexOfItem);
+		formShop.SubCategoryScroll.ScrollTo(indexOfItem, true);
 	}
 }

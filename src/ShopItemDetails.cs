@@ -4,7 +4,6 @@ using UnityEngine;
 
 using PureGUI;
 
-using EnumCaches;
 
 /// <summary>
 /// Display data for one shop entry. Most fields are fixed at construction; cost, counts and UI

@@ -377,7 +377,7 @@ public class SmartFoxManager : MonoSingleton<SmartFoxManager> {
 					return;
 				}
 				sendPublicMessageToRoom (share_string, currentSquadRoom(), req_params => {
-					req_params.PutInt("type", (int)ChatMessageMode.ShareReplay);
+					req_params.PutInt("type", (int)ChatMessageMode.ShareReplayMessage);
 					req_params.PutUtfString("replay_ident", CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(ciphertext)));
 					req_params.PutUtfString("attacker_squad", string.IsNullOrEmpty(attacker_squad) ? string.Empty : attacker_squad);
 					if (attacker_squad_badge == null) {
@@ -432,9 +432,9 @@ public class SmartFoxManager : MonoSingleton<SmartFoxManager> {
         }
         
 		Sfs2X.Entities.Data.SFSObject obj = new Sfs2X.Entities.Data.SFSObject();
-		// Every message starts as PrivateMessage; params_processor runs afterwards and may
+		// Every message starts as a plain Message; params_processor runs afterwards and may
 		// overwrite type and other fields.
-		obj.PutInt("type", (int)ChatMessageMode.PrivateMessage);
+		obj.PutInt("type", (int)ChatMessageMode.Message);
 		addDefaultFieldsForMessage (obj); 
 		
 		if (params_processor != null) {

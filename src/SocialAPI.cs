@@ -725,7 +725,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 
 	public void logFbEvent(
 		string eventName, 
-		double? valueToSum, 
+		double? valueToSum = null, 
 		Dictionary<string,object> parameters = null 
 	) {
 		_socialAPIImpl.logFbEvent(eventName, valueToSum, parameters);
@@ -1186,9 +1186,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 				}
 
 				var progJob = new QuestProgress(configQuestId);
-				progJob.Execute(forceOld: false, recalculate: true,
-					forceAchievementProgress: true,
-					skipOpenEventMission: true);
+				progJob.Execute(false, true, true, true);
 
 				// Wrap progress & target in [0, 100] range.
 				int target = progJob.target;
@@ -1342,7 +1340,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 	
 	
 	public void android_GotGiftSent(string messag) {
-		((_socialAPIImpl as SocialAPI_Android).onInvitePlayersSuccess(true));
+		(_socialAPIImpl as SocialAPI_Android).onInvitePlayersSuccess(true);
 	}
 	
 	[Obsolete("This method is deprecated", error: true)]

@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ClientLib.EventChannel;
-using ClientLib.EventChannel.Events;
 using Pathfinding.Serialization.JsonFx;
 using Prime31;
 using UnityEngine;
-using Utils;
 
 public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 {
@@ -872,9 +869,9 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 			actualRequest = new GPGSQuestRewardRequest(milestone.rewardData, quest.name, quest.questDescription);
 		}
 		
-		// saveData is false while updates and signals are sent. A non-empty string returned here
+		// This is a real run (not dry) that is sent and committed. A non-empty string returned here
 		// means the reward failed, and only success is reported as successful.
-		string error = actualRequest.Execute(saveData: false, sendUpdates: true, sendSignals: true);
+		string error = actualRequest.Execute(false, true, true);
 		
 		if (!string.IsNullOrEmpty(error)) {
 			fxLog.Error(this, "Error executing reward request action: " + error);
@@ -946,7 +943,7 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 					String seconds_left_txt = String.Format(@"#@{0}##", nearest_end_timestamp_seconds);
 					
 					fxLog.Debug(this, "seconds_left_txt: " + seconds_left_txt);
-					String text = String.Format(ClientLib.GlobalConstants.FormInboxConstants.TimeLeftForQuest, seconds_left_txt);
+					String text = String.Format(GlobalConstants.FormInboxConstants.TimeLeftForQuest, seconds_left_txt);
 
 					// Completed quests get the show label and every other included state gets the
 					// accept label.

@@ -338,7 +338,7 @@ public class SocialAPI_Impl_Base:MonoBehaviour
                             StatUtils.get.fbInviteRequest();
                             // SPECIAL_CASE: if user has received invite he must set referrer replay on first visit
                             if (!string.IsNullOrEmpty(request_struct.data_uid)
-                                && LibModel.get.GetFromOurWorldNoDry<int>("user", "soc", "ref") == 0)
+                                && LibModel.get.GetFromOurWorldNoDry("user", "soc", "ref") == 0)
                             {
                                 new SetReferrerAction(request_struct.data_uid).ExecuteImmediatelyIfChanges();
                             }
@@ -408,11 +408,7 @@ public class SocialAPI_Impl_Base:MonoBehaviour
                             Convert.ToBase64String(ciphertext));
 
                         var action = new ProcessUrlAction(encrypted_param, encrypted_param);
-                        action.Execute(
-                            isFormatAllowed:      false,
-                            interruptCombo:       true,
-                            breakAnyExistingProc: true,
-                            forcePopup:           true);
+                        action.Execute(false, true, true, true);
                     });
             });  
     }

@@ -795,7 +795,7 @@ public class SquadTool : ToolBase
         {
             return;
         }
-        // The detailed info is reset so InitSquadData sees NOT_LOADED and asks the server again.
+        // The detailed info is reset so InitSquadData sees EMPTY and asks the server again.
         ClassSingleton<LibModel>.Instance.ResetOurSquadDetailedInfo();
 
         // Rebuilding while a child info tool is open would close it, so the rebuild waits until
@@ -958,7 +958,7 @@ public class SquadTool : ToolBase
         {
             // The state is set to LOADING before the request is sent, so other calls made before
             // the answer arrives do not send it again.
-            if (ClassSingleton<LibModel>.Instance.OurSquadInfoLoadingState == LoadingStateEnum.NOT_LOADED && ClassSingleton<LibModel>.Instance.OurSquadBasicInfo != null)
+            if (ClassSingleton<LibModel>.Instance.OurSquadInfoLoadingState == LoadingStateEnum.EMPTY && ClassSingleton<LibModel>.Instance.OurSquadBasicInfo != null)
             {
                 fxLog.Debug(this, "Our squad info was not loaded. Loading");
                 
@@ -1117,7 +1117,7 @@ public class SquadTool : ToolBase
 
         // The random join list is requested once per model state. Later calls reuse the LOADED or
         // LOADING result and just wait for it.
-        if (ClassSingleton<LibModel>.Instance.SquadsSearchRandomLoadingState == LoadingStateEnum.NOT_LOADED)
+        if (ClassSingleton<LibModel>.Instance.SquadsSearchRandomLoadingState == LoadingStateEnum.EMPTY)
         {
             ClassSingleton<LibModel>.Instance.SquadsSearchRandomLoadingState = LoadingStateEnum.LOADING;
             SquadsFindToJoinAction action = new SquadsFindToJoinAction(_squad.Code, _squad.State, _squad.ObjectId);
@@ -1315,7 +1315,7 @@ public class SquadTool : ToolBase
                     action.Execute(true, true, true);
                     if (action.RequestCost != null)
                     {
-                        _requestCost = (int)action.RequestCost;
+                        _requestCost = action.RequestCost.Value;
                     }
                     
                     _requestCostValue = new CostValueType(_requestCost, ResourceType.spice);

@@ -5,7 +5,6 @@ using System;
 using System.Text;
 using Pathfinding.Serialization.JsonFx;
 using System.Threading;
-using fastJSON;
 
 public class SyncQueue : MonoSingleton<SyncQueue>
 {

@@ -18,15 +18,15 @@ public class TechLabBuilderMapObject : BuilderMapObject
 	/// </summary>
 	public static int GetStatuesCount()
 	{
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			return ClassSingleton<LibModel>.Get().GetFromVisitWorldNoDry("user", "resources", "statues");
+			return ClassSingleton<LibModel>.Get.GetFromVisitWorldNoDry("user", "resources", "statues");
 		}
-		if (MonoSingleton<App>.Get().BattleOrReplay())
+		if (MonoSingleton<App>.Get.BattleOrReplay())
 		{
-			return ClassSingleton<LibModel>.Get().GetFromOpponentWorldNoDry("user", "resources", "statues");
+			return ClassSingleton<LibModel>.Get.GetFromOpponentWorldNoDry("user", "resources", "statues");
 		}
-		return ClassSingleton<LibModel>.Get().Get("user", "resources", "statues");
+		return ClassSingleton<LibModel>.Get.Get("user", "resources", "statues");
 	}
 
 	public int GetMaxStatues()
@@ -41,17 +41,17 @@ public class TechLabBuilderMapObject : BuilderMapObject
 	public StatueItemData GetCurrentStatue()
 	{
 		int num;
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			num = ClassSingleton<LibModel>.Get().GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), "statue");
+			num = ClassSingleton<LibModel>.Get.GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), "statue");
 		}
-		else if (MonoSingleton<App>.Get().BattleOrReplay())
+		else if (MonoSingleton<App>.Get.BattleOrReplay())
 		{
-			num = ClassSingleton<LibModel>.Get().GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), "statue");
+			num = ClassSingleton<LibModel>.Get.GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), "statue");
 		}
 		else
 		{
-			num = ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), "statue");
+			num = ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "statue");
 		}
 		StatueItemData statueDataByCode = AllStatues.GetStatueDataByCode(num, null);
 		int buffCode = this.GetBuffCode();
@@ -68,12 +68,12 @@ public class TechLabBuilderMapObject : BuilderMapObject
 
 	public int GetBuffValue()
 	{
-		return ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), "statue_buff_value");
+		return ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "statue_buff_value");
 	}
 
 	public int GetBuffCode()
 	{
-		return ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), "statue_buff_code");
+		return ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "statue_buff_code");
 	}
 
 	public override void OnStateChanged()
@@ -140,7 +140,7 @@ public class TechLabBuilderMapObject : BuilderMapObject
 	{
 		// The bubble shows for a full lab (deploy) or for an idle lab that has at least one
 		// unlocked statue (create), and only in builder mode while the object is unselected.
-		if (ClassSingleton<LibModel>.Get().TutorialCompleted() && !(this.ObjState is BuildingProcessState) && !(this.ObjState is WorkingProcessState) && (this.ObjState is FullState || ((this.ObjState is NormalState || this.ObjState is WaitForNormalState) && this.CanBuildStatue())) && !this.Selected && MonoSingleton<App>.Get().AppState == AppState.Builder && this.ObjectTransform != null)
+		if (ClassSingleton<LibModel>.Get.TutorialCompleted() && !(this.ObjState is BuildingProcessState) && !(this.ObjState is WorkingProcessState) && (this.ObjState is FullState || ((this.ObjState is NormalState || this.ObjState is WaitForNormalState) && this.CanBuildStatue())) && !this.Selected && MonoSingleton<App>.Get.AppState == AppState.Builder && this.ObjectTransform != null)
 		{
 			if (this._hintBubble == null)
 			{

@@ -1291,7 +1291,7 @@ public abstract class ToolBase
         }
     }
 
-    protected void UpgradeObject(MapObject obj, CallbackObject AfterUpgradeCallback, object afterUpgradeCbParam)
+    protected void UpgradeObject(MapObject obj, CallbackObject AfterUpgradeCallback, object afterUpgradeCbParam = null)
     {
         // Collectors are emptied and the actions sent before upgrading, so stored resources are
         // not lost.
@@ -1674,7 +1674,7 @@ public abstract class ToolBase
         return true;
     }
 
-    public void ExecuteActionWithChecksAndPrompts(ActionBase action, CallbackObject cb, object param) {
+    public void ExecuteActionWithChecksAndPrompts(ActionBase action, CallbackObject cb = null, object param = null) {
         if (action == null) {
             ExecuteAfterBuyForSpiceCallback();
             return;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using com.ootii.Messages;
-using SmartFox2X.Util;
 using PureGUI;
 using UnityEngine;
 

@@ -18,15 +18,15 @@ public class TowerWithLimitedShots : AttackerBattleMapObject
 	/// </summary>
 	public int AttacksLeft()
 	{
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			return ClassSingleton<LibModel>.Get().GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
+			return ClassSingleton<LibModel>.Get.GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
 		}
-		if (MonoSingleton<App>.Get().BattleOrReplay())
+		if (MonoSingleton<App>.Get.BattleOrReplay())
 		{
-			return ClassSingleton<LibModel>.Get().GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
+			return ClassSingleton<LibModel>.Get.GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
 		}
-		return ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
+		return ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), this.GetAttacksLeftFieldName());
 	}
 
 	public int MaxAttacks()
@@ -66,7 +66,7 @@ public class TowerWithLimitedShots : AttackerBattleMapObject
 
 	public override void UpdateHintBubble()
 	{
-		if (ClassSingleton<LibModel>.Get().TutorialCompleted() && !this.Full() && !this.Selected && !(this.ObjState is BuildingProcessState) && MonoSingleton<App>.Get().AppState == AppState.Builder && this.ObjectTransform != null)
+		if (ClassSingleton<LibModel>.Get.TutorialCompleted() && !this.Full() && !this.Selected && !(this.ObjState is BuildingProcessState) && MonoSingleton<App>.Get.AppState == AppState.Builder && this.ObjectTransform != null)
 		{
 			if (this._hintBubble == null)
 			{

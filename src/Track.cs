@@ -48,8 +48,8 @@ public class Track
         var startRotation = GameCamera.get.transform.rotation;
         var startPercent = GameCamera.get.heightControl.Percent;
         var startAngle = GameCamera.get.viewControl.LookAngle;
-        // Statuses above medium get the custom curve and the rest get quadratic.
-        var easing = PerformanceMonitor.get.CurrentStatus > (int)QualitySetting.medium ? EasingType.custom : EasingType.quadratic;
+        // Statuses above medium (low performance) step to the target and the rest ease quadratically.
+        var easing = PerformanceMonitor.get.CurrentStatus > (int)QualitySetting.medium ? EasingType.Step : EasingType.Quadratic;
 
         _time = SyncQueue.get.serverTime;
 

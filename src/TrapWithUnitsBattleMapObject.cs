@@ -38,19 +38,19 @@ public class TrapWithUnitsBattleMapObject : BombBattleMapObject
 	/// </summary>
 	public bool CanAttackAir()
 	{
-		Dictionary<string, object> dictionary = ClassSingleton<LibModel>.Get().our_world;
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		Dictionary<string, object> dictionary = ClassSingleton<LibModel>.Get.our_world;
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			dictionary = ClassSingleton<LibModel>.Get().visit_world;
+			dictionary = ClassSingleton<LibModel>.Get.visit_world;
 		}
-		else if (MonoSingleton<App>.Get().BattleOrReplay())
+		else if (MonoSingleton<App>.Get.BattleOrReplay())
 		{
-			dictionary = ClassSingleton<LibModel>.Get().opponent;
+			dictionary = ClassSingleton<LibModel>.Get.opponent;
 		}
 		bool canAttackAll = true;
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(dictionary, delegate
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(dictionary, delegate
 		{
-			canAttackAll = (ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), "attack_ground") == 0);
+			canAttackAll = (ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "attack_ground") == 0);
 		});
 		return canAttackAll;
 	}
@@ -71,7 +71,7 @@ public class TrapWithUnitsBattleMapObject : BombBattleMapObject
 	protected override void DealDamage(long time, MapObjectType favouriteTarget)
 	{
 		this.CheckAttackSelfDestruction(time);
-		BattleMapView battleMapView = MonoSingleton<App>.Get().BattleMapView;
+		BattleMapView battleMapView = MonoSingleton<App>.Get.BattleMapView;
 		Int2 position = new Int2(this.Position);
 		battleMapView.AddUnitToBattle(this.GetUnitsCode(), time, position, position, true, true, false, true, false, true, MapObject.GetFixedPosition(this.Position, this.Width, this.Height));
 	}
@@ -87,7 +87,7 @@ public class TrapWithUnitsBattleMapObject : BombBattleMapObject
 			TrapWithUnitsViewController componentInChildren = this.GameObject.GetComponentInChildren<TrapWithUnitsViewController>();
 			if (componentInChildren != null)
 			{
-				componentInChildren.SetTrapMode((!this.CanAttackAir()) ? TrapWithUnitsViewController.TRAP_MODE_ENUM.GroundOnly : TrapWithUnitsViewController.TRAP_MODE_ENUM.AirOnly);
+				componentInChildren.SetTrapMode((!this.CanAttackAir()) ? TrapWithUnitsViewController.TRAP_MODE_ENUM.GROUND_DEFENCE : TrapWithUnitsViewController.TRAP_MODE_ENUM.AIR_DEFENCE);
 			}
 		}
 	}

@@ -645,7 +645,7 @@ public class Unit : AttackerBattleMapObject {
         }
     }
 
-    public void UpdatePositionOffset(bool deploy) {
+    public void UpdatePositionOffset(bool deploy = true) {
         // Heroes and perks keep a zero offset so they stand at the cell centre.
         if (this is Perk || (this as Unit).IsHero())
             return;
@@ -690,7 +690,7 @@ public class Unit : AttackerBattleMapObject {
                         if (obj != null && obj is DefenceTower == false) {
                             // Snaps the model next to the first non-tower object found in the
                             // searched block, lifted by 0.2.
-                            _positionOffset = (new Vector3(searchX - MapView.MapOffset + unitPath.MainBuildingUpperLeft.x, 0.0f, searchZ - MapView.MapOffset + unitPath.MainBuildingUpperLeft.z) - MapView.FixPosOnLandscape(ObjectTransform.position)) + up * 0.2f;
+                            _positionOffset = (new Vector3(searchX - MapView.MapOffset + unitPath.MapOffset, 0.0f, searchZ - MapView.MapOffset + unitPath.MapOffset) - new Vector3(ObjectTransform.position.x, 0f, ObjectTransform.position.z)) + up * 0.2f;
                             return;
                         }
                     }

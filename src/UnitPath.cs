@@ -397,7 +397,7 @@ public class UnitPath
             for (int k = 0; k < this.MapSizeX; k++)
             {
                 NodeColor nodeColor = this._wallsPathFinder._grid[j, k];
-                if (nodeColor != NodeColor.Undefined)
+                if (nodeColor != NodeColor.White)
                 {
                     UnityEngine.GameObject gameObject = UnityEngine.GameObject.CreatePrimitive(PrimitiveType.Cube);
                     gameObject.renderer.material.shader = UnityEngine.Shader.Find("Mobile/Transparent/Vertex Color");

@@ -212,7 +212,7 @@ public class UnitTargeted : Unit
 	{
 		get
 		{
-			if (MonoSingleton<App>.Get().BuilderOrVisit())
+			if (MonoSingleton<App>.Get.BuilderOrVisit())
 			{
 				return base.NextPoint;
 			}
@@ -281,7 +281,7 @@ public class UnitTargeted : Unit
 		// Takes the cached step, then clears it so the next NextPoint read computes a fresh one.
 		this.Position = this._nextPoint;
 		this._nextPoint = null;
-		if (!this.IsDefender() && MonoSingleton<App>.Get().BattleOrReplay() && this.ObjState is MovingState)
+		if (!this.IsDefender() && MonoSingleton<App>.Get.BattleOrReplay() && this.ObjState is MovingState)
 		{
 			BattleLogBuilder.Instance().AddEntryUnit(this.Code, this.UnitIndex, time, UnitLogAction.M, this.IsHero(), this.Position, false, null, 0, 0, 0, false, 0);
 		}

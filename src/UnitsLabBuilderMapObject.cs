@@ -98,7 +98,7 @@ public class UnitsLabBuilderMapObject : BuilderMapObject
 		rallyPosition.x += this.Width / 2 + this.Width % 2;
 		if (setWithinWalkableBorders)
 		{
-			this.MapView.SetPositionWithinWalkableBorders(rallyPosition);
+			MapView.SetPositionWithinWalkableBorders(rallyPosition);
 		}
 	}
 
@@ -157,15 +157,15 @@ public class UnitsLabBuilderMapObject : BuilderMapObject
 	/// </summary>
 	public bool IsUpgraded()
 	{
-		Dictionary<string, object> dictionary = ClassSingleton<LibModel>.Get().our_world;
-		if (MonoSingleton<App>.Get().AppState == AppState.Visit)
+		Dictionary<string, object> dictionary = ClassSingleton<LibModel>.Get.our_world;
+		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			dictionary = ClassSingleton<LibModel>.Get().visit_world;
+			dictionary = ClassSingleton<LibModel>.Get.visit_world;
 		}
 		bool isUpgraded = false;
-		ClassSingleton<LibModel>.Get().ExecuteOnWorld(dictionary, delegate
+		ClassSingleton<LibModel>.Get.ExecuteOnWorld(dictionary, delegate
 		{
-			isUpgraded = (ClassSingleton<LibModel>.Get().Get("map", this.ObjectId.ToString(), "not_upgraded") == 0);
+			isUpgraded = (ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "not_upgraded") == 0);
 		});
 		return isUpgraded;
 	}

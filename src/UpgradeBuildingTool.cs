@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using PureGUI;
-using ex2D.Math;
 using UnityEngine;
 
 public class UpgradeBuildingTool : ToolBase
@@ -319,7 +318,7 @@ public class UpgradeBuildingTool : ToolBase
 		if (action.UpgradeCost == null)
 			form.Cost = costValue;
 		else
-			form.Cost = action.UpgradeCost.Value;
+			form.Cost = action.UpgradeCost;
 
 		var laboratoryUnit = _selectedObject as LaboratoryBuilderMapObject;
 		if (laboratoryUnit != null)
@@ -472,7 +471,7 @@ public class UpgradeBuildingTool : ToolBase
 		if (upgrade.UpgradeCost == null)
 			form.Cost = GetUpgradeCost(form.NextLevelItemConfig);
 		else
-			form.Cost = upgrade.UpgradeCost.Value;
+			form.Cost = upgrade.UpgradeCost;
 		return result;
 	}
 

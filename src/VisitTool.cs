@@ -123,8 +123,8 @@ public class VisitTool : ToolBase
             // The Get calls only see the visit world inside this delegate; reading them outside
             // would return our own player's values.
             ClassSingleton<LibModel>.instance.ExecuteOnWorld(ClassSingleton<LibModel>.instance.visit_world, delegate {
-                experience = ClassSingleton<LibModel>.instance.Get<int>("user", "stats", "exp");
-                fame = ClassSingleton<LibModel>.instance.Get<int>("user", "stats", "fame");
+                experience = ClassSingleton<LibModel>.instance.Get("user", "stats", "exp");
+                fame = ClassSingleton<LibModel>.instance.Get("user", "stats", "fame");
             });
             var levelsMine = LibProcessor.GetConfigLevelsByCode(level);
             // Previous level's exp threshold is the lower bound of the progress bar; for level 1

@@ -1,0 +1,7 @@
+/// <summary>
+/// The debug panel's switch for the level-of-detail overlay.
+/// </summary>
+public static class LodHUD
+{
+	public static bool ShowLodHUD = false;
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// A store implementation behind Payments (Payments_Impl_Android, Payments_Impl_Editor).
+/// </summary>
+public interface Payments_Impl_Interface
+{
+	void init();
+	void requestPrices(string[] productsIdentifiers, Action<List<IAPProduct>> onPricesReceived);
+	void purchaseProduct(int code, string product_id, Payments.PaymentCompletedCallback on_complete);
+	void consumeProducts(List<string> productIdentifiers);
+}

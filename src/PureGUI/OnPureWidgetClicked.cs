@@ -1,0 +1,7 @@
+namespace PureGUI
+{
+	/// <summary>
+	/// Static click notification carrying the clicked widget (GuiSoundController plays its sound).
+	/// </summary>
+	public delegate void OnPureWidgetClicked(PureWidget widget);
+}

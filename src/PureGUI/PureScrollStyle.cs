@@ -1,0 +1,11 @@
+namespace PureGUI
+{
+	/// <summary>
+	/// Scroll axis of a PureScrollList.
+	/// </summary>
+	public enum PureScrollStyle
+	{
+		Horizontal,
+		Vertical
+	}
+}

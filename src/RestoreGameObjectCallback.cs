@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Builds again the object that a RenderedToTextureObject renders, when it must be restored.
+/// </summary>
+public delegate GameObject RestoreGameObjectCallback();

@@ -1,0 +1,4 @@
+/// <summary>
+/// Asked while input runs; true stops the input.
+/// </summary>
+public delegate bool StopInput();

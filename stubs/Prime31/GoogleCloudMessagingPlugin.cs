@@ -1,0 +1,25 @@
+// Stand-in for the Prime31 Google Cloud Messaging plug-in (global namespace): calls do nothing, events are raised only by a test.
+using System;
+using System.Collections.Generic;
+
+public static class GoogleCloudMessaging
+{
+	public static void register(string gcmSenderId)
+	{
+	}
+
+	public static void checkForNotifications()
+	{
+	}
+
+	public static void cancelAll()
+	{
+	}
+}
+
+public static class GoogleCloudMessagingManager
+{
+	public static event Action<Dictionary<string, object>> notificationReceivedEvent;
+	public static event Action<string> registrationSucceededEvent;
+	public static event Action<string> registrationFailedEvent;
+}

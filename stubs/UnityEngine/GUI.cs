@@ -1,0 +1,71 @@
+// Stand-in for UnityEngine (Unity 4.6 API): the immediate-mode GUI. Nothing is drawn and nothing is clicked.
+namespace UnityEngine
+{
+    public enum TextAnchor
+    {
+        UpperLeft = 0,
+        UpperCenter = 1,
+        UpperRight = 2,
+        MiddleLeft = 3,
+        MiddleCenter = 4,
+        MiddleRight = 5,
+        LowerLeft = 6,
+        LowerCenter = 7,
+        LowerRight = 8
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; }
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+
+        public TextAnchor alignment { get; set; }
+    }
+
+    public sealed class GUISkin : Object
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+    }
+
+    public class GUI
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static GUISkin skin { get; set; } = new GUISkin();
+
+        public static bool Button(Rect position, string text)
+        {
+            return false;
+        }
+
+        public static bool Button(Rect position, Texture image)
+        {
+            return false;
+        }
+
+        public static bool Toggle(Rect position, bool value, string text)
+        {
+            return value;
+        }
+
+        public static void Label(Rect position, string text)
+        {
+        }
+
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+        }
+
+        public static void BeginGroup(Rect position)
+        {
+        }
+
+        public static void EndGroup()
+        {
+        }
+    }
+}
