@@ -89,6 +89,11 @@ public class Int2
 		return (x * 397) ^ y;
 	}
 
+	public override string ToString()
+	{
+		return "(" + x + ", " + y + ")";
+	}
+
 	public static bool operator ==(Int2 a, Int2 b)
 	{
 		if (ReferenceEquals(a, b))

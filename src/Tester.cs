@@ -263,7 +263,8 @@ public class Tester : MonoBehaviour
     #region Map
 
     /// <summary>
-    /// Drops the previous test's objects, units, path maps and queued AI actions.
+    /// Drops the previous test's objects, units, path maps and queued AI actions, and makes an
+    /// empty map.
     /// </summary>
     private void ResetMap()
     {
@@ -298,6 +299,8 @@ public class Tester : MonoBehaviour
         _totalUnits = 0;
 
         UnitPath.Reset();
+        // The shared map of two-point paths, which unit paths fall back on.
+        UnitPath.CreateAStarPathMap(GlobalConstants.UNITPATH_INDEX_TWO_POINTS, _map, MapObjects, _mapObjectsByPosition, _mapObjectsByType, 0, 0, MAP_SIZE);
         AI.GetInstance().ClearQueue();
     }
 
@@ -313,9 +316,10 @@ public class Tester : MonoBehaviour
     }
 
     /// <summary>
-    /// Creates and registers a building as MapView.AddMapObject and RebuildMapObjectAdded do for a
-    /// battle. A size above 0 gives the object its own copy of the config with that square
-    /// footprint. A cell already taken is left as it is, so crossing walls share their corner.
+    /// Creates and registers a building as MapView.AddMapObject (without a model) and
+    /// RebuildMapObjectAdded do for a battle. A size above 0 gives the object its own copy of the
+    /// config with that square footprint. A cell already taken is left as it is, so crossing walls
+    /// share their corner.
     /// </summary>
     private MapObject AddBuilding(int code, Int2 position, int size)
     {
@@ -350,8 +354,8 @@ public class Tester : MonoBehaviour
             AddToMapObjectsByType(obj, MapObjectType.Any);
         }
         obj.Destroyed += MapObjectDestroyedHandler;
-
-        obj.InstantiateMapObject(false);
+        // No model is instantiated (as AddMapObject with shouldInstantiate false): the tests draw
+        // the map with the GUI.
         obj.SetObjStateBasedOnState();
 
         int wNumAdded = obj.Width % 2;
