@@ -1,0 +1,226 @@
+using System.Collections.Generic;
+using Xunit;
+
+/// <summary>
+/// One test per player job: the real Action classes on the rules config and world of RulesWorld, run dry for
+/// the preview the tools show and for real through LibProcessor.ProcessRequests.
+/// </summary>
+public class PlayerJobTests
+{
+    static int Get(string p1, string p2, string p3) { return RulesWorld.Get(p1, p2, p3); }
+
+    [Fact]
+    public void Build_PreviewsCostThenAddsTheObjectAndSendsTheChanges()
+    {
+        RulesWorld.Start();
+        var preview = new BuildAction(20101, 5, 3, 4, 5);
+
+        Assert.Equal("", preview.Execute(true));
+        Assert.Equal(100, preview.BuildCost.Value);
+        Assert.Equal(ResourceType.minerals, preview.BuildCost.Type);
+        Assert.Equal(500, Get("user", "resources", "minerals"));
+
+        var sent = RulesWorld.Run(new BuildAction(20101, 5, 3, 4, 5));
+
+        Assert.Equal(400, Get("user", "resources", "minerals"));
+        Assert.Equal(new[] { 20101, 1, 3, 4, 1060 }, new[] { Get("map", "5", "code"), Get("map", "5", "state"), Get("map", "5", "x"), Get("map", "5", "y"), Get("map", "5", "at") });
+        Assert.Equal("build", sent["cmd"]);
+        Assert.Equal(20101, sent["object_code"]);
+        Assert.Equal(1000, sent["at"]);
+        Assert.Equal("map/5/at=1060,map/5/code=20101,map/5/state=1,map/5/x=3,map/5/y=4,user/buildings/20100=1,user/resources/minerals=400", sent["changes"]);
+        Assert.True(sent.ContainsKey("action_num"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    [Fact]
+    public void FinishTimer_TooEarlyIsRefusedThenOnTimeFinishes()
+    {
+        RulesWorld.Start();
+        var early = new OnFinishAction(20101, 1, 4, 1030);
+
+        Assert.NotEqual("", early.Execute(true));
+        var error = early.GetFirstError();
+        Assert.Equal("too_early_to_finish", error["code"]);
+        Assert.Equal(30, error["diff"]);
+
+        var sent = RulesWorld.Run(new OnFinishAction(20101, 1, 4, 1060));
+
+        Assert.Equal(2, Get("map", "4", "state"));
+        Assert.False(RulesWorld.Node("map", "4").ContainsKey("at"));
+        Assert.Equal(110, Get("user", "stats", "exp"));
+        Assert.Equal("map/4/at=0,map/4/state=2,user/stats/exp=110", sent["changes"]);
+    }
+
+    [Theory]
+    [InlineData(true, 100)]
+    [InlineData(false, 300)]
+    public void Collect_PreviewHonoursTheStorageLimitOnlyWhenAsked(bool checkLimit, int gain)
+    {
+        RulesWorld.Start();
+        var action = new CollectAction(20101, 2, 6);
+
+        Assert.Equal("", checkLimit ? action.ExecuteCheckLimit() : action.ExecuteNoLimit());
+
+        Assert.Equal(gain, action.CollectValue.Value);
+        Assert.Equal(0, action.OutValue);
+        Assert.Equal(500, Get("user", "resources", "minerals"));
+        Assert.Equal(300, Get("map", "6", "out"));
+    }
+
+    [Fact]
+    public void SpeedUp_DryRunFillsTheFactoryTimesAndSpiceNeeded()
+    {
+        RulesWorld.Start();
+        var action = new FinishProductionNow(30101, 2, 7);
+
+        action.Execute(true);
+
+        // 20 s left on the unit in production, then 4 queued units of 30 s; the base holds 3 more of them.
+        Assert.Equal(140, action.TotalTime);
+        Assert.Equal(110, action.TotalTimeLimit);
+        Assert.Equal(14, action.SpiceNeeded);
+        Assert.Equal("military base is full", action.GetFirstError()["code"]);
+
+        var real = new FinishProductionNow(30101, 2, 7);
+        RulesWorld.Run(real);
+
+        // The real run finishes the unit in production and the 4 queued ones, one on_finish_one_unit each.
+        Assert.Equal(5, Get("army", "10100", "count"));
+        Assert.Equal(140, real.Parameters["total_time"]);
+        Assert.Equal(0, Get("map", "7", "a_0counter"));
+    }
+
+    [Fact]
+    public void OrderUnits_PushesIntoTheQueueAndCancelPopsTheHead()
+    {
+        RulesWorld.Start();
+        var preview = new OrderAction(30101, 2, 7, 10200);
+        preview.Execute(true);
+        Assert.Equal(25, preview.OrderCost.Value);
+
+        RulesWorld.Run(new OrderAction(30101, 2, 7, 10200));
+        RulesWorld.Run(new OrderAction(30101, 2, 7, 10100));
+
+        Assert.Equal(450, Get("user", "resources", "minerals"));
+        Assert.Equal(new[] { new KeyValuePair<int, int>(10100, 6), new KeyValuePair<int, int>(10200, 1) }, OrderAction.UnitsInQueue(7).ToArray());
+
+        var cancel = new CancelUnitAction(30101, 2, 7, 0);
+        RulesWorld.Run(cancel);
+
+        Assert.Equal(10100, cancel.Parameters["popped"]);
+        Assert.Equal(4, Get("map", "7", "a_0counter"));
+    }
+
+    [Fact]
+    public void Boost_BuffedLengthFromTheWorldBuffsAndItsSpiceCost()
+    {
+        RulesWorld.Start();
+        var action = new BoostAction(30101, 2, 7);
+
+        Assert.Equal("", action.Execute(true));
+
+        // BoostTime 3600 with the +50 buff on class 30100.
+        Assert.Equal(5400, action.BoostPeriod);
+        Assert.Equal(20, action.SpiceNeeded);
+        Config.InitBuffs(LibModel.get.world);
+        Assert.Equal(5400, Config.GetBuffedValueForItem(30100, "BoostTime", LibProcessor.GetConfigItemByCode(30101)));
+    }
+
+    [Fact]
+    public void LevelUp_FollowsAnExpChangeInTheBuilder()
+    {
+        RulesWorld.Start(AppState.Builder);
+        var seen = new List<ChangeValue>();
+        LibModel.get.ModelChangedCallback = changes => seen.AddRange(changes);
+
+        RulesWorld.Run(new OnFinishAction(20101, 1, 4, 1060));
+
+        Assert.Equal(110, Get("user", "stats", "exp"));
+        Assert.Equal(2, Get("user", "stats", "level"));
+        Assert.Contains(seen, c => c.Class == "user" && c.Object == "stats" && c.Name == "level" && c.Value == 2 && c.OldValue == 1);
+    }
+
+    [Fact]
+    public void Quests_StartAndFinishFollowABuildInTheBuilder()
+    {
+        RulesWorld.Start(AppState.Builder);
+        var started = new List<int>();
+        var finished = new List<int>();
+        LibProcessor.get.QuestStartedCallback = id => started.Add(id);
+        LibProcessor.get.QuestFinishedCallback = id => finished.Add(id);
+
+        RulesWorld.Run(new BuildAction(20101, 5, 3, 4, 5));
+
+        Assert.Equal(new[] { 500 }, started);
+        Assert.Equal(new[] { 500 }, finished);
+        Assert.Equal(2, Get("quests", "500", "status"));
+        Assert.Equal(450, Get("user", "resources", "minerals"));
+    }
+
+    [Fact]
+    public void Quests_NotDoneStaysStarted()
+    {
+        RulesWorld.Start(AppState.Builder);
+
+        RulesWorld.Run(new MoveAction(20101, 6, 1, 2));
+
+        Assert.Equal(1, Get("quests", "500", "status"));
+        Assert.Equal(500, Get("user", "resources", "minerals"));
+    }
+
+    [Theory]
+    [InlineData("build", 3, "")]
+    [InlineData("build", 4, "code: Wrong action parameters")]
+    [InlineData("move", 3, "code: Action is not allowed now")]
+    [InlineData("collect", 3, "")]
+    public void Tutorial_AllowActionLetsOnlyTheAllowedCommandThrough(string cmd, int x, string result)
+    {
+        RulesWorld.Start();
+        RulesWorld.Run(new BasicAction(40101, 1, -1, null, "tutor_step"));
+        Assert.Equal(1, Get("user", "allowed_action", "cmd_build"));
+
+        ActionBase action = cmd == "build" ? new BuildAction(20101, 5, x, 4, 5)
+            : cmd == "move" ? new MoveAction(20101, 6, x, 4)
+            : (ActionBase)new CollectAction(20101, 2, 6);
+
+        Assert.Equal(result, action.Execute(true));
+    }
+
+    [Theory]
+    [InlineData(null, "army", true)]
+    [InlineData("army", "army", true)]
+    [InlineData("army", "defense", false)]
+    [InlineData("None", "army", false)]
+    public void Shop_CategoriesAndItemsFollowTheEnabledLists(string enabled, string asked, bool shown)
+    {
+        RulesWorld.Start();
+        if (enabled != null)
+        {
+            var user = LibModel.get.world["user"] as Dictionary<string, object>;
+            user["shop_categories_enabled"] = new Dictionary<string, object> { { enabled, 1 } };
+            user["shop_items_enabled"] = new Dictionary<string, object> { { enabled, 1 } };
+        }
+
+        Assert.Equal(shown, LibModel.get.CategoryEnabled(asked));
+        Assert.Equal(shown, LibModel.get.ItemEnabled(asked));
+    }
+
+    [Fact]
+    public void PvP_DryBattlePreviewsLootAndStars()
+    {
+        RulesWorld.Start(AppState.Battle);
+        var damage = new Dictionary<string, int> { { "1", 1000 }, { "2", 250 } };
+        var battle = new BattleAction("opponent", 0, 0, damage, null, null, null, null, null, null, -1, null, true, 0);
+
+        Assert.Equal("", battle.Execute(true, false));
+
+        // The command centre keeps its 2000 whole; 20% of the 8000 beyond it (1600) is spread over the storage
+        // (1200 of it by capacity): the destroyed centre gives 2000 and a quarter of the storage's hitpoints 600.
+        Assert.Equal(2600, battle.Parameters["minerals_earned"]);
+        Assert.Equal(600, battle.Parameters["minerals_available"]);
+        Assert.Equal(2, battle.Parameters["stars"]);
+        Assert.Equal(66, battle.Parameters["damage_percent"]);
+        Assert.Equal(500, Get("user", "resources", "minerals"));
+        Assert.Equal(10000, LibModel.get.GetFromOpponentWorldNoDry("user", "resources", "minerals"));
+    }
+}

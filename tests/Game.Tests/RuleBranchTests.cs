@@ -1,0 +1,186 @@
+using System.Collections.Generic;
+using Xunit;
+
+/// <summary>
+/// The branches and error paths the player jobs rest on: step argument resolution, the "if" skip, dry and real
+/// writes, rollback, the command lookup, error formatting and the changes string, on the RulesWorld config.
+/// </summary>
+public class RuleBranchTests
+{
+    static int Get(string p1, string p2, string p3) { return RulesWorld.Get(p1, p2, p3); }
+
+    static Dictionary<string, object> Update(string key, object value)
+    {
+        var step = new Dictionary<string, object> { { "modifier", "update" } };
+        if (key != null) step[key] = value;
+        step["class"] = "user";
+        step["object"] = "t";
+        step["name"] = "v";
+        step["value"] = key == "value" ? value : 7;
+        return step;
+    }
+
+    [Theory]
+    [InlineData("$BuildCost", 100)]
+    [InlineData("$Missing", 0)]
+    [InlineData("@x", 3)]
+    [InlineData("@missing", 0)]
+    [InlineData("#out", 300)]
+    [InlineData("12", 12)]
+    public void StepArguments_ResolveFromItemCommandOrMapObject(string argument, int value)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 }, { "x", 3 } };
+
+        Assert.Null(LibModifiers.get.ExecuteModifier(Update("value", argument), cmd, LibProcessor.GetConfigItemByCode(20101)));
+
+        Assert.Equal(value, Get("user", "t", "v"));
+    }
+
+    [Theory]
+    [InlineData(0, 0)]
+    [InlineData(false, 0)]
+    [InlineData("false", 0)]
+    [InlineData("@off", 0)]
+    [InlineData(1, 7)]
+    [InlineData(true, 7)]
+    [InlineData("@on", 7)]
+    [InlineData("maybe", 7)]
+    public void IfArgument_SkipsTheStepOnlyOnZeroOrFalse(object condition, int value)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 }, { "on", 1 }, { "off", 0 } };
+
+        Assert.Null(LibModifiers.get.ExecuteModifier(Update("if", condition), cmd, LibProcessor.GetConfigItemByCode(20101)));
+
+        Assert.Equal(value, Get("user", "t", "v"));
+    }
+
+    [Fact]
+    public void SetZero_DryShadowsTheKeyAndRealDeletesItTillRollback()
+    {
+        RulesWorld.Start();
+        var model = LibModel.get;
+
+        model.DryMode = true;
+        model.Set("map", "6", "out", 0);
+        Assert.Equal(0, model.Get("map", "6", "out"));
+        model.DryCommit(true);
+        Assert.Equal(300, model.Get("map", "6", "out"));
+        model.DryMode = false;
+        Assert.Equal(300, model.Get("map", "6", "out"));
+
+        model.Set("user", "tutor", "completed", 0);
+        Assert.False((model.world["user"] as Dictionary<string, object>).ContainsKey("tutor"));
+        model.Rollback();
+        Assert.Equal(1, model.Get("user", "tutor", "completed"));
+    }
+
+    [Theory]
+    [InlineData(50, 5, "insufficient_resource")]
+    [InlineData(500, 6, "map_id_already_exists")]
+    public void FailedRealRun_RollsBackAndSendsNothing(int minerals, int newId, string code)
+    {
+        RulesWorld.Start();
+        RulesWorld.Node("user", "resources")["minerals"] = minerals;
+        var preview = new BuildAction(20101, newId, 3, 4, newId);
+        preview.Execute(true);
+        Assert.Equal(code, preview.GetFirstError()["code"]);
+
+        Assert.Null(RulesWorld.Run(new BuildAction(20101, newId, 3, 4, newId)));
+
+        Assert.Equal(minerals, Get("user", "resources", "minerals"));
+        Assert.Equal(0, Get("user", "buildings", "20100"));
+        Assert.Equal(newId == 6 ? 1 : 0, Get("map", newId.ToString(), "x"));
+        Assert.Equal(0, Get("map", newId.ToString(), "at"));
+        Assert.Equal(newId == 6, (LibModel.get.world["map"] as Dictionary<string, object>).ContainsKey(newId.ToString()));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    [Theory]
+    [InlineData(20101, 2, 2)]
+    [InlineData(30101, 2, 3)]
+    [InlineData(30101, 0, 1)]
+    public void CommandLookup_LaterClassFirstThenExactStateBeforeAnyState(int code, int state, int soldBy)
+    {
+        RulesWorld.Start();
+
+        RulesWorld.Run(new SellAction(code, state, 6));
+
+        Assert.Equal(soldBy, Get("user", "stats", "sold_by"));
+    }
+
+    [Theory]
+    [InlineData(50101, "code: bad action")]
+    [InlineData(99901, "exception: Object reference not set")]
+    [InlineData(70101, "exception: The given key 'code' was not present")]
+    public void Errors_ComeBackAsFormattedResult(int code, string result)
+    {
+        RulesWorld.Start();
+
+        Assert.StartsWith(result, new BasicAction(code, 6, -1, null, "sell").Execute(true));
+    }
+
+    [Fact]
+    public void ChangesForServer_SortedOrdinallyWithoutKeysChangedBack()
+    {
+        RulesWorld.Start();
+
+        var sent = RulesWorld.Run(new BasicAction(40101, 1, -1, null, "sorted"));
+
+        Assert.Equal("map/10/Y=1,map/10/x=1,map/9/x=1", sent["changes"]);
+    }
+
+    [Fact]
+    public void GiveFame_AddsToTheFameTheGameReads()
+    {
+        RulesWorld.Start();
+
+        RulesWorld.Run(new BasicAction(40101, 1, -1, new Dictionary<string, object> { { "destroyed", 31 } }, "give_fame"));
+
+        Assert.Equal(15, LibProcessor.get.fame());
+    }
+
+    [Fact]
+    public void FactoryFinishTooEarly_FallsBackToStopProduction()
+    {
+        RulesWorld.Start();
+        RulesWorld.Node("map", "7")["state"] = 3;
+
+        RulesWorld.Run(new OnFinishAction(30101, 3, 7, 1010));
+
+        Assert.Equal(1, Get("map", "7", "stopped"));
+        Assert.Equal(1020, Get("map", "7", "at"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    [Fact]
+    public void OrderOnTop_PutsTheUnitAtTheHeadOfTheQueue()
+    {
+        RulesWorld.Start();
+        var order = new OrderAction(30101, 2, 7, 10200);
+        order.AddParameter("on_top", 10200);
+
+        RulesWorld.Run(order);
+
+        Assert.Equal(new[] { 10200, 1, 10100, 4, 2 }, new[] { Get("map", "7", "a_0"), Get("map", "7", "a_0counter"), Get("map", "7", "a_1"), Get("map", "7", "a_1counter"), Get("map", "7", "a_end") });
+    }
+
+    [Theory]
+    [InlineData(0, "20100", 114)]
+    [InlineData(1, "20100", 115)]
+    [InlineData(1, "30100", 100)]
+    public void BuffedCost_FollowsTheBuffClassAndTheBuffsRoundConstant(int buffsRound, string affectClass, int cost)
+    {
+        RulesWorld.Start();
+        Config.get.Value<Dictionary<string, object>>("constants")["buffs_round"] = new Dictionary<string, object> { { "value", buffsRound } };
+        ConfigConstants.InitConstants();
+        LibProcessor.GetConfigItemByCode(90201)["affect_class"] = new[] { affectClass };
+        (LibModel.get.world["buffs"] as Dictionary<string, object>)["90201"] = new Dictionary<string, object> { { "value", 15 } };
+        var preview = new BuildAction(20101, 5, 3, 4, 5);
+
+        preview.Execute(true);
+
+        Assert.Equal(cost, preview.BuildCost.Value);
+    }
+}
