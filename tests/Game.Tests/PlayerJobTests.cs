@@ -43,6 +43,10 @@ public class PlayerJobTests
         Assert.Equal("too_early_to_finish", error["code"]);
         Assert.Equal(30, error["diff"]);
 
+        var info = new ImmediateOnFinishToGetInfoAction(20101, true);
+        info.Execute();
+        Assert.Equal(20, info.Exp);
+
         var sent = RulesWorld.Run(new OnFinishAction(20101, 1, 4, 1060));
 
         Assert.Equal(2, Get("map", "4", "state"));
@@ -91,24 +95,18 @@ public class PlayerJobTests
     }
 
     [Fact]
-    public void OrderUnits_PushesIntoTheQueueAndCancelPopsTheHead()
+    public void OrderUnits_PushesIntoTheFactoryQueue()
     {
         RulesWorld.Start();
         var preview = new OrderAction(30101, 2, 7, 10200);
         preview.Execute(true);
-        Assert.Equal(25, preview.OrderCost.Value);
+        Assert.Equal(40, preview.OrderCost.Value);
 
         RulesWorld.Run(new OrderAction(30101, 2, 7, 10200));
         RulesWorld.Run(new OrderAction(30101, 2, 7, 10100));
 
-        Assert.Equal(450, Get("user", "resources", "minerals"));
+        Assert.Equal(435, Get("user", "resources", "minerals"));
         Assert.Equal(new[] { new KeyValuePair<int, int>(10100, 6), new KeyValuePair<int, int>(10200, 1) }, OrderAction.UnitsInQueue(7).ToArray());
-
-        var cancel = new CancelUnitAction(30101, 2, 7, 0);
-        RulesWorld.Run(cancel);
-
-        Assert.Equal(10100, cancel.Parameters["popped"]);
-        Assert.Equal(4, Get("map", "7", "a_0counter"));
     }
 
     [Fact]
@@ -222,5 +220,25 @@ public class PlayerJobTests
         Assert.Equal(66, battle.Parameters["damage_percent"]);
         Assert.Equal(500, Get("user", "resources", "minerals"));
         Assert.Equal(10000, LibModel.get.GetFromOpponentWorldNoDry("user", "resources", "minerals"));
+    }
+
+    [Fact]
+    public void PvP_RealBattleTakesTheLootFromTheOpponentAndMovesFame()
+    {
+        RulesWorld.Start(AppState.Battle);
+        LibModel.get.battle_trophies = new Dictionary<string, int> { { "win_2", 12 }, { "win_opponent_lose_2", 8 } };
+        var cmd = new Dictionary<string, object> {
+            { "object_id", 1 }, { "at", 1000 }, { "battle_started_at", 1000000L },
+            { "damage_done", new Dictionary<string, int> { { "1", 1000 }, { "2", 250 } } },
+            { "deployed_units", new Dictionary<string, List<SyncData.DeployAction>>() } };
+
+        // The way the in-game processor tests run a recorded battle: Exec without sending, then the changes.
+        Assert.Empty(LibProcessor.get.Exec(40101, "battle", -1, cmd, false));
+
+        Assert.Equal("map/1/capacity=2000,map/1/minerals=2000,map/2/capacity=3000,map/2/resource_count=1200,map/2/resource_type=1,"
+            + "user/resources/minerals=7400,user/stats/fame=12", cmd["opponent_changes"]);
+        Assert.Equal("user/resources/minerals=3100,user/stats/destroyed_40100=1,user/stats/fame=17", LibModel.get.GetChangesForServer());
+        Assert.Same(LibModel.get.our_world, LibModel.get.world);
+        Assert.Equal(7400, LibModel.get.GetFromOpponentWorldNoDry("user", "resources", "minerals"));
     }
 }

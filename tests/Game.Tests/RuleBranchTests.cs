@@ -9,10 +9,10 @@ public class RuleBranchTests
 {
     static int Get(string p1, string p2, string p3) { return RulesWorld.Get(p1, p2, p3); }
 
+    /// <summary>An "update" step that writes 7 (or the value under test) to user/t/v, the argument under test first.</summary>
     static Dictionary<string, object> Update(string key, object value)
     {
-        var step = new Dictionary<string, object> { { "modifier", "update" } };
-        if (key != null) step[key] = value;
+        var step = new Dictionary<string, object> { { "modifier", "update" }, { key, value } };
         step["class"] = "user";
         step["object"] = "t";
         step["name"] = "v";
@@ -164,6 +164,26 @@ public class RuleBranchTests
         RulesWorld.Run(order);
 
         Assert.Equal(new[] { 10200, 1, 10100, 4, 2 }, new[] { Get("map", "7", "a_0"), Get("map", "7", "a_0counter"), Get("map", "7", "a_1"), Get("map", "7", "a_1counter"), Get("map", "7", "a_end") });
+    }
+
+    [Theory]
+    [InlineData(0, 525, 4, 2)]
+    [InlineData(3, 525, 3, 2)]
+    [InlineData(5, 540, 4, 1)]
+    [InlineData(6, 500, 4, 2)]
+    public void CancelUnit_RefundsTheUnitAtTheIndexAndClosesTheQueue(int index, int minerals, int firstCount, int end)
+    {
+        RulesWorld.Start();
+        var factory = RulesWorld.Node("map", "7");
+        factory["a_1"] = 10200;
+        factory["a_1counter"] = 1;
+        factory["a_end"] = 2;
+
+        RulesWorld.Run(new CancelUnitAction(30101, 2, 7, index));
+
+        Assert.Equal(minerals, Get("user", "resources", "minerals"));
+        Assert.Equal(new[] { firstCount, end }, new[] { Get("map", "7", "a_0counter"), Get("map", "7", "a_end") });
+        Assert.Equal(end == 1 ? 0 : 10200, Get("map", "7", "a_1"));
     }
 
     [Theory]
