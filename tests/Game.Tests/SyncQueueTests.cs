@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using Xunit;
@@ -19,6 +20,8 @@ public class SyncQueueTests : IDisposable
     {
         TestHost.NewScene();
         TestCipher.Use();
+        // no stats posts to the build's server
+        StatUtils.DisableStats = true;
         // App is the singleton Send reads serverUrl and AppState from; disabled, so its Start (the real start-up
         // with its own first sync) stays out of these tests.
         new GameObject("App").AddComponent<App>().enabled = false;
@@ -26,9 +29,18 @@ public class SyncQueueTests : IDisposable
         SyncQueue.get.ServerResponse = OnResponse;
     }
 
+    // The forms, as App's Start sets them up, for the paths that show one.
+    static void InitForms()
+    {
+        ResourcesManager.Create();
+        Job.make(GUIBehaviour.get.InitializeForms(), true);
+        Assert.True(TestHost.StepUntil(() => GUIBehaviour.get.Initialized));
+    }
+
     public void Dispose()
     {
         App.customServerUrlFromURLSCHEME = null;
+        StatUtils.DisableStats = false;
     }
 
     IEnumerator OnResponse(SyncData data, QueueStatus status)
@@ -181,10 +193,7 @@ public class SyncQueueTests : IDisposable
         {
             App.customServerUrlFromURLSCHEME = server.Url;
             App.get.AppState = AppState.Builder;
-            // the forms, as App's Start sets them up
-            ResourcesManager.Create();
-            Job.make(GUIBehaviour.get.InitializeForms(), true);
-            Assert.True(TestServer.Pump(() => GUIBehaviour.get.Initialized));
+            InitForms();
             SyncQueue.get.SendAction(Action("build"));
 
             Assert.True(TestServer.Pump(() => SyncQueue.get.FailedAttempts == 1));
@@ -214,23 +223,44 @@ public class SyncQueueTests : IDisposable
         }
     }
 
-    [Fact]
-    public void ServerErrorsDropTheWholeQueue()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ServerErrorsDropTheWholeQueueAndRestartUnlessNotifyOnly(bool notifyOnly)
     {
-        string errors = ",\"errors\":[{\"code\":\"changes_does_not_match\",\"notify_only\":true}]}";
-        using (TestServer server = new TestServer(r => Tuple.Create(200, TestCipher.Seal(Reply(TestCipher.Open(r.Body)).Replace("}}", errors + "}")))))
+        int calls = 0;
+        string errors = ",\"errors\":[{\"code\":\"changes_does_not_match\",\"notify_only\":" + (notifyOnly ? "true" : "false") + "}]}";
+        using (ManualResetEventSlim answer = new ManualResetEventSlim())
+        using (TestServer server = new TestServer(r => ++calls == 1 && answer.Wait(5000)
+            ? Tuple.Create(200, TestCipher.Seal(Reply(TestCipher.Open(r.Body)).Replace("}}", errors + "}")))
+            : Tuple.Create(500, new byte[0])))
         {
+            InitForms();
             App.customServerUrlFromURLSCHEME = server.Url;
             SyncQueue.get.SendAction(Action("build"));
+            Assert.True(TestServer.Pump(() => server.Requests.Count == 1));
             // queued while the first batch is on its way: held back by the 60 s timer
             SyncQueue.get.SendAction(Action("move", false));
             Assert.Equal(2, SyncQueue.get.actionQueueCount());
+            answer.Set();
 
-            Assert.True(TestServer.Pump(() => responses.Count > 0));
+            Assert.True(TestServer.Pump(() => SyncQueue.get.SuccessfulRequests == 1));
 
-            Assert.Single(server.Requests);
-            Assert.Equal(0, SyncQueue.get.actionQueueCount());
-            Assert.Equal("changes_does_not_match", responses[0].system.errors[0].code);
+            // a restart starts over with a need_world request (request_num -1 after StopAll), without the dropped
+            // actions
+            Func<TestServer.Received, bool> restart = r => (int)Sent(r)["request_num"] == -1;
+            TestServer.Pump(() => server.Requests.Exists(r => restart(r)), 0.1f, 100);
+            if (notifyOnly)
+            {
+                Assert.Single(server.Requests);
+                Assert.Equal(0, SyncQueue.get.actionQueueCount());
+            }
+            else
+            {
+                Dictionary<string, object> request = Sent(server.Requests.Find(r => restart(r)));
+                Assert.Equal(1, request["need_world"]);
+                Assert.Empty((Array)request["actions"]);
+            }
         }
     }
 }
