@@ -40,9 +40,15 @@ public class PersistenceTests : IDisposable
     public void UnsentActionsAreSavedAndSentWithTheNextNeedWorldRequest()
     {
         StartApp();
+        // server-type commands are not kept
+        Config.get.LoadFromJSON("{\"configs\":{\"action_types\":{\"server\":[\"scan\"]}}}");
         SyncQueue.get.SendAction(new SyncData.SystemRequest
         {
-            actions = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "cmd", "build" }, { "x", 3 } } },
+            actions = new List<Dictionary<string, object>>
+            {
+                new Dictionary<string, object> { { "cmd", "build" }, { "x", 3 } },
+                new Dictionary<string, object> { { "cmd", "scan" } },
+            },
         });
         SyncQueue.get.FlushActions();
         string saved = Application.persistentDataPath + "/actions_v3." + StringUtils.GetMD5FromString(Uid) + ".json";

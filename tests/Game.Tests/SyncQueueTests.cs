@@ -76,10 +76,13 @@ public class SyncQueueTests : IDisposable
         return JsonReader.Deserialize<Dictionary<string, object>>(TestCipher.Open(r.Body));
     }
 
-    [Fact]
-    public void SendsTheQueuedActionsAndTakesTheReply()
+    // The server clock is taken from replies that carry a world (or in Builder, or for need_world requests).
+    [Theory]
+    [InlineData(",\"world\":{}", true)]
+    [InlineData("", false)]
+    public void SendsTheQueuedActionsAndTakesTheReply(string root, bool clockSet)
     {
-        using (TestServer server = new TestServer(r => Echo(r, ",\"world\":{}")))
+        using (TestServer server = new TestServer(r => Echo(r, root)))
         {
             App.customServerUrlFromURLSCHEME = server.Url;
             SyncQueue.get.SendAction(Action("build"));
@@ -96,7 +99,49 @@ public class SyncQueueTests : IDisposable
             Dictionary<string, object> action = Assert.Single((Dictionary<string, object>[])request["actions"]);
             Assert.Equal("build", action["cmd"]);
             Assert.Equal(0, SyncQueue.get.actionQueueCount());
-            Assert.Equal(1700000000, SyncQueue.get.serverTimeSec);
+            Assert.Equal(clockSet, SyncQueue.get.serverTimeSec == 1700000000);
+        }
+    }
+
+    [Fact]
+    public void StatsArePostedOnTheirOwnRoute()
+    {
+        using (TestServer server = new TestServer(r => Tuple.Create(200, TestCipher.Seal("{}"))))
+        {
+            App.customServerUrlFromURLSCHEME = server.Url;
+            StatUtils.DisableStats = false;
+            StatUtils.get.sendOneImmediately(new Stat("app", "launch", "first", "start", 1));
+
+            Assert.True(TestServer.Pump(() => server.Requests.Count > 0));
+            TestServer.Received sent = server.Requests[0];
+            Assert.Equal("/statsg?abcdef", sent.PathAndQuery);
+            Dictionary<string, object> request = Sent(sent);
+            Assert.Equal(Uid, request["uid"]);
+            Assert.Equal(14878, request["build"]);
+            Assert.Equal("start", ((Dictionary<string, object>[])request["stats"])[0]["name"]);
+        }
+    }
+
+    [Theory]
+    [InlineData(ActionType.user, 1, 60)]
+    [InlineData(ActionType.user, 30, 0)]
+    [InlineData(ActionType.server, 1, 0)]
+    public void UserActionsWaitForTheBatchTimerUnlessThereAreThirtyOrAServerAction(ActionType type, int count, int wait)
+    {
+        using (TestServer server = new TestServer(r => Echo(r)))
+        {
+            App.customServerUrlFromURLSCHEME = server.Url;
+            Host.Step(0.1f);
+            float queuedAt = Time.realtimeSinceStartup;
+            for (int i = 0; i < count; i++)
+            {
+                SyncQueue.get.SendAction(Action("build", false), type);
+            }
+
+            Assert.True(TestServer.Pump(() => SyncQueue.get.CurrentRequestNumber > 0, 0.5f));
+            Assert.InRange(Time.realtimeSinceStartup - queuedAt, wait, wait + 1f);
+            Assert.True(TestServer.Pump(() => responses.Count > 0));
+            Assert.Equal(count, ((Array)Sent(server.Requests[0])["actions"]).Length);
         }
     }
 
