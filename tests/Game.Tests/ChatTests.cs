@@ -22,6 +22,8 @@ public class ChatTests : IDisposable
     public ChatTests()
     {
         TestHost.NewScene();
+        // no stats posts to the build's server
+        StatUtils.DisableStats = true;
         Config.get.LoadFromJSON("{\"configs\":{\"realtime\":{\"sf_connection\":{\"ip\":\"localhost\",\"port\":9933,\"http_port\":8080,\"zone\":\"" + zone + "\"}}}}");
         UserInfo.get.uniqueIdentifier = "me0001";
         UserInfo.get.userName = "Me";
@@ -32,6 +34,7 @@ public class ChatTests : IDisposable
     public void Dispose()
     {
         SmartFoxManager.onLoggedIn -= joinSquad;
+        StatUtils.DisableStats = false;
         clients.ForEach(c => c.Disconnect());
     }
 

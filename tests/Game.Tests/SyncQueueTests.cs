@@ -131,6 +131,7 @@ public class SyncQueueTests : IDisposable
         using (TestServer server = new TestServer(r => Echo(r)))
         {
             App.customServerUrlFromURLSCHEME = server.Url;
+            // a first frame: SyncQueue's Start hooks up the batch timer
             Host.Step(0.1f);
             float queuedAt = Time.realtimeSinceStartup;
             for (int i = 0; i < count; i++)
