@@ -22,6 +22,7 @@ public class EncodingTests : IDisposable
     {
         App.customServerUrlFromURLSCHEME = null;
         StatUtils.DisableStats = false;
+        TestCipher.Clear();
     }
 
     [Theory]

@@ -27,6 +27,7 @@ public class PersistenceTests : IDisposable
     {
         App.customServerUrlFromURLSCHEME = null;
         StatUtils.DisableStats = false;
+        TestCipher.Clear();
     }
 
     static void StartApp()

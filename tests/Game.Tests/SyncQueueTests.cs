@@ -41,6 +41,7 @@ public class SyncQueueTests : IDisposable
     {
         App.customServerUrlFromURLSCHEME = null;
         StatUtils.DisableStats = false;
+        TestCipher.Clear();
     }
 
     IEnumerator OnResponse(SyncData data, QueueStatus status)
