@@ -115,7 +115,8 @@ namespace UnityEngine
 
         /// <summary>
         /// A blank prefab named after the path's last part, carrying the game's MonoBehaviour of that name (a version suffix
-        /// such as ".1" dropped) where there is one.
+        /// such as ".1" dropped) where there is one; otherwise it is missing art (a model, a material holder) and carries a
+        /// blank MeshRenderer.
         /// </summary>
         static GameObject Placeholder(string name)
         {
@@ -123,6 +124,8 @@ namespace UnityEngine
             Type behaviour = FindBehaviour(Regex.Replace(name, @"\.\d+$", ""));
             if (behaviour != null)
                 FillFields(asset.AddComponent(behaviour), asset, 0);
+            else
+                asset.AddComponent<MeshRenderer>();
             return asset;
         }
 
