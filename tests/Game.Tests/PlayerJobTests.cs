@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -240,5 +241,192 @@ public class PlayerJobTests
         Assert.Equal("user/resources/minerals=3100,user/stats/destroyed_40100=1,user/stats/fame=17", LibModel.get.GetChangesForServer());
         Assert.Same(LibModel.get.our_world, LibModel.get.world);
         Assert.Equal(7400, LibModel.get.GetFromOpponentWorldNoDry("user", "resources", "minerals"));
+    }
+
+    [Fact]
+    public void Recharge_PreviewsCostAndEnergyThenFinishesTheRechargesDueFirst()
+    {
+        RulesWorld.Start();
+        var preview = new RechargeAction(80101, 2, 21);
+
+        Assert.Equal("", preview.Execute(true));
+        Assert.Equal(10, preview.RechargeCost.Value);
+        Assert.Equal(1, preview.Energy);
+        Assert.Equal(1, Get("map", "21", "energy"));
+
+        // By 1100 both queued recharges (due 1030 and 1090) are done; the ship is idle, then one more is queued.
+        RulesWorld.Node("user", "other")["last_at"] = 1100;
+        RulesWorld.Run(new RechargeAction(80101, 2, 21));
+
+        Assert.Equal(new[] { 3, 1, 0, 490 }, new[] { Get("map", "21", "energy"), Get("map", "21", "recharges"), Get("map", "21", "at"), Get("user", "resources", "minerals") });
+    }
+
+    [Fact]
+    public void RechargeAll_FinishesEveryRechargeNowAndPaysForTheTimeSkipped()
+    {
+        RulesWorld.Start();
+        var preview = new RechargeAllAction(80101, 2, 21);
+
+        Assert.Equal("", preview.Execute(true));
+        // 30 s left on the first recharge, 60 s on the second: 90 s at 6 s a mineral.
+        Assert.Equal(90, preview.Parameters["total_time"]);
+        Assert.Equal(15, preview.Cost);
+
+        RulesWorld.Run(new RechargeAllAction(80101, 2, 21));
+
+        Assert.Equal(new[] { 3, 0, 0, 485 }, new[] { Get("map", "21", "energy"), Get("map", "21", "recharges"), Get("map", "21", "at"), Get("user", "resources", "minerals") });
+        var idle = new RechargeAllAction(80101, 2, 21);
+        idle.Execute(true);
+        Assert.Equal("ship is not in recharging state", idle.GetFirstError()["code"]);
+    }
+
+    [Fact]
+    public void Defences_RepairRearmAndReloadPreviewTheirCosts()
+    {
+        RulesWorld.Start();
+        var repair = new RepairAction(85001, 0, 22, 85101);
+        var rearm = new RearmAction(85101, 2, 23);
+        var reload = new ReloadAction(85101, 2, 23);
+
+        Assert.Equal("", repair.Execute(true));
+        Assert.Equal("", rearm.Execute(true));
+        reload.Execute(true);
+
+        Assert.Equal(200, repair.RepairCost.Value);
+        Assert.Equal(30, rearm.RearmCost.Value);
+        // 3 missing shots at 15 uranium; the 40 held are not enough, and the tools still read the amount.
+        Assert.Equal(45, reload.ResourceNeeded);
+        Assert.Equal("insufficient_resource", reload.ErrorCode(reload.GetFirstError()));
+
+        RulesWorld.Run(new RepairAction(85001, 0, 22, 85101));
+        Assert.Equal(new[] { 85101, 2, 300 }, new[] { Get("map", "22", "code"), Get("map", "22", "state"), Get("user", "resources", "minerals") });
+    }
+
+    [Theory]
+    [InlineData(30101, 6, 3, 0, 1110)]
+    [InlineData(30101, 4, 2, 1, 1080)]
+    [InlineData(31101, 4, 3, 0, 1110)]
+    public void FactoryFinish_BuildsTheUnitsDueTillTheCommandAndStopsAtTheUnitLimit(int code, int unitsLimit, int built, int stopped, int nextAt)
+    {
+        RulesWorld.Start();
+        RulesWorld.Node("map", "7")["code"] = code;
+        RulesWorld.Node("user", "limits")["units"] = unitsLimit;
+
+        // Units of 30 s finish at 1020, 1050, 1080 and 1110; each takes 2 housing. The new factory has no limit check.
+        var sent = RulesWorld.Run(new OnFinishAction(code, 2, 7, 1100));
+
+        Assert.Equal(built, Get("army", "10100", "count"));
+        Assert.Equal(4 - built, Get("map", "7", "a_0counter"));
+        Assert.Equal(stopped, Get("map", "7", "stopped"));
+        Assert.Equal(nextAt, Get("map", "7", "at"));
+        Assert.Equal(1100, sent["at"]);
+    }
+
+    [Theory]
+    [InlineData(1, 1, 1, 7)]
+    [InlineData(2, 2, 0, 5)]
+    public void Reinforce_TakesUnitsRoundRobinOrFromTheFullestFactory(int mode, int from11, int from7, int total11)
+    {
+        RulesWorld.Start();
+        LibModel.get.world["factory_units"] = new Dictionary<string, object> {
+            { "7", new Dictionary<string, object> { { "10100", 2 }, { "total", 4 } } },
+            { "11", new Dictionary<string, object> { { "10100", 3 }, { "total", 9 } } } };
+        var parameters = new Dictionary<string, object> { { "unit_class", 10100 }, { "unit_count", 2 }, { "smooth_units_distribution", mode } };
+
+        RulesWorld.Run(new BasicAction(40101, 1, -1, parameters, "reinforce"));
+
+        Assert.Equal(new[] { from11, from7, total11 }, new[] { Get("reinforce", "11", "10100"), Get("reinforce", "7", "10100"), Get("factory_units", "11", "total") });
+    }
+
+    [Fact]
+    public void CollectGraves_PaysPerGraveOfEveryUnitClass()
+    {
+        RulesWorld.Start();
+        var graves = new Dictionary<string, List<Int2>> {
+            { "10100", new List<Int2> { new Int2(1, 2), new Int2(3, 4) } }, { "10200", new List<Int2> { new Int2(5, 6) } } };
+
+        var sent = RulesWorld.Run(new CollectGravesAction(graves));
+
+        Assert.Equal("user/resources/minerals=515", sent["changes"]);
+    }
+
+    [Fact]
+    public void ResearchUnit_PreviewsCostStartsAndCancelRefunds()
+    {
+        RulesWorld.Start();
+        var preview = new UpgradeUnitAction(36101, 2, 24, 10100);
+        preview.Execute(true);
+        Assert.Equal(60, preview.UpgradeCost.Value);
+
+        RulesWorld.Run(new UpgradeUnitAction(36101, 2, 24, 10100));
+        Assert.Equal(new[] { 440, 10100, 1120 }, new[] { Get("user", "resources", "minerals"), Get("map", "24", "upgrade_class"), Get("map", "24", "at") });
+
+        RulesWorld.Run(new CancelUpgradeUnitAction(36101, 2, 24));
+        Assert.Equal(new[] { 500, 0, 0 }, new[] { Get("user", "resources", "minerals"), Get("map", "24", "upgrade_class"), Get("map", "24", "at") });
+    }
+
+    [Fact]
+    public void Sell_PreviewsTheIncomeThenRemovesTheObject()
+    {
+        RulesWorld.Start();
+        var preview = new SellAction(20101, 2, 6);
+        preview.Execute(true);
+        Assert.Equal(50, preview.SellCost.Value);
+        Assert.Equal(ResourceType.minerals, preview.SellCost.Type);
+
+        RulesWorld.Run(new SellAction(20101, 2, 6));
+
+        Assert.Equal(550, Get("user", "resources", "minerals"));
+        Assert.False((LibModel.get.world["map"] as Dictionary<string, object>).ContainsKey("6"));
+    }
+
+    [Fact]
+    public void Move_SendsTheNewPlaceAndBaseEditLeavesTheChangesToTheServer()
+    {
+        RulesWorld.Start();
+
+        var moved = RulesWorld.Run(new MoveAction(20101, 6, 7, 8));
+        Assert.Equal("map/6/x=7,map/6/y=8", moved["changes"]);
+
+        var coords = new Dictionary<int, Dictionary<string, int>> { { 6, new Dictionary<string, int> { { "x", 2 }, { "y", 3 } } } };
+        var edited = RulesWorld.Run(new ApplyBaseEditAction(coords, 1000));
+        Assert.Equal("ignore", edited["changes"]);
+        Assert.Same(coords, edited["obj_coords"]);
+        Assert.Equal(7, Get("map", "6", "x"));
+    }
+
+    [Fact]
+    public void Statue_CreatePreviewsCrystalCostAndBuildTime()
+    {
+        RulesWorld.Start();
+        var preview = new CreateAction(37101, 2, 25, 95101);
+
+        Assert.Equal("", preview.Execute(true));
+
+        Assert.Equal(3, preview.Cost.Cost);
+        Assert.Equal(CrystalType.entity_fr, preview.Cost.Type);
+        Assert.Equal(300, preview.BuildTime);
+    }
+
+    [Theory]
+    [InlineData("shield", 30, "shield", "till", 87400)]
+    [InlineData("resource", 20, "resources", "minerals", 600)]
+    [InlineData("for_spice", 13, "resources", "uranium", 165)]
+    public void Shop_SpiceBuysShieldsAndResources(string kind, int spice, string p2, string p3, int value)
+    {
+        RulesWorld.Start();
+        Func<ActionBase> make = () => kind == "shield" ? new BuyShieldAction(96101)
+            : kind == "resource" ? new BuyResourceAction(97101)
+            : (ActionBase)new BuyResourceForSpiceAction(ResourceType.uranium, 125);
+        var preview = make();
+
+        Assert.Equal("", preview.Execute(true));
+        Assert.Equal(spice, preview is BuyShieldAction ? ((BuyShieldAction)preview).SpiceNeeded
+            : preview is BuyResourceAction ? ((BuyResourceAction)preview).SpiceNeeded : ((BuyResourceForSpiceAction)preview).SpiceNeeded);
+
+        RulesWorld.Run(make());
+
+        Assert.Equal(100 - spice, Get("user", "resources", "spice"));
+        Assert.Equal(value, Get("user", p2, p3));
     }
 }
