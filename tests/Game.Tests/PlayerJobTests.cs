@@ -254,8 +254,8 @@ public class PlayerJobTests
         Assert.Equal(1, preview.Energy);
         Assert.Equal(1, Get("map", "21", "energy"));
 
-        // By 1100 both queued recharges (due 1030 and 1090) are done; the ship is idle, then one more is queued.
-        RulesWorld.Node("user", "other")["last_at"] = 1100;
+        // At 1090 both queued recharges (due 1030 and 1090) are done; the ship is idle, then one more is queued.
+        RulesWorld.Node("user", "other")["last_at"] = 1090;
         RulesWorld.Run(new RechargeAction(80101, 2, 21));
 
         Assert.Equal(new[] { 3, 1, 0, 490 }, new[] { Get("map", "21", "energy"), Get("map", "21", "recharges"), Get("map", "21", "at"), Get("user", "resources", "minerals") });

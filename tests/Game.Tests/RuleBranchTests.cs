@@ -203,4 +203,160 @@ public class RuleBranchTests
 
         Assert.Equal(cost, preview.BuildCost.Value);
     }
+
+    /// <summary>Runs one step on the collector item with object 6; returns its error or null, and the command it wrote to.</summary>
+    static Dictionary<string, object> RunStep(Dictionary<string, object> cmd, params object[] keysAndValues)
+    {
+        var step = new Dictionary<string, object>();
+        for (int i = 0; i < keysAndValues.Length; i += 2)
+        {
+            if (keysAndValues[i + 1] != null) step[(string)keysAndValues[i]] = keysAndValues[i + 1];
+        }
+        return LibModifiers.get.ExecuteModifier(step, cmd, LibProcessor.GetConfigItemByCode(20101));
+    }
+
+    [Theory]
+    [InlineData(5489u, 81)]
+    [InlineData(1u, 41)]
+    public void RandomParam_IsTheMersenneTwisterRollForTheSeed(uint seed, int roll)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 } };
+
+        // MT19937's first outputs are 3499211612 (seed 5489) and 1791095845 (seed 1), scaled onto [0, 100).
+        Assert.Null(RunStep(cmd, "modifier", "random_param", "seed", seed.ToString(), "min", 0, "max", 100, "name", "roll"));
+        Assert.Equal(roll, cmd["roll"]);
+        Assert.Null(RunStep(cmd, "modifier", "random_param", "seed", seed.ToString(), "min", 0, "max", 100, "name", "again"));
+        Assert.Equal(roll, cmd["again"]);
+    }
+
+    [Theory]
+    [InlineData(null, 34)]
+    [InlineData("_ceil", 34)]
+    [InlineData("_floor", 33)]
+    public void PercentOfTotal_RoundsUpUnlessAskedToFloor(string round, int percent)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 }, { "part", 1 } };
+
+        Assert.Null(RunStep(cmd, "modifier", "percent_of_total", "value", "@part", "total", 3, "round", round, "name", "p"));
+
+        Assert.Equal(percent, cmd["p"]);
+    }
+
+    [Theory]
+    [InlineData(null, "5", "5", true)]
+    [InlineData("_equal", "01", "1", false)]
+    [InlineData("_not_equal", "5", "5", false)]
+    [InlineData("_more", "6", "5", true)]
+    [InlineData("_more", "5", "5", false)]
+    [InlineData("_less", "4", "5", true)]
+    [InlineData("_less", "5", "5", false)]
+    [InlineData("_more_equal", "5", "5", true)]
+    [InlineData("_more_equal", "4", "5", false)]
+    [InlineData("_less_equal", "5", "5", true)]
+    [InlineData("_less_equal", "6", "5", false)]
+    public void CheckParam_ComparesExpectedToActualByTheOperator(string op, string expected, string actual, bool passes)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 }, { "actual", actual } };
+
+        var error = RunStep(cmd, "modifier", "check_param", "operator", op, "expected", expected, "actual", "@actual", "error_message", "no");
+
+        Assert.Equal(passes, error == null);
+        if (error != null)
+        {
+            Assert.Equal(new object[] { "no", expected, actual, -1 }, new[] { error["code"], error["expected"], error["actual"], error["class_id_to_fix"] });
+        }
+    }
+
+    [Theory]
+    [InlineData("items", "30101", "BoostTime", null, null, "5400")]
+    [InlineData("items", "30101", "BoostTime", null, 1, "3600")]
+    [InlineData("items", "20101", "classes", "1", null, "collector")]
+    [InlineData("items", "20101", "classes", "5", null, "nodata p1 items p2 20101 p3 classes p4 5")]
+    [InlineData("items", "99999", "BuildCost", null, null, "nodata 99999")]
+    [InlineData("items", "20101", "Missing", null, null, "nodata Missing")]
+    [InlineData("nothing", "1", "x", null, null, "nodata nothing")]
+    public void ReadConfig_ReadsBuffedOrRawAndNamesTheMissingKey(string p1, string p2, string p3, string p4, object raw, string result)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 } };
+
+        var error = RunStep(cmd, "modifier", "read_config", "p1", p1, "p2", p2, "p3", p3, "p4", p4, "raw_value", raw, "name", "v");
+
+        Assert.Equal(result, error == null ? cmd["v"].ToString() : error["code"] + " " + error["key"]);
+    }
+
+    [Fact]
+    public void ReadModel_NeedsAllThreeKeysAndAName()
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 6 } };
+
+        var error = RunStep(cmd, "modifier", "read_model", "p1", "map", "p2", "6", "name", "v");
+
+        Assert.Equal("nodata", error["code"]);
+        Assert.False(cmd.ContainsKey("v"));
+    }
+
+    [Theory]
+    [InlineData("ship", 7, "on_finish_one_energy", "7")]
+    [InlineData("ship", 2, "missing", "missing")]
+    [InlineData("missing", 2, "on_finish_one_energy", "missing")]
+    public void ExecuteAction_NamesTheMissingKeyAndRunsNothing(string class_, int state, string name, string missing)
+    {
+        RulesWorld.Start();
+        var cmd = new Dictionary<string, object> { { "object_id", 21 } };
+
+        var error = RunStep(cmd, "modifier", "execute_action", "section", "actions", "class", class_, "state", state, "name", name);
+
+        Assert.Equal(new object[] { "nodata", missing }, new[] { error["code"], error["key"].ToString() });
+        Assert.Equal(1, Get("map", "21", "energy"));
+    }
+
+    [Theory]
+    [InlineData("sorted", 1, false, false, true)]
+    [InlineData("sorted", 30, false, true, false)]
+    [InlineData("tick", 1, false, false, false)]
+    [InlineData("server_tick", 1, false, true, false)]
+    [InlineData("process_url", 1, false, true, false)]
+    [InlineData("process_url", 1, true, false, true)]
+    public void Sending_ImmediateServerTypeOrThirtyQueuedGoAtOnceUserActionsWaitForTheTimer(string cmd, int count, bool ignoreImmediate, bool syncNow, bool timer)
+    {
+        RulesWorld.Start();
+
+        for (int i = 0; i < count; i++)
+        {
+            var action = new BasicAction(40101, 1, -1, null, cmd);
+            if (ignoreImmediate) action.AddParameter("ignore_immediate_send", true);
+            RulesWorld.Run(action);
+        }
+
+        Assert.Equal(count, SyncQueue.get.actionQueueCount());
+        Assert.Equal(syncNow, SyncQueue.get.SyncIsInProgress);
+        Assert.Equal(timer, ActionsQueueTimer.get.TimerIsActive());
+    }
+
+    [Fact]
+    public void QueueTimer_SendsTheQueuedUserActionsSixtySecondsAfterTheFirst()
+    {
+        RulesWorld.Start();
+        SyncQueue.get.DontSendActionsTestOnly = true;
+        UnityEngine.Host.Step(0.1f);
+
+        RulesWorld.Run(new BasicAction(40101, 1, -1, null, "sorted"));
+        UnityEngine.Host.Step(30f);
+        RulesWorld.Run(new BasicAction(40101, 1, -1, null, "tick"));
+        RulesWorld.Run(new BasicAction(40101, 1, -1, null, "sorted"));
+        UnityEngine.Host.Step(29f);
+        Assert.False(SyncQueue.get.SyncIsInProgress);
+        UnityEngine.Host.Step(1.5f);
+
+        Assert.True(SyncQueue.get.SyncIsInProgress);
+        Assert.False(ActionsQueueTimer.get.TimerIsActive());
+        // The batch is built and flushed; the test-only switch drops it instead of posting it.
+        Assert.True(TestHost.StepUntil(() => !SyncQueue.get.SyncIsInProgress, 10));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
 }
