@@ -204,7 +204,7 @@ public class RuleBranchTests
         Assert.Equal(cost, preview.BuildCost.Value);
     }
 
-    /// <summary>Runs one step on the collector item with object 6; returns its error or null, and the command it wrote to.</summary>
+    /// <summary>Runs one step made of key/value pairs (null values left out) on the collector item; returns its error or null.</summary>
     static Dictionary<string, object> RunStep(Dictionary<string, object> cmd, params object[] keysAndValues)
     {
         var step = new Dictionary<string, object>();
