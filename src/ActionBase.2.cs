@@ -257,7 +257,7 @@ public class ImmediateOnFinishToGetInfoAction : ActionBase
     /// Whatever the caller passes, this always runs dry and never sends or commits; it only gathers
     /// DryChanges for Exp.
     /// </summary>
-    public override string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         return base.Execute(true, false, true, clearDryWorld); // force dry
     }
@@ -296,7 +296,7 @@ public class ImmediateOnFinishUnitToGetInfoAction : ActionBase
     /// for the chosen unit class. DryMode is set only around that one write and then put back to
     /// what it was, so the real model never gets the value.
     /// </summary>
-    public override string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         var dryMode = ClassSingleton<LibModel>.get.DryMode;
         ClassSingleton<LibModel>.get.DryMode = true;
@@ -350,7 +350,7 @@ public class LevelUpAction : ActionBase
         get { return "level_up"; }
     }
 
-    public override string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         // The level-up sound plays only for a real run that returns a null or empty error; dry
         // previews stay silent.
@@ -497,7 +497,7 @@ public class ProcessUrlAction : ActionBase
         AddParameter("query", query);
     }
 
-    public override string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         // In the base editor, URL processing is skipped and an empty string comes back, so callers
         // read it as success with nothing sent.
@@ -524,7 +524,7 @@ public class QuestProgress : ActionBase
         AddParameter("quest_id", questCode);
     }
 
-    public override string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         // Always a dry query; progress and target are read back from Parameters after the run and
         // are 0 when absent.

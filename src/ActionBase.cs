@@ -80,7 +80,7 @@ public abstract class ActionBase
         Parameters[key] = value;
     }
 
-    public virtual string Execute(bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public virtual string Execute(bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         if (!dry && sendAndCommit && Breadcrumb.BreadcrumbActions.Contains(ActionName))
         {

@@ -19,7 +19,7 @@ public class BuildAction : ActionBase {
 		_dryOnly = dryOnly;
 	}
 
-	public override string Execute (bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+	public override string Execute (bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
 	{
 		if (_dryOnly) {
 			dry = true;

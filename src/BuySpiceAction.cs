@@ -22,7 +22,7 @@ public class BuySpiceAction : ActionBase {
         }
     }
 
-    public override string Execute (bool dry = false, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
+    public override string Execute (bool dry = true, bool sendAndCommit = true, bool doNotLogGets = true, bool clearDryWorld = true)
     {
         string result = base.Execute(dry, sendAndCommit, doNotLogGets, clearDryWorld);
         // The purchase sound plays only on a real execution that returned an empty result.

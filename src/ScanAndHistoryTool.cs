@@ -156,7 +156,7 @@ public class ScanAndHistoryTool : ToolBase
 			ClassSingleton<LibModel>.get.AttacksLoadingState = LoadingStateEnum.LOADING;
 
 			LoadReplaysAction action = new LoadReplaysAction(false);
-			action.Execute();
+			action.Execute(false);
 
 			// message
 			var form = FindForm<FormScanAndHistory>();
@@ -183,7 +183,7 @@ public class ScanAndHistoryTool : ToolBase
 			ClassSingleton<LibModel>.get.AttacksByUsLoadingState = LoadingStateEnum.LOADING;
 
 			LoadReplaysAction action = new LoadReplaysAction(true);
-			action.Execute();
+			action.Execute(false);
 
 			// message
 			var form = FindForm<FormScanAndHistory>();
@@ -621,7 +621,7 @@ public class ScanAndHistoryTool : ToolBase
 				string urlSafeCipher = CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(ciphertext));
 
 				ProcessUrlAction action = new ProcessUrlAction(urlSafeCipher, urlSafeCipher);
-				action.Execute();
+				action.Execute(false);
 			});
 		});
 	}
@@ -637,7 +637,7 @@ public class ScanAndHistoryTool : ToolBase
 		_replayClicked = true;
 
 		var action = new ReplayAction(value, day, attackedByUs);
-		action.Execute();
+		action.Execute(false);
 		MonoSingleton<App>.get.SetBlurScreen(GlobalConstants.LoadingTextStrings.Loading, true, true, false);
 		Destroy();
 	}

@@ -370,7 +370,8 @@ public class PlayerJobTests
     {
         RulesWorld.Start();
         var preview = new SellAction(20101, 2, 6);
-        preview.Execute(true);
+        // The selection panel's plain Execute() is a preview (SelectObjectTool): nothing is queued.
+        Assert.Equal("", preview.Execute());
         Assert.Equal(50, preview.SellCost.Value);
         Assert.Equal(ResourceType.minerals, preview.SellCost.Type);
 
