@@ -40,7 +40,7 @@ namespace UnityEngine
 
         // A blank placeholder fills the component fields of its component, and of the components made for them, and stops
         // there.
-        const int fillDepth = 2;
+        const int fillDepth = 3;
 
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         static readonly Dictionary<string, Type> behaviours = new Dictionary<string, Type>();

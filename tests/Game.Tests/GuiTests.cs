@@ -1,0 +1,456 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PureGUI;
+using Sfs2X.Entities.Data;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The GUI jobs the tools drive: forms opened through GUIBehaviour ("Forms/&lt;FormType&gt;"), clicks delivered
+/// as PureCamera delivers them, the form's "*_PureMessage" handler calling back into its tool.
+/// </summary>
+public class GuiTests
+{
+    const string Config = @"{""configs"":{""realtime"":{""sf_connection"":{""ip"":""localhost"",""zone"":""TestZone""}}}}";
+
+    /// <summary>A fresh scene with what App.Start makes before forms are asked for, a config and a user.</summary>
+    static GUIBehaviour Scene(string config = Config, Dictionary<string, object> user = null)
+    {
+        TestHost.NewScene();
+        ResourcesManager.Create();
+        GUIBehaviour gui = GUIBehaviour.Create();
+        var init = gui.InitializeForms();
+        while (init.MoveNext()) { }
+        global::Config.get.LoadFromJSON(config);
+        LibModel.get.world = new Dictionary<string, object> { { "user", user ?? new Dictionary<string, object>() } };
+        return gui;
+    }
+
+    /// <summary>A button of the form as its prefab holds it: a trigger area and the handler name it sends.</summary>
+    static PureButton Button(Component parent, string clickedMessage, string content = null)
+    {
+        var button = new GameObject(clickedMessage).AddComponent<PureButton>();
+        button.transform.parent = parent.transform;
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = clickedMessage;
+        if (content != null)
+        {
+            button.gameObject.AddComponent<PureContent>().ContentString = content;
+        }
+        button.InitContent();
+        return button;
+    }
+
+    /// <summary>A press and release over the widget, as PureCamera sends them.</summary>
+    static void Click(PureWidget widget)
+    {
+        widget.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        widget.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+    }
+
+    static BuilderMapView View()
+    {
+        return new GameObject("MapView").AddComponent<BuilderMapView>();
+    }
+
+    #region Jobs
+
+    [Fact]
+    public void Popups_queue_and_the_bottom_button_shows_the_next()
+    {
+        GUIBehaviour gui = Scene();
+        PopupManager.ShowPopups(new[]
+        {
+            new PopupParameters { popup_type = "info", localized = true, title = "First", description = "one", buttons = new[] { new PopupButton { text = "Ok" } } },
+            new PopupParameters { popup_type = "info", localized = true, title = "Second", description = "two", no_close = true },
+        });
+        FormPopup popup = gui.FindForm<FormPopup>();
+        Assert.True(PopupManager.IsInfoPopupActive());
+        Assert.Equal("First", popup.TitleText);
+
+        Click(Button(popup, "BottomButtonClicked"));
+
+        Assert.True(popup.Widget.Active);
+        Assert.Equal("Second", popup.TitleText);
+        Assert.False(popup.BottomButtonVisibility);
+        Assert.False(popup.CloseButtonVisibility);
+        Assert.True(PopupManager.CloseCurrentPopup());
+        Assert.False(PopupManager.IsAnyPopupActive());
+    }
+
+    [Fact]
+    public void Shop_enables_the_categories_the_user_has_and_a_category_tile_opens_its_items()
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "shop_categories_enabled", new Dictionary<string, object> { { "Shield", 1 } } },
+        });
+        FormShop form = gui.FindForm<FormShop>();
+        PureButton army = Button(form.MainCategories, "OpenShopCategory", "Army");
+        PureButton shield = Button(form.MainCategories, "OpenShopCategory", "Shield");
+        form.Categories = new PureWidget[] { army, shield };
+        form.CategoriesIcons = new[] { new GameObject("ArmyIcon").AddComponent<PureSprite>(), new GameObject("ShieldIcon").AddComponent<PureSprite>() };
+        var items = new Dictionary<ShopCategory, List<ShopItemDetails>>
+        {
+            { ShopCategory.Shield, new List<ShopItemDetails>
+                {
+                    new ShopItemDetails(90001, 900, "shield_1", 10, ResourceType.spice, ShopCategory.Shield),
+                    new ShopItemDetails(90002, 900, "shield_2", 20, ResourceType.spice, ShopCategory.Shield),
+                } },
+        };
+        var tool = new ShopTool(View(), true, items, new Dictionary<ShopCategory, int>());
+        tool.SetupTool();
+
+        Assert.True(form.Widget.Active);
+        Assert.True(form.MainCategories.Active);
+        Assert.False(army.Enabled);
+        Assert.Equal(0.25f, form.CategoriesIcons[0].Color.a);
+        Assert.True(shield.Enabled);
+        Assert.False(form.BackButton.Enabled);
+
+        Click(army);
+        Assert.Null(tool.ChildTool);
+
+        Click(shield);
+        Assert.IsType<ShopShieldTool>(tool.ChildTool);
+        Assert.False(form.MainCategories.Active);
+        Assert.True(form.SubCategory.Active);
+        Assert.True(form.BackButton.Enabled);
+        Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.ItemsData.Cast<ShopItemDetails>().Select(i => i.ItemCode));
+    }
+
+    [Fact]
+    public void Inbox_chat_shows_a_message_sent_from_the_form_and_the_yes_no_box_mutes_its_sender()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        UserInfo.get.userName = "Me";
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        inbox.ChatMessageLbl.Text = "hello squad";
+        Click(Button(inbox, "Send"));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
+        var message = (SyncData.ChatMessage)inbox.ChatScrollList.ItemsData[0];
+        Assert.Equal("hello squad", message.message);
+        Assert.Equal(UserInfo.get.uniqueIdentifier, message.sender_uid);
+        Assert.Equal(string.Empty, inbox.ChatMessageLbl.Text);
+
+        // The chat item's menu asks to mute the sender: the yes/no box opens, and its Yes button mutes.
+        inbox.OnMuteCallback(message.sender_uid, message.sender_name, message.message);
+        FormMessageBoxYesNo box = gui.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "ButtonYesClicked"));
+        Assert.False(box.Widget.Active);
+        Assert.True(ChatMuteHelper.IsMuted(message.sender_uid));
+
+        SmartFoxManager.get.SendChatMessageToGlobalChat("muted now");
+        Host.Step(0.1f);
+        Host.Step(0.1f);
+        Assert.DoesNotContain(inbox.ChatScrollList.ItemsData.Cast<SyncData.ChatMessage>(), m => m.message == "muted now");
+    }
+
+    [Fact]
+    public void Settings_restore_the_saved_volumes_and_close_saves_them()
+    {
+        GUIBehaviour gui = Scene();
+        PlayerPrefsManager.SetString("Music_Volume", "0.25");
+        FormSettings form = gui.FindForm<FormSettings>();
+        // The sliders' border sprites, as the prefab holds them.
+        new GameObject("Music_Brd").transform.parent = form.musicSlider.transform;
+        new GameObject("SFX_Brd").transform.parent = form.sfxSlider.transform;
+        var tool = new SettingsTool(View());
+        tool.SetupTool();
+        Assert.True(form.Widget.Active);
+        Assert.Equal(0.25f, form.musicSlider.Value);
+        Assert.Equal(1f, form.sfxSlider.Value);
+
+        MasterAudio.PlaylistMasterVolume = 0.5f;
+        Click(Button(form, "OnCloseClicked"));
+
+        Assert.False(form.Widget.Active);
+        Assert.Equal(0.5f.ToString(), PlayerPrefsManager.GetString("Music_Volume"));
+    }
+
+    [Fact]
+    public void Account_select_lists_the_other_accounts_and_locks_a_short_list()
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object> { { "tutorial_completed", 1 } });
+        var accounts = new[] { new SocialAPI.SendSocialStatusResponse.UserData(), new SocialAPI.SendSocialStatusResponse.UserData() };
+        var tool = new AccountSelectTool(View(), accounts);
+        tool.SetupTool();
+        FormAccountSelect form = gui.FindForm<FormAccountSelect>();
+
+        Assert.True(form.Widget.Active);
+        Assert.Equal(accounts, form.ScrollItemData);
+        Assert.True(form.Scroll.Locked);
+    }
+
+    #endregion
+
+    #region Forms and widgets
+
+    /// <summary>Every form a tool opens comes from "Forms/&lt;type&gt;" with no exception in its set-up.</summary>
+    [Theory]
+    [InlineData(typeof(FormInbox))]
+    [InlineData(typeof(FormSquadControl))]
+    [InlineData(typeof(FormShop))]
+    [InlineData(typeof(FormAccountSelect))]
+    [InlineData(typeof(FormMessageInputYesNo))]
+    public void Forms_open_from_their_prefab_without_errors(Type formType)
+    {
+        GUIBehaviour gui = Scene();
+        var errors = new List<string>();
+        Application.RegisterLogCallback((text, stack, type) =>
+        {
+            if (type == LogType.Exception) errors.Add(text + stack);
+        });
+        var form = (PureForm)typeof(GUIBehaviour).GetMethod("FindForm", Type.EmptyTypes).MakeGenericMethod(formType).Invoke(gui, null);
+        form.Widget.Active = true;
+        Host.Step(0.1f);
+        Application.RegisterLogCallback(null);
+
+        Assert.Same(form, gui.forms_instances[formType.Name]);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
+    [Fact]
+    public void A_disabled_button_ignores_clicks_and_shows_its_disabled_state()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+
+        button.Enabled = false;
+        Click(button);
+        Assert.Equal(0, no);
+        Assert.True(button.DisabledState.gameObject.activeSelf);
+        Assert.False(button.NormalState.gameObject.activeSelf);
+
+        button.Enabled = true;
+        Click(button);
+        Assert.Equal(1, no);
+        Assert.True(button.NormalState.gameObject.activeSelf);
+
+        button.IsTriggerEnable = false;
+        Click(button);
+        Assert.Equal(1, no);
+    }
+
+    [Fact]
+    public void A_press_shows_the_active_state_until_released_outside_and_then_sends_nothing()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+        var changes = new List<WIDGET_VISUAL_STATE_ENUM>();
+        button.PureWidgetStateChange += (sender, from, to) => changes.Add(to);
+
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        Assert.True(button.ActiveState.gameObject.activeSelf);
+        Assert.False(button.NormalState.gameObject.activeSelf);
+        button.gameObject.SendMessage(PureCamera.OnDeactiveMethod, SendMessageOptions.DontRequireReceiver);
+
+        Assert.True(button.NormalState.gameObject.activeSelf);
+        Assert.Equal(new[] { WIDGET_VISUAL_STATE_ENUM.Active, WIDGET_VISUAL_STATE_ENUM.Normal }, changes);
+        Assert.Equal(0, no);
+    }
+
+    [Fact]
+    public void A_blocking_parent_turns_a_click_into_a_release()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0, released = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+        button.Released += s => released++;
+
+        form.BlockClickedMessage = true;
+        Click(button);
+
+        Assert.Equal(0, no);
+        Assert.Equal(1, released);
+    }
+
+    [Fact]
+    public void A_check_box_toggles_on_each_click_and_sends_its_message_after_the_change()
+    {
+        Scene();
+        var root = new GameObject("Root").AddComponent<CheckBoxReceiver>();
+        var box = new GameObject("Sound").AddComponent<PureCheckBox>();
+        box.transform.parent = root.transform;
+        box.IsTriggerEnable = true;
+        box.ClickedMessage = "SoundToggled";
+        box.InitContent();
+        Host.Step(0.1f);
+
+        Click(box);
+        Click(box);
+
+        Assert.Equal(new[] { true, false }, root.Seen);
+        Assert.False(box.IsChecked);
+    }
+
+    class CheckBoxReceiver : PureWidget
+    {
+        public readonly List<bool> Seen = new List<bool>();
+
+        void SoundToggled_PureMessage(object sender)
+        {
+            Seen.Add(((PureCheckBox)sender).IsChecked);
+        }
+    }
+
+    [Fact]
+    public void An_auto_button_held_down_repeats_after_its_delay_and_its_release_is_no_click()
+    {
+        Scene();
+        var button = new GameObject("More").AddComponent<PureAutoButton>();
+        button.IsTriggerEnable = true;
+        button.AutoClickDelay = 0.5f;
+        button.AutoClickRepeat = 0.2f;
+        int auto = 0, clicked = 0;
+        button.AutoClick += s => auto++;
+        button.Clicked += s => clicked++;
+
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        for (int i = 0; i < 9; i++) Host.Step(0.1f);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+        Host.Step(0.1f);
+
+        Assert.InRange(auto, 2, 3);
+        Assert.Equal(0, clicked);
+    }
+
+    [Fact]
+    public void A_scroll_list_binds_the_visible_rows_to_the_data_and_reports_a_row_click()
+    {
+        Scene();
+        var row = new GameObject("Row").AddComponent<TestRow>();
+        row.IsTriggerEnable = true;
+        row.Transform.Height = 50f;
+        row.RootWidget = row;
+        row.gameObject.SetActive(false);
+        var list = new GameObject("List");
+        list.SetActive(false);
+        var scroll = list.AddComponent<PureScrollList>();
+        scroll.Item = row;
+        scroll.ScrollOrientation = PureScrollStyle.Vertical;
+        scroll.Transform.Height = 120f;
+        list.SetActive(true);
+        var data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        IScrollItemData clicked = null;
+        scroll.OnSelectedItemChanged += s => clicked = scroll.SelectedItem;
+
+        scroll.Refresh(data);
+        Assert.True(TestHost.StepUntil(() => scroll.Initialized));
+
+        var shown = scroll.GetUsedElementItems().OrderBy(r => r.Index).ToList();
+        Assert.NotEmpty(shown);
+        Assert.True(shown.Count < data.Count);
+        Assert.All(shown, r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
+        Click(shown[0]);
+        Assert.Same(data[shown[0].Index], clicked);
+    }
+
+    class TestRow : PureScrollItem
+    {
+        public IScrollItemData Bound;
+
+        public override void Refresh(IScrollItemData data)
+        {
+            Bound = data;
+        }
+    }
+
+    #endregion
+
+    #region Rules the jobs rest on
+
+    [Fact]
+    public void Invitations_go_once_per_player()
+    {
+        string uid = "friend-" + Guid.NewGuid().ToString("N");
+        Assert.False(InviteToSquadHelper.IsInvited(uid));
+        Assert.True(InviteToSquadHelper.CanSendInvitation(uid));
+        Assert.False(InviteToSquadHelper.CanSendInvitation(uid));
+        Assert.True(InviteToSquadHelper.IsInvited(uid));
+        Assert.False(InviteToSquadHelper.CanSendInvitation(string.Empty));
+        InviteToSquadHelper.Clear();
+        Assert.True(InviteToSquadHelper.CanSendInvitation(uid));
+    }
+
+    [Fact]
+    public void Mutes_are_saved_in_the_prefs_only_when_the_feature_is_on()
+    {
+        Scene();
+        string first = "a-" + Guid.NewGuid().ToString("N");
+        ChatMuteHelper.Mute(first);
+        Assert.True(ChatMuteHelper.IsMuted(first));
+        Assert.False(ChatMuteHelper.IsMuted(string.Empty));
+        Assert.Equal(string.Empty, PlayerPrefs.GetString("chat_muted_players", string.Empty));
+
+        PerformanceMonitor.Create();
+        global::Config.get.LoadFromJSON("{\"configs\":{\"features\":{\"save_muted_players_in_chat\":{\""
+            + PlatformHelper.currentPlatform() + "_" + Feature.Env() + "\":1}}}}");
+        string second = "b-" + Guid.NewGuid().ToString("N");
+        ChatMuteHelper.Mute(second);
+        Assert.Contains(second, PlayerPrefs.GetString("chat_muted_players", string.Empty).Split(','));
+    }
+
+    [Theory]
+    [InlineData(1234567, "1 234 567")]
+    [InlineData(999, "999")]
+    [InlineData(-1500, "-1 500")]
+    public void Counters_show_digit_groups(int value, string shown)
+    {
+        Assert.Equal(shown, value.ToDigitNumber());
+        Assert.Equal(shown, value.ToString().ToDigitNumber());
+    }
+
+    [Fact]
+    public void Fractions_keep_two_decimals_and_text_that_is_no_number_stays()
+    {
+        Assert.Equal("2.5", 2.50f.ToDigitNumber());
+        Assert.Equal("1 000.25", "1000.25".ToDigitNumber());
+        Assert.Equal("abc", "abc".ToDigitNumber());
+    }
+
+    [Fact]
+    public void Localized_texts_come_from_the_locale_in_the_current_language_and_fill_their_slots()
+    {
+        Scene();
+        global::Config.get.LoadLocaleFromJSON(@"{""l10n"":{
+            ""greet"":{""EN"":""Hello {0}""},
+            ""place"":{""EN"":""You are 21~""},
+            ""blank"":{""EN"":""""},
+            ""other"":{""RU"":""x""}}}");
+        string was = L10N.Localization;
+        try
+        {
+            L10N.Localization = "EN";
+            Assert.Equal("Hello {0}", L10N.GetLocalizedL10NInfo("greet"));
+            Assert.Equal("Hello Bob", L10N.GetLocalizedL10NInfoWithParams("greet", "Bob"));
+            Assert.Equal("Hello {0}", L10N.GetLocalizedL10NInfoWithParams("greet", "Bob", "extra"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("blank"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("other"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("missing"));
+            Assert.Equal("missing", L10N.GetLocalizedOrInputValue("missing"));
+        }
+        finally
+        {
+            L10N.Localization = was;
+        }
+    }
+
+    #endregion
+}
