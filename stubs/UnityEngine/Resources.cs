@@ -38,8 +38,9 @@ namespace UnityEngine
     {
         static readonly string[] textExtensions = { ".json", ".txt", ".bytes" };
 
-        // A blank placeholder fills the component fields of its component, and of the components made for them, and stops
-        // there.
+        // A blank placeholder fills the component fields of its component, of the components made for them, and of the
+        // ones made for those, and stops there: as deep as a prefab's widgets go, e.g. a form's keyboard whose label carries
+        // its text component, or a form's scroll list whose item carries its root widget.
         const int fillDepth = 3;
 
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();

@@ -79,6 +79,24 @@ public class GuiTests
         Assert.False(PopupManager.IsAnyPopupActive());
     }
 
+    [Theory]
+    [InlineData("info", typeof(FormPopup))]
+    [InlineData("warning", typeof(FormPopupWarning))]
+    [InlineData("custom", typeof(FormCustomWindow))]
+    [InlineData(null, typeof(FormCustomWindow))]
+    [InlineData("unknown", typeof(FormCustomWindow))]
+    public void A_popup_type_picks_its_form(string popupType, Type formType)
+    {
+        Scene();
+        PopupManager.ShowPopups(new[] { new PopupParameters { popup_type = popupType, localized = true, title = "T", description = "D", warning_param = new PopupWarningParam() } });
+
+        Assert.IsType(formType, PopupManager.CurrentPopup);
+        Assert.True(PopupManager.IsAnyPopupActive());
+        Assert.Equal(formType == typeof(FormPopupWarning), PopupManager.IsWarningPopupActive());
+        Assert.True(PopupManager.CloseCurrentPopup());
+        Assert.Null(PopupManager.CurrentPopup);
+    }
+
     [Fact]
     public void Shop_enables_the_categories_the_user_has_and_a_category_tile_opens_its_items()
     {
@@ -118,6 +136,16 @@ public class GuiTests
         Assert.True(form.SubCategory.Active);
         Assert.True(form.BackButton.Enabled);
         Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.ItemsData.Cast<ShopItemDetails>().Select(i => i.ItemCode));
+
+        form.BackButton.IsTriggerEnable = true;
+        form.BackButton.ClickedMessage = "BackDialog";
+        Click(form.BackButton);
+        Assert.Null(tool.ChildTool);
+        Assert.True(form.MainCategories.Active);
+        Assert.False(form.SubCategory.Active);
+
+        Click(Button(form, "CloseDialog"));
+        Assert.False(form.Widget.Active);
     }
 
     [Fact]
@@ -155,6 +183,51 @@ public class GuiTests
     }
 
     [Fact]
+    public void The_chat_input_shows_what_is_typed_on_the_device_keyboard_and_enter_sends_it()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        Click(Button(inbox, "ChatInput"));
+        Assert.True(TestHost.StepUntil(() => MobileKeyboard.Active));
+        MobileKeyboard.Text = "hi\tthere";
+        Assert.True(TestHost.StepUntil(() => inbox.ChatMessageLbl.Text == "hithere"));
+
+        inbox.ChatKeyboard.SimulateEnterKeyPressed();
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
+        Assert.Equal("hithere", ((SyncData.ChatMessage)inbox.ChatScrollList.ItemsData[0]).message);
+        Assert.Equal(string.Empty, inbox.ChatMessageLbl.Text);
+    }
+
+    [Fact]
+    public void Inbox_chat_while_offline_keeps_the_text_and_the_message_box_reconnects()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        SmartFoxManager.get.Disconnect();
+        for (int i = 0; i < 5; i++) Host.Step(0.1f);
+        Assert.False(SmartFoxManager.get.isGlobalChatAvailable());
+
+        inbox.ChatMessageLbl.Text = "too early";
+        Click(Button(inbox, "Send"));
+
+        Assert.Equal("too early", inbox.ChatMessageLbl.Text);
+        FormMessageBox box = gui.FindForm<FormMessageBox>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "Ok"));
+        Assert.False(box.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    [Fact]
     public void Settings_restore_the_saved_volumes_and_close_saves_them()
     {
         GUIBehaviour gui = Scene();
@@ -176,11 +249,17 @@ public class GuiTests
         Assert.Equal(0.5f.ToString(), PlayerPrefsManager.GetString("Music_Volume"));
     }
 
-    [Fact]
-    public void Account_select_lists_the_other_accounts_and_locks_a_short_list()
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(0, false)]
+    public void Account_select_lists_the_other_accounts_and_change_switches_to_the_chosen_one(int tutorialCompleted, bool closable)
     {
-        GUIBehaviour gui = Scene(user: new Dictionary<string, object> { { "tutorial_completed", 1 } });
-        var accounts = new[] { new SocialAPI.SendSocialStatusResponse.UserData(), new SocialAPI.SendSocialStatusResponse.UserData() };
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "tutor", new Dictionary<string, object> { { "completed", tutorialCompleted } } },
+        });
+        UserInfo.get.uniqueIdentifier = "me";
+        var accounts = new[] { new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-1" }, new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-2" } };
         var tool = new AccountSelectTool(View(), accounts);
         tool.SetupTool();
         FormAccountSelect form = gui.FindForm<FormAccountSelect>();
@@ -188,11 +267,55 @@ public class GuiTests
         Assert.True(form.Widget.Active);
         Assert.Equal(accounts, form.ScrollItemData);
         Assert.True(form.Scroll.Locked);
+        Assert.Equal(closable, form.CloseButton.Active);
+
+        // A row click leaves the chosen uid in the scroll's content.
+        form.Scroll.gameObject.AddComponent<PureContent>().ContentString = "other-2";
+        Click(Button(form, "Change"));
+
+        Assert.Equal("other-2", UserInfo.get.uniqueIdentifier);
+        Assert.False(form.Widget.Active);
     }
 
     #endregion
 
     #region Forms and widgets
+
+    [Fact]
+    public void Forms_are_made_once_hidden_and_made_again_after_they_are_destroyed()
+    {
+        GUIBehaviour gui = Scene();
+        FormMessageBox first = gui.FindForm<FormMessageBox>();
+        Assert.False(first.Widget.Active);
+        Assert.Same(first, gui.FindForm<FormMessageBox>());
+
+        UnityEngine.Object.Destroy(first.gameObject);
+        Host.Step(0.1f);
+        Assert.False(gui.forms_instances.ContainsKey(typeof(FormMessageBox).Name));
+        FormMessageBox second = gui.FindForm<FormMessageBox>();
+        Assert.NotSame(first, second);
+
+        bool done = false;
+        gui.FindFormsAsync(new[] { typeof(FormMessageBox), typeof(FormPopup) }, () => done = true);
+        Assert.True(TestHost.StepUntil(() => done));
+        Assert.True(gui.forms_instances.ContainsKey(typeof(FormPopup).Name));
+        Assert.Same(second, gui.FindForm<FormMessageBox>());
+        Assert.False(gui.FindForm<FormLoading>().Widget.Active);
+    }
+
+    [Fact]
+    public void The_server_allowed_forms_limit_what_a_tool_opens_unless_the_tool_ignores_them()
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "allowed_forms", new Dictionary<string, object> { { typeof(FormMessageBox).Name, 1 } } },
+        });
+        new SettingsTool(View()).SetupTool();
+        Assert.False(gui.forms_instances.ContainsKey(typeof(FormSettings).Name));
+
+        new AccountSelectTool(View(), null).SetupTool();
+        Assert.True(gui.FindForm<FormAccountSelect>().Widget.Active);
+    }
 
     /// <summary>Every form a tool opens comes from "Forms/&lt;type&gt;" with no exception in its set-up.</summary>
     [Theory]
