@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PureGUI;
-using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
 
@@ -77,6 +76,40 @@ public class GuiTests
         Assert.False(popup.CloseButtonVisibility);
         Assert.True(PopupManager.CloseCurrentPopup());
         Assert.False(PopupManager.IsAnyPopupActive());
+    }
+
+    [Fact]
+    public void A_server_popup_closes_on_a_button_press_and_the_next_one_presses_itself_when_its_time_is_up()
+    {
+        GUIBehaviour gui = Scene();
+        FormCustomWindow window = gui.FindForm<FormCustomWindow>();
+        for (int i = 0; i < 2; i++)
+        {
+            window.Buttons.Add(Button(window, "Button"));
+            window.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
+        }
+        PopupManager.ShowPopups(new[]
+        {
+            new PopupParameters { localized = true, title = "News", description = "d", buttons = new[]
+                {
+                    new PopupButton { text = "Later" },
+                    new PopupButton { text = "Open", action = "url", url = "https://localhost/news" },
+                } },
+            new PopupParameters { localized = true, title = "Soon", description = "d", auto_handler_in = 2,
+                buttons = new[] { new PopupButton { text = "Ok" } } },
+        });
+        Assert.Equal("News", window.TitleTextSprite.Text);
+        Assert.True(window.Buttons[1].Active);
+        Assert.Equal("Open", window.ButtonTexts[1].Text);
+
+        Click(window.Buttons[1]);
+        Assert.Equal("Soon", window.TitleTextSprite.Text);
+        Assert.False(window.Buttons[1].Active);
+
+        for (int i = 0; i < 15; i++) Host.Step(0.1f);
+        Assert.True(window.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => !window.Widget.Active, 10, 0.1f));
+        Assert.Null(PopupManager.CurrentPopup);
     }
 
     [Theory]
@@ -175,6 +208,7 @@ public class GuiTests
         Click(Button(box, "ButtonYesClicked"));
         Assert.False(box.Widget.Active);
         Assert.True(ChatMuteHelper.IsMuted(message.sender_uid));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 0));
 
         SmartFoxManager.get.SendChatMessageToGlobalChat("muted now");
         Host.Step(0.1f);
@@ -225,6 +259,33 @@ public class GuiTests
         Click(Button(box, "Ok"));
         Assert.False(box.Widget.Active);
         Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    [Fact]
+    public void Friends_lists_the_bound_friends_in_pairs_without_ourselves_and_closes()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me";
+        var a = new SocialAPI.Friend { uid = "a" };
+        var b = new SocialAPI.Friend { uid = "b" };
+        var d = new SocialAPI.Friend { uid = "d" };
+        SocialAPI.get.friends.AddRange(new[] { a, new SocialAPI.Friend { uid = "me" }, b, new SocialAPI.Friend { name = "not playing" }, d });
+        var tool = new FriendsTool(View());
+        tool.SetupTool();
+        FormFriends form = gui.FindForm<FormFriends>();
+        Assert.True(form.Widget.Active);
+
+        Assert.True(TestHost.StepUntil(() => form.ScrollItemData != null));
+        var pairs = form.ScrollItemData.Cast<SocialAPI.PairOfFriends>().ToList();
+        Assert.Equal(2, pairs.Count);
+        Assert.Same(a, pairs[0].Friend1);
+        Assert.Same(b, pairs[0].Friend2);
+        Assert.Same(d, pairs[1].Friend1);
+        Assert.Null(pairs[1].Friend2);
+        Assert.Same(form.ScrollItemData, form.Scroll.ItemsData);
+
+        Click(Button(form, "Close"));
+        Assert.False(form.Widget.Active);
     }
 
     [Fact]
