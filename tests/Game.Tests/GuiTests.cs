@@ -217,6 +217,24 @@ public class GuiTests
     }
 
     [Fact]
+    public void Closing_the_inbox_leaves_the_global_chat_and_opening_it_again_joins_it()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        new InboxTool(View()).SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        Click(Button(inbox, "Close"));
+        Assert.False(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => !SmartFoxManager.get.isGlobalChatAvailable()));
+
+        new InboxTool(View()).SetupTool();
+        Assert.True(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    [Fact]
     public void The_chat_input_shows_what_is_typed_on_the_device_keyboard_and_enter_sends_it()
     {
         GUIBehaviour gui = Scene();
@@ -289,7 +307,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Settings_restore_the_saved_volumes_and_close_saves_them()
+    public void Settings_restore_the_saved_volumes_and_close_saves_the_slider_values()
     {
         GUIBehaviour gui = Scene();
         PlayerPrefsManager.SetString("Music_Volume", "0.25");
@@ -303,11 +321,12 @@ public class GuiTests
         Assert.Equal(0.25f, form.musicSlider.Value);
         Assert.Equal(1f, form.sfxSlider.Value);
 
-        MasterAudio.PlaylistMasterVolume = 0.5f;
+        form.sfxSlider.Value = 0.4f;
         Click(Button(form, "OnCloseClicked"));
 
         Assert.False(form.Widget.Active);
-        Assert.Equal(0.5f.ToString(), PlayerPrefsManager.GetString("Music_Volume"));
+        Assert.Equal(0.25f.ToString(), PlayerPrefsManager.GetString("Music_Volume"));
+        Assert.Equal(0.4f.ToString(), PlayerPrefsManager.GetString("SFX_Volume"));
     }
 
     [Theory]
@@ -403,7 +422,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void A_disabled_button_ignores_clicks_and_shows_its_disabled_state()
+    public void A_disabled_hidden_or_untriggered_button_ignores_clicks()
     {
         Scene();
         var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
@@ -422,6 +441,11 @@ public class GuiTests
         Assert.Equal(1, no);
         Assert.True(button.NormalState.gameObject.activeSelf);
 
+        form.Widget.Active = false;
+        Click(button);
+        Assert.Equal(1, no);
+
+        form.Widget.Active = true;
         button.IsTriggerEnable = false;
         Click(button);
         Assert.Equal(1, no);
