@@ -568,6 +568,10 @@ public class GuiTests
         Assert.All(shown, r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
         Click(shown[0]);
         Assert.Same(data[shown[0].Index], clicked);
+
+        scroll.ScrollTo(data.Count - 1, false);
+        Assert.True(TestHost.StepUntil(() => scroll.GetUsedElementItems().Any(r => r.Index == data.Count - 1)));
+        Assert.All(scroll.GetUsedElementItems(), r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
     }
 
     class TestRow : PureScrollItem
@@ -633,13 +637,46 @@ public class GuiTests
         Assert.Equal("abc", "abc".ToDigitNumber());
     }
 
+    [Theory]
+    [InlineData("{0:lion,lions}", "1", "1 lion")]
+    [InlineData("{0:lion,lions}", "10", "10 lions")]
+    [InlineData("{0:a,b,c}", "2", "2 b")]
+    [InlineData("{0:a,b,c}", "5", "5 c")]
+    [InlineData("{0:a,b,c}", "11", "11 c")]
+    [InlineData("{0:a,b,c}", "21", "21 a")]
+    [InlineData("{0:a,b,c}", "1000", "1 000 c")]
+    [InlineData("{0:lion,lions} left", "x", "lion left")]
+    public void Plurals_pick_the_form_for_the_count(string text, string count, string shown)
+    {
+        Assert.Equal(shown, L10N.GetPluralized(text, count));
+    }
+
+    [Theory]
+    [InlineData("EN", "place 21~", "place 21st")]
+    [InlineData("EN", "place 12~", "place 12th")]
+    [InlineData("EN", "place 22~ or 3~", "place 22nd or 3rd")]
+    [InlineData("EN", "a~b {0}~", "ab {0}~")]
+    [InlineData("RU", "place 21~", "place 21~")]
+    public void English_ordinals_get_their_endings(string language, string text, string shown)
+    {
+        string was = L10N.Localization;
+        try
+        {
+            L10N.Localization = language;
+            Assert.Equal(shown, L10N.ControlEnglishNumbersSuffix(text));
+        }
+        finally
+        {
+            L10N.Localization = was;
+        }
+    }
+
     [Fact]
     public void Localized_texts_come_from_the_locale_in_the_current_language_and_fill_their_slots()
     {
         Scene();
         global::Config.get.LoadLocaleFromJSON(@"{""l10n"":{
             ""greet"":{""EN"":""Hello {0}""},
-            ""place"":{""EN"":""You are 21~""},
             ""blank"":{""EN"":""""},
             ""other"":{""RU"":""x""}}}");
         string was = L10N.Localization;
