@@ -329,6 +329,34 @@ public class GuiTests
         Assert.Equal(0.4f.ToString(), PlayerPrefsManager.GetString("SFX_Volume"));
     }
 
+    [Fact]
+    public void Settings_open_the_language_list_with_the_device_language_first_and_back_returns()
+    {
+        GUIBehaviour gui = Scene(@"{""configs"":{""constants"":{""supported_languages"":{""value"":[""ru"",""de"",""en""]}}}}");
+        ConfigConstants.InitConstants();
+        PlayerPrefs.SetString(UserInfo.LOCALE_SET_KEY, "de");
+        FormSettings settings = gui.FindForm<FormSettings>();
+        new GameObject("Music_Brd").transform.parent = settings.musicSlider.transform;
+        new GameObject("SFX_Brd").transform.parent = settings.sfxSlider.transform;
+        FormLanguageSelect languages = gui.FindForm<FormLanguageSelect>();
+        languages.Scroll.gameObject.AddComponent<PureContent>();
+        var tool = new SettingsTool(View());
+        tool.SetupTool();
+
+        Click(Button(settings, "SelectLanguageClicked"));
+
+        Assert.IsType<LanguageSelectTool>(tool.ChildTool);
+        Assert.False(settings.Widget.Active);
+        Assert.True(languages.Widget.Active);
+        Assert.Equal(new[] { "en", "ru", "de" }, languages.Scroll.ItemsData.Cast<LanguageSelectItem>().Select(l => l.LocaleName));
+        Assert.Equal("de", languages.Scroll.Content.ContentString);
+
+        Click(Button(languages, "LanguageSelectBackClicked"));
+        Assert.Null(tool.ChildTool);
+        Assert.False(languages.Widget.Active);
+        Assert.True(settings.Widget.Active);
+    }
+
     [Theory]
     [InlineData(1, true)]
     [InlineData(0, false)]
