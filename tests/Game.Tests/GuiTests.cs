@@ -1,0 +1,737 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PureGUI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The GUI jobs the tools drive: forms opened through GUIBehaviour ("Forms/&lt;FormType&gt;"), clicks delivered
+/// as PureCamera delivers them, the form's "*_PureMessage" handler calling back into its tool.
+/// </summary>
+public class GuiTests
+{
+    const string Config = @"{""configs"":{""realtime"":{""sf_connection"":{""ip"":""localhost"",""zone"":""TestZone""}}}}";
+
+    /// <summary>A fresh scene with what App.Start makes before forms are asked for, a config and a user.</summary>
+    static GUIBehaviour Scene(string config = Config, Dictionary<string, object> user = null)
+    {
+        TestHost.NewScene();
+        ResourcesManager.Create();
+        GUIBehaviour gui = GUIBehaviour.Create();
+        var init = gui.InitializeForms();
+        while (init.MoveNext()) { }
+        global::Config.get.LoadFromJSON(config);
+        LibModel.get.world = new Dictionary<string, object> { { "user", user ?? new Dictionary<string, object>() } };
+        return gui;
+    }
+
+    /// <summary>A button of the form as its prefab holds it: a trigger area and the handler name it sends.</summary>
+    static PureButton Button(Component parent, string clickedMessage, string content = null)
+    {
+        var button = new GameObject(clickedMessage).AddComponent<PureButton>();
+        button.transform.parent = parent.transform;
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = clickedMessage;
+        if (content != null)
+        {
+            button.gameObject.AddComponent<PureContent>().ContentString = content;
+        }
+        button.InitContent();
+        return button;
+    }
+
+    /// <summary>A press and release over the widget, as PureCamera sends them.</summary>
+    static void Click(PureWidget widget)
+    {
+        widget.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        widget.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+    }
+
+    static BuilderMapView View()
+    {
+        return new GameObject("MapView").AddComponent<BuilderMapView>();
+    }
+
+    #region Jobs
+
+    [Fact]
+    public void Popups_queue_and_the_bottom_button_shows_the_next()
+    {
+        GUIBehaviour gui = Scene();
+        PopupManager.ShowPopups(new[]
+        {
+            new PopupParameters { popup_type = "info", localized = true, title = "First", description = "one", buttons = new[] { new PopupButton { text = "Ok" } } },
+            new PopupParameters { popup_type = "info", localized = true, title = "Second", description = "two", no_close = true },
+        });
+        FormPopup popup = gui.FindForm<FormPopup>();
+        Assert.True(PopupManager.IsInfoPopupActive());
+        Assert.Equal("First", popup.TitleText);
+
+        Click(Button(popup, "BottomButtonClicked"));
+
+        Assert.True(popup.Widget.Active);
+        Assert.Equal("Second", popup.TitleText);
+        Assert.False(popup.BottomButtonVisibility);
+        Assert.False(popup.CloseButtonVisibility);
+        Assert.True(PopupManager.CloseCurrentPopup());
+        Assert.False(PopupManager.IsAnyPopupActive());
+    }
+
+    [Fact]
+    public void A_server_popup_closes_on_a_button_press_and_the_next_one_presses_itself_when_its_time_is_up()
+    {
+        GUIBehaviour gui = Scene();
+        FormCustomWindow window = gui.FindForm<FormCustomWindow>();
+        for (int i = 0; i < 2; i++)
+        {
+            window.Buttons.Add(Button(window, "Button"));
+            window.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
+        }
+        PopupManager.ShowPopups(new[]
+        {
+            new PopupParameters { localized = true, title = "News", description = "d", buttons = new[]
+                {
+                    new PopupButton { text = "Later" },
+                    new PopupButton { text = "Open", action = "url", url = "https://localhost/news" },
+                } },
+            new PopupParameters { localized = true, title = "Soon", description = "d", auto_handler_in = 2,
+                buttons = new[] { new PopupButton { text = "Ok" } } },
+        });
+        Assert.Equal("News", window.TitleTextSprite.Text);
+        Assert.True(window.Buttons[1].Active);
+        Assert.Equal("Open", window.ButtonTexts[1].Text);
+
+        Click(window.Buttons[1]);
+        Assert.Equal("Soon", window.TitleTextSprite.Text);
+        Assert.False(window.Buttons[1].Active);
+
+        for (int i = 0; i < 15; i++) Host.Step(0.1f);
+        Assert.True(window.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => !window.Widget.Active, 10, 0.1f));
+        Assert.Null(PopupManager.CurrentPopup);
+    }
+
+    [Theory]
+    [InlineData("info", typeof(FormPopup))]
+    [InlineData("warning", typeof(FormPopupWarning))]
+    [InlineData("custom", typeof(FormCustomWindow))]
+    [InlineData(null, typeof(FormCustomWindow))]
+    [InlineData("unknown", typeof(FormCustomWindow))]
+    public void A_popup_type_picks_its_form(string popupType, Type formType)
+    {
+        Scene();
+        PopupManager.ShowPopups(new[] { new PopupParameters { popup_type = popupType, localized = true, title = "T", description = "D", warning_param = new PopupWarningParam() } });
+
+        Assert.IsType(formType, PopupManager.CurrentPopup);
+        Assert.True(PopupManager.IsAnyPopupActive());
+        Assert.Equal(formType == typeof(FormPopupWarning), PopupManager.IsWarningPopupActive());
+        Assert.True(PopupManager.CloseCurrentPopup());
+        Assert.Null(PopupManager.CurrentPopup);
+    }
+
+    [Fact]
+    public void Shop_enables_the_categories_the_user_has_and_a_category_tile_opens_its_items()
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "shop_categories_enabled", new Dictionary<string, object> { { "Shield", 1 } } },
+        });
+        FormShop form = gui.FindForm<FormShop>();
+        PureButton army = Button(form.MainCategories, "OpenShopCategory", "Army");
+        PureButton shield = Button(form.MainCategories, "OpenShopCategory", "Shield");
+        form.Categories = new PureWidget[] { army, shield };
+        form.CategoriesIcons = new[] { new GameObject("ArmyIcon").AddComponent<PureSprite>(), new GameObject("ShieldIcon").AddComponent<PureSprite>() };
+        var items = new Dictionary<ShopCategory, List<ShopItemDetails>>
+        {
+            { ShopCategory.Shield, new List<ShopItemDetails>
+                {
+                    new ShopItemDetails(90001, 900, "shield_1", 10, ResourceType.spice, ShopCategory.Shield),
+                    new ShopItemDetails(90002, 900, "shield_2", 20, ResourceType.spice, ShopCategory.Shield),
+                } },
+        };
+        var tool = new ShopTool(View(), true, items, new Dictionary<ShopCategory, int>());
+        tool.SetupTool();
+
+        Assert.True(form.Widget.Active);
+        Assert.True(form.MainCategories.Active);
+        Assert.False(army.Enabled);
+        Assert.Equal(0.25f, form.CategoriesIcons[0].Color.a);
+        Assert.True(shield.Enabled);
+        Assert.False(form.BackButton.Enabled);
+
+        Click(army);
+        Assert.Null(tool.ChildTool);
+
+        Click(shield);
+        Assert.IsType<ShopShieldTool>(tool.ChildTool);
+        Assert.False(form.MainCategories.Active);
+        Assert.True(form.SubCategory.Active);
+        Assert.True(form.BackButton.Enabled);
+        Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.ItemsData.Cast<ShopItemDetails>().Select(i => i.ItemCode));
+
+        form.BackButton.IsTriggerEnable = true;
+        form.BackButton.ClickedMessage = "BackDialog";
+        Click(form.BackButton);
+        Assert.Null(tool.ChildTool);
+        Assert.True(form.MainCategories.Active);
+        Assert.False(form.SubCategory.Active);
+
+        Click(Button(form, "CloseDialog"));
+        Assert.False(form.Widget.Active);
+    }
+
+    [Fact]
+    public void Inbox_chat_shows_a_message_sent_from_the_form_and_the_yes_no_box_mutes_its_sender()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        UserInfo.get.userName = "Me";
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        inbox.ChatMessageLbl.Text = "hello squad";
+        Click(Button(inbox, "Send"));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
+        var message = (SyncData.ChatMessage)inbox.ChatScrollList.ItemsData[0];
+        Assert.Equal("hello squad", message.message);
+        Assert.Equal(UserInfo.get.uniqueIdentifier, message.sender_uid);
+        Assert.Equal(string.Empty, inbox.ChatMessageLbl.Text);
+
+        // The chat item's menu asks to mute the sender: the yes/no box opens, and its Yes button mutes.
+        inbox.OnMuteCallback(message.sender_uid, message.sender_name, message.message);
+        FormMessageBoxYesNo box = gui.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "ButtonYesClicked"));
+        Assert.False(box.Widget.Active);
+        Assert.True(ChatMuteHelper.IsMuted(message.sender_uid));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 0));
+
+        SmartFoxManager.get.SendChatMessageToGlobalChat("muted now");
+        Host.Step(0.1f);
+        Host.Step(0.1f);
+        Assert.DoesNotContain(inbox.ChatScrollList.ItemsData.Cast<SyncData.ChatMessage>(), m => m.message == "muted now");
+    }
+
+    [Fact]
+    public void Closing_the_inbox_leaves_the_global_chat_and_opening_it_again_joins_it()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        new InboxTool(View()).SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        Click(Button(inbox, "Close"));
+        Assert.False(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => !SmartFoxManager.get.isGlobalChatAvailable()));
+
+        new InboxTool(View()).SetupTool();
+        Assert.True(inbox.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    [Fact]
+    public void The_chat_input_shows_what_is_typed_on_the_device_keyboard_and_enter_sends_it()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+
+        Click(Button(inbox, "ChatInput"));
+        Assert.True(TestHost.StepUntil(() => MobileKeyboard.Active));
+        MobileKeyboard.Text = "hi\tthere";
+        Assert.True(TestHost.StepUntil(() => inbox.ChatMessageLbl.Text == "hithere"));
+
+        inbox.ChatKeyboard.SimulateEnterKeyPressed();
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
+        Assert.Equal("hithere", ((SyncData.ChatMessage)inbox.ChatScrollList.ItemsData[0]).message);
+        Assert.Equal(string.Empty, inbox.ChatMessageLbl.Text);
+    }
+
+    [Fact]
+    public void Inbox_chat_while_offline_keeps_the_text_and_the_message_box_reconnects()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
+        var tool = new InboxTool(View());
+        tool.SetupTool();
+        FormInbox inbox = gui.FindForm<FormInbox>();
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        SmartFoxManager.get.Disconnect();
+        for (int i = 0; i < 5; i++) Host.Step(0.1f);
+        Assert.False(SmartFoxManager.get.isGlobalChatAvailable());
+
+        inbox.ChatMessageLbl.Text = "too early";
+        Click(Button(inbox, "Send"));
+
+        Assert.Equal("too early", inbox.ChatMessageLbl.Text);
+        FormMessageBox box = gui.FindForm<FormMessageBox>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "Ok"));
+        Assert.False(box.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    [Fact]
+    public void Friends_lists_the_bound_friends_in_pairs_without_ourselves_and_closes()
+    {
+        GUIBehaviour gui = Scene();
+        UserInfo.get.uniqueIdentifier = "me";
+        var a = new SocialAPI.Friend { uid = "a" };
+        var b = new SocialAPI.Friend { uid = "b" };
+        var d = new SocialAPI.Friend { uid = "d" };
+        SocialAPI.get.friends.AddRange(new[] { a, new SocialAPI.Friend { uid = "me" }, b, new SocialAPI.Friend { name = "not playing" }, d });
+        var tool = new FriendsTool(View());
+        tool.SetupTool();
+        FormFriends form = gui.FindForm<FormFriends>();
+        Assert.True(form.Widget.Active);
+
+        Assert.True(TestHost.StepUntil(() => form.ScrollItemData != null));
+        var pairs = form.ScrollItemData.Cast<SocialAPI.PairOfFriends>().ToList();
+        Assert.Equal(2, pairs.Count);
+        Assert.Same(a, pairs[0].Friend1);
+        Assert.Same(b, pairs[0].Friend2);
+        Assert.Same(d, pairs[1].Friend1);
+        Assert.Null(pairs[1].Friend2);
+        Assert.Same(form.ScrollItemData, form.Scroll.ItemsData);
+
+        Click(Button(form, "Close"));
+        Assert.False(form.Widget.Active);
+    }
+
+    [Fact]
+    public void Settings_restore_the_saved_volumes_and_close_saves_the_slider_values()
+    {
+        GUIBehaviour gui = Scene();
+        PlayerPrefsManager.SetString("Music_Volume", "0.25");
+        FormSettings form = gui.FindForm<FormSettings>();
+        // The sliders' border sprites, as the prefab holds them.
+        new GameObject("Music_Brd").transform.parent = form.musicSlider.transform;
+        new GameObject("SFX_Brd").transform.parent = form.sfxSlider.transform;
+        var tool = new SettingsTool(View());
+        tool.SetupTool();
+        Assert.True(form.Widget.Active);
+        Assert.Equal(0.25f, form.musicSlider.Value);
+        Assert.Equal(1f, form.sfxSlider.Value);
+
+        form.sfxSlider.Value = 0.4f;
+        Click(Button(form, "OnCloseClicked"));
+
+        Assert.False(form.Widget.Active);
+        Assert.Equal(0.25f.ToString(), PlayerPrefsManager.GetString("Music_Volume"));
+        Assert.Equal(0.4f.ToString(), PlayerPrefsManager.GetString("SFX_Volume"));
+    }
+
+    [Fact]
+    public void Settings_open_the_language_list_with_the_device_language_first_and_back_returns()
+    {
+        GUIBehaviour gui = Scene(@"{""configs"":{""constants"":{""supported_languages"":{""value"":[""ru"",""de"",""en""]}}}}");
+        ConfigConstants.InitConstants();
+        PlayerPrefs.SetString(UserInfo.LOCALE_SET_KEY, "de");
+        FormSettings settings = gui.FindForm<FormSettings>();
+        new GameObject("Music_Brd").transform.parent = settings.musicSlider.transform;
+        new GameObject("SFX_Brd").transform.parent = settings.sfxSlider.transform;
+        FormLanguageSelect languages = gui.FindForm<FormLanguageSelect>();
+        languages.Scroll.gameObject.AddComponent<PureContent>();
+        var tool = new SettingsTool(View());
+        tool.SetupTool();
+
+        Click(Button(settings, "SelectLanguageClicked"));
+
+        Assert.IsType<LanguageSelectTool>(tool.ChildTool);
+        Assert.False(settings.Widget.Active);
+        Assert.True(languages.Widget.Active);
+        Assert.Equal(new[] { "en", "ru", "de" }, languages.Scroll.ItemsData.Cast<LanguageSelectItem>().Select(l => l.LocaleName));
+        Assert.Equal("de", languages.Scroll.Content.ContentString);
+
+        Click(Button(languages, "LanguageSelectBackClicked"));
+        Assert.Null(tool.ChildTool);
+        Assert.False(languages.Widget.Active);
+        Assert.True(settings.Widget.Active);
+    }
+
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(0, false)]
+    public void Account_select_lists_the_other_accounts_and_change_switches_to_the_chosen_one(int tutorialCompleted, bool closable)
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "tutor", new Dictionary<string, object> { { "completed", tutorialCompleted } } },
+        });
+        UserInfo.get.uniqueIdentifier = "me";
+        var accounts = new[] { new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-1" }, new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-2" } };
+        var tool = new AccountSelectTool(View(), accounts);
+        tool.SetupTool();
+        FormAccountSelect form = gui.FindForm<FormAccountSelect>();
+
+        Assert.True(form.Widget.Active);
+        Assert.Equal(accounts, form.ScrollItemData);
+        Assert.True(form.Scroll.Locked);
+        Assert.Equal(closable, form.CloseButton.Active);
+
+        // A row click leaves the chosen uid in the scroll's content.
+        form.Scroll.gameObject.AddComponent<PureContent>().ContentString = "other-2";
+        Click(Button(form, "Change"));
+
+        Assert.Equal("other-2", UserInfo.get.uniqueIdentifier);
+        Assert.False(form.Widget.Active);
+    }
+
+    #endregion
+
+    #region Forms and widgets
+
+    [Fact]
+    public void Forms_are_made_once_hidden_and_made_again_after_they_are_destroyed()
+    {
+        GUIBehaviour gui = Scene();
+        FormMessageBox first = gui.FindForm<FormMessageBox>();
+        Assert.False(first.Widget.Active);
+        Assert.Same(first, gui.FindForm<FormMessageBox>());
+
+        UnityEngine.Object.Destroy(first.gameObject);
+        Host.Step(0.1f);
+        Assert.False(gui.forms_instances.ContainsKey(typeof(FormMessageBox).Name));
+        FormMessageBox second = gui.FindForm<FormMessageBox>();
+        Assert.NotSame(first, second);
+
+        bool done = false;
+        gui.FindFormsAsync(new[] { typeof(FormMessageBox), typeof(FormPopup) }, () => done = true);
+        Assert.True(TestHost.StepUntil(() => done));
+        Assert.True(gui.forms_instances.ContainsKey(typeof(FormPopup).Name));
+        Assert.Same(second, gui.FindForm<FormMessageBox>());
+        Assert.False(gui.FindForm<FormLoading>().Widget.Active);
+    }
+
+    [Fact]
+    public void The_server_allowed_forms_limit_what_a_tool_opens_unless_the_tool_ignores_them()
+    {
+        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
+        {
+            { "allowed_forms", new Dictionary<string, object> { { typeof(FormMessageBox).Name, 1 } } },
+        });
+        new SettingsTool(View()).SetupTool();
+        Assert.False(gui.forms_instances.ContainsKey(typeof(FormSettings).Name));
+
+        new AccountSelectTool(View(), null).SetupTool();
+        Assert.True(gui.FindForm<FormAccountSelect>().Widget.Active);
+    }
+
+    /// <summary>
+    /// Every form, but three whose set-up needs more than a blank prefab holds (FormCursorMarker: its animation
+    /// curve's keys; FormPlayingReplay: a ResourcesLootAnimation beside it; FormTutorial: the widgets of its NPC
+    /// effect settings).
+    /// </summary>
+    public static IEnumerable<object[]> FormTypes()
+    {
+        var needMore = new[] { typeof(FormCursorMarker), typeof(FormPlayingReplay), typeof(FormTutorial) };
+        return typeof(GUIBehaviour).Assembly.GetTypes()
+            .Where(t => t.IsSubclassOf(typeof(PureForm)) && !t.IsAbstract && !needMore.Contains(t))
+            .OrderBy(t => t.Name)
+            .Select(t => new object[] { t });
+    }
+
+    /// <summary>Forms come from "Forms/&lt;type&gt;" with no exception in their set-up (Awake, OnEnable).</summary>
+    [Theory]
+    [MemberData(nameof(FormTypes))]
+    public void Forms_open_from_their_prefab_without_errors(Type formType)
+    {
+        GUIBehaviour gui = Scene();
+        var errors = new List<string>();
+        Application.RegisterLogCallback((text, stack, type) =>
+        {
+            if (type == LogType.Exception) errors.Add(text + stack);
+        });
+        var form = (PureForm)typeof(GUIBehaviour).GetMethod("FindForm", Type.EmptyTypes).MakeGenericMethod(formType).Invoke(gui, null);
+        Application.RegisterLogCallback(null);
+
+        Assert.Same(form, gui.forms_instances[formType.Name]);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
+    [Fact]
+    public void A_disabled_hidden_or_untriggered_button_ignores_clicks()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+
+        button.Enabled = false;
+        Click(button);
+        Assert.Equal(0, no);
+        Assert.True(button.DisabledState.gameObject.activeSelf);
+        Assert.False(button.NormalState.gameObject.activeSelf);
+
+        button.Enabled = true;
+        Click(button);
+        Assert.Equal(1, no);
+        Assert.True(button.NormalState.gameObject.activeSelf);
+
+        form.Widget.Active = false;
+        Click(button);
+        Assert.Equal(1, no);
+
+        form.Widget.Active = true;
+        button.IsTriggerEnable = false;
+        Click(button);
+        Assert.Equal(1, no);
+    }
+
+    [Fact]
+    public void A_press_shows_the_active_state_until_released_outside_and_then_sends_nothing()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+        var changes = new List<WIDGET_VISUAL_STATE_ENUM>();
+        button.PureWidgetStateChange += (sender, from, to) => changes.Add(to);
+
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        Assert.True(button.ActiveState.gameObject.activeSelf);
+        Assert.False(button.NormalState.gameObject.activeSelf);
+        button.gameObject.SendMessage(PureCamera.OnDeactiveMethod, SendMessageOptions.DontRequireReceiver);
+
+        Assert.True(button.NormalState.gameObject.activeSelf);
+        Assert.Equal(new[] { WIDGET_VISUAL_STATE_ENUM.Active, WIDGET_VISUAL_STATE_ENUM.Normal }, changes);
+        Assert.Equal(0, no);
+    }
+
+    [Fact]
+    public void A_blocking_parent_turns_a_click_into_a_release()
+    {
+        Scene();
+        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        int no = 0, released = 0;
+        form.NoCallback += () => no++;
+        PureButton button = Button(form, "ButtonNoClicked");
+        button.Released += s => released++;
+
+        form.BlockClickedMessage = true;
+        Click(button);
+
+        Assert.Equal(0, no);
+        Assert.Equal(1, released);
+    }
+
+    [Fact]
+    public void A_check_box_toggles_on_each_click_and_sends_its_message_after_the_change()
+    {
+        Scene();
+        var root = new GameObject("Root").AddComponent<CheckBoxReceiver>();
+        var box = new GameObject("Sound").AddComponent<PureCheckBox>();
+        box.transform.parent = root.transform;
+        box.IsTriggerEnable = true;
+        box.ClickedMessage = "SoundToggled";
+        box.InitContent();
+        Host.Step(0.1f);
+
+        Click(box);
+        Click(box);
+
+        Assert.Equal(new[] { true, false }, root.Seen);
+        Assert.False(box.IsChecked);
+    }
+
+    class CheckBoxReceiver : PureWidget
+    {
+        public readonly List<bool> Seen = new List<bool>();
+
+        void SoundToggled_PureMessage(object sender)
+        {
+            Seen.Add(((PureCheckBox)sender).IsChecked);
+        }
+    }
+
+    [Fact]
+    public void An_auto_button_held_down_repeats_after_its_delay_and_its_release_is_no_click()
+    {
+        Scene();
+        var button = new GameObject("More").AddComponent<PureAutoButton>();
+        button.IsTriggerEnable = true;
+        button.AutoClickDelay = 0.5f;
+        button.AutoClickRepeat = 0.2f;
+        int auto = 0, clicked = 0;
+        button.AutoClick += s => auto++;
+        button.Clicked += s => clicked++;
+
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        for (int i = 0; i < 9; i++) Host.Step(0.1f);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+        Host.Step(0.1f);
+
+        Assert.InRange(auto, 2, 3);
+        Assert.Equal(0, clicked);
+    }
+
+    [Fact]
+    public void A_scroll_list_binds_the_visible_rows_to_the_data_and_reports_a_row_click()
+    {
+        Scene();
+        var row = new GameObject("Row").AddComponent<TestRow>();
+        row.IsTriggerEnable = true;
+        row.Transform.Height = 50f;
+        row.RootWidget = row;
+        row.gameObject.SetActive(false);
+        var list = new GameObject("List");
+        list.SetActive(false);
+        var scroll = list.AddComponent<PureScrollList>();
+        scroll.Item = row;
+        scroll.ScrollOrientation = PureScrollStyle.Vertical;
+        scroll.Transform.Height = 120f;
+        list.SetActive(true);
+        var data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        IScrollItemData clicked = null;
+        scroll.OnSelectedItemChanged += s => clicked = scroll.SelectedItem;
+
+        scroll.Refresh(data);
+        Assert.True(TestHost.StepUntil(() => scroll.Initialized));
+
+        var shown = scroll.GetUsedElementItems().OrderBy(r => r.Index).ToList();
+        Assert.NotEmpty(shown);
+        Assert.True(shown.Count < data.Count);
+        Assert.All(shown, r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
+        Click(shown[0]);
+        Assert.Same(data[shown[0].Index], clicked);
+
+        scroll.ScrollTo(data.Count - 1, false);
+        Assert.True(TestHost.StepUntil(() => scroll.GetUsedElementItems().Any(r => r.Index == data.Count - 1)));
+        Assert.All(scroll.GetUsedElementItems(), r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
+    }
+
+    class TestRow : PureScrollItem
+    {
+        public IScrollItemData Bound;
+
+        public override void Refresh(IScrollItemData data)
+        {
+            Bound = data;
+        }
+    }
+
+    #endregion
+
+    #region Rules the jobs rest on
+
+    [Fact]
+    public void Invitations_go_once_per_player()
+    {
+        string uid = "friend-" + Guid.NewGuid().ToString("N");
+        Assert.False(InviteToSquadHelper.IsInvited(uid));
+        Assert.True(InviteToSquadHelper.CanSendInvitation(uid));
+        Assert.False(InviteToSquadHelper.CanSendInvitation(uid));
+        Assert.True(InviteToSquadHelper.IsInvited(uid));
+        Assert.False(InviteToSquadHelper.CanSendInvitation(string.Empty));
+        InviteToSquadHelper.Clear();
+        Assert.True(InviteToSquadHelper.CanSendInvitation(uid));
+    }
+
+    [Fact]
+    public void Mutes_are_saved_in_the_prefs_only_when_the_feature_is_on()
+    {
+        Scene();
+        string first = "a-" + Guid.NewGuid().ToString("N");
+        ChatMuteHelper.Mute(first);
+        Assert.True(ChatMuteHelper.IsMuted(first));
+        Assert.False(ChatMuteHelper.IsMuted(string.Empty));
+        Assert.Equal(string.Empty, PlayerPrefs.GetString("chat_muted_players", string.Empty));
+
+        PerformanceMonitor.Create();
+        global::Config.get.LoadFromJSON("{\"configs\":{\"features\":{\"save_muted_players_in_chat\":{\""
+            + PlatformHelper.currentPlatform() + "_" + Feature.Env() + "\":1}}}}");
+        string second = "b-" + Guid.NewGuid().ToString("N");
+        ChatMuteHelper.Mute(second);
+        Assert.Contains(second, PlayerPrefs.GetString("chat_muted_players", string.Empty).Split(','));
+    }
+
+    [Theory]
+    [InlineData(1234567, "1 234 567")]
+    [InlineData(999, "999")]
+    [InlineData(-1500, "-1 500")]
+    public void Counters_show_digit_groups(int value, string shown)
+    {
+        Assert.Equal(shown, value.ToDigitNumber());
+        Assert.Equal(shown, value.ToString().ToDigitNumber());
+    }
+
+    [Fact]
+    public void Fractions_keep_two_decimals_and_text_that_is_no_number_stays()
+    {
+        Assert.Equal("2.5", 2.50f.ToDigitNumber());
+        Assert.Equal("1 000.25", "1000.25".ToDigitNumber());
+        Assert.Equal("abc", "abc".ToDigitNumber());
+    }
+
+    [Theory]
+    [InlineData("{0:lion,lions}", "1", "1 lion")]
+    [InlineData("{0:lion,lions}", "10", "10 lions")]
+    [InlineData("{0:a,b,c}", "2", "2 b")]
+    [InlineData("{0:a,b,c}", "5", "5 c")]
+    [InlineData("{0:a,b,c}", "11", "11 c")]
+    [InlineData("{0:a,b,c}", "21", "21 a")]
+    [InlineData("{0:a,b,c}", "1000", "1 000 c")]
+    [InlineData("{0:lion,lions} left", "x", "lion left")]
+    public void Plurals_pick_the_form_for_the_count(string text, string count, string shown)
+    {
+        Assert.Equal(shown, L10N.GetPluralized(text, count));
+    }
+
+    [Theory]
+    [InlineData("EN", "place 21~", "place 21st")]
+    [InlineData("EN", "place 12~", "place 12th")]
+    [InlineData("EN", "place 22~ or 3~", "place 22nd or 3rd")]
+    [InlineData("EN", "a~b {0}~", "ab {0}~")]
+    [InlineData("RU", "place 21~", "place 21~")]
+    public void English_ordinals_get_their_endings(string language, string text, string shown)
+    {
+        string was = L10N.Localization;
+        try
+        {
+            L10N.Localization = language;
+            Assert.Equal(shown, L10N.ControlEnglishNumbersSuffix(text));
+        }
+        finally
+        {
+            L10N.Localization = was;
+        }
+    }
+
+    [Fact]
+    public void Localized_texts_come_from_the_locale_in_the_current_language_and_fill_their_slots()
+    {
+        Scene();
+        global::Config.get.LoadLocaleFromJSON(@"{""l10n"":{
+            ""greet"":{""EN"":""Hello {0}""},
+            ""blank"":{""EN"":""""},
+            ""other"":{""RU"":""x""}}}");
+        string was = L10N.Localization;
+        try
+        {
+            L10N.Localization = "EN";
+            Assert.Equal("Hello {0}", L10N.GetLocalizedL10NInfo("greet"));
+            Assert.Equal("Hello Bob", L10N.GetLocalizedL10NInfoWithParams("greet", "Bob"));
+            Assert.Equal("Hello {0}", L10N.GetLocalizedL10NInfoWithParams("greet", "Bob", "extra"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("blank"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("other"));
+            Assert.Equal(L10N.Empty, L10N.GetLocalizedL10NInfo("missing"));
+            Assert.Equal("missing", L10N.GetLocalizedOrInputValue("missing"));
+        }
+        finally
+        {
+            L10N.Localization = was;
+        }
+    }
+
+    #endregion
+}
