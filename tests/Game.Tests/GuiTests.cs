@@ -22,7 +22,7 @@ public class GuiTests
         var init = gui.InitializeForms();
         while (init.MoveNext()) { }
         global::Config.get.LoadFromJSON(config);
-        LibModel.get.world = new Dictionary<string, object> { { "user", user ?? new Dictionary<string, object>() } };
+        LibModel.get.world = LibModel.get.our_world = new Dictionary<string, object> { { "user", user ?? new Dictionary<string, object>() } };
         return gui;
     }
 
