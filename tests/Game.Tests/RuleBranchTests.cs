@@ -142,6 +142,23 @@ public class RuleBranchTests
     }
 
     [Fact]
+    public void ListingAnObjectsActions_LeavesTheConfigsStateCommandsAsTheyWere()
+    {
+        RulesWorld.Start(AppState.Builder);
+        var building = MapObjectsCreator.Create("BuilderMapObject");
+        building.Properties = new Dictionary<string, object>(LibProcessor.GetConfigItemByCode(20101)) { ["class_id"] = 20100 };
+        building.Code = 20101;
+        building.State = 2;
+        var stateCommands = Config.get.Value<Dictionary<string, object>>(new[] { "actions", "building", "2" });
+        int before = stateCommands.Count;
+
+        building.GetAvailableActions();
+
+        // The "-1" commands are offered, but Exec must still find them under "-1", not under the state.
+        Assert.Equal(before, stateCommands.Count);
+    }
+
+    [Fact]
     public void FactoryFinishTooEarly_FallsBackToStopProduction()
     {
         RulesWorld.Start();
