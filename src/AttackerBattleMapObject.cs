@@ -111,7 +111,7 @@ public class AttackerBattleMapObject : BattleMapObject
 	private int _minAttackRange = -1;
 
 	/// <summary>
-	/// int.MaxValue marks "no override"; SetDamage and ResetDamage write only this field.
+	/// int.MaxValue marks a value not read yet (ResetDamage); SetDamage overrides the config value.
 	/// </summary>
 	private int _damage = int.MaxValue;
 
@@ -171,7 +171,12 @@ public class AttackerBattleMapObject : BattleMapObject
 	{
 		get
 		{
-			return 1000;
+			if (_attackSpeed >= 0)
+			{
+				return _attackSpeed;
+			}
+			_attackSpeed = GetBuffedProperty("AttackSpeed");
+			return _attackSpeed;
 		}
 	}
 
@@ -246,15 +251,28 @@ public class AttackerBattleMapObject : BattleMapObject
 	{
 		get
 		{
-			return 999999;
+			if (_attackRange >= 0)
+			{
+				return _attackRange;
+			}
+			_attackRange = GetBuffedProperty("AttackRange") / 40;
+			return _attackRange;
 		}
 	}
 
+	/// <summary>
+	/// The configured range in cells, which SetRange does not change.
+	/// </summary>
 	public int RealAttackRange
 	{
 		get
 		{
-			return 999999;
+			if (_realAttackRange >= 0)
+			{
+				return _realAttackRange;
+			}
+			_realAttackRange = GetBuffedProperty("AttackRange") / 40;
+			return _realAttackRange;
 		}
 	}
 
@@ -370,7 +388,12 @@ public class AttackerBattleMapObject : BattleMapObject
 	{
 		get
 		{
-			return 999999;
+			if (_damage != int.MaxValue)
+			{
+				return _damage;
+			}
+			_damage = GetBuffedProperty("Damage");
+			return _damage;
 		}
 	}
 

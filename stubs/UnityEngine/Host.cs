@@ -20,6 +20,12 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; private set; }
 
+        /// <summary>What the prefabs hold besides the script of their own name, as the host knows it: prefab name (the
+        /// path's last part) to the class names of the components its placeholder also carries (the game's
+        /// MonoBehaviours, or Unity's own such as MeshRenderer).</summary>
+        public static readonly System.Collections.Generic.Dictionary<string, string[]> PrefabComponents =
+            new System.Collections.Generic.Dictionary<string, string[]>();
+
         /// <summary>Called by Application.Quit: Run ends after the current frame.</summary>
         public static void Quit()
         {

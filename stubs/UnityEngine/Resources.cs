@@ -115,7 +115,7 @@ namespace UnityEngine
 
         /// <summary>
         /// A blank prefab named after the path's last part, carrying the game's MonoBehaviour of that name (a version suffix
-        /// such as ".1" dropped) where there is one.
+        /// such as ".1" dropped) where there is one, and the components Host.PrefabComponents lists for that name.
         /// </summary>
         static GameObject Placeholder(string name)
         {
@@ -123,13 +123,24 @@ namespace UnityEngine
             Type behaviour = FindBehaviour(Regex.Replace(name, @"\.\d+$", ""));
             if (behaviour != null)
                 FillFields(asset.AddComponent(behaviour), asset, 0);
+            string[] extra;
+            if (Host.PrefabComponents.TryGetValue(name, out extra))
+            {
+                foreach (string component in extra)
+                {
+                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? FindBehaviour(component);
+                    if (type != null && asset.GetComponent(type) == null)
+                        FillFields(asset.AddComponent(type), asset, 0);
+                }
+            }
             return asset;
         }
 
         /// <summary>
         /// Like a blank prefab: each null serialized field (public, or [SerializeField]; not [HideInInspector], which the
         /// inspector cannot wire) whose type is a component gets a blank child named after the field carrying that
-        /// component. Lists and arrays stay empty.
+        /// component; a serialized field of an art type (text, material, texture, ...) gets blank art. Lists and arrays
+        /// stay empty.
         /// </summary>
         static void FillFields(Component component, GameObject owner, int depth)
         {
@@ -140,6 +151,11 @@ namespace UnityEngine
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type fieldType = field.FieldType;
+                    if (IsArt(fieldType) && Serialization.IsSerialized(field) && field.GetValue(component) as Object == null)
+                    {
+                        field.SetValue(component, fieldType == typeof(TextAsset) ? new TextAsset(field.Name, new byte[0]) : Blank(fieldType, field.Name));
+                        continue;
+                    }
                     if (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract || fieldType.ContainsGenericParameters
                         || fieldType == typeof(Component) || fieldType == typeof(Behaviour) || fieldType == typeof(MonoBehaviour))
                         continue;
@@ -155,6 +171,13 @@ namespace UnityEngine
                         FillFields(value, child, depth + 1);
                 }
             }
+        }
+
+        // An asset a prefab refers to (text, material, texture, mesh, sound, font): not a component or a GameObject.
+        static bool IsArt(Type type)
+        {
+            return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type)
+                && type != typeof(GameObject) && type != typeof(Object) && type.Assembly == typeof(Object).Assembly;
         }
 
         static Type FindBehaviour(string name)

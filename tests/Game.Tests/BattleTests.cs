@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Battles and replays as the game runs them: App.SimulateBattle makes the BattleMapView from its prefab, the view
+/// builds the opponent's base (CreateMapObjects), its units and the tool, and every frame the AI runs the queued
+/// object actions up to server time. The text battle log (key:time/code/...;) shows what the simulation did.
+/// </summary>
+public class BattleTests
+{
+    static Dictionary<string, object> BaseWithCannon()
+    {
+        return BattleScene.World(2000, 0, BattleScene.Building(BattleScene.CC, 0, 0), BattleScene.Building(BattleScene.Cannon, 8, 8));
+    }
+
+    static List<long> Times(string log, string key, string code)
+    {
+        return Regex.Matches(log, "(?:^|;)" + key + ":(\\d+)/" + code + "(?=[/;])").Select(m => long.Parse(m.Groups[1].Value)).ToList();
+    }
+
+    static void AssertEvery(List<long> times, long period)
+    {
+        for (int i = 1; i < times.Count; i++)
+        {
+            Assert.Equal(period, times[i] - times[i - 1]);
+        }
+    }
+
+    [Fact]
+    public void TappedMarineDestroysTheCommandCentreAndTheBattleResultIsApplied()
+    {
+        App app = BattleScene.Start();
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 1), BaseWithCannon()));
+        Assert.True(view.Initialized);
+        Assert.IsType<DeployTool>(view.ActiveTool);
+        Assert.Single(view.Units[BattleScene.Marine]);
+        Assert.False(view.BattleBegan);
+
+        // A tap on the ground deploys the selected unit and starts the battle.
+        GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
+        Host.Step(0.1f);
+        Assert.True(view.BattleBegan);
+        Assert.True(((Unit)view.Units[BattleScene.Marine][0]).IsDeployed);
+
+        string log;
+        Assert.True(BattleScene.RunToEnd(view, out log));
+        Assert.StartsWith("101i0:", log);
+        Assert.Contains("/D/-10.-10;", log);
+        // 500 hit points at 25 a hit, one hit a second; the command centre (object 1) dies with the 20th.
+        List<long> hits = Times(log, "101i0", "A/1");
+        Assert.Equal(20, hits.Count);
+        AssertEvery(hits, 1000);
+        Assert.Contains("1:" + hits.Last() + "/De;", log);
+        // Then it walks on into the cannon's range (4 cells) and is shot every 1.5 s, 20 a shot: 5 shots.
+        List<long> shots = Times(log, "2", "A");
+        Assert.Equal(5, shots.Count);
+        AssertEvery(shots, 1500);
+        Assert.Matches("101i0:" + shots.Last() + "/De/[0-9.]+;$", log);
+
+        // The dry run of the battle action gives the result: the centre is 500 of 900 hit points.
+        Assert.Equal(2, view.Stars);
+        Assert.Equal(55, view.TotalDamage);
+        Assert.Equal(1000, view.MineralsEarned);
+        Assert.Equal(20, view.Fame);
+
+        // The real battle action applies it: half the opponent's 2000 minerals, win_2 fame.
+        TestHost.StepUntil(() => LibModel.instance.Get("user", "stats", "fame") != 100, 10);
+        Assert.Equal(120, LibModel.instance.Get("user", "stats", "fame"));
+        Assert.Equal(1100, LibModel.instance.Get("user", "resources", "minerals"));
+        Assert.Equal(0, LibModel.instance.Get("user", "units", "count"));
+        LibModel.instance.ExecuteOnWorld(LibModel.instance.opponent, () =>
+        {
+            Assert.Equal(1000, LibModel.instance.Get("user", "resources", "minerals"));
+            Assert.Equal(90, LibModel.instance.Get("user", "stats", "fame"));
+        });
+    }
+
+    [Fact]
+    public void ReplayRefillsTheArmyFromTheDeployLogAndPlaysTheSameBattleAtAnyFrameRate()
+    {
+        string first = null;
+        foreach (float deltaTime in new[] { 0.1f, 1f / 45f })
+        {
+            App app = BattleScene.Start();
+            var deploys = new Dictionary<string, SyncData.DeployAction[]>
+            {
+                { "101", new[] { BattleScene.Deploy(500, -10, -10) } },
+            };
+            BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 0), BaseWithCannon(), deploys));
+            Assert.Equal(AppState.Replay, app.AppState);
+            Assert.IsType<ReplayTool>(view.ActiveTool);
+            Assert.Single(view.Units[BattleScene.Marine]);
+
+            string log;
+            Assert.True(BattleScene.RunToEnd(view, out log, deltaTime));
+            Assert.StartsWith("101i0:500/D/-10.-10;", log);
+            Assert.Contains("1:", log);
+            if (first == null)
+            {
+                first = log;
+            }
+            Assert.Equal(first, log);
+        }
+    }
+
+    [Fact]
+    public void ReplayFormDrivesSpeedPauseAndReturnHome()
+    {
+        App app = BattleScene.Start();
+        var deploys = new Dictionary<string, SyncData.DeployAction[]> { { "101", new[] { BattleScene.Deploy(0, -10, -10) } } };
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 0), BaseWithCannon(), deploys));
+        FormPlayingReplay form = GUIBehaviour.get.FindForm<FormPlayingReplay>();
+        TestHost.StepUntil(() => BattleScene.Log.Contains("/M/"), 100, 0.1f);
+
+        // Speed steps 1, 2, 4 and back to 1, and the game clock follows it.
+        form.OnSpeedClicked();
+        Assert.Equal(2, app.Speed);
+        Assert.Equal(2f, Time.timeScale);
+        form.OnSpeedClicked();
+        form.OnSpeedClicked();
+        Assert.Equal(1, app.Speed);
+
+        // While paused the battle does not advance and the speed button does nothing.
+        form.OnPauseClicked();
+        Assert.True(view.ReplayPausedByUser);
+        long pausedAt = SyncQueue.instance.serverTime;
+        string log = BattleScene.Log;
+        for (int i = 0; i < 20; i++) Host.Step(0.1f);
+        Assert.Equal(pausedAt, SyncQueue.instance.serverTime);
+        Assert.Equal(log, BattleScene.Log);
+        form.OnSpeedClicked();
+        Assert.Equal(0, app.Speed);
+        form.OnPauseClicked();
+        Assert.False(view.ReplayPausedByUser);
+        Host.Step(0.1f);
+        Assert.True(SyncQueue.instance.serverTime > pausedAt);
+
+        // Exit leaves for home at normal speed; the tool lets go of the form.
+        app.Speed = 4;
+        form.OnExitClicked();
+        Assert.Equal(1, app.Speed);
+        Assert.Null(form.OnExitClicked);
+        Assert.Null(form.OnSpeedClicked);
+    }
+
+    [Theory]
+    [InlineData(true, 1)]   // the only unit died: units used up
+    [InlineData(false, 1)]  // the only building fell: base destroyed
+    [InlineData(true, 2)]   // one unit kept back: the 180 s run out
+    public void BattleEndsWhenUnitsAreUsedUpOrTheBaseIsDestroyedOrTimeRunsOut(bool cannon, int marines)
+    {
+        App app = BattleScene.Start();
+        Dictionary<string, object> opponent = cannon ? BaseWithCannon()
+            : BattleScene.World(2000, 0, BattleScene.Building(BattleScene.CC, 0, 0));
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, marines), opponent));
+        Assert.True(view.DeployUnit(100, new Int2(-10, -10)));
+        app.Speed = 10;
+
+        string log;
+        Assert.True(BattleScene.RunToEnd(view, out log, 0.1f, 400));
+        long length = SyncQueue.instance.serverTime - view.BattleStartedTime;
+        if (marines == 2)
+        {
+            Assert.Equal(view.TimeForBattle, length);
+            Assert.False(((Unit)view.Units[BattleScene.Marine].Single()).IsDeployed);
+        }
+        else
+        {
+            Assert.True(length < 60000);
+            Assert.Equal(cannon ? 55 : 100, view.TotalDamage);
+            Assert.Equal(cannon ? 2 : 5, view.Stars);
+        }
+    }
+}
