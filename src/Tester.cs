@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -24,7 +25,7 @@ public class Tester : MonoBehaviour
 
     /// <summary>
     /// Class name of the pack to run: AITestsPack, FPSIndependencyTestsPack, ProcessorTestsPack,
-    /// SyncQueueTestsPack or BattleResultsCompareTestsPack.
+    /// SyncQueueTestsPack, BattleResultsCompareTestsPack or any other TestsPackBase subclass.
     /// </summary>
     public string TestsPackName = "AITestsPack";
 
@@ -98,20 +99,18 @@ public class Tester : MonoBehaviour
         fxLog.Debug(this, string.Format("Tests pack {0} finished: {1} passed, {2} failed", TestsPackName, passed, failed));
     }
 
+    /// <summary>
+    /// The pack class named by TestsPackName, from any loaded assembly; null when there is none.
+    /// </summary>
     private TestsPackBase CreatePack()
     {
-        switch (TestsPackName)
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
-            case "AITestsPack":
-                return new AITestsPack(this);
-            case "FPSIndependencyTestsPack":
-                return new FPSIndependencyTestsPack(this);
-            case "ProcessorTestsPack":
-                return new ProcessorTestsPack(this);
-            case "SyncQueueTestsPack":
-                return new SyncQueueTestsPack(this);
-            case "BattleResultsCompareTestsPack":
-                return new BattleResultsCompareTestsPack(this);
+            Type type = assembly.GetType(TestsPackName, false);
+            if (type != null && !type.IsAbstract && typeof(TestsPackBase).IsAssignableFrom(type))
+            {
+                return (TestsPackBase)Activator.CreateInstance(type, new object[] { this });
+            }
         }
         return null;
     }
