@@ -80,7 +80,7 @@ public class BattleAction : ActionBase {
         if (!forDryMode) {
 			AddParameter("deployed_units", GetDeployedUnits(attackerResources, attackerBuffs, attackerShipCode, attackerHeroes));
 			AddParameter("attack_info", GetAttackInfo());
-			AddParameter("attack_info_destroyed", GetDestroyedInfo(lostUnits));
+			if (lostUnits != null) AddParameter("attack_info_destroyed", GetDestroyedInfo(lostUnits));
             if (cameraWaypoints != null) {
     			AddParameter("camera_waypoints", cameraWaypoints);
             }

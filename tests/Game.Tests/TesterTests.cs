@@ -43,6 +43,29 @@ public class TesterTests
         Assert.Contains("Tests pack ProbePack finished: 1 passed, 1 failed", all);
     }
 
+    /// <summary>
+    /// The game's BattleResultsCompareTestsPack over a recorded battle (test data standing in for the Resources file
+    /// Tests/battle/battleDefeat): the results the battle view estimates from an intermediate dry run and the damage
+    /// match those of the real battle action.
+    /// </summary>
+    [Fact]
+    public void ResultsComparePackPassesOnARecordedBattle()
+    {
+        BattleScene.Start();
+        Host.ResourcesFolder = System.IO.Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data", "Resources");
+        List<string> log = new List<string>();
+        Application.RegisterLogCallback((message, stack, type) => log.Add(message));
+
+        new GameObject("Tester").AddComponent<Tester>().TestsPackName = "BattleResultsCompareTestsPack";
+        Assert.True(TestHost.StepUntil(() => log.Any(l => l.Contains("finished")), 50, 0.1f));
+
+        string all = string.Join("\n", log);
+        Assert.Contains("PASSED Battle Result Compare Test / battle_0", all);
+        Assert.Contains("Tests pack BattleResultsCompareTestsPack finished: 1 passed, 0 failed", all);
+        // The real run took the loot, half the opponent's minerals, into the attacker's world.
+        Assert.Equal(1100, LibModel.instance.Get("user", "resources", "minerals"));
+    }
+
     [Fact]
     public void UnknownPackIsReported()
     {
