@@ -49,6 +49,8 @@ public class BattleTests
         Assert.True(BattleScene.RunToEnd(view, out log));
         Assert.StartsWith("101i0:", log);
         Assert.Contains("/D/-10.-10;", log);
+        // A diagonal step at MoveSpeed 200 takes 1000 * 141 / 200 ms.
+        AssertEvery(Times(log, "101i0", "M").Take(8).ToList(), 705);
         // 500 hit points at 25 a hit, one hit a second; the command centre (object 1) dies with the 20th.
         List<long> hits = Times(log, "101i0", "A/1");
         Assert.Equal(20, hits.Count);
@@ -85,14 +87,20 @@ public class BattleTests
         foreach (float deltaTime in new[] { 0.1f, 1f / 45f })
         {
             App app = BattleScene.Start();
+            SyncData.DeployAction ignored = BattleScene.Deploy(900, 10, -10);
+            ignored["ignore"] = 1;
+            var limits = new SyncData.DeployAction { { "resources", new Dictionary<string, object> { { "minerals", 777 } } } };
             var deploys = new Dictionary<string, SyncData.DeployAction[]>
             {
-                { "101", new[] { BattleScene.Deploy(500, -10, -10) } },
+                { "attacker_limits", new[] { limits } },
+                // An ignored entry ends its unit's list: the third marine is not in the army either.
+                { "101", new[] { BattleScene.Deploy(500, -10, -10), ignored, BattleScene.Deploy(1200, -10, 10) } },
             };
             BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 0), BaseWithCannon(), deploys));
             Assert.Equal(AppState.Replay, app.AppState);
             Assert.IsType<ReplayTool>(view.ActiveTool);
             Assert.Single(view.Units[BattleScene.Marine]);
+            Assert.Equal(777, UserInfo.instance.minerals);
 
             string log;
             Assert.True(BattleScene.RunToEnd(view, out log, deltaTime));
@@ -173,5 +181,20 @@ public class BattleTests
             Assert.Equal(cannon ? 55 : 100, view.TotalDamage);
             Assert.Equal(cannon ? 2 : 5, view.Stars);
         }
+    }
+
+    /// <summary>
+    /// Perks and Gatling splash draw from MersenneTwister seeded with battle times (5489 for 0), and the result must
+    /// match the server's generator: the reference MT19937 sequence for seed 5489 starts 3499211612, 581869302,
+    /// 3890346734.
+    /// </summary>
+    [Fact]
+    public void SeededRandomFollowsTheReferenceMt19937()
+    {
+        MersenneTwister rnd = new MersenneTwister(5489);
+        Assert.Equal((int)(3499211612u >> 1), rnd.Next());
+        Assert.Equal((int)(581869302u >> 1), rnd.Next());
+        // Next(min, max) scales the 32-bit draw into [min, max): -3 + floor(3890346734 / 2^32 * 7) = 3.
+        Assert.Equal(3, rnd.Next(-3, 4));
     }
 }
