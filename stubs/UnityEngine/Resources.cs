@@ -173,11 +173,13 @@ namespace UnityEngine
             }
         }
 
-        // An asset a prefab refers to (text, material, texture, mesh, sound, font): not a component or a GameObject.
+        // An asset a prefab refers to (text, material, texture, mesh, sound, font): not a component or a GameObject. Only
+        // the kinds a blank can be made of (a constructor without arguments; TextAsset is made from no bytes).
         static bool IsArt(Type type)
         {
             return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type)
-                && type != typeof(GameObject) && type != typeof(Object) && type.Assembly == typeof(Object).Assembly;
+                && type != typeof(GameObject) && type != typeof(Object) && type.Assembly == typeof(Object).Assembly
+                && (type == typeof(TextAsset) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
         }
 
         static Type FindBehaviour(string name)
