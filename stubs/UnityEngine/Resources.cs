@@ -99,7 +99,7 @@ namespace UnityEngine
                 }
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
-                return Placeholder(name);
+                return AddListedComponents(Placeholder(name), name);
             return Blank(type, name);
         }
 
@@ -115,7 +115,7 @@ namespace UnityEngine
 
         /// <summary>
         /// A blank prefab named after the path's last part, carrying the game's MonoBehaviour of that name (a version suffix
-        /// such as ".1" dropped) where there is one, and the components Host.PrefabComponents lists for that name.
+        /// such as ".1" dropped) where there is one.
         /// </summary>
         static GameObject Placeholder(string name)
         {
@@ -123,16 +123,6 @@ namespace UnityEngine
             Type behaviour = FindBehaviour(Regex.Replace(name, @"\.\d+$", ""));
             if (behaviour != null)
                 FillFields(asset.AddComponent(behaviour), asset, 0);
-            string[] extra;
-            if (Host.PrefabComponents.TryGetValue(name, out extra))
-            {
-                foreach (string component in extra)
-                {
-                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? FindBehaviour(component);
-                    if (type != null && asset.GetComponent(type) == null)
-                        FillFields(asset.AddComponent(type), asset, 0);
-                }
-            }
             return asset;
         }
 
@@ -180,6 +170,23 @@ namespace UnityEngine
             return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type)
                 && type != typeof(GameObject) && type != typeof(Object) && type.Assembly == typeof(Object).Assembly
                 && (type == typeof(TextAsset) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+        }
+
+        /// <summary>The components Host.PrefabComponents lists for this prefab name, added blank and filled as the
+        /// placeholder's own script is.</summary>
+        static GameObject AddListedComponents(GameObject asset, string name)
+        {
+            string[] listed;
+            if (Host.PrefabComponents.TryGetValue(name, out listed))
+            {
+                foreach (string component in listed)
+                {
+                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? FindBehaviour(component);
+                    if (type != null && asset.GetComponent(type) == null)
+                        FillFields(asset.AddComponent(type), asset, 0);
+                }
+            }
+            return asset;
         }
 
         static Type FindBehaviour(string name)
