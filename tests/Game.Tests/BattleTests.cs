@@ -44,6 +44,8 @@ public class BattleTests
         Host.Step(0.1f);
         Assert.True(view.BattleBegan);
         Assert.True(((Unit)view.Units[BattleScene.Marine][0]).IsDeployed);
+        List<LogEntry> battle = BattleLogBuilder.Instance().BattleLog["battle"];
+        Assert.Equal(view.BattleStartedTime + "/S", battle[0].ToString());
 
         string log;
         Assert.True(BattleScene.RunToEnd(view, out log));
