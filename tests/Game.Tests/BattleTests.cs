@@ -63,6 +63,9 @@ public class BattleTests
         Assert.Equal(5, shots.Count);
         AssertEvery(shots, 1500);
         Assert.Matches("101i0:" + shots.Last() + "/De/[0-9.]+;$", log);
+        // The next frame finishes the battle: the end entry is at the last action.
+        Host.Step(0.1f);
+        Assert.Equal(view.BattleStartedTime + shots.Last() + "/E", battle.Last().ToString());
 
         // The dry run of the battle action gives the result: the centre is 500 of 900 hit points.
         Assert.Equal(2, view.Stars);
