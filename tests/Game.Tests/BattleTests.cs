@@ -159,6 +159,28 @@ public class BattleTests
         Assert.Null(form.OnSpeedClicked);
     }
 
+    [Fact]
+    public void RetreatBeforeAnyDamageEndsTheBattleAsALoss()
+    {
+        App app = BattleScene.Start();
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 1), BaseWithCannon()));
+        Assert.True(view.DeployUnit(100, new Int2(-10, -10)));
+        TestHost.StepUntil(() => BattleScene.Log.Contains("/M/"), 50, 0.1f);
+
+        // The end button's "yes": the deployed marine walks off for the retreat time, then the battle ends.
+        view.EndBattleImmediately();
+        string log;
+        Assert.True(BattleScene.RunToEnd(view, out log, 0.1f, 200));
+        Assert.DoesNotContain("/A/", log);
+        Assert.Equal(0, view.Stars);
+        Assert.Equal(0, view.TotalDamage);
+
+        // A loss costs on_lose_attacker_lose fame and brings no loot.
+        TestHost.StepUntil(() => LibModel.instance.Get("user", "stats", "fame") != 100, 10);
+        Assert.Equal(95, LibModel.instance.Get("user", "stats", "fame"));
+        Assert.Equal(100, LibModel.instance.Get("user", "resources", "minerals"));
+    }
+
     [Theory]
     [InlineData(true, 1)]   // the only unit died: units used up
     [InlineData(false, 1)]  // the only building fell: base destroyed
