@@ -100,7 +100,7 @@ namespace UnityEngine
                 }
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
-                return Placeholder(name);
+                return AddListedComponents(Placeholder(name), name);
             return Blank(type, name);
         }
 
@@ -133,7 +133,8 @@ namespace UnityEngine
         /// <summary>
         /// Like a blank prefab: each null serialized field (public, or [SerializeField]; not [HideInInspector], which the
         /// inspector cannot wire) whose type is a component gets a blank child named after the field carrying that
-        /// component. Lists and arrays stay empty.
+        /// component; a serialized field of an art type (text, material, texture, ...) gets blank art. Lists and arrays
+        /// stay empty.
         /// </summary>
         static void FillFields(Component component, GameObject owner, int depth)
         {
@@ -144,6 +145,11 @@ namespace UnityEngine
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type fieldType = field.FieldType;
+                    if (IsArt(fieldType) && Serialization.IsSerialized(field) && field.GetValue(component) as Object == null)
+                    {
+                        field.SetValue(component, fieldType == typeof(TextAsset) ? new TextAsset(field.Name, new byte[0]) : Blank(fieldType, field.Name));
+                        continue;
+                    }
                     if (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract || fieldType.ContainsGenericParameters
                         || fieldType == typeof(Component) || fieldType == typeof(Behaviour) || fieldType == typeof(MonoBehaviour))
                         continue;
@@ -159,6 +165,32 @@ namespace UnityEngine
                         FillFields(value, child, depth + 1);
                 }
             }
+        }
+
+        // An asset a prefab refers to (text, material, texture, mesh, sound, font): not a component or a GameObject. Only
+        // the kinds a blank can be made of (a constructor without arguments; TextAsset is made from no bytes).
+        static bool IsArt(Type type)
+        {
+            return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type)
+                && type != typeof(GameObject) && type != typeof(Object) && type.Assembly == typeof(Object).Assembly
+                && (type == typeof(TextAsset) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+        }
+
+        /// <summary>The components Host.PrefabComponents lists for this prefab name, added blank and filled as the
+        /// placeholder's own script is.</summary>
+        static GameObject AddListedComponents(GameObject asset, string name)
+        {
+            string[] listed;
+            if (Host.PrefabComponents.TryGetValue(name, out listed))
+            {
+                foreach (string component in listed)
+                {
+                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? FindBehaviour(component);
+                    if (type != null && asset.GetComponent(type) == null)
+                        FillFields(asset.AddComponent(type), asset, 0);
+                }
+            }
+            return asset;
         }
 
         static Type FindBehaviour(string name)
