@@ -42,6 +42,11 @@ public static class Program
     /// </summary>
     public static void BuildScene()
     {
+        // Components the prefabs carry besides the script of their own name, which a blank placeholder lacks.
+        Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
+        Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
+        Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
+
         GameObject gameCamera = Inactive("GameCamera");
         GameCamera cameras = gameCamera.AddComponent<GameCamera>();
         CameraViewControl view = gameCamera.GetComponent<CameraViewControl>();

@@ -4,29 +4,20 @@ using PureGUI;
 using UnityEngine;
 
 /// <summary>
-/// What a battle needs around it on the stand-in: the entry scene's game camera and App (with AtlasManager beside
-/// it, as the start program makes them), the small battle config (tests/Game.Tests/Data/battle_config.json), and
-/// the parts of the prefabs that the code reads but a blank placeholder lacks.
+/// What a battle needs around it on the stand-in: the start program's entry scene, the small battle config
+/// (tests/Game.Tests/Data/battle_config.json), and the parts of the prefabs that the code reads but a blank
+/// placeholder lacks.
 /// </summary>
 public static class BattleScene
 {
     public const int CC = 40101, Cannon = 10101, Wall = 20101, Mine = 30301, Marine = 101;
-
-    static BattleScene()
-    {
-        // Components the real prefabs carry besides the script of their own name.
-        Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
-        Host.PrefabComponents["ShadowMaterialHolder"] = new[] { "MeshRenderer" };
-        Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
-        Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
-    }
 
     public static string ConfigJson
     {
         get { return File.ReadAllText(Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data", "battle_config.json")); }
     }
 
-    /// <summary>A fresh scene with the camera, App and the config; the text log is kept as on a stage build.</summary>
+    /// <summary>A fresh entry scene and the config; the text log is kept as on a stage build.</summary>
     public static App Start()
     {
         TestHost.NewScene();
@@ -37,20 +28,8 @@ public static class BattleScene
         GlobalConstants.BattleString.OpponentShiledActivatedForHours = "Shield {0} h";
         LibModel.instance.TestBattle = false;
 
-        GameObject camera = new GameObject("GameCamera");
-        camera.SetActive(false);
-        camera.AddComponent<GameCamera>();
-        GameObject main = new GameObject("MainCamera");
-        main.transform.parent = camera.transform;
-        camera.GetComponent<CameraViewControl>().mainCamera = main.AddComponent<Camera>();
-        camera.GetComponent<CameraHeightControl>().positions = new Vector3[] { new Vector3(0, 10, 0), new Vector3(0, 30, -20) };
-        camera.SetActive(true);
-
-        GameObject app = new GameObject("App");
-        app.SetActive(false);
-        app.AddComponent<AtlasManager>();
-        App result = app.AddComponent<App>();
-        app.SetActive(true);
+        Program.BuildScene();
+        App result = App.get;
         // App's Start makes the resources manager and the forms.
         Host.Step(1f / 30f);
         WirePrefabs();
