@@ -177,24 +177,9 @@ public class FormSearchJoinCreateSquad : PureForm
         SearchResultsScroll.Active = false;
     }
 
-    private static PureScrollItem FindScrollItem(object sender)
-    {
-        var widget = sender as PureWidget;
-        if (widget == null)
-        {
-            return null;
-        }
-        PureTransform t = widget.Transform;
-        while (t != null && !(t.Widget is PureScrollItem))
-        {
-            t = t.Parent;
-        }
-        return t == null ? null : t.Widget as PureScrollItem;
-    }
-
     private void SquadItem_PureMessage(object sender)
     {
-        var item = FindScrollItem(sender);
+        var item = PureScrollListHelper.FindScrollItem(sender);
         var squad = item == null ? null : item.ScrollItemData as SyncData.SquadInfo;
         if (squad != null && ViewSquadClickedCallback != null)
         {

@@ -254,28 +254,13 @@ public class FormSquadControl : PureForm
         return role == SquadMemberRole.sergeant || role == SquadMemberRole.commander;
     }
 
-    private static PureScrollItem FindScrollItem(object sender)
-    {
-        var widget = sender as PureWidget;
-        if (widget == null)
-        {
-            return null;
-        }
-        PureTransform t = widget.Transform;
-        while (t != null && !(t.Widget is PureScrollItem))
-        {
-            t = t.Parent;
-        }
-        return t == null ? null : t.Widget as PureScrollItem;
-    }
-
     /// <summary>
     /// A commander may promote, demote and kick; a sergeant may kick recruits; both may answer
     /// applicants. Everyone may visit.
     /// </summary>
     private void MemberItemMenu_PureMessage(object sender)
     {
-        var item = FindScrollItem(sender);
+        var item = PureScrollListHelper.FindScrollItem(sender);
         _menuMember = item == null ? null : item.ScrollItemData as SyncData.SquadMember;
         if (_menuMember == null || _menuMember.separator_text != null || _menuMember.uid == MonoSingleton<UserInfo>.get.uniqueIdentifier)
         {

@@ -181,21 +181,6 @@ public class FormTop : PureForm
         NextChallengeTimerGroup.Active = false;
     }
 
-    private static PureScrollItem FindScrollItem(object sender)
-    {
-        var widget = sender as PureWidget;
-        if (widget == null)
-        {
-            return null;
-        }
-        PureTransform t = widget.Transform;
-        while (t != null && !(t.Widget is PureScrollItem))
-        {
-            t = t.Parent;
-        }
-        return t == null ? null : t.Widget as PureScrollItem;
-    }
-
     private void ChangeSheet(SheetType sheet)
     {
         CurrentSheet = sheet;
@@ -272,7 +257,7 @@ public class FormTop : PureForm
     private void SquadItem_PureMessage(object sender)
     {
         SelectedItemMenu.Hide();
-        var item = FindScrollItem(sender);
+        var item = PureScrollListHelper.FindScrollItem(sender);
         var squad = item == null ? null : item.ScrollItemData as SyncData.SquadInfo;
         if (squad != null && OnViewSquadCallback != null)
         {
@@ -285,7 +270,7 @@ public class FormTop : PureForm
     /// </summary>
     private void PlayerItem_PureMessage(object sender)
     {
-        var item = FindScrollItem(sender);
+        var item = PureScrollListHelper.FindScrollItem(sender);
         _menuPlayer = item == null ? null : item.ScrollItemData as TopPlayersItem;
         if (_menuPlayer == null || _menuPlayer.IsSeparator || _menuPlayer.Uid == MonoSingleton<UserInfo>.get.uniqueIdentifier)
         {

@@ -5,7 +5,8 @@ namespace PureGUI
 {
 	/// <summary>
 	/// Scrolling steps of the chat lists (squad chat, inbox), whose newest message is inserted as
-	/// their first element; also called as extensions (list.ScrollLiftDownOneElement()).
+	/// their first element; also called as extensions (list.ScrollLiftDownOneElement()). Also finds
+	/// the row a clicked widget belongs to.
 	/// </summary>
 	public static class PureScrollListHelper
 	{
@@ -35,6 +36,24 @@ namespace PureGUI
 				return;
 			}
 			in_list.ForceIndexOffsetForVisibleElements(1);
+		}
+
+		/// <summary>
+		/// The scroll row that the clicked widget (a "*_PureMessage" sender) belongs to, or null.
+		/// </summary>
+		public static PureScrollItem FindScrollItem(object sender)
+		{
+			var widget = sender as PureWidget;
+			if (widget == null)
+			{
+				return null;
+			}
+			PureTransform t = widget.Transform;
+			while (t != null && !(t.Widget is PureScrollItem))
+			{
+				t = t.Parent;
+			}
+			return t == null ? null : t.Widget as PureScrollItem;
 		}
 	}
 }
