@@ -1,0 +1,253 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Pathfinding.Serialization.JsonFx;
+using PureGUI;
+using Sfs2X.Core;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Sfs2X.Util;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Squads and donations: the squad building's request through the rules and the squad chat, the chat server's
+/// donation answers, the squad tool's forms, and the squad data a response puts on the model. The game server's
+/// side (the `squad_*` rules, the chat server's squad extension) is not here: where its answer matters, the test
+/// gives it, as the server would.
+/// </summary>
+public class SquadTests : IDisposable
+{
+    const int SquadCode = 45101, SquadId = 7;
+    const string Friend = "friend01";
+
+    // a zone of this test's own: the chat server lives for the whole process
+    readonly string zone = "Zone" + Guid.NewGuid().ToString("N");
+    readonly List<Sfs2X.SmartFox> clients = new List<Sfs2X.SmartFox>();
+    // as App does once the chat login is done
+    readonly Action joinSquad = () => SmartFoxManager.get.ConnectToSquad(SquadId);
+    ToolBase tool;
+
+    public SquadTests()
+    {
+        RulesWorld.Start(AppState.Builder);
+        StatUtils.DisableStats = true;
+        LoadConfig();
+        UserInfo.get.uniqueIdentifier = "me01";
+        UserInfo.get.userName = "Me";
+        LibModel.get.SFLoginPassword = "pass";
+        DonateData.ResetDonateQueue();
+        SmartFoxManager.onLoggedIn += joinSquad;
+        // What the locale gives the squad forms' texts: each its own text.
+        foreach (Type texts in new[] { typeof(GlobalConstants.FormSquadControlConstants), typeof(GlobalConstants.FormSearchJoinCreateSquadConstants) })
+        {
+            foreach (FieldInfo field in texts.GetFields().Where(f => f.FieldType == typeof(string)))
+            {
+                field.SetValue(null, field.Name);
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        if (tool != null) tool.Destroy();
+        SmartFoxManager.onLoggedIn -= joinSquad;
+        StatUtils.DisableStats = false;
+        clients.ForEach(c => c.Disconnect());
+    }
+
+    /// <summary>The rules config with the squad building, its commands and the chat server of this test.</summary>
+    void LoadConfig()
+    {
+        string path = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data", "rules_config.json");
+        var root = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
+        var configs = (Dictionary<string, object>)root["configs"];
+        var squad = JsonReader.Deserialize<Dictionary<string, object>>(@"{
+            ""item"":{""code"":45101,""class_id"":""45100"",""classes"":[""building"",""squad""],""donate_req_time"":600},
+            ""actions"":{""2"":{
+                ""send_request"":[{""modifier"":""sfs_create_request_client""}],
+                ""squad_kick"":[{""modifier"":""squad_kick""}],
+                ""squad_search"":[{""modifier"":""squad_search""}],
+                ""squad_find_to_join"":[{""modifier"":""squad_find_to_join""}],
+                ""squad_send_request"":[{""modifier"":""squad_send_request""}]}}}");
+        ((Dictionary<string, object>)configs["items"])[SquadCode.ToString()] = squad["item"];
+        ((Dictionary<string, object>)configs["actions"])["squad"] = squad["actions"];
+        configs["realtime"] = new Dictionary<string, object>
+        {
+            { "sf_connection", new Dictionary<string, object> { { "ip", "localhost" }, { "zone", zone } } },
+        };
+        Config.get.LoadFromJSON(JsonWriter.Serialize(root));
+    }
+
+    static SquadBuilderMapObject SquadBuilding()
+    {
+        var squad = new SquadBuilderMapObject { Code = SquadCode, State = 2, ObjectId = 30 };
+        squad.Properties = LibProcessor.GetConfigItemByCode(SquadCode);
+        return squad;
+    }
+
+    /// <summary>The actions of the command queued for the game server, oldest first.</summary>
+    static List<Dictionary<string, object>> Queued(string cmd)
+    {
+        var queue = (IList)typeof(SyncQueue).GetField("_actionsQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SyncQueue.get);
+        return queue.Cast<Request>().SelectMany(r => r.Data.actions).Where(a => (string)a["cmd"] == cmd).ToList();
+    }
+
+    // Another squad member on a client of the test's own, logged in under the name and in the squad room.
+    Sfs2X.SmartFox Member(string name, List<string> heard)
+    {
+        Sfs2X.SmartFox client = new Sfs2X.SmartFox();
+        client.AddEventListener(SFSEvent.CONNECTION, e => client.Send(new LoginRequest(name, "", zone, null)));
+        client.AddEventListener(SFSEvent.LOGIN, e => client.Send(new JoinRoomRequest("squad_" + SquadId, null, -1)));
+        client.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => heard.Add((string)e.Params["message"]));
+        client.Connect(new ConfigData { Host = "localhost", Zone = zone });
+        clients.Add(client);
+        return client;
+    }
+
+    bool StepUntil(Func<bool> done, int frames = 30)
+    {
+        return TestHost.StepUntil(() => { clients.ForEach(c => c.ProcessEvents()); return done(); }, frames);
+    }
+
+    void JoinSquadChat()
+    {
+        SmartFoxManager.get.ConnectToSFOrChangeSquadRoom(SquadId);
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
+    }
+
+    /// <summary>
+    /// An answer of the chat server's squad extension (which the in-process server does not run) reaching our
+    /// client, as the server would send it.
+    /// </summary>
+    static void ExtensionAnswers(string cmd, SFSObject data)
+    {
+        var client = typeof(SmartFoxManager).GetField("smartFox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SmartFoxManager.get);
+        Func<Sfs2X.SmartFox, BaseEvent> answer = c => new SFSEvent(SFSEvent.EXTENSION_RESPONSE, new Hashtable { { "cmd", cmd }, { "params", data } });
+        typeof(Sfs2X.SmartFox).GetMethod("Deliver", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { answer });
+        Host.Step(0.1f);
+    }
+
+    static SFSObject DonateRequest(string uid, int sfTimestamp, int limitLeft)
+    {
+        SFSObject data = new SFSObject();
+        data.PutUtfString("uid", uid);
+        data.PutUtfString("name", uid);
+        data.PutInt("sf_timestamp", sfTimestamp);
+        data.PutInt("limit", 10);
+        data.PutInt("limit_left", limitLeft);
+        data.PutInt("user_limit", 4);
+        data.PutUtfString("msg", "need marines");
+        return data;
+    }
+
+    #region Donations
+
+    [Fact]
+    public void The_squad_building_posts_a_donation_request_only_while_the_squad_chat_is_up()
+    {
+        SquadBuilderMapObject squad = SquadBuilding();
+
+        Assert.Contains("server is not available", squad.SendDonateRequest("help"));
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Empty(Queued("send_request"));
+
+        JoinSquadChat();
+        Assert.Equal(GlobalConstants.FormSelectedObjectConstants.DonateRequestSent, squad.SendDonateRequest("help"));
+        LibProcessor.get.ProcessRequests(true);
+
+        Dictionary<string, object> sent = Assert.Single(Queued("send_request"));
+        Assert.Equal("send_request", sent["cmd"]);
+        Assert.Equal("help", sent["message"]);
+        Assert.Equal(600, sent["req_timeout"]);
+        // The request went to the chat server through SmartFoxManager: it took the first message id.
+        SmartFoxManager.get.SendChatMessageToSquad("hi");
+        Assert.Equal(1, SmartFoxManager.get.SquadMessages().Single().id);
+    }
+
+    [Fact]
+    public void A_members_donation_request_arrives_as_a_request_message_newer_ones_replace_it_and_a_delete_removes_it()
+    {
+        JoinSquadChat();
+        var requests = new List<SyncData.ChatMessage>();
+        var deleted = new List<string>();
+        Action<SyncData.ChatMessage> onRequest = requests.Add;
+        Action<string> onDeleted = deleted.Add;
+        SmartFoxManager.onDonateRequest += onRequest;
+        SmartFoxManager.onDonateRequestDeleted += onDeleted;
+        try
+        {
+            ExtensionAnswers("squad_donate_request_message", DonateRequest(Friend, 100, 6));
+            SyncData.ChatMessage request = SmartFoxManager.get.SquadMessages().Single();
+            Assert.Same(request, requests.Single());
+            Assert.Equal(ChatMessageMode.DonateMessage, request.type);
+            Assert.Equal(6, request.min_limit_left);
+            Assert.True(request.CanDonate());
+
+            // one from the past leaves the stored request as it was
+            ExtensionAnswers("squad_donate_request_message", DonateRequest(Friend, 50, 1));
+            Assert.Same(request, SmartFoxManager.get.SquadMessages().Single());
+
+            ExtensionAnswers("squad_donate_request_message", DonateRequest(Friend, 200, 2));
+            Assert.Equal(2, SmartFoxManager.get.SquadMessages().Single().min_limit_left);
+
+            SFSObject delete = new SFSObject();
+            delete.PutUtfString("uid", Friend);
+            ExtensionAnswers("squad_request_deleted", delete);
+            ExtensionAnswers("squad_request_deleted", delete);
+            Assert.Empty(SmartFoxManager.get.SquadMessages());
+            Assert.Equal(new[] { Friend }, deleted);
+        }
+        finally
+        {
+            SmartFoxManager.onDonateRequest -= onRequest;
+            SmartFoxManager.onDonateRequestDeleted -= onDeleted;
+        }
+    }
+
+    #endregion
+
+    #region Squad data from the server
+
+    [Fact]
+    public void A_response_puts_our_squad_its_members_role_and_the_search_results_on_the_model_and_a_world_without_squad_clears_them()
+    {
+        App app = BattleScene.Start();
+        UserInfo.get.uniqueIdentifier = "me01";
+        var squads = new Dictionary<string, SyncData.SquadInfo>
+        {
+            { "7", new SyncData.SquadInfo { id = 7, name = "Owls", members = new[]
+                {
+                    new SyncData.SquadMember { uid = Friend, name = "F", type = 0 },
+                    new SyncData.SquadMember { uid = "me01", name = "Me", type = 1 },
+                } } },
+        };
+        SyncData response = BattleScene.Battle(BattleScene.World(100, 0), null);
+        response.system.squad_id = 7;
+        response.squad = new SyncData.SquadBasicInfo { id = 7, name = "Owls" };
+        response.squads = squads;
+        response.squad_search_results = new[] { new SyncData.SquadInfo { id = 9 } };
+        app.FillModel(response, AppState.Battle);
+
+        LibModel model = LibModel.get;
+        Assert.Equal(7, model.squadId);
+        Assert.Equal("Owls", model.OurSquadBasicInfo.name);
+        Assert.Same(squads["7"], model.OurSquadInfo);
+        Assert.Equal(LoadingStateEnum.LOADED, model.OurSquadInfoLoadingState);
+        Assert.Equal((int)SquadMemberRole.sergeant, model.OurSquadBasicInfo.role);
+        Assert.Equal(9, model.SquadSearchResults.Single().id);
+        Assert.Equal(LoadingStateEnum.LOADED, model.SquadsSearchLoadingState);
+
+        app.FillModel(BattleScene.Battle(BattleScene.World(100, 0), null), AppState.Battle);
+        Assert.Equal(0, model.squadId);
+        Assert.Null(model.OurSquadBasicInfo);
+        Assert.Null(model.OurSquadInfo);
+        Assert.Null(model.SquadSearchResults);
+        Assert.Equal(LoadingStateEnum.EMPTY, model.SquadsSearchLoadingState);
+    }
+
+    #endregion
+}
