@@ -27,7 +27,7 @@ public class GuiTests
     }
 
     /// <summary>A button of the form as its prefab holds it: a trigger area and the handler name it sends.</summary>
-    static PureButton Button(Component parent, string clickedMessage, string content = null)
+    internal static PureButton Button(Component parent, string clickedMessage, string content = null)
     {
         var button = new GameObject(clickedMessage).AddComponent<PureButton>();
         button.transform.parent = parent.transform;
@@ -42,7 +42,7 @@ public class GuiTests
     }
 
     /// <summary>A press and release over the widget, as PureCamera sends them.</summary>
-    static void Click(PureWidget widget)
+    internal static void Click(PureWidget widget)
     {
         widget.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
         widget.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);

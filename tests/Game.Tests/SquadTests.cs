@@ -144,6 +144,48 @@ public class SquadTests : IDisposable
         return data;
     }
 
+
+    static SyncData.SquadMember Member(string uid, SquadMemberRole role)
+    {
+        return new SyncData.SquadMember { uid = uid, name = uid, type = (int)role };
+    }
+
+    /// <summary>
+    /// The GUI as App.Start makes it and a builder view holding the command centre and the squad building; with
+    /// our squad, its data on the model as a response puts it.
+    /// </summary>
+    BuilderMapView Builder(params SyncData.SquadMember[] ourMembers)
+    {
+        // as App.StartApp makes them
+        SmartFoxManager.Create();
+        ResourcesManager.Create();
+        var init = GUIBehaviour.Create().InitializeForms();
+        while (init.MoveNext()) { }
+        var view = new GameObject("MapView").AddComponent<BuilderMapView>();
+        typeof(MapView).GetField("_commandCenter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, new CommandCenterBuilderMapObject { Code = 40101, ObjectId = 1 });
+        typeof(MapView).GetField("_squad", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, SquadBuilding());
+        ((Dictionary<string, object>)LibModel.get.world["user"])["squad"] = new Dictionary<string, object> { { "built", 1 } };
+        if (ourMembers.Length > 0)
+        {
+            LibModel.get.squadId = SquadId;
+            LibModel.get.OurSquadBasicInfo = new SyncData.SquadBasicInfo { id = SquadId, name = "Owls" };
+            LibModel.get.OurSquadInfo = new SyncData.SquadInfo { id = SquadId, name = "Owls", members_count = ourMembers.Length, members = ourMembers };
+        }
+        return view;
+    }
+
+    static IEnumerable<T> Items<T>(PureScrollList list)
+    {
+        return list.ItemsData == null ? Enumerable.Empty<T>() : list.ItemsData.Cast<T>();
+    }
+
+    T Open<T>(ToolBase opened) where T : PureForm
+    {
+        tool = opened;
+        tool.SetupTool();
+        return GUIBehaviour.get.FindForm<T>();
+    }
+
     #region Donations
 
     [Fact]
@@ -206,6 +248,125 @@ public class SquadTests : IDisposable
             SmartFoxManager.onDonateRequest -= onRequest;
             SmartFoxManager.onDonateRequestDeleted -= onDeleted;
         }
+    }
+
+    #endregion
+
+    #region Squad tool and forms
+
+    [Fact]
+    public void The_squad_tool_shows_our_squad_marks_members_in_the_squad_room_online_and_chats_there()
+    {
+        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", SquadMemberRole.commander), Member(Friend, SquadMemberRole.recruit)), SquadBuilding()));
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable() && form.Widget.Active));
+        Assert.Equal("Owls", form.SquadNameText.Text);
+
+        var heard = new List<string>();
+        Sfs2X.SmartFox friend = Member(Friend, heard);
+        Assert.True(StepUntil(() => Items<SyncData.SquadMember>(form.MembersScrollList).Any(m => m.uid == Friend && m.online)));
+
+        form.ChatMessageLbl.Text = "hello";
+        GuiTests.Click(GuiTests.Button(form, "Send"));
+        SFSObject data = new SFSObject();
+        data.PutInt("id", 1);
+        data.PutUtfString("uid", Friend);
+        data.PutInt("timestamp", 100);
+        friend.Send(new PublicMessageRequest("hi", data, friend.JoinedRooms[0]));
+        Assert.True(StepUntil(() => heard.Contains("hello") && Items<SyncData.ChatMessage>(form.ChatScrollList).Count() == 2));
+        Assert.Equal(new[] { "hi", "hello" }, Items<SyncData.ChatMessage>(form.ChatScrollList).Select(m => m.message));
+    }
+
+    [Theory]
+    [InlineData(SquadMemberRole.commander, SquadMemberRole.recruit, "Visit PromoteToSergeant KickFromSquad")]
+    [InlineData(SquadMemberRole.commander, SquadMemberRole.sergeant, "Visit PromoteToCommander DemoteToRecruit KickFromSquad")]
+    [InlineData(SquadMemberRole.sergeant, SquadMemberRole.recruit, "Visit KickFromSquad")]
+    [InlineData(SquadMemberRole.sergeant, SquadMemberRole.sergeant, "Visit")]
+    [InlineData(SquadMemberRole.recruit, SquadMemberRole.recruit, "Visit")]
+    [InlineData(SquadMemberRole.commander, SquadMemberRole.apprentice, "Visit AcceptMenu RejectMenu")]
+    [InlineData(SquadMemberRole.sergeant, SquadMemberRole.apprentice, "Visit AcceptMenu RejectMenu")]
+    [InlineData(SquadMemberRole.recruit, SquadMemberRole.apprentice, "Visit")]
+    public void A_members_menu_offers_what_our_role_allows(SquadMemberRole ours, SquadMemberRole theirs, string titles)
+    {
+        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", ours), Member(Friend, theirs)), SquadBuilding()));
+        Assert.True(StepUntil(() => form.Widget.Active));
+        for (int i = 0; i < 5; i++)
+        {
+            form.SelectedItemMenu.Buttons.Add(GuiTests.Button(form.SelectedItemMenu, "SquadItemMenuButtonClicked"));
+        }
+        form.UpdateScrollMembersData(LibModel.get.OurSquadInfo.members);
+        form.UpdateScrollSquadMembers();
+        Assert.Equal(theirs == SquadMemberRole.apprentice && ours != SquadMemberRole.recruit, form.ApplicantsButtonsGroup.Active);
+
+        // a row of the members list, as the list binds it
+        var row = new GameObject("Row").AddComponent<PureScrollItem>();
+        row.transform.parent = form.MembersScrollList.transform;
+        row.ScrollItemData = LibModel.get.OurSquadInfo.members.Single(m => m.uid == Friend);
+        GuiTests.Click(GuiTests.Button(row, "MemberItemMenu"));
+
+        Assert.True(form.SelectedItemMenu.Active);
+        Assert.Equal(titles.Split(' '), form.SelectedItemMenu.Buttons.Where(b => b.Active).Select(b => b.Content.ContentString));
+        if (titles.Contains("KickFromSquad"))
+        {
+            GuiTests.Click(form.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == "KickFromSquad"));
+            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+            Assert.True(box.Widget.Active);
+            GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
+            LibProcessor.get.ProcessRequests(true);
+            Assert.Equal(Friend, Assert.Single(Queued("squad_kick"))["uid"]);
+        }
+    }
+
+    [Fact]
+    public void Without_a_squad_the_tool_offers_squads_to_join_and_a_search_shows_what_the_server_found()
+    {
+        var form = Open<FormSearchJoinCreateSquad>(new SquadTool(Builder(), SquadBuilding()));
+        Assert.True(form.Widget.Active);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Single(Queued("squad_find_to_join"));
+        LibModel.get.SquadSearchResultsRandom = new[] { new SyncData.SquadInfo { id = 9 } };
+        Assert.True(StepUntil(() => Items<SyncData.SquadInfo>(form.FindToJoinScroll).Count() == 1));
+
+        form.SearchLbl.Text = " owl ";
+        GuiTests.Click(GuiTests.Button(form, "Search"));
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal("owl", Assert.Single(Queued("squad_search"))["name_search"]);
+        Assert.Equal("SearchSquadSearchSheetMessagePanelSearching", form.MessagePanelSearchSquadText.Text);
+
+        LibModel.get.SquadSearchResults = new SyncData.SquadInfo[0];
+        Assert.True(StepUntil(() => form.MessagePanelSearchSquadText.Text == "SearchSquadSearchSheetMessagePanelSquadsNotFound"));
+        Assert.True(form.MessagePanelSearchSquadText.Active);
+        Assert.True(form.SearchResultsScroll.Active);
+    }
+
+    [Theory]
+    [InlineData(0, "SquadInfoJoinButton", true)]
+    [InlineData(1, "SquadJoinRequestButton", true)]
+    [InlineData(2, "SquadJoinRequestButton", false)]
+    public void Squad_info_shows_how_an_open_a_by_request_or_a_closed_squad_is_joined(int type, string joinText, bool canJoin)
+    {
+        var squad = new SyncData.SquadInfo { id = 9, name = "Hawks", type = type, members_count = 1, members = new[] { Member(Friend, SquadMemberRole.commander) } };
+        var form = Open<FormSquadInfo>(new SquadInfoTool(Builder(), squad, 9, FormSquadInfo.Mode.View, FormSquadInfo.ContentType.Members));
+
+        Assert.True(form.Widget.Active);
+        Assert.Equal("Hawks", form.SquadNameText.Text);
+        Assert.Equal(joinText, form.JoinButtonTextSprite.Text);
+        Assert.Equal(canJoin, form.JoinButton.Enabled);
+        Assert.Equal(Friend, ((SyncData.SquadMember)form.MembersScroll.ItemsData.Single()).uid);
+    }
+
+    [Fact]
+    public void Joining_a_squad_by_request_sends_the_request_and_disables_the_join_button()
+    {
+        var squad = new SyncData.SquadInfo { id = 9, name = "Hawks", type = 1, members_count = 1 };
+        var form = Open<FormSquadInfo>(new SquadInfoTool(Builder(), squad, 9, FormSquadInfo.Mode.View, FormSquadInfo.ContentType.Members));
+        GuiTests.Click(GuiTests.Button(form, "Join"));
+        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.Equal(9, Assert.Single(Queued("squad_send_request"))["squad_id"]);
+        Assert.False(form.JoinButton.Enabled);
     }
 
     #endregion
