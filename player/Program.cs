@@ -42,10 +42,7 @@ public static class Program
     /// </summary>
     public static void BuildScene()
     {
-        // Components the prefabs carry besides the script of their own name, which a blank placeholder lacks.
-        Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
-        Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
-        Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
+        RegisterPrefabComponents();
 
         GameObject gameCamera = Inactive("GameCamera");
         GameCamera cameras = gameCamera.AddComponent<GameCamera>();
@@ -79,6 +76,15 @@ public static class Program
         gameCamera.SetActive(true);
         gui.SetActive(true);
         app.SetActive(true);
+    }
+
+    /// <summary>Components the prefabs carry besides the script of their own name, which a blank placeholder lacks.</summary>
+    public static void RegisterPrefabComponents()
+    {
+        Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
+        Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
+        Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
+        Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
     }
 
     static GameObject Inactive(string name)

@@ -40,6 +40,7 @@ public class SquadTests : IDisposable
         UserInfo.get.userName = "Me";
         LibModel.get.SFLoginPassword = "pass";
         DonateData.ResetDonateQueue();
+        AllUnits.UpdateAllUnits();
         SmartFoxManager.onLoggedIn += joinSquad;
         // What the locale gives the squad forms' texts: each its own text.
         foreach (Type texts in new[] { typeof(GlobalConstants.FormSquadControlConstants), typeof(GlobalConstants.FormSearchJoinCreateSquadConstants) })
@@ -75,6 +76,10 @@ public class SquadTests : IDisposable
                 ""squad_send_request"":[{""modifier"":""squad_send_request""}]}}}");
         ((Dictionary<string, object>)configs["items"])[SquadCode.ToString()] = squad["item"];
         ((Dictionary<string, object>)configs["actions"])["squad"] = squad["actions"];
+        // marines can be donated
+        var marine = (Dictionary<string, object>)((Dictionary<string, object>)configs["units"])["10101"];
+        marine["classes"] = new[] { "unit", "units" };
+        marine["Resource"] = "minerals";
         configs["realtime"] = new Dictionary<string, object>
         {
             { "sf_connection", new Dictionary<string, object> { { "ip", "localhost" }, { "zone", zone } } },
@@ -248,6 +253,38 @@ public class SquadTests : IDisposable
             SmartFoxManager.onDonateRequest -= onRequest;
             SmartFoxManager.onDonateRequestDeleted -= onDeleted;
         }
+    }
+
+    [Fact]
+    public void Donating_to_a_request_in_the_squad_chat_counts_the_unit_against_the_request_and_sends_it()
+    {
+        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", SquadMemberRole.recruit), Member(Friend, SquadMemberRole.recruit)), SquadBuilding()));
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
+        ExtensionAnswers("squad_donate_request_message", DonateRequest(Friend, 100, 6));
+        SyncData.ChatMessage request = Items<SyncData.ChatMessage>(form.ChatScrollList).Single();
+        Assert.Equal(ChatMessageMode.DonateMessage, request.type);
+
+        // the request's row in the chat, as the list binds it
+        var row = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("ChatMessageWidget"))).GetComponent<ChatMessageWidget>();
+        row.transform.parent = form.ChatScrollList.transform;
+        row.ScrollItemData = request;
+        FormDonateUnits donate = GUIBehaviour.get.FindForm<FormDonateUnits>();
+        // the layout value the form's prefab holds
+        donate.UnitsCountInTheRow = 4;
+        GuiTests.Click(GuiTests.Button(row, "ChatDonate"));
+        Assert.True(donate.Widget.Active);
+        Assert.Equal(new[] { 10101 }, donate.UnitsInfo.Select(u => u.Code));
+
+        DonateUnitsItemWidget marine = donate.GetComponentsInChildren<DonateUnitsItemWidget>(true).Single(w => w.ClassId == 10100);
+        GuiTests.Click(GuiTests.Button(marine, "OnDonateUnitClicked"));
+        Assert.Equal(1, DonateData.GetUnitsCountForUid(Friend));
+        Assert.Equal(4, request.MinLimitLeftWithAllRequests());
+        Assert.Equal(3, request.CurrentUserDonateLimitLeft());
+
+        // the builder's send job: one queued donation goes to the chat server
+        DonateData.SendActionToSF();
+        Assert.False(DonateData.HasDonateActions());
+        Assert.Equal(1, DonateData.GetUnitsCountForUid(Friend));
     }
 
     #endregion

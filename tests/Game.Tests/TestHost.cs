@@ -16,6 +16,8 @@ public static class TestHost
     public static void NewScene()
     {
         Host.Reset();
+        // What the prefabs carry, as the start program registers it before any prefab is loaded.
+        Program.RegisterPrefabComponents();
         Host.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
         Host.DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Host.DataFolder);
