@@ -73,7 +73,8 @@ public class SquadTests : IDisposable
                 ""squad_kick"":[{""modifier"":""squad_kick""}],
                 ""squad_search"":[{""modifier"":""squad_search""}],
                 ""squad_find_to_join"":[{""modifier"":""squad_find_to_join""}],
-                ""squad_send_request"":[{""modifier"":""squad_send_request""}]}}}");
+                ""squad_send_request"":[{""modifier"":""squad_send_request""}],
+                ""squad_invite_friend"":[{""modifier"":""squad_invite_friend""}]}}}");
         ((Dictionary<string, object>)configs["items"])[SquadCode.ToString()] = squad["item"];
         ((Dictionary<string, object>)configs["actions"])["squad"] = squad["actions"];
         // marines can be donated
@@ -404,6 +405,32 @@ public class SquadTests : IDisposable
 
         Assert.Equal(9, Assert.Single(Queued("squad_send_request"))["squad_id"]);
         Assert.False(form.JoinButton.Enabled);
+    }
+
+    [Fact]
+    public void A_friends_menu_invites_them_to_our_squad_once()
+    {
+        GlobalConstants.SelectedItemMenuConstants.InviteToSquad = "InviteToSquad";
+        InviteToSquadHelper.Clear();
+        var form = Open<FormFriends>(new FriendsTool(Builder(Member("me01", SquadMemberRole.commander))));
+        for (int i = 0; i < 3; i++)
+        {
+            form.SelectedItemMenu.Buttons.Add(GuiTests.Button(form.SelectedItemMenu, "SquadItemMenuButtonClicked"));
+        }
+        // a row of the friends list, as the list binds it
+        var row = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("FriendsWidget"))).GetComponent<FriendsWidget>();
+        row.transform.parent = form.Scroll.transform;
+        row.current_friend1 = new SocialAPI.Friend { uid = Friend };
+        PureButton menu = GuiTests.Button(row, "Friend1MenuClicked");
+
+        for (int i = 0; i < 2; i++)
+        {
+            GuiTests.Click(menu);
+            Assert.Equal(new[] { "Visit", "InviteToSquad" }, form.SelectedItemMenu.Buttons.Where(b => b.Active).Select(b => b.Content.ContentString));
+            GuiTests.Click(form.SelectedItemMenu.Buttons[1]);
+            LibProcessor.get.ProcessRequests(true);
+        }
+        Assert.Equal(Friend, Assert.Single(Queued("squad_invite_friend"))["friend_uid"]);
     }
 
     #endregion
