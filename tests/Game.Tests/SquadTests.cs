@@ -55,6 +55,7 @@ public class SquadTests : IDisposable
     public void Dispose()
     {
         if (tool != null) tool.Destroy();
+        DonateData.ResetDonateQueue();
         SmartFoxManager.onLoggedIn -= joinSquad;
         StatUtils.DisableStats = false;
         clients.ForEach(c => c.Disconnect());
@@ -103,7 +104,7 @@ public class SquadTests : IDisposable
     }
 
     // Another squad member on a client of the test's own, logged in under the name and in the squad room.
-    Sfs2X.SmartFox Member(string name, List<string> heard)
+    Sfs2X.SmartFox Player(string name, List<string> heard)
     {
         Sfs2X.SmartFox client = new Sfs2X.SmartFox();
         client.AddEventListener(SFSEvent.CONNECTION, e => client.Send(new LoginRequest(name, "", zone, null)));
@@ -149,7 +150,6 @@ public class SquadTests : IDisposable
         data.PutUtfString("msg", "need marines");
         return data;
     }
-
 
     static SyncData.SquadMember Member(string uid, SquadMemberRole role)
     {
@@ -208,7 +208,6 @@ public class SquadTests : IDisposable
         LibProcessor.get.ProcessRequests(true);
 
         Dictionary<string, object> sent = Assert.Single(Queued("send_request"));
-        Assert.Equal("send_request", sent["cmd"]);
         Assert.Equal("help", sent["message"]);
         Assert.Equal(600, sent["req_timeout"]);
         // The request went to the chat server through SmartFoxManager: it took the first message id.
@@ -300,7 +299,7 @@ public class SquadTests : IDisposable
         Assert.Equal("Owls", form.SquadNameText.Text);
 
         var heard = new List<string>();
-        Sfs2X.SmartFox friend = Member(Friend, heard);
+        Sfs2X.SmartFox friend = Player(Friend, heard);
         Assert.True(StepUntil(() => Items<SyncData.SquadMember>(form.MembersScrollList).Any(m => m.uid == Friend && m.online)));
 
         form.ChatMessageLbl.Text = "hello";
