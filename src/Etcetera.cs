@@ -34,6 +34,8 @@ public class Etcetera
 	public static int? GetFreeDiskSpace ()
 	{
 		int? size = null;
+		if (Application.platform != RuntimePlatform.Android)
+			return size;
 		// Queried from the native support class on every call; nothing is cached.
 		using (var supp = new AndroidJavaClass("gl.fx.galaxycontrol.fxSupport"))
 			size = supp.CallStatic<int>("getFreeDiskSpace");
