@@ -107,4 +107,138 @@ public class BuilderToolsTests : IDisposable
     }
 
     #endregion
+
+    #region Builder screens on the rules config and world
+
+    /// <summary>The start program's scene with the rules config and world (Data/) in the builder.</summary>
+    static BuilderMapView Builder()
+    {
+        TestHost.NewScene();
+        Program.BuildScene();
+        // App's Start makes the resources manager and the forms.
+        Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
+        RulesWorld.Load(AppState.Builder);
+        // What the locale gives the screens' texts (App.LocalizeConstantMessages): each its own name.
+        foreach (Type texts in new[] { typeof(GlobalConstants.FormBuildingUpgradeConstants), typeof(GlobalConstants.FormSelectedObjectConstants), typeof(GlobalConstants.DialogStrings) })
+        {
+            foreach (var field in texts.GetFields().Where(f => f.FieldType == typeof(string) && f.IsStatic && !f.IsLiteral && f.GetValue(null) == null))
+            {
+                field.SetValue(null, field.Name);
+            }
+        }
+        return new GameObject("MapView").AddComponent<BuilderMapView>();
+    }
+
+    static Dictionary<string, object> ConfigNode(params string[] path)
+    {
+        return Config.get.Value<Dictionary<string, object>>(path);
+    }
+
+    /// <summary>A map object of the world, as the view makes it from the world's map.</summary>
+    static MapObject Object(int id, string builderClass = "BuilderMapObject")
+    {
+        var data = RulesWorld.Node("map", id.ToString());
+        var item = ConfigNode("items", data["code"].ToString());
+        item["builder_class_name"] = builderClass;
+        // The map objects read the class id as a number, as the game's config holds it.
+        item["class_id"] = int.Parse(item["class_id"].ToString());
+        return MapObject.CreateBuilding(data, id);
+    }
+
+    static void Click(Component form, string message)
+    {
+        var button = new GameObject(message).AddComponent<PureButton>();
+        button.transform.parent = form.transform;
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = message;
+        button.InitContent();
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+    }
+
+    /// <summary>The collector (map object 6) upgrades to a level 2 in config: a dry-run cost, then a check.</summary>
+    static void CollectorUpgrade(int cost, string checkActual, string checkError)
+    {
+        var collector = ConfigNode("items", "20101");
+        collector["UpgradeTo"] = 20102;
+        collector["level"] = 1;
+        collector["Name"] = "Collector";
+        ConfigNode("items")["20102"] = new Dictionary<string, object>
+        {
+            { "code", 20102 }, { "class_id", 20100 }, { "classes", new[] { "building", "collector" } }, { "level", 2 },
+            { "Name", "Collector" }, { "BuildCost", 150 }, { "BuildResource", "minerals" },
+        };
+        ConfigNode("actions", "collector", "2")["upgrade"] = new[]
+        {
+            new Dictionary<string, object> { { "modifier", "subtract" }, { "class", "user" }, { "object", "resources" }, { "name", "minerals" }, { "value", cost } },
+            new Dictionary<string, object> { { "modifier", "check_param" }, { "expected", "1" }, { "actual", checkActual }, { "error_message", checkError } },
+        };
+    }
+
+    /// <summary>
+    /// The collector's upgrade (config: a check, then the cost) previewed on the info-and-upgrade screen: only the
+    /// three blocking reasons gray the button and show the reason, one of them wins over a resource shortage, and
+    /// the preview's cost is what the dry run takes, not the next level's BuildCost.
+    /// </summary>
+    [Theory]
+    [InlineData("command center upgrade level mismatch", false, 100, true)]
+    [InlineData("command center upgrade level mismatch", false, 900, true)]
+    [InlineData("not yet", false, 100, false)]
+    [InlineData("not yet", true, 900, false)]
+    public void UpgradeScreen_BlockingReasonsGrayTheButtonAndTheCostIsTheDryRuns(string check, bool checkPasses, int cost, bool blocked)
+    {
+        BuilderMapView view = Builder();
+        CollectorUpgrade(cost, checkPasses ? "1" : "0", check);
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        // The model view's widget, which the prefab holds beside it.
+        form.Model.gameObject.AddComponent<PureWidget>();
+        var tool = new UpgradeBuildingTool(view, Object(6), UpgradeBuildingTool.OpenMode.BuildingUpgrade);
+        tool.SetupTool();
+
+        Assert.True(form.Widget.Active);
+        Assert.Equal(blocked ? new UpgradeAction(20101, 2, 6).Execute() : string.Empty, form.ReasonText);
+        Assert.Equal(cost, form.Cost.Value);
+        Assert.Equal(ResourceType.minerals, form.Cost.Type);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    /// <summary>
+    /// Tapping the collector selects it: the panel lists the config's actions for its class and state, and its cost
+    /// previews (the upgrade's, the sale's) are dry runs: nothing is taken or sent.
+    /// </summary>
+    [Fact]
+    public void Selection_ListsTheObjectsActionsAndPreviewsTheirCostsWithoutARealAction()
+    {
+        BuilderMapView view = Builder();
+        CollectorUpgrade(250, "1", "no");
+        FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
+        var counters = new List<IconValueCostCounter>();
+        for (int i = 0; i < 4; i++)
+        {
+            form.Buttons.Add(new GameObject("Button" + i).AddComponent<PureButton>());
+            form.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
+            var counter = new GameObject("Cost" + i).AddComponent<IconValueCostCounter>();
+            counter.ValueCounter = new GameObject("Value" + i).AddComponent<PureFXFLabelWidget>();
+            form.ButtonCostCounters.Add(counter);
+        }
+        view.BackToMainBuilderMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
+        var tool = new SelectObjectTool(view, Object(6), false, null, SelectMode.Normal);
+        tool.SetupTool();
+        view.ActiveTool.AddChildTool(tool);
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+
+        Assert.Equal(new[] { "info", "sell", "upgrade" }, form.AvailableActions);
+        int upgrade = form.AvailableActions.IndexOf("upgrade");
+        Assert.Equal("250", form.ButtonCostCounters[upgrade].ValueCounter.Text);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(2, RulesWorld.Get("map", "6", "state"));
+        Assert.Equal(0, RulesWorld.Get("user", "stats", "sold_by"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    #endregion
 }

@@ -14,6 +14,12 @@ public static class RulesWorld
     public static void Start(AppState state = AppState.Loading)
     {
         TestHost.NewScene();
+        Load(state);
+    }
+
+    /// <summary>The config and world on the scene as it is (e.g. the start program's).</summary>
+    public static void Load(AppState state)
+    {
         LibProcessor.forceClientProcessorActionsForTESTS = false;
         LibModel.TESTING_FOR_CHANGES = false;
         ConfigConstants.buffs_round = 0;
