@@ -119,7 +119,7 @@ public class BuilderToolsTests : IDisposable
         Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
         RulesWorld.Load(AppState.Builder);
         // What the locale gives the screens' texts (App.LocalizeConstantMessages): each its own name.
-        foreach (Type texts in new[] { typeof(GlobalConstants.FormBuildingUpgradeConstants), typeof(GlobalConstants.FormSelectedObjectConstants), typeof(GlobalConstants.DialogStrings) })
+        foreach (Type texts in new[] { typeof(GlobalConstants.FormBuildingUpgradeConstants), typeof(GlobalConstants.FormSelectedObjectConstants), typeof(GlobalConstants.DialogStrings), typeof(GlobalConstants.TaskNames) })
         {
             foreach (var field in texts.GetFields().Where(f => f.FieldType == typeof(string) && f.IsStatic && !f.IsLiteral && f.GetValue(null) == null))
             {
@@ -238,6 +238,109 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(2, RulesWorld.Get("map", "6", "state"));
         Assert.Equal(0, RulesWorld.Get("user", "stats", "sold_by"));
         Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    static Dictionary<string, object> Step(params object[] pairs)
+    {
+        var step = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2) step[(string)pairs[i]] = pairs[i + 1];
+        return step;
+    }
+
+    /// <summary>The builder's main tool, as the view makes it on returning home.</summary>
+    static MainBuilderTool MainTool(BuilderMapView view)
+    {
+        view.BackToMainBuilderMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
+        return (MainBuilderTool)view.ActiveTool;
+    }
+
+    static PureButton Click(Component form, string message, string content)
+    {
+        var button = new GameObject(message).AddComponent<PureButton>();
+        button.transform.parent = form.transform;
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = message;
+        button.gameObject.AddComponent<PureContent>().ContentString = content;
+        button.InitContent();
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+        return button;
+    }
+
+    /// <summary>
+    /// The earn-redmins screen lists the quest; its reward button runs get_quest_reward through the rules (a dry run,
+    /// then the real one): a finished quest pays and is marked rewarded, an unfinished one changes nothing.
+    /// </summary>
+    [Theory]
+    [InlineData(2, 105, 1)]
+    [InlineData(1, 100, 0)]
+    public void EarnRedmins_RewardButtonTakesTheRewardOnlyForAFinishedQuest(int status, int spice, int rewarded)
+    {
+        BuilderMapView view = Builder();
+        ConfigNode("quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
+        ConfigNode("actions", "command_center", "-1")["get_quest_reward"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+            Step("modifier", "check_param", "expected", 2, "actual", "@status", "error_message", "quest not finished"),
+            Step("modifier", "update", "class", "quests", "object", "@quest_id", "name", "rewarded", "value", 1),
+            Step("modifier", "add", "class", "user", "object", "resources", "name", "spice", "value", 5),
+        };
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "501", Step("status", status) } };
+        MainBuilderTool main = MainTool(view);
+        QuestDetails quest = main.CreateQuestDetails(501, false, (QuestStatus)status, true);
+        var tool = new EarnRedminsTool(view, new List<QuestDetails> { quest });
+        tool.SetupTool();
+        main.AddChildTool(tool);
+        FormEarnRedmins form = GUIBehaviour.get.FindForm<FormEarnRedmins>();
+        Assert.True(form.Widget.Active);
+        Assert.Same(quest, Assert.Single(form.AllQuestsScrollList.ItemsData));
+
+        Click(form, "GetReward", "501");
+
+        Assert.Equal(spice, RulesWorld.Get("user", "resources", "spice"));
+        Assert.Equal(rewarded, RulesWorld.Get("quests", "501", "rewarded"));
+        Assert.Equal(rewarded == 1, quest.Rewarded);
+    }
+
+    /// <summary>
+    /// The campaign button with the last mission done opens the mission list: the missions from the config's
+    /// campaign quests, the loot still to take (config loot less what PvE took; a crystal per mission not yet
+    /// earned), the current mission selected; its attack button runs execute_quest for real and leaves for it.
+    /// </summary>
+    [Fact]
+    public void Campaign_ButtonOpensTheMissionListWithTheLootLeftAndAttackRunsTheMission()
+    {
+        BuilderMapView view = Builder();
+        var quests = ConfigNode("quests");
+        quests.Remove("500");
+        quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+            Step("modifier", "check_param", "operator", "_less_equal", "expected", 1, "actual", "@status", "error_message", "mission locked"),
+        };
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 2) }, { "602", Step("status", 2) } };
+        LibModel.get.world["pve"] = new Dictionary<string, object> { { "1", Step("minerals", 100, "stars", 3) }, { "601", Step("crystal_earned", 1) } };
+        // The mission row's start button carries its content, as the prefab's does.
+        GUIBehaviour.get.FindForm<FormCampaign>().SelectedMission.CampaignStartButton.gameObject.AddComponent<PureContent>();
+        MainBuilderTool main = MainTool(view);
+
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign", "");
+        Assert.True(TestHost.StepUntil(() => main.ChildTool is CampaignTool, 10));
+        FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
+        Assert.True(form.Widget.Active);
+        Assert.Equal(new[] { 601, 602 }, form.Campaign.Select(q => q.Id));
+        Assert.Equal(new[] { "400", "40", "1" }, new[] { form.TotalMineralsCounter.Text, form.TotalUraniumsCounter.Text, form.TotalCrystalsCounter.Text });
+        Assert.True(CampaignTool.CampaignClicked);
+
+        Click(form, "Attack", "602");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+        Assert.Null(main.ChildTool);
     }
 
     #endregion
