@@ -17,10 +17,21 @@ public class BuilderToolsTests : IDisposable
     static readonly string Data = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data");
 
     TestServer server;
+    readonly string localization = L10N.Localization;
+    static readonly List<System.Reflection.FieldInfo> textsSet = new List<System.Reflection.FieldInfo>();
 
     public void Dispose()
     {
         if (server != null) server.Dispose();
+        // The texts and code tables the start's localization (and Builder) fill are static: emptied for other tests.
+        foreach (var field in textsSet) field.SetValue(null, null);
+        textsSet.Clear();
+        foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
+        {
+            var codes = type.GetField("LocalizationCodes");
+            if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
+        }
+        L10N.Localization = localization;
         App.customServerUrlFromURLSCHEME = null;
         StatUtils.DisableStats = false;
         TestCipher.Clear();
@@ -118,12 +129,15 @@ public class BuilderToolsTests : IDisposable
         // App's Start makes the resources manager and the forms.
         Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
         RulesWorld.Load(AppState.Builder);
+        // The rules config's quest would be started by the builder's quest check and queue its own command.
+        ConfigNode("quests").Remove("500");
         // What the locale gives the screens' texts (App.LocalizeConstantMessages): each its own name.
         foreach (Type texts in new[] { typeof(GlobalConstants.FormBuildingUpgradeConstants), typeof(GlobalConstants.FormSelectedObjectConstants), typeof(GlobalConstants.DialogStrings), typeof(GlobalConstants.TaskNames) })
         {
             foreach (var field in texts.GetFields().Where(f => f.FieldType == typeof(string) && f.IsStatic && !f.IsLiteral && f.GetValue(null) == null))
             {
                 field.SetValue(null, field.Name);
+                textsSet.Add(field);
             }
         }
         return new GameObject("MapView").AddComponent<BuilderMapView>();
@@ -313,7 +327,6 @@ public class BuilderToolsTests : IDisposable
     {
         BuilderMapView view = Builder();
         var quests = ConfigNode("quests");
-        quests.Remove("500");
         quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
         quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
         ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
@@ -341,6 +354,52 @@ public class BuilderToolsTests : IDisposable
         Assert.False(CampaignTool.CampaignClicked);
         Assert.Equal(1, SyncQueue.get.actionQueueCount());
         Assert.Null(main.ChildTool);
+    }
+
+    /// <summary>
+    /// The asteroid map's fight button (the view's campaign mode): the scan (pvp = asteroids) is tried dry; an active
+    /// shield asks first, and Yes runs it for real without the shield check.
+    /// </summary>
+    [Fact]
+    public void AsteroidCampaign_FightAsksBeforeLosingTheShieldAndYesScans()
+    {
+        BuilderMapView view = Builder();
+        PerformanceMonitor.Create();
+        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
+        {
+            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
+        };
+        var commands = ConfigNode("actions", "command_center", "-1");
+        commands["check_cc_lvl"] = new Dictionary<string, object>[0];
+        commands["scan"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "user", "p2", "other", "p3", "shield", "name", "shield"),
+            Step("modifier", "check_param", "if", "@check_shield", "expected", 0, "actual", "@shield", "error_message", "you have active shield"),
+            Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", 50),
+            Step("modifier", "update", "class", "user", "object", "scan", "name", "pvp", "value", "@pvp"),
+        };
+        RulesWorld.Node("user", "other")["shield"] = 5000;
+        UserInfo.get.userName = "Me";
+
+        view.EnterCampaignMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
+        FormCampaignAsteroidsButtons buttons = GUIBehaviour.get.FindForm<FormCampaignAsteroidsButtons>();
+        Assert.True(buttons.Widget.Active);
+
+        Click(buttons, "FightClicked");
+        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(ask.Widget.Active);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+
+        Click(ask, "ButtonYesClicked");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.False(ask.Widget.Active);
+        Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(CampaignActionType.asteroids, RulesWorld.Get("user", "scan", "pvp"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
     }
 
     #endregion
