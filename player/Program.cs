@@ -46,6 +46,7 @@ public static class Program
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
+        Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
 
         GameObject gameCamera = Inactive("GameCamera");
         GameCamera cameras = gameCamera.AddComponent<GameCamera>();

@@ -22,7 +22,8 @@ namespace UnityEngine
 
         /// <summary>What the prefabs hold besides the script of their own name, as the host knows it: prefab name (the
         /// path's last part) to the class names of the components its placeholder also carries (the game's
-        /// MonoBehaviours, or Unity's own such as MeshRenderer).</summary>
+        /// MonoBehaviours, Unity's own such as MeshRenderer, or another stand-in's by full name such as
+        /// CinemaDirector.Cutscene).</summary>
         public static readonly System.Collections.Generic.Dictionary<string, string[]> PrefabComponents =
             new System.Collections.Generic.Dictionary<string, string[]>();
 

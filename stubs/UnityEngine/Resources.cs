@@ -185,7 +185,8 @@ namespace UnityEngine
             {
                 foreach (string component in listed)
                 {
-                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? FindBehaviour(component);
+                    Type type = typeof(Object).Assembly.GetType("UnityEngine." + component) ?? typeof(Object).Assembly.GetType(component)
+                        ?? FindBehaviour(component);
                     if (type != null && asset.GetComponent(type) == null)
                         FillFields(asset.AddComponent(type), asset, 0);
                 }

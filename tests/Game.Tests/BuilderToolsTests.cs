@@ -109,6 +109,30 @@ public class BuilderToolsTests : IDisposable
         Assert.True(LibModel.get.TutorialCompleted());
     }
 
+    /// <summary>
+    /// The intro fly-by: FlyBy takes its camera path from Resources "Waypoints" (nine curves, times in ms) and puts
+    /// the game camera on it; its cutscene (Resources "Cutscenes/FlyBy") initializes and plays.
+    /// </summary>
+    [Fact]
+    public void FlyBy_PutsTheCameraOnTheWaypointPathAndPlaysItsCutscene()
+    {
+        TestHost.NewScene();
+        Program.BuildScene();
+        GameCamera camera = GameCamera.get;
+        FlyBy flyBy = FlyBy.get;
+
+        Assert.Equal(10000, flyBy.EndTime);
+        Assert.Equal(120, camera.dragControl.Position.y, 1);
+        flyBy.ToTime(5);
+        Assert.Equal(new Vector3(0, 90, -90), camera.dragControl.Position);
+        Assert.Equal(0.5f, camera.heightControl.Percent, 3);
+
+        flyBy.Init();
+        Assert.True(TestHost.StepUntil(flyBy.Initialized, 30));
+        flyBy.Play();
+        Assert.True(flyBy.Playing);
+    }
+
     /// <summary>A row of the panel's current level, as its item calls it.</summary>
     static void Pick(FormDebugPanel panel, string title)
     {
