@@ -341,6 +341,20 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(rewarded == 1, quest.Rewarded);
     }
 
+    /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
+    static void CampaignMissions()
+    {
+        var quests = ConfigNode("quests");
+        quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+            Step("modifier", "check_param", "operator", "_less_equal", "expected", 1, "actual", "@status", "error_message", "mission locked"),
+            Step("modifier", "update", "class", "user", "object", "campaign", "name", "mission", "value", "@quest_id"),
+        };
+    }
+
     /// <summary>
     /// The campaign button with the last mission done opens the mission list: the missions from the config's
     /// campaign quests, the loot still to take (config loot less what PvE took; a crystal per mission not yet
@@ -350,14 +364,7 @@ public class BuilderToolsTests : IDisposable
     public void Campaign_ButtonOpensTheMissionListWithTheLootLeftAndAttackRunsTheMission()
     {
         BuilderMapView view = Builder();
-        var quests = ConfigNode("quests");
-        quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
-        quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
-        ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
-        {
-            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
-            Step("modifier", "check_param", "operator", "_less_equal", "expected", 1, "actual", "@status", "error_message", "mission locked"),
-        };
+        CampaignMissions();
         LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 2) }, { "602", Step("status", 2) } };
         LibModel.get.world["pve"] = new Dictionary<string, object> { { "1", Step("minerals", 100, "stars", 3) }, { "601", Step("crystal_earned", 1) } };
         // The mission row's start button carries its content, as the prefab's does.
@@ -376,6 +383,7 @@ public class BuilderToolsTests : IDisposable
         LibProcessor.get.ProcessRequests(true);
 
         Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(602, RulesWorld.Get("user", "campaign", "mission"));
         Assert.Equal(1, SyncQueue.get.actionQueueCount());
         Assert.Null(main.ChildTool);
     }
@@ -424,6 +432,70 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
         Assert.Equal(CampaignActionType.asteroids, RulesWorld.Get("user", "scan", "pvp"));
         Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    /// <summary>The NPC portrait's icon, which the dialog form's prefab holds in its effect settings, and the
+    /// message text's place in the text group.</summary>
+    static void WireTutorialForm()
+    {
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        var box = new GameObject("Box").AddComponent<PureWidget>();
+        box.transform.parent = form.TextGroup.transform;
+        form.MessageSprite.transform.parent = box.transform;
+        NPCEffect effect = form.NPCEffect;
+        if (effect.IconEffect == null) effect.IconEffect = new NPCEffect.IconEffectConfig();
+        effect.IconEffect.Icon = new GameObject("Icon").AddComponent<PureResourceSprite>();
+        effect.IconEffect.Icon.transform.parent = effect.transform;
+    }
+
+    /// <summary>
+    /// The recommended achievement's dialog (config recommended_ach_dialogs) shows its text; Ok points the
+    /// beginner's arrow at the class and action the dialog names and closes.
+    /// </summary>
+    [Fact]
+    public void RecommendedAchievement_OkPointsTheArrowAtTheDialogsClassAndAction()
+    {
+        BuilderMapView view = Builder();
+        ConfigNode("quests")["701"] = Step("type", "achievement", "name", "Collector", "description", "Upgrade it");
+        ((Dictionary<string, object>)Config.get.config["configs"])["recommended_ach_dialogs"] = new Dictionary<string, object>
+        {
+            { "701", Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false) },
+        };
+        MainBuilderTool main = MainTool(view);
+        WireTutorialForm();
+        var tool = new RecommendedAchDialogsTool(view, main.CreateQuestDetails(701, false, QuestStatus.Started, true));
+        tool.SetupTool();
+        main.AddChildTool(tool);
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        Assert.True(form.Widget.Active);
+
+        Click(form, "Ok");
+
+        Assert.Equal(20100, view.HighlightClassId);
+        Assert.Equal("upgrade", view.HighlightAction);
+        Assert.Null(main.ChildTool);
+    }
+
+    /// <summary>The campaign button with the current mission started opens its briefing; Ok runs the mission.</summary>
+    [Fact]
+    public void Campaign_ButtonOpensTheStartedMissionsBriefingAndOkRunsIt()
+    {
+        BuilderMapView view = Builder();
+        CampaignMissions();
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 1) } };
+        MainBuilderTool main = MainTool(view);
+        WireTutorialForm();
+
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign", "");
+        Assert.IsType<CampaignDialogsTool>(main.ChildTool);
+        Assert.True(GUIBehaviour.get.FindForm<FormTutorial>().Widget.Active);
+
+        Click(GUIBehaviour.get.FindForm<FormTutorial>(), "Ok");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.Null(main.ChildTool);
+        Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(601, RulesWorld.Get("user", "campaign", "mission"));
     }
 
     #endregion
