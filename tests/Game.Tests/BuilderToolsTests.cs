@@ -18,14 +18,12 @@ public class BuilderToolsTests : IDisposable
 
     TestServer server;
     readonly string localization = L10N.Localization;
-    static readonly List<System.Reflection.FieldInfo> textsSet = new List<System.Reflection.FieldInfo>();
 
     public void Dispose()
     {
         if (server != null) server.Dispose();
-        // The texts and code tables the start's localization (and Builder) fill are static: emptied for other tests.
-        foreach (var field in textsSet) field.SetValue(null, null);
-        textsSet.Clear();
+        // The code tables the start's localization fills and the text Builder sets are static: emptied for other tests.
+        GlobalConstants.TaskNames.MissionIdFormat = null;
         foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
         {
             var codes = type.GetField("LocalizationCodes");
@@ -67,11 +65,6 @@ public class BuilderToolsTests : IDisposable
         return File.ReadAllText(Path.Combine(TestHost.RepoRoot, "src", "Resources", name + ".json"));
     }
 
-    static Dictionary<string, object> User()
-    {
-        return LibModel.get.world["user"] as Dictionary<string, object>;
-    }
-
     #region Start, debug panel, fly-by
 
     [Fact]
@@ -107,6 +100,7 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(((Dictionary<string, object>)user["resources"])["minerals"], LibModel.get.Get("user", "resources", "minerals"));
         Assert.Equal(((Dictionary<string, object>)preview["map"]).Keys, ((Dictionary<string, object>)LibModel.get.world["map"]).Keys);
         Assert.True(LibModel.get.TutorialCompleted());
+        Assert.True(TestHost.StepUntil(() => app.CityMapView != null && app.CityMapView.ActiveTool is MainBuilderTool, 60));
     }
 
     /// <summary>
@@ -155,15 +149,8 @@ public class BuilderToolsTests : IDisposable
         RulesWorld.Load(AppState.Builder);
         // The rules config's quest would be started by the builder's quest check and queue its own command.
         ConfigNode("quests").Remove("500");
-        // What the locale gives the screens' texts (App.LocalizeConstantMessages): each its own name.
-        foreach (Type texts in new[] { typeof(GlobalConstants.FormBuildingUpgradeConstants), typeof(GlobalConstants.FormSelectedObjectConstants), typeof(GlobalConstants.DialogStrings), typeof(GlobalConstants.TaskNames) })
-        {
-            foreach (var field in texts.GetFields().Where(f => f.FieldType == typeof(string) && f.IsStatic && !f.IsLiteral && f.GetValue(null) == null))
-            {
-                field.SetValue(null, field.Name);
-                textsSet.Add(field);
-            }
-        }
+        // What the locale gives the one mission text with a format.
+        GlobalConstants.TaskNames.MissionIdFormat = "Mission {0}";
         return new GameObject("MapView").AddComponent<BuilderMapView>();
     }
 
@@ -173,48 +160,34 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>A map object of the world, as the view makes it from the world's map.</summary>
-    static MapObject Object(int id, string builderClass = "BuilderMapObject")
+    static MapObject Object(int id)
     {
         var data = RulesWorld.Node("map", id.ToString());
         var item = ConfigNode("items", data["code"].ToString());
-        item["builder_class_name"] = builderClass;
+        item["builder_class_name"] = "BuilderMapObject";
         // The map objects read the class id as a number, as the game's config holds it.
         item["class_id"] = int.Parse(item["class_id"].ToString());
         return MapObject.CreateBuilding(data, id);
     }
 
-    static void Click(Component form, string message)
-    {
-        var button = new GameObject(message).AddComponent<PureButton>();
-        button.transform.parent = form.transform;
-        button.IsTriggerEnable = true;
-        button.ClickedMessage = message;
-        button.InitContent();
-        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
-        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
-    }
-
-    /// <summary>The collector (map object 6) upgrades to a level 2 in config: a dry-run cost, then a check.</summary>
+    /// <summary>The collector (map object 6) upgrades to a level 2 in config: the cost, then a check.</summary>
     static void CollectorUpgrade(int cost, string checkActual, string checkError)
     {
         var collector = ConfigNode("items", "20101");
         collector["UpgradeTo"] = 20102;
         collector["level"] = 1;
         collector["Name"] = "Collector";
-        ConfigNode("items")["20102"] = new Dictionary<string, object>
-        {
-            { "code", 20102 }, { "class_id", 20100 }, { "classes", new[] { "building", "collector" } }, { "level", 2 },
-            { "Name", "Collector" }, { "BuildCost", 150 }, { "BuildResource", "minerals" },
-        };
+        ConfigNode("items")["20102"] = Step("code", 20102, "class_id", 20100, "classes", new[] { "building", "collector" }, "level", 2,
+            "Name", "Collector", "BuildCost", 150, "BuildResource", "minerals");
         ConfigNode("actions", "collector", "2")["upgrade"] = new[]
         {
-            new Dictionary<string, object> { { "modifier", "subtract" }, { "class", "user" }, { "object", "resources" }, { "name", "minerals" }, { "value", cost } },
-            new Dictionary<string, object> { { "modifier", "check_param" }, { "expected", "1" }, { "actual", checkActual }, { "error_message", checkError } },
+            Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", cost),
+            Step("modifier", "check_param", "expected", "1", "actual", checkActual, "error_message", checkError),
         };
     }
 
     /// <summary>
-    /// The collector's upgrade (config: a check, then the cost) previewed on the info-and-upgrade screen: only the
+    /// The collector's upgrade (config: the cost, then a check) previewed on the info-and-upgrade screen: only the
     /// three blocking reasons gray the button and show the reason, one of them wins over a resource shortage, and
     /// the preview's cost is what the dry run takes, not the next level's BuildCost.
     /// </summary>
@@ -252,7 +225,6 @@ public class BuilderToolsTests : IDisposable
         BuilderMapView view = Builder();
         CollectorUpgrade(250, "1", "no");
         FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
-        var counters = new List<IconValueCostCounter>();
         for (int i = 0; i < 4; i++)
         {
             form.Buttons.Add(new GameObject("Button" + i).AddComponent<PureButton>());
@@ -293,17 +265,18 @@ public class BuilderToolsTests : IDisposable
         return (MainBuilderTool)view.ActiveTool;
     }
 
-    static PureButton Click(Component form, string message, string content)
+    /// <summary>A button of the form as its prefab holds it (a trigger area, the handler name it sends, its
+    /// content), pressed and released as PureCamera sends them.</summary>
+    static void Click(Component form, string message, string content = null)
     {
         var button = new GameObject(message).AddComponent<PureButton>();
         button.transform.parent = form.transform;
         button.IsTriggerEnable = true;
         button.ClickedMessage = message;
-        button.gameObject.AddComponent<PureContent>().ContentString = content;
+        if (content != null) button.gameObject.AddComponent<PureContent>().ContentString = content;
         button.InitContent();
         button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
         button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
-        return button;
     }
 
     /// <summary>
@@ -371,7 +344,7 @@ public class BuilderToolsTests : IDisposable
         GUIBehaviour.get.FindForm<FormCampaign>().SelectedMission.CampaignStartButton.gameObject.AddComponent<PureContent>();
         MainBuilderTool main = MainTool(view);
 
-        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign", "");
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
         Assert.True(TestHost.StepUntil(() => main.ChildTool is CampaignTool, 10));
         FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
         Assert.True(form.Widget.Active);
@@ -486,7 +459,7 @@ public class BuilderToolsTests : IDisposable
         MainBuilderTool main = MainTool(view);
         WireTutorialForm();
 
-        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign", "");
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
         Assert.IsType<CampaignDialogsTool>(main.ChildTool);
         Assert.True(GUIBehaviour.get.FindForm<FormTutorial>().Widget.Active);
 
