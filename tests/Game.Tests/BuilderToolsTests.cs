@@ -471,5 +471,39 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(601, RulesWorld.Get("user", "campaign", "mission"));
     }
 
+    /// <summary>
+    /// An asteroid's bubble on the asteroid map runs the command its GUI params (get_gui_params, a dry run) name
+    /// in on_click, for real. (Its show_blurscreen is read; the blur itself waits here, as the app is still in its
+    /// first sync.)
+    /// </summary>
+    [Fact]
+    public void AsteroidCampaign_BubbleClickRunsTheAsteroidsOnClickCommand()
+    {
+        BuilderMapView view = Builder();
+        PerformanceMonitor.Create();
+        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
+        {
+            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
+        };
+        ConfigNode("items")["95001"] = Step("code", 95001, "class_id", 95000, "classes", new[] { "asteroid" }, "level", 1, "Name", "Rock",
+            "builder_class_name", "Asteroid", "click", "land", "blur", "true");
+        ConfigNode("actions")["asteroid"] = Step("-1", Step(
+            "get_gui_params", new[]
+            {
+                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "click", "name", "on_click", "raw_value", 1),
+                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "blur", "name", "show_blurscreen", "raw_value", 1),
+            },
+            "land", new[] { Step("modifier", "update", "class", "user", "object", "campaign", "name", "asteroid", "value", "@object_id") }));
+        var rock = (Asteroid)view.AddMapObject(Step("code", 95001, "state", 2, "x", 30, "y", 30), 40, false);
+
+        view.EnterCampaignMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
+        rock.OnAsteroidBubbleClickedCallback(rock);
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.Equal(40, RulesWorld.Get("user", "campaign", "asteroid"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
     #endregion
 }
