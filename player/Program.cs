@@ -85,6 +85,7 @@ public static class Program
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
+        Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
     }
 
     static GameObject Inactive(string name)

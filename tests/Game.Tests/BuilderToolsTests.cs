@@ -1,0 +1,509 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Pathfinding.Serialization.JsonFx;
+using PureGUI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The builder's jobs: the start's first sync and the debug panel's preview worlds as the program reaches them (the
+/// start program's scene, the test key, the test server), the intro fly-by, and the builder's screens driven through
+/// their tools on the rules config and world in Data/.
+/// </summary>
+public class BuilderToolsTests : IDisposable
+{
+    static readonly string Data = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data");
+
+    TestServer server;
+    readonly string localization = L10N.Localization;
+
+    public void Dispose()
+    {
+        if (server != null) server.Dispose();
+        // The code tables the start's localization fills and the text Builder sets are static: emptied for other tests.
+        GlobalConstants.TaskNames.MissionIdFormat = null;
+        foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
+        {
+            var codes = type.GetField("LocalizationCodes");
+            if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
+        }
+        L10N.Localization = localization;
+        App.customServerUrlFromURLSCHEME = null;
+        StatUtils.DisableStats = false;
+        TestCipher.Clear();
+    }
+
+    /// <summary>
+    /// The start program's scene with the test key. The test server answers the first sync with the world and serves
+    /// the config and the locale its reply names. Steps until App has taken the reply in as the builder's world.
+    /// </summary>
+    App Start(string world)
+    {
+        TestHost.NewScene();
+        TestCipher.Use();
+        StatUtils.DisableStats = true;
+        string config = File.ReadAllText(Path.Combine(Data, "builder_config.json"));
+        server = new TestServer(r =>
+        {
+            if (r.PathAndQuery.StartsWith("/config")) return Tuple.Create(200, TestCipher.Seal(config));
+            if (r.PathAndQuery.StartsWith("/en")) return Tuple.Create(200, TestCipher.Seal("{\"l10n\":{}}"));
+            var request = JsonReader.Deserialize<Dictionary<string, object>>(TestCipher.Open(r.Body));
+            return Tuple.Create(200, TestCipher.Seal("{\"system\":{\"request_num\":" + request["request_num"]
+                + ",\"download_time\":1700000000000,\"files\":{\"config\":{\"/config.json\":\"c1\"}},"
+                + "\"locale_files\":{\"en\":{\"url\":\"/en.json\",\"md5\":\"l1\"}}},\"world\":" + world + "}"));
+        });
+        App.customServerUrlFromURLSCHEME = server.Url;
+        Program.BuildScene();
+        Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder, 0.1f, 600));
+        return App.get;
+    }
+
+    static string Resource(string name)
+    {
+        return File.ReadAllText(Path.Combine(TestHost.RepoRoot, "src", "Resources", name + ".json"));
+    }
+
+    #region Start, debug panel, fly-by
+
+    [Fact]
+    public void FirstSync_LoadsTheConfigAndLocaleItsReplyNamesAndTakesTheWorldIntoTheBuilder()
+    {
+        App app = Start("{\"user\":{\"tutor\":{\"completed\":1},\"resources\":{\"minerals\":7}},\"map\":{}}");
+
+        Assert.True(Config.get.ConfigLoaded);
+        Assert.Equal("c1", Config.get.ConfigHash);
+        Assert.Equal("l1", Config.get.LocaleHash);
+        Assert.Equal(7, LibModel.get.Get("user", "resources", "minerals"));
+        Assert.Same(LibModel.get.world, app.LastResponse.world);
+    }
+
+    /// <summary>Debug panel, misc group, "Show PreviewN": the Resources world replaces the last reply's world and
+    /// is taken in again as the builder's, with sending switched off.</summary>
+    [Theory]
+    [InlineData("Show Preview1", "Preview")]
+    [InlineData("Show Preview2", "Preview2")]
+    public void DebugPanel_PreviewWorldIsReReceivedAsTheBuildersWorld(string entry, string file)
+    {
+        App app = Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}");
+        var preview = JsonReader.Deserialize<Dictionary<string, object>>(Resource(file));
+        FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
+        panel.Init();
+        Pick(panel, "#G[MISC]##");
+        Pick(panel, entry);
+
+        Assert.True(SyncQueue.get.DontSendActionsTestOnly);
+        Assert.True(TestHost.StepUntil(() => LibModel.get.world != null && LibModel.get.world.ContainsKey("army"), 30));
+        Assert.Equal(AppState.Builder, app.AppState);
+        var user = (Dictionary<string, object>)preview["user"];
+        Assert.Equal(((Dictionary<string, object>)user["resources"])["minerals"], LibModel.get.Get("user", "resources", "minerals"));
+        Assert.Equal(((Dictionary<string, object>)preview["map"]).Keys, ((Dictionary<string, object>)LibModel.get.world["map"]).Keys);
+        Assert.True(LibModel.get.TutorialCompleted());
+        Assert.True(TestHost.StepUntil(() => app.CityMapView != null && app.CityMapView.ActiveTool is MainBuilderTool, 60));
+    }
+
+    /// <summary>
+    /// The intro fly-by: FlyBy takes its camera path from Resources "Waypoints" (nine curves, times in ms) and puts
+    /// the game camera on it; its cutscene (Resources "Cutscenes/FlyBy") initializes and plays.
+    /// </summary>
+    [Fact]
+    public void FlyBy_PutsTheCameraOnTheWaypointPathAndPlaysItsCutscene()
+    {
+        TestHost.NewScene();
+        Program.BuildScene();
+        GameCamera camera = GameCamera.get;
+        FlyBy flyBy = FlyBy.get;
+
+        Assert.Equal(10000, flyBy.EndTime);
+        Assert.Equal(120, camera.dragControl.Position.y, 1);
+        flyBy.ToTime(5);
+        Assert.Equal(new Vector3(0, 90, -90), camera.dragControl.Position);
+        Assert.Equal(0.5f, camera.heightControl.Percent, 3);
+
+        flyBy.Init();
+        Assert.True(TestHost.StepUntil(flyBy.Initialized, 30));
+        flyBy.Play();
+        Assert.True(flyBy.Playing);
+    }
+
+    /// <summary>A row of the panel's current level, as its item calls it.</summary>
+    static void Pick(FormDebugPanel panel, string title)
+    {
+        DebugPanelElement element = panel.Scroll.ItemsData.Cast<DebugPanelElement>().Single(e => e.Title == title);
+        if (element.Argument == null) element.Subscription();
+        else element.SubscriptionWithArgument(element.Argument);
+    }
+
+    #endregion
+
+    #region Builder screens on the rules config and world
+
+    /// <summary>The start program's scene with the rules config and world (Data/) in the builder.</summary>
+    static BuilderMapView Builder()
+    {
+        TestHost.NewScene();
+        Program.BuildScene();
+        // App's Start makes the resources manager and the forms.
+        Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
+        RulesWorld.Load(AppState.Builder);
+        // The rules config's quest would be started by the builder's quest check and queue its own command.
+        ConfigNode("quests").Remove("500");
+        // What the locale gives the one mission text with a format.
+        GlobalConstants.TaskNames.MissionIdFormat = "Mission {0}";
+        return new GameObject("MapView").AddComponent<BuilderMapView>();
+    }
+
+    static Dictionary<string, object> ConfigNode(params string[] path)
+    {
+        return Config.get.Value<Dictionary<string, object>>(path);
+    }
+
+    /// <summary>A map object of the world, as the view makes it from the world's map.</summary>
+    static MapObject Object(int id)
+    {
+        var data = RulesWorld.Node("map", id.ToString());
+        var item = ConfigNode("items", data["code"].ToString());
+        item["builder_class_name"] = "BuilderMapObject";
+        // The map objects read the class id as a number, as the game's config holds it.
+        item["class_id"] = int.Parse(item["class_id"].ToString());
+        return MapObject.CreateBuilding(data, id);
+    }
+
+    /// <summary>The collector (map object 6) upgrades to a level 2 in config: the cost, then a check.</summary>
+    static void CollectorUpgrade(int cost, string checkActual, string checkError)
+    {
+        var collector = ConfigNode("items", "20101");
+        collector["UpgradeTo"] = 20102;
+        collector["level"] = 1;
+        collector["Name"] = "Collector";
+        ConfigNode("items")["20102"] = Step("code", 20102, "class_id", 20100, "classes", new[] { "building", "collector" }, "level", 2,
+            "Name", "Collector", "BuildCost", 150, "BuildResource", "minerals");
+        ConfigNode("actions", "collector", "2")["upgrade"] = new[]
+        {
+            Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", cost),
+            Step("modifier", "check_param", "expected", "1", "actual", checkActual, "error_message", checkError),
+        };
+    }
+
+    /// <summary>
+    /// The collector's upgrade (config: the cost, then a check) previewed on the info-and-upgrade screen: only the
+    /// three blocking reasons gray the button and show the reason, one of them wins over a resource shortage, and
+    /// the preview's cost is what the dry run takes, not the next level's BuildCost.
+    /// </summary>
+    [Theory]
+    [InlineData("command center upgrade level mismatch", false, 100, true)]
+    [InlineData("command center upgrade level mismatch", false, 900, true)]
+    [InlineData("not yet", false, 100, false)]
+    [InlineData("not yet", true, 900, false)]
+    public void UpgradeScreen_BlockingReasonsGrayTheButtonAndTheCostIsTheDryRuns(string check, bool checkPasses, int cost, bool blocked)
+    {
+        BuilderMapView view = Builder();
+        CollectorUpgrade(cost, checkPasses ? "1" : "0", check);
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        // The model view's widget, which the prefab holds beside it.
+        form.Model.gameObject.AddComponent<PureWidget>();
+        var tool = new UpgradeBuildingTool(view, Object(6), UpgradeBuildingTool.OpenMode.BuildingUpgrade);
+        tool.SetupTool();
+
+        Assert.True(form.Widget.Active);
+        Assert.Equal(blocked ? new UpgradeAction(20101, 2, 6).Execute() : string.Empty, form.ReasonText);
+        Assert.Equal(cost, form.Cost.Value);
+        Assert.Equal(ResourceType.minerals, form.Cost.Type);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    /// <summary>
+    /// Tapping the collector selects it: the panel lists the config's actions for its class and state, and its cost
+    /// previews (the upgrade's, the sale's) are dry runs: nothing is taken or sent.
+    /// </summary>
+    [Fact]
+    public void Selection_ListsTheObjectsActionsAndPreviewsTheirCostsWithoutARealAction()
+    {
+        BuilderMapView view = Builder();
+        CollectorUpgrade(250, "1", "no");
+        FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
+        for (int i = 0; i < 4; i++)
+        {
+            form.Buttons.Add(new GameObject("Button" + i).AddComponent<PureButton>());
+            form.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
+            var counter = new GameObject("Cost" + i).AddComponent<IconValueCostCounter>();
+            counter.ValueCounter = new GameObject("Value" + i).AddComponent<PureFXFLabelWidget>();
+            form.ButtonCostCounters.Add(counter);
+        }
+        view.BackToMainBuilderMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
+        var tool = new SelectObjectTool(view, Object(6), false, null, SelectMode.Normal);
+        tool.SetupTool();
+        view.ActiveTool.AddChildTool(tool);
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+
+        Assert.Equal(new[] { "info", "sell", "upgrade" }, form.AvailableActions);
+        int upgrade = form.AvailableActions.IndexOf("upgrade");
+        Assert.Equal("250", form.ButtonCostCounters[upgrade].ValueCounter.Text);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(2, RulesWorld.Get("map", "6", "state"));
+        Assert.Equal(0, RulesWorld.Get("user", "stats", "sold_by"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    static Dictionary<string, object> Step(params object[] pairs)
+    {
+        var step = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2) step[(string)pairs[i]] = pairs[i + 1];
+        return step;
+    }
+
+    /// <summary>The builder's main tool, as the view makes it on returning home.</summary>
+    static MainBuilderTool MainTool(BuilderMapView view)
+    {
+        view.BackToMainBuilderMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
+        return (MainBuilderTool)view.ActiveTool;
+    }
+
+    /// <summary>A button of the form as its prefab holds it (a trigger area, the handler name it sends, its
+    /// content), pressed and released as PureCamera sends them.</summary>
+    static void Click(Component form, string message, string content = null)
+    {
+        var button = new GameObject(message).AddComponent<PureButton>();
+        button.transform.parent = form.transform;
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = message;
+        if (content != null) button.gameObject.AddComponent<PureContent>().ContentString = content;
+        button.InitContent();
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+    }
+
+    /// <summary>
+    /// The earn-redmins screen lists the quest; its reward button runs get_quest_reward through the rules (a dry run,
+    /// then the real one): a finished quest pays and is marked rewarded, an unfinished one changes nothing.
+    /// </summary>
+    [Theory]
+    [InlineData(2, 105, 1)]
+    [InlineData(1, 100, 0)]
+    public void EarnRedmins_RewardButtonTakesTheRewardOnlyForAFinishedQuest(int status, int spice, int rewarded)
+    {
+        BuilderMapView view = Builder();
+        ConfigNode("quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
+        ConfigNode("actions", "command_center", "-1")["get_quest_reward"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+            Step("modifier", "check_param", "expected", 2, "actual", "@status", "error_message", "quest not finished"),
+            Step("modifier", "update", "class", "quests", "object", "@quest_id", "name", "rewarded", "value", 1),
+            Step("modifier", "add", "class", "user", "object", "resources", "name", "spice", "value", 5),
+        };
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "501", Step("status", status) } };
+        MainBuilderTool main = MainTool(view);
+        QuestDetails quest = main.CreateQuestDetails(501, false, (QuestStatus)status, true);
+        var tool = new EarnRedminsTool(view, new List<QuestDetails> { quest });
+        tool.SetupTool();
+        main.AddChildTool(tool);
+        FormEarnRedmins form = GUIBehaviour.get.FindForm<FormEarnRedmins>();
+        Assert.True(form.Widget.Active);
+        Assert.Same(quest, Assert.Single(form.AllQuestsScrollList.ItemsData));
+
+        Click(form, "GetReward", "501");
+
+        Assert.Equal(spice, RulesWorld.Get("user", "resources", "spice"));
+        Assert.Equal(rewarded, RulesWorld.Get("quests", "501", "rewarded"));
+        Assert.Equal(rewarded == 1, quest.Rewarded);
+    }
+
+    /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
+    static void CampaignMissions()
+    {
+        var quests = ConfigNode("quests");
+        quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
+        ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+            Step("modifier", "check_param", "operator", "_less_equal", "expected", 1, "actual", "@status", "error_message", "mission locked"),
+            Step("modifier", "update", "class", "user", "object", "campaign", "name", "mission", "value", "@quest_id"),
+        };
+    }
+
+    /// <summary>
+    /// The campaign button with the last mission done opens the mission list: the missions from the config's
+    /// campaign quests, the loot still to take (config loot less what PvE took; a crystal per mission not yet
+    /// earned), the current mission selected; its attack button runs execute_quest for real and leaves for it.
+    /// </summary>
+    [Fact]
+    public void Campaign_ButtonOpensTheMissionListWithTheLootLeftAndAttackRunsTheMission()
+    {
+        BuilderMapView view = Builder();
+        CampaignMissions();
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 2) }, { "602", Step("status", 2) } };
+        LibModel.get.world["pve"] = new Dictionary<string, object> { { "1", Step("minerals", 100, "stars", 3) }, { "601", Step("crystal_earned", 1) } };
+        // The mission row's start button carries its content, as the prefab's does.
+        GUIBehaviour.get.FindForm<FormCampaign>().SelectedMission.CampaignStartButton.gameObject.AddComponent<PureContent>();
+        MainBuilderTool main = MainTool(view);
+
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
+        Assert.True(TestHost.StepUntil(() => main.ChildTool is CampaignTool, 10));
+        FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
+        Assert.True(form.Widget.Active);
+        Assert.Equal(new[] { 601, 602 }, form.Campaign.Select(q => q.Id));
+        Assert.Equal(new[] { "400", "40", "1" }, new[] { form.TotalMineralsCounter.Text, form.TotalUraniumsCounter.Text, form.TotalCrystalsCounter.Text });
+        Assert.True(CampaignTool.CampaignClicked);
+
+        Click(form, "Attack", "602");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(602, RulesWorld.Get("user", "campaign", "mission"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+        Assert.Null(main.ChildTool);
+    }
+
+    /// <summary>
+    /// The asteroid map's fight button (the view's campaign mode): the scan (pvp = asteroids) is tried dry; an active
+    /// shield asks first, and Yes runs it for real without the shield check.
+    /// </summary>
+    [Fact]
+    public void AsteroidCampaign_FightAsksBeforeLosingTheShieldAndYesScans()
+    {
+        BuilderMapView view = Builder();
+        PerformanceMonitor.Create();
+        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
+        {
+            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
+        };
+        var commands = ConfigNode("actions", "command_center", "-1");
+        commands["check_cc_lvl"] = new Dictionary<string, object>[0];
+        commands["scan"] = new[]
+        {
+            Step("modifier", "read_model", "p1", "user", "p2", "other", "p3", "shield", "name", "shield"),
+            Step("modifier", "check_param", "if", "@check_shield", "expected", 0, "actual", "@shield", "error_message", "you have active shield"),
+            Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", 50),
+            Step("modifier", "update", "class", "user", "object", "scan", "name", "pvp", "value", "@pvp"),
+        };
+        RulesWorld.Node("user", "other")["shield"] = 5000;
+        UserInfo.get.userName = "Me";
+
+        view.EnterCampaignMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
+        FormCampaignAsteroidsButtons buttons = GUIBehaviour.get.FindForm<FormCampaignAsteroidsButtons>();
+        Assert.True(buttons.Widget.Active);
+
+        Click(buttons, "FightClicked");
+        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(ask.Widget.Active);
+        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+
+        Click(ask, "ButtonYesClicked");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.False(ask.Widget.Active);
+        Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(CampaignActionType.asteroids, RulesWorld.Get("user", "scan", "pvp"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    /// <summary>The NPC portrait's icon, which the dialog form's prefab holds in its effect settings, and the
+    /// message text's place in the text group.</summary>
+    static void WireTutorialForm()
+    {
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        var box = new GameObject("Box").AddComponent<PureWidget>();
+        box.transform.parent = form.TextGroup.transform;
+        form.MessageSprite.transform.parent = box.transform;
+        NPCEffect effect = form.NPCEffect;
+        if (effect.IconEffect == null) effect.IconEffect = new NPCEffect.IconEffectConfig();
+        effect.IconEffect.Icon = new GameObject("Icon").AddComponent<PureResourceSprite>();
+        effect.IconEffect.Icon.transform.parent = effect.transform;
+    }
+
+    /// <summary>
+    /// The recommended achievement's dialog (config recommended_ach_dialogs) shows its text; Ok points the
+    /// beginner's arrow at the class and action the dialog names and closes.
+    /// </summary>
+    [Fact]
+    public void RecommendedAchievement_OkPointsTheArrowAtTheDialogsClassAndAction()
+    {
+        BuilderMapView view = Builder();
+        ConfigNode("quests")["701"] = Step("type", "achievement", "name", "Collector", "description", "Upgrade it");
+        ((Dictionary<string, object>)Config.get.config["configs"])["recommended_ach_dialogs"] = new Dictionary<string, object>
+        {
+            { "701", Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false) },
+        };
+        MainBuilderTool main = MainTool(view);
+        WireTutorialForm();
+        var tool = new RecommendedAchDialogsTool(view, main.CreateQuestDetails(701, false, QuestStatus.Started, true));
+        tool.SetupTool();
+        main.AddChildTool(tool);
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        Assert.True(form.Widget.Active);
+
+        Click(form, "Ok");
+
+        Assert.Equal(20100, view.HighlightClassId);
+        Assert.Equal("upgrade", view.HighlightAction);
+        Assert.Null(main.ChildTool);
+    }
+
+    /// <summary>The campaign button with the current mission started opens its briefing; Ok runs the mission.</summary>
+    [Fact]
+    public void Campaign_ButtonOpensTheStartedMissionsBriefingAndOkRunsIt()
+    {
+        BuilderMapView view = Builder();
+        CampaignMissions();
+        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 1) } };
+        MainBuilderTool main = MainTool(view);
+        WireTutorialForm();
+
+        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
+        Assert.IsType<CampaignDialogsTool>(main.ChildTool);
+        Assert.True(GUIBehaviour.get.FindForm<FormTutorial>().Widget.Active);
+
+        Click(GUIBehaviour.get.FindForm<FormTutorial>(), "Ok");
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.Null(main.ChildTool);
+        Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(601, RulesWorld.Get("user", "campaign", "mission"));
+    }
+
+    /// <summary>
+    /// An asteroid's bubble on the asteroid map runs the command its GUI params (get_gui_params, a dry run) name
+    /// in on_click, for real. (Its show_blurscreen is read; the blur itself waits here, as the app is still in its
+    /// first sync.)
+    /// </summary>
+    [Fact]
+    public void AsteroidCampaign_BubbleClickRunsTheAsteroidsOnClickCommand()
+    {
+        BuilderMapView view = Builder();
+        PerformanceMonitor.Create();
+        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
+        {
+            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
+        };
+        ConfigNode("items")["95001"] = Step("code", 95001, "class_id", 95000, "classes", new[] { "asteroid" }, "level", 1, "Name", "Rock",
+            "builder_class_name", "Asteroid", "click", "land", "blur", "true");
+        ConfigNode("actions")["asteroid"] = Step("-1", Step(
+            "get_gui_params", new[]
+            {
+                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "click", "name", "on_click", "raw_value", 1),
+                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "blur", "name", "show_blurscreen", "raw_value", 1),
+            },
+            "land", new[] { Step("modifier", "update", "class", "user", "object", "campaign", "name", "asteroid", "value", "@object_id") }));
+        var rock = (Asteroid)view.AddMapObject(Step("code", 95001, "state", 2, "x", 30, "y", 30), 40, false);
+
+        view.EnterCampaignMode();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
+        rock.OnAsteroidBubbleClickedCallback(rock);
+        LibProcessor.get.ProcessRequests(true);
+
+        Assert.Equal(40, RulesWorld.Get("user", "campaign", "asteroid"));
+        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    #endregion
+}
