@@ -238,12 +238,6 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture(Shader.PropertyToID("_MainTex")); }
-            set { SetTexture(Shader.PropertyToID("_MainTex"), value); }
-        }
-
         public Vector2 mainTextureOffset { get; set; }
 
         public Vector2 mainTextureScale { get; set; } = new Vector2(1f, 1f);
