@@ -84,8 +84,18 @@ public class RenderedToTextureObject
             _rtt.Create();
         }
 
-        // Drawing the object needs a camera rendering into the texture (Camera.targetTexture and
-        // Camera.Render), which the Unity stand-in does not have; the texture stays blank.
+        // A camera of its own, on the object's layer and framing its size, draws it into the texture once.
+        GameObject cameraObject = new GameObject("RTT_Camera");
+        cameraObject.transform.position = target.transform.position - Vector3.forward * 10f;
+        Camera rttCamera = cameraObject.AddComponent<Camera>();
+        rttCamera.orthographic = true;
+        rttCamera.orthographicSize = height / 2f;
+        rttCamera.cullingMask = 1 << target.layer;
+        rttCamera.clearFlags = CameraClearFlags.Color;
+        rttCamera.targetTexture = _rtt;
+        rttCamera.Render();
+        rttCamera.targetTexture = null;
+        Object.Destroy(cameraObject);
     }
 
     private static int NextPowerOfTwo(int value)
