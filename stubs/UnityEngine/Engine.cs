@@ -59,6 +59,22 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        /// <summary>The first active scene object of the type (a GameObject or a component on one), or null; it looks
+        /// through the scene in place, since singletons ask this every time they are not there.</summary>
+        internal static Object FindObjectOfType(Type type)
+        {
+            foreach (GameObject go in s_Objects)
+            {
+                if (go.m_Destroyed || go.m_IsAsset || !go.activeInHierarchy) continue;
+                if (type.IsInstanceOfType(go)) return go;
+                foreach (Component c in go.m_Components)
+                {
+                    if (type.IsInstanceOfType(c)) return c;
+                }
+            }
+            return null;
+        }
+
         internal static GameObject Find(string name)
         {
             if (name == null) return null;

@@ -95,13 +95,7 @@ namespace UnityEngine
         // The first active scene object of the type (a GameObject or a component on one), or null.
         public static Object FindObjectOfType(Type type)
         {
-            foreach (Object o in Engine.FindObjectsOfTypeAll<Object>())
-            {
-                if (!type.IsInstanceOfType(o)) continue;
-                GameObject go = o as GameObject ?? ((Component)o).gameObject;
-                if (!go.m_IsAsset && go.activeInHierarchy) return o;
-            }
-            return null;
+            return Engine.FindObjectOfType(type);
         }
 
         public static void DontDestroyOnLoad(Object target)
