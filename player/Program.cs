@@ -7,7 +7,7 @@ using UnityEngine;
 /// The host's part of the start: points the Unity stand-in at the Resources folder copied beside the program and at
 /// a data folder, builds what the entry scene holds and runs the frame loop until Application.Quit or --frames N.
 /// </summary>
-public static class Program
+public static partial class Program
 {
     public static int Main(string[] args)
     {
@@ -76,16 +76,6 @@ public static class Program
         gameCamera.SetActive(true);
         gui.SetActive(true);
         app.SetActive(true);
-    }
-
-    /// <summary>Components the prefabs carry besides the script of their own name, which a blank placeholder lacks.</summary>
-    public static void RegisterPrefabComponents()
-    {
-        Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
-        Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
-        Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
-        Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
-        Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
     }
 
     static GameObject Inactive(string name)

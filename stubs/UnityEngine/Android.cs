@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (Unity 4.6 API): the Java bridge classes, which exist only on Android devices.
+// Stand-in for UnityEngine (Unity 4.6 API): the Java bridge classes. The host is not an Android device: a call does
+// nothing, and a typed call gives the type's default.
 using System;
 
 namespace UnityEngine
@@ -7,37 +8,33 @@ namespace UnityEngine
     {
         protected AndroidJavaObject()
         {
-            throw new NotSupportedException("AndroidJavaObject: no Java VM outside Android");
         }
 
         public void Call(string methodName, params object[] args)
         {
-            throw new NotSupportedException();
         }
 
         public T Call<T>(string methodName, params object[] args)
         {
-            throw new NotSupportedException();
+            return default(T);
         }
 
         public void CallStatic(string methodName, params object[] args)
         {
-            throw new NotSupportedException();
         }
 
         public T CallStatic<T>(string methodName, params object[] args)
         {
-            throw new NotSupportedException();
+            return default(T);
         }
 
         public T GetStatic<T>(string fieldName)
         {
-            throw new NotSupportedException();
+            return default(T);
         }
 
         public void SetStatic<T>(string fieldName, T value)
         {
-            throw new NotSupportedException();
         }
 
         public void Dispose()

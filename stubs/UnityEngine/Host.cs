@@ -27,6 +27,12 @@ namespace UnityEngine
         public static readonly System.Collections.Generic.Dictionary<string, string[]> PrefabComponents =
             new System.Collections.Generic.Dictionary<string, string[]>();
 
+        /// <summary>The rest of what a prefab holds, as the host knows it: prefab name to the code that gives its placeholder
+        /// (after its script and listed components) the named children, nested components and serialized values its real
+        /// prefab has.</summary>
+        public static readonly System.Collections.Generic.Dictionary<string, Action<GameObject>> PrefabContent =
+            new System.Collections.Generic.Dictionary<string, Action<GameObject>>();
+
         /// <summary>Called by Application.Quit: Run ends after the current frame.</summary>
         public static void Quit()
         {

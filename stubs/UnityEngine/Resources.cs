@@ -100,7 +100,17 @@ namespace UnityEngine
                 }
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
-                return AddListedComponents(Placeholder(name), name);
+            {
+                GameObject prefab = AddListedComponents(Placeholder(name), name);
+                Action<GameObject> content;
+                if (Host.PrefabContent.TryGetValue(name, out content))
+                {
+                    // Cached first: content that refers back to its own prefab gets this one.
+                    cache[path] = prefab;
+                    content(prefab);
+                }
+                return prefab;
+            }
             return Blank(type, name);
         }
 

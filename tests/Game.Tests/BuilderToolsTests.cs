@@ -14,9 +14,7 @@ using Xunit;
 /// </summary>
 public class BuilderToolsTests : IDisposable
 {
-    static readonly string Data = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data");
-
-    TestServer server;
+    GameServer server;
     readonly string localization = L10N.Localization;
 
     public void Dispose()
@@ -30,33 +28,13 @@ public class BuilderToolsTests : IDisposable
             if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
         }
         L10N.Localization = localization;
-        App.customServerUrlFromURLSCHEME = null;
-        StatUtils.DisableStats = false;
-        TestCipher.Clear();
+        TestCipher.End();
     }
 
-    /// <summary>
-    /// The start program's scene with the test key. The test server answers the first sync with the world and serves
-    /// the config and the locale its reply names. Steps until App has taken the reply in as the builder's world.
-    /// </summary>
+    /// <summary>The start program's scene with the test key and the game server's world, in the builder.</summary>
     App Start(string world)
     {
-        TestHost.NewScene();
-        TestCipher.Use();
-        StatUtils.DisableStats = true;
-        string config = File.ReadAllText(Path.Combine(Data, "builder_config.json"));
-        server = new TestServer(r =>
-        {
-            if (r.PathAndQuery.StartsWith("/config")) return Tuple.Create(200, TestCipher.Seal(config));
-            if (r.PathAndQuery.StartsWith("/en")) return Tuple.Create(200, TestCipher.Seal("{\"l10n\":{}}"));
-            var request = JsonReader.Deserialize<Dictionary<string, object>>(TestCipher.Open(r.Body));
-            return Tuple.Create(200, TestCipher.Seal("{\"system\":{\"request_num\":" + request["request_num"]
-                + ",\"download_time\":1700000000000,\"files\":{\"config\":{\"/config.json\":\"c1\"}},"
-                + "\"locale_files\":{\"en\":{\"url\":\"/en.json\",\"md5\":\"l1\"}}},\"world\":" + world + "}"));
-        });
-        App.customServerUrlFromURLSCHEME = server.Url;
-        Program.BuildScene();
-        Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder, 0.1f, 600));
+        server = GameServer.Start(world);
         return App.get;
     }
 
@@ -74,7 +52,7 @@ public class BuilderToolsTests : IDisposable
 
         Assert.True(Config.get.ConfigLoaded);
         Assert.Equal("c1", Config.get.ConfigHash);
-        Assert.Equal("l1", Config.get.LocaleHash);
+        Assert.Equal("l-en", Config.get.LocaleHash);
         Assert.Equal(7, LibModel.get.Get("user", "resources", "minerals"));
         Assert.Same(LibModel.get.world, app.LastResponse.world);
     }

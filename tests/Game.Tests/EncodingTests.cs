@@ -12,17 +12,12 @@ public class EncodingTests : IDisposable
 {
     public EncodingTests()
     {
-        TestHost.NewScene();
-        TestCipher.Use();
-        // no stats posts to the build's server
-        StatUtils.DisableStats = true;
+        TestCipher.Start();
     }
 
     public void Dispose()
     {
-        App.customServerUrlFromURLSCHEME = null;
-        StatUtils.DisableStats = false;
-        TestCipher.Clear();
+        TestCipher.End();
     }
 
     [Theory]

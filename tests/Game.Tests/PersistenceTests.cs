@@ -17,17 +17,12 @@ public class PersistenceTests : IDisposable
 
     public PersistenceTests()
     {
-        TestHost.NewScene();
-        TestCipher.Use();
-        // no stats posts to the build's server
-        StatUtils.DisableStats = true;
+        TestCipher.Start();
     }
 
     public void Dispose()
     {
-        App.customServerUrlFromURLSCHEME = null;
-        StatUtils.DisableStats = false;
-        TestCipher.Clear();
+        TestCipher.End();
     }
 
     static void StartApp()

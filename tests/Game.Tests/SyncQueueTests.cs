@@ -18,10 +18,7 @@ public class SyncQueueTests : IDisposable
 
     public SyncQueueTests()
     {
-        TestHost.NewScene();
-        TestCipher.Use();
-        // no stats posts to the build's server
-        StatUtils.DisableStats = true;
+        TestCipher.Start();
         // App is the singleton Send reads serverUrl and AppState from; disabled, so its Start (the real start-up
         // with its own first sync) stays out of these tests.
         new GameObject("App").AddComponent<App>().enabled = false;
@@ -39,9 +36,7 @@ public class SyncQueueTests : IDisposable
 
     public void Dispose()
     {
-        App.customServerUrlFromURLSCHEME = null;
-        StatUtils.DisableStats = false;
-        TestCipher.Clear();
+        TestCipher.End();
     }
 
     IEnumerator OnResponse(SyncData data, QueueStatus status)

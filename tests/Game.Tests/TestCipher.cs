@@ -20,6 +20,22 @@ public static class TestCipher
         ProtocolCipher.initialized = true;
     }
 
+    /// <summary>A new scene with the test key, and no stats posts to the build's server.</summary>
+    public static void Start()
+    {
+        TestHost.NewScene();
+        Use();
+        StatUtils.DisableStats = true;
+    }
+
+    /// <summary>Undoes Start and a test server's URL.</summary>
+    public static void End()
+    {
+        App.customServerUrlFromURLSCHEME = null;
+        StatUtils.DisableStats = false;
+        Clear();
+    }
+
     /// <summary>No key yet: callers wait for the protocol, as on a device before Init ends.</summary>
     public static void Clear()
     {

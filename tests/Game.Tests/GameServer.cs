@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Pathfinding.Serialization.JsonFx;
+using Xunit;
+
+/// <summary>
+/// The game as its user runs it: the start program's scene (<c>Program.BuildScene()</c>) with the test key, and a
+/// local server playing the game server. It serves the config and the locales its sync replies name, answers a sync
+/// that asks for the world with the world, and any other sync with the clock; it keeps what each sync sent.
+/// </summary>
+public sealed class GameServer : IDisposable
+{
+    public static readonly string Data = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data");
+
+    public readonly TestServer Http;
+    /// <summary>The world a reply to need_world carries (JSON); a test may change it between syncs.</summary>
+    public string World;
+    public string Config;
+    /// <summary>Locale code to its file's JSON; every reply names them all.</summary>
+    public readonly Dictionary<string, string> Locales = new Dictionary<string, string> { { "en", "{\"l10n\":{}}" } };
+    /// <summary>Gives the whole reply to a sync request instead of the default one; null: the default.</summary>
+    public Func<Dictionary<string, object>, string> OnSync;
+    /// <summary>Answers a request to another route (top lists, replays, ...); null: an empty sealed object.</summary>
+    public Func<TestServer.Received, Tuple<int, byte[]>> OnOther;
+
+    readonly List<Dictionary<string, object>> syncs = new List<Dictionary<string, object>>();
+
+    GameServer(string world, string config)
+    {
+        TestCipher.Start();
+        World = world;
+        Config = config;
+        Http = new TestServer(Answer);
+        App.customServerUrlFromURLSCHEME = Http.Url;
+    }
+
+    /// <summary>The start program's scene with the test key and this server; steps until the state is Builder.</summary>
+    public static GameServer Start(string world, string configFile = "builder_config.json")
+    {
+        GameServer server = new GameServer(world, File.ReadAllText(Path.Combine(Data, configFile)));
+        Program.BuildScene();
+        Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder, 0.1f, 600));
+        return server;
+    }
+
+    /// <summary>The sync requests received so far, decrypted.</summary>
+    public List<Dictionary<string, object>> Syncs
+    {
+        get { lock (syncs) return new List<Dictionary<string, object>>(syncs); }
+    }
+
+    /// <summary>The actions of every sync received so far, in order.</summary>
+    public List<Dictionary<string, object>> Actions
+    {
+        get { return Syncs.Where(s => s.ContainsKey("actions")).SelectMany(s => (IEnumerable<Dictionary<string, object>>)s["actions"]).ToList(); }
+    }
+
+    /// <summary>The default reply: the request's number, the clock, the files; the world when the request asks for it.</summary>
+    public string Reply(Dictionary<string, object> request, string extra = "")
+    {
+        bool needWorld = request.ContainsKey("need_world") && Convert.ToInt32(request["need_world"]) != 0;
+        string locales = string.Join(",", Locales.Keys.Select(l => "\"" + l + "\":{\"url\":\"/" + l + ".json\",\"md5\":\"l-" + l + "\"}"));
+        return "{\"system\":{\"request_num\":" + request["request_num"] + ",\"download_time\":1700000000000,"
+            + "\"files\":{\"config\":{\"/config.json\":\"c1\"}},\"locale_files\":{" + locales + "}}"
+            + (needWorld ? ",\"world\":" + World : "") + extra + "}";
+    }
+
+    Tuple<int, byte[]> Answer(TestServer.Received r)
+    {
+        if (r.PathAndQuery.StartsWith("/config")) return Tuple.Create(200, TestCipher.Seal(Config));
+        foreach (KeyValuePair<string, string> locale in Locales)
+        {
+            if (r.PathAndQuery.StartsWith("/" + locale.Key + ".json")) return Tuple.Create(200, TestCipher.Seal(locale.Value));
+        }
+        if (!r.PathAndQuery.StartsWith("/v1"))
+            return OnOther != null ? OnOther(r) : Tuple.Create(200, TestCipher.Seal("{}"));
+        Dictionary<string, object> request = JsonReader.Deserialize<Dictionary<string, object>>(TestCipher.Open(r.Body));
+        lock (syncs) syncs.Add(request);
+        return Tuple.Create(200, TestCipher.Seal(OnSync != null ? OnSync(request) : Reply(request)));
+    }
+
+    public void Dispose()
+    {
+        Http.Dispose();
+        TestCipher.End();
+    }
+}
