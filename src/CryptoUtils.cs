@@ -13,9 +13,17 @@ public static class CryptoUtils
 	/// </summary>
 	public static string GetMd5FromString(string str)
 	{
+		return GetMd5(Encoding.UTF8.GetBytes(str));
+	}
+
+	/// <summary>
+	/// The MD5 of the bytes as 32 lowercase hex digits.
+	/// </summary>
+	public static string GetMd5(byte[] data)
+	{
 		using (MD5 md5 = MD5.Create())
 		{
-			byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
+			byte[] hash = md5.ComputeHash(data);
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < hash.Length; i++)
 			{

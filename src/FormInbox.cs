@@ -7,14 +7,13 @@ using UnityEngine;
 /// The inbox: the list of inbox messages with their action buttons, and the global chat with its
 /// input line. A chat message's menu offers visit, view squad, mute and report of its sender.
 /// </summary>
-public class FormInbox : PureForm
+public class FormInbox : ChatInputForm
 {
     public Callback OnCloseCallback;
     public CallbackS OnVisitCallback;
     public CallbackI OnViewSquadCallback;
     public CallbackSSS OnMuteCallback;
     public CallbackSSS OnReportCallback;
-    public CallbackS OnSendMessageCallback;
     public CallbackInboxMessage InboxMessageButtonClicked;
 
     public PureFXFLabelWidget TitleText;
@@ -26,11 +25,6 @@ public class FormInbox : PureForm
     public PureWidget ChatGroup;
     public PureScrollList ChatScrollList;
     public PureFXFLabelWidget ChatLoadingText;
-    public PureFXFLabelWidget ChatMessageLbl;
-    public PureFXFLabelWidget ChatPromptText;
-    public Keyboard ChatKeyboard;
-
-    public SquadItemWidgetMenu SelectedItemMenu;
 
     private SyncData.ChatMessage _menuMessage;
 
@@ -39,16 +33,6 @@ public class FormInbox : PureForm
         base.OnEnable();
         TitleText.Text = GlobalConstants.FormInboxConstants.TitleText;
         GlobalChatLabelText.Text = GlobalConstants.FormInboxConstants.GlobalChatLabelText;
-        ChatPromptText.Text = GlobalConstants.FormSquadControlConstants.ClickToTypeMessage;
-        ChatKeyboard.InputCompletedByEnterKey += EnterKeyHandler;
-        SelectedItemMenu.Hide();
-        UpdatePrompt();
-    }
-
-    protected override void OnDisable()
-    {
-        ChatKeyboard.InputCompletedByEnterKey -= EnterKeyHandler;
-        base.OnDisable();
     }
 
     #region inbox messages
@@ -112,54 +96,6 @@ public class FormInbox : PureForm
     }
 
     /// <summary>
-    /// Puts text that could not be sent back into the input line.
-    /// </summary>
-    public void RestoreMessage(string message)
-    {
-        ChatMessageLbl.Text = message;
-        UpdatePrompt();
-    }
-
-    private void UpdatePrompt()
-    {
-        ChatPromptText.Active = string.IsNullOrEmpty(ChatMessageLbl.Text);
-    }
-
-    private void ChatInput_PureMessage(object sender)
-    {
-        SelectedItemMenu.Hide();
-        ChatPromptText.Active = false;
-        ChatKeyboard.ResetTarget(ChatMessageLbl);
-    }
-
-    private void EnterKeyHandler(string text, bool value)
-    {
-        Send(text);
-    }
-
-    private void Send_PureMessage(object sender)
-    {
-        Send(ChatMessageLbl.Text);
-    }
-
-    /// <summary>
-    /// Blank text is not sent; sent text leaves the input line empty.
-    /// </summary>
-    private void Send(string text)
-    {
-        if (string.IsNullOrEmpty(text) || text.Trim().Length == 0)
-        {
-            return;
-        }
-        ChatMessageLbl.Text = string.Empty;
-        UpdatePrompt();
-        if (OnSendMessageCallback != null)
-        {
-            OnSendMessageCallback(text);
-        }
-    }
-
-    /// <summary>
     /// Opens the menu for another player's chat message.
     /// </summary>
     private void ChatItemMenu_PureMessage(object sender)
@@ -180,12 +116,7 @@ public class FormInbox : PureForm
         titles.Add(GlobalConstants.SelectedItemMenuConstants.Mute);
         titles.Add(GlobalConstants.SelectedItemMenuConstants.Report);
 
-        var widget = sender as PureWidget;
-        SelectedItemMenu.Transform.X = widget.transform.position.x;
-        SelectedItemMenu.Transform.Y = -widget.transform.position.y;
-        SelectedItemMenu.Transform.UpdateTransform();
-        SelectedItemMenu.SetupButtonsCustomButtonsSetup(SquadItemWidgetMenu.VerticalAlingmentMode.Top, item, ChatScrollList, null, titles.ToArray());
-        SelectedItemMenu.Show();
+        SelectedItemMenu.ShowAt(sender as PureWidget, null, titles.ToArray());
     }
 
     public void SquadItemMenuButtonClicked_PureMessage(object sender)

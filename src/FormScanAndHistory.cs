@@ -186,12 +186,7 @@ public class FormScanAndHistory : PureForm
             titles.Add(GlobalConstants.SelectedItemMenuConstants.ShareReplay);
         }
 
-        var widget = sender as PureWidget;
-        SelectedItemMenu.Transform.X = widget.transform.position.x;
-        SelectedItemMenu.Transform.Y = -widget.transform.position.y;
-        SelectedItemMenu.Transform.UpdateTransform();
-        SelectedItemMenu.SetupButtonsCustomButtonsSetup(SquadItemWidgetMenu.VerticalAlingmentMode.Top, item, Scroll, null, titles.ToArray());
-        SelectedItemMenu.Show();
+        SelectedItemMenu.ShowAt(sender as PureWidget, null, titles.ToArray());
     }
 
     public void SquadItemMenuButtonClicked_PureMessage(object sender)

@@ -9,10 +9,9 @@ using UnityEngine;
 /// first, the reinforcement request button with its cost or countdown, and the leave and info
 /// buttons. A member row's menu offers what the player's role allows over that member.
 /// </summary>
-public class FormSquadControl : PureForm
+public class FormSquadControl : ChatInputForm
 {
     public Callback OnCloseCallback;
-    public CallbackS OnSendMessageCallback;
     public CallbackSquad OnLeaveSquadCallback;
     public CallbackSquad OnSquadRequestCallback;
     public CallbackSquad OnSquadInfoCallback;
@@ -41,15 +40,11 @@ public class FormSquadControl : PureForm
     public PureWidget ChatGroup;
     public PureScrollList ChatScrollList;
     public PureFXFLabelWidget ChatLoadingText;
-    public PureFXFLabelWidget ChatMessageLbl;
-    public PureFXFLabelWidget ChatPromptText;
-    public Keyboard ChatKeyboard;
 
     public PureScrollList MembersScrollList;
     public PureWidget ApplicantsButtonsGroup;
     public PureFXFLabelWidget AcceptAllButtonText;
     public PureFXFLabelWidget RejectAllButtonText;
-    public SquadItemWidgetMenu SelectedItemMenu;
 
     public PureButton RequestButton;
     public PureFXFLabelWidget RequestButtonText;
@@ -68,16 +63,6 @@ public class FormSquadControl : PureForm
         LeaveButtonText.Text = GlobalConstants.FormSquadControlConstants.SquadInfoLeaveButton;
         AcceptAllButtonText.Text = GlobalConstants.FormSquadControlConstants.AcceptAllBtnTextSquadItemWidget;
         RejectAllButtonText.Text = GlobalConstants.FormSquadControlConstants.RejectAllBtnTextSquadItemWidget;
-        ChatPromptText.Text = GlobalConstants.FormSquadControlConstants.ClickToTypeMessage;
-        ChatKeyboard.InputCompletedByEnterKey += EnterKeyHandler;
-        SelectedItemMenu.Hide();
-        UpdatePrompt();
-    }
-
-    protected override void OnDisable()
-    {
-        ChatKeyboard.InputCompletedByEnterKey -= EnterKeyHandler;
-        base.OnDisable();
     }
 
     protected override void OnDestroy()
@@ -300,12 +285,7 @@ public class FormSquadControl : PureForm
             titles.Add(GlobalConstants.FormSquadControlConstants.KickFromSquad);
         }
 
-        var widget = sender as PureWidget;
-        SelectedItemMenu.Transform.X = widget.transform.position.x;
-        SelectedItemMenu.Transform.Y = -widget.transform.position.y;
-        SelectedItemMenu.Transform.UpdateTransform();
-        SelectedItemMenu.SetupButtonsCustomButtonsSetup(SquadItemWidgetMenu.VerticalAlingmentMode.Top, item, MembersScrollList, null, titles.ToArray());
-        SelectedItemMenu.Show();
+        SelectedItemMenu.ShowAt(sender as PureWidget, null, titles.ToArray());
     }
 
     public void SquadItemMenuButtonClicked_PureMessage(object sender)
@@ -433,15 +413,6 @@ public class FormSquadControl : PureForm
         }
     }
 
-    /// <summary>
-    /// Puts text that could not be sent back into the input line.
-    /// </summary>
-    public void RestoreMessage(string message)
-    {
-        ChatMessageLbl.Text = message;
-        UpdatePrompt();
-    }
-
     public void ClearTextAndShowPrompt()
     {
         ChatMessageLbl.Text = string.Empty;
@@ -455,42 +426,6 @@ public class FormSquadControl : PureForm
     {
         ChatKeyboard.ResetTarget(null);
         UpdatePrompt();
-    }
-
-    private void UpdatePrompt()
-    {
-        ChatPromptText.Active = string.IsNullOrEmpty(ChatMessageLbl.Text);
-    }
-
-    private void ChatInput_PureMessage(object sender)
-    {
-        SelectedItemMenu.Hide();
-        ChatPromptText.Active = false;
-        ChatKeyboard.ResetTarget(ChatMessageLbl);
-    }
-
-    private void EnterKeyHandler(string text, bool value)
-    {
-        Send(text);
-    }
-
-    private void Send_PureMessage(object sender)
-    {
-        Send(ChatMessageLbl.Text);
-    }
-
-    private void Send(string text)
-    {
-        if (string.IsNullOrEmpty(text) || text.Trim().Length == 0)
-        {
-            return;
-        }
-        ChatMessageLbl.Text = string.Empty;
-        UpdatePrompt();
-        if (OnSendMessageCallback != null)
-        {
-            OnSendMessageCallback(text);
-        }
     }
 
     private static SyncData.ChatMessage FindChatMessage(object sender)

@@ -293,14 +293,9 @@ public class FormTop : PureForm
         }
 
         var buttonSetupInfo = new SquadItemWidgetMenu.ButtonSetupInfo(InviteToSquadHelper.IsInvited(_menuPlayer.Uid), string.Empty, true);
-        var widget = sender as PureWidget;
-        SelectedItemMenu.Transform.X = widget.transform.position.x;
-        SelectedItemMenu.Transform.Y = -widget.transform.position.y;
-        SelectedItemMenu.Transform.UpdateTransform();
-        SelectedItemMenu.SetupButtonsCustomButtonsSetup(SquadItemWidgetMenu.VerticalAlingmentMode.Top, item, item.ScrollListOwner,
+        SelectedItemMenu.ShowAt(sender as PureWidget,
             new Dictionary<string, SquadItemWidgetMenu.ButtonSetupInfo> { { GlobalConstants.SelectedItemMenuConstants.InviteToSquad, buttonSetupInfo } },
             titles.ToArray());
-        SelectedItemMenu.Show();
     }
 
     public void SquadItemMenuButtonClicked_PureMessage(object sender)

@@ -547,7 +547,7 @@ public class ScanAndHistoryTool : ToolBase
 	}
 
 	/// <summary>
-	/// Runs the scan as a dry run first (retrieve: true), then for real only if that returned no
+	/// Runs the scan as a dry run first, then for real only if that returned no
 	/// errors. Flags are reset first, so each attempt leaves scan and revenge clickable again. A
 	/// shield error asks for confirmation; on Yes, OnApproveScan retries with SetCheckShield(0).
 	/// </summary>

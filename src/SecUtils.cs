@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -54,7 +53,7 @@ public static class SecUtils
 					}
 					read += n;
 				}
-				return Md5(data);
+				return CryptoUtils.GetMd5(data);
 			}
 		}
 		catch (Exception ex)
@@ -77,7 +76,7 @@ public static class SecUtils
 			{
 				return string.Empty;
 			}
-			return CryptoUtils.GetMd5FromString(salt + Md5(File.ReadAllBytes(location)));
+			return CryptoUtils.GetMd5FromString(salt + CryptoUtils.GetMd5(File.ReadAllBytes(location)));
 		}
 		catch (Exception ex)
 		{
@@ -143,20 +142,6 @@ public static class SecUtils
 		{
 			fxLog.Error(ex);
 			return string.Empty;
-		}
-	}
-
-	private static string Md5(byte[] data)
-	{
-		using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
-		{
-			byte[] hash = md5.ComputeHash(data);
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < hash.Length; i++)
-			{
-				sb.Append(hash[i].ToString("x2"));
-			}
-			return sb.ToString();
 		}
 	}
 }

@@ -5,16 +5,11 @@ public static class ShareUtils
 {
 	/// <summary>
 	/// The share message from the localized ReplayShareFormat, with the attacker's name as {0} and
-	/// the defender's as {1}. Before the locale is loaded the two names are joined plainly.
+	/// the defender's as {1}.
 	/// </summary>
 	public static string generateReplayShareString(string attacker, string defender)
 	{
-		string format = GlobalConstants.ShareStrings.ReplayShareFormat;
-		if (string.IsNullOrEmpty(format))
-		{
-			format = "{0} vs {1}";
-		}
-		return string.Format(format, attacker, defender);
+		return string.Format(GlobalConstants.ShareStrings.ReplayShareFormat, attacker, defender);
 	}
 
 	/// <summary>

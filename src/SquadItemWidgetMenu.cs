@@ -43,16 +43,9 @@ public class SquadItemWidgetMenu : PureWidget
     /// <summary>Distance between the centres of two neighbouring buttons.</summary>
     public float ButtonStep = 50f;
 
-    /// <summary>The row and scroll the menu was opened for.</summary>
-    public PureScrollItem OwnerItem { get; private set; }
-    public PureScrollList OwnerScroll { get; private set; }
-
     public void SetupButtonsCustomButtonsSetup(VerticalAlingmentMode mode, PureScrollItem ownerItem, PureScrollList ownerScroll,
                                                Dictionary<string, ButtonSetupInfo> customSetup, string[] titles)
     {
-        OwnerItem = ownerItem;
-        OwnerScroll = ownerScroll;
-
         int count = Mathf.Min(titles.Length, Buttons.Count);
         for (int i = 0; i < Buttons.Count; i++)
         {
@@ -96,6 +89,18 @@ public class SquadItemWidgetMenu : PureWidget
             }
         }
         Transform.Height = count * ButtonStep;
+    }
+
+    /// <summary>
+    /// Opens the menu downwards from the clicked widget with the given titles.
+    /// </summary>
+    public void ShowAt(PureWidget widget, Dictionary<string, ButtonSetupInfo> customSetup, string[] titles)
+    {
+        Transform.X = widget.transform.position.x;
+        Transform.Y = -widget.transform.position.y;
+        Transform.UpdateTransform();
+        SetupButtonsCustomButtonsSetup(VerticalAlingmentMode.Top, null, null, customSetup, titles);
+        Show();
     }
 
     public void Show()

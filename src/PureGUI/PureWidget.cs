@@ -376,10 +376,6 @@ namespace PureGUI
 		{
 		}
 
-		protected virtual void OnHoverImpl(bool in_hover)
-		{
-		}
-
 		private bool IsInputAllowed()
 		{
 			return isTriggerEnable && enabledWidget && gameObject.activeInHierarchy;
@@ -499,7 +495,6 @@ namespace PureGUI
 			}
 			hovered = true;
 			s_hoverWidget = this;
-			OnHoverImpl(true);
 			if (Hover != null)
 			{
 				Hover(this);
@@ -517,7 +512,6 @@ namespace PureGUI
 			{
 				s_hoverWidget = null;
 			}
-			OnHoverImpl(false);
 			if (Out != null)
 			{
 				Out(this);

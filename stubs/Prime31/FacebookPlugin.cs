@@ -1,4 +1,4 @@
-// Stand-in for the Prime31 Facebook plug-in (global namespace): signed out; calls do nothing, events are raised only by a test.
+// Stand-in for the Prime31 Facebook plug-in (global namespace): signed out; calls do nothing, no event is ever raised.
 using System;
 using System.Collections.Generic;
 using Prime31;
@@ -36,13 +36,8 @@ public class P31Facebook
 
 public class FacebookBatchRequest
 {
-	public string relativeUrl;
-	public string method;
-
 	public FacebookBatchRequest(string relativeUrl, string method)
 	{
-		this.relativeUrl = relativeUrl;
-		this.method = method;
 	}
 }
 

@@ -1,6 +1,4 @@
-// Stand-in for the ex2D sprite kit: exFontManager, which puts one bitmap font on the sprite fonts of the scene.
-using UnityEngine;
-
+// Stand-in for the ex2D sprite kit: exFontManager. Plain: keeps the font set and puts it on no sprite font (nothing is drawn).
 public class exFontManager
 {
 	private static exFontManager _instance;
@@ -19,14 +17,7 @@ public class exFontManager
 
 	public exBitmapFont Font;
 
-	/// <summary>
-	/// Gives every sprite font that exists the current Font.
-	/// </summary>
 	public void ReplaceSceneFonts()
 	{
-		foreach (exSpriteFont spriteFont in Resources.FindObjectsOfTypeAll<exSpriteFont>())
-		{
-			spriteFont.fontInfo = Font;
-		}
 	}
 }

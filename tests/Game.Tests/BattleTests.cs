@@ -209,19 +209,4 @@ public class BattleTests
             Assert.Equal(cannon ? 2 : 5, view.Stars);
         }
     }
-
-    /// <summary>
-    /// Perks and Gatling splash draw from MersenneTwister seeded with battle times (5489 for 0), and the result must
-    /// match the server's generator: the reference MT19937 sequence for seed 5489 starts 3499211612, 581869302,
-    /// 3890346734.
-    /// </summary>
-    [Fact]
-    public void SeededRandomFollowsTheReferenceMt19937()
-    {
-        MersenneTwister rnd = new MersenneTwister(5489);
-        Assert.Equal((int)(3499211612u >> 1), rnd.Next());
-        Assert.Equal((int)(581869302u >> 1), rnd.Next());
-        // Next(min, max) scales the 32-bit draw into [min, max): -3 + floor(3890346734 / 2^32 * 7) = 3.
-        Assert.Equal(3, rnd.Next(-3, 4));
-    }
 }

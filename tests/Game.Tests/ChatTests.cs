@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
-using Sfs2X.Util;
 using UnityEngine;
 using Xunit;
 
@@ -21,9 +19,7 @@ public class ChatTests : IDisposable
 
     public ChatTests()
     {
-        TestHost.NewScene();
-        // no stats posts to the build's server
-        StatUtils.DisableStats = true;
+        TestCipher.Start();
         Config.get.LoadFromJSON("{\"configs\":{\"realtime\":{\"sf_connection\":{\"ip\":\"localhost\",\"port\":9933,\"http_port\":8080,\"zone\":\"" + zone + "\"}}}}");
         UserInfo.get.uniqueIdentifier = "me0001";
         UserInfo.get.userName = "Me";
@@ -34,26 +30,14 @@ public class ChatTests : IDisposable
     public void Dispose()
     {
         SmartFoxManager.onLoggedIn -= joinSquad;
-        StatUtils.DisableStats = false;
+        TestCipher.End();
         clients.ForEach(c => c.Disconnect());
     }
 
     // Another player on a client of the test's own, logged in under the name and in the squad room.
-    Sfs2X.SmartFox Player(string name, List<string> heard)
-    {
-        Sfs2X.SmartFox client = new Sfs2X.SmartFox();
-        client.AddEventListener(SFSEvent.CONNECTION, e => client.Send(new LoginRequest(name, "", zone, null)));
-        client.AddEventListener(SFSEvent.LOGIN, e => client.Send(new JoinRoomRequest("squad_7", null, -1)));
-        client.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => heard.Add((string)e.Params["message"]));
-        client.Connect(new ConfigData { Host = "localhost", Zone = zone });
-        clients.Add(client);
-        return client;
-    }
+    Sfs2X.SmartFox Player(string name, List<string> heard) => ChatClients.Join(clients, zone, name, "squad_7", heard);
 
-    bool StepUntil(Func<bool> done, int frames = 30)
-    {
-        return TestHost.StepUntil(() => { clients.ForEach(c => c.ProcessEvents()); return done(); }, frames);
-    }
+    bool StepUntil(Func<bool> done, int frames = 30) => ChatClients.StepUntil(clients, done, frames);
 
     [Fact]
     public void ConnectsLogsInJoinsTheSquadRoomAndChats()

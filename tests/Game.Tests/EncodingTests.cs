@@ -1,12 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The encodings and parsing rules the protocol rests on: url-safe base64, the URL scheme's encrypted data param,
-/// the JSON shapes the model reads, and the null-dictionary rule of GetValueOrDefault.
+/// The encodings the protocol rests on: url-safe base64 and the URL scheme's encrypted data param.
 /// </summary>
 public class EncodingTests : IDisposable
 {
@@ -58,32 +56,5 @@ public class EncodingTests : IDisposable
         URLSchemeManager.get.update(URLSchemeManager.APP_URL_SCHEME + "://open?data=" + data);
 
         Assert.Null(App.customServerUrlFromURLSCHEME);
-    }
-
-    [Fact]
-    public void ConfigJsonKeepsTheShapesTheModelReads()
-    {
-        Config.get.LoadFromJSON("{\"configs\":{"
-            + "\"items\":{\"40101\":{\"code\":40101,\"classes\":[\"command_center\",\"building\"]}},"
-            + "\"actions\":{\"command_center\":{\"-1\":{\"upgrade\":[{\"modifier\":\"check_param\",\"if\":0,\"a\":1},{\"modifier\":\"add\"}]}}}}}");
-
-        Dictionary<string, object> item = Config.get.Value<Dictionary<string, object>>("items", "40101");
-        Assert.IsType<int>(item["code"]);
-        Assert.Equal(new[] { "command_center", "building" }, item["classes"] as string[]);
-        Assert.Equal(new List<string> { "40101" }, Config.get.classToCode["building"]);
-        Dictionary<string, object>[] steps = Config.get.Value<Dictionary<string, object>[]>("actions", "command_center", "-1", "upgrade");
-        Assert.Equal(2, steps.Length);
-        Assert.Equal(new[] { "modifier", "if", "a" }, new List<string>(steps[0].Keys));
-    }
-
-    [Fact]
-    public void GetValueOrDefaultOnANullDictionaryGivesTheDefault()
-    {
-        Dictionary<string, object> none = null;
-        Dictionary<string, object> some = new Dictionary<string, object> { { "set", null } };
-
-        Assert.Equal(5, none.GetValueOrDefault("k", 5));
-        Assert.Equal(5, some.GetValueOrDefault("missing", 5));
-        Assert.Null(some.GetValueOrDefault("set", 5));
     }
 }

@@ -104,21 +104,9 @@ public class SquadTests : IDisposable
     }
 
     // Another squad member on a client of the test's own, logged in under the name and in the squad room.
-    Sfs2X.SmartFox Player(string name, List<string> heard)
-    {
-        Sfs2X.SmartFox client = new Sfs2X.SmartFox();
-        client.AddEventListener(SFSEvent.CONNECTION, e => client.Send(new LoginRequest(name, "", zone, null)));
-        client.AddEventListener(SFSEvent.LOGIN, e => client.Send(new JoinRoomRequest("squad_" + SquadId, null, -1)));
-        client.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => heard.Add((string)e.Params["message"]));
-        client.Connect(new ConfigData { Host = "localhost", Zone = zone });
-        clients.Add(client);
-        return client;
-    }
+    Sfs2X.SmartFox Player(string name, List<string> heard) => ChatClients.Join(clients, zone, name, "squad_" + SquadId, heard);
 
-    bool StepUntil(Func<bool> done, int frames = 30)
-    {
-        return TestHost.StepUntil(() => { clients.ForEach(c => c.ProcessEvents()); return done(); }, frames);
-    }
+    bool StepUntil(Func<bool> done, int frames = 30) => ChatClients.StepUntil(clients, done, frames);
 
     void JoinSquadChat()
     {

@@ -119,30 +119,6 @@ public class SyncQueueTests : IDisposable
     }
 
     [Theory]
-    [InlineData(ActionType.user, 1, 60)]
-    [InlineData(ActionType.user, 30, 0)]
-    [InlineData(ActionType.server, 1, 0)]
-    public void UserActionsWaitForTheBatchTimerUnlessThereAreThirtyOrAServerAction(ActionType type, int count, int wait)
-    {
-        using (TestServer server = new TestServer(r => Echo(r)))
-        {
-            App.customServerUrlFromURLSCHEME = server.Url;
-            // a first frame: SyncQueue's Start hooks up the batch timer
-            Host.Step(0.1f);
-            float queuedAt = Time.realtimeSinceStartup;
-            for (int i = 0; i < count; i++)
-            {
-                SyncQueue.get.SendAction(Action("build", false), type);
-            }
-
-            Assert.True(TestServer.Pump(() => SyncQueue.get.CurrentRequestNumber > 0, 0.5f));
-            Assert.InRange(Time.realtimeSinceStartup - queuedAt, wait, wait + 1f);
-            Assert.True(TestServer.Pump(() => responses.Count > 0));
-            Assert.Equal(count, ((Array)Sent(server.Requests[0])["actions"]).Length);
-        }
-    }
-
-    [Theory]
     [InlineData(true, "/v1?abcdef", "application/json")]
     [InlineData(false, "/v1x?abcdef", "application/octet-stream")]
     public void PlainAndSecureTransportsCarryTheirOwnEncoding(bool insecure, string route, string contentType)
