@@ -1,4 +1,4 @@
-// Stand-in for the Prime31 Etcetera plug-in for Android (global namespace): calls do nothing, events are raised only by a test.
+// Stand-in for the Prime31 Etcetera plug-in for Android (global namespace): calls do nothing, no event is ever raised.
 using System;
 
 public static class EtceteraAndroid

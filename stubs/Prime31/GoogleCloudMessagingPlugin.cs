@@ -1,4 +1,4 @@
-// Stand-in for the Prime31 Google Cloud Messaging plug-in (global namespace): calls do nothing, events are raised only by a test.
+// Stand-in for the Prime31 Google Cloud Messaging plug-in (global namespace): calls do nothing, no event is ever raised.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Prime31 Twitter plug-in (global namespace): signed out; calls do nothing, events are raised only by a test.
+// Stand-in for the Prime31 Twitter plug-in (global namespace): signed out; calls do nothing, no event is ever raised.
 using System;
 
 public static class TwitterCombo
