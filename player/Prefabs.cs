@@ -1,4 +1,5 @@
 using System;
+using PureGUI;
 using UnityEngine;
 
 /// <summary>
@@ -17,6 +18,162 @@ public static partial class Program
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
+
+        Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
+        Prefab("ChatMessageWidget", go =>
+        {
+            var row = go.GetComponent<ChatMessageWidget>();
+            row.Background.gameObject.AddComponent<ChatHeightControllableWidget>();
+            Message(row.DonateBtn, "ChatDonate");
+            Message(row.MenuBtn, "ChatItemMenu");
+            Message(row.ReplayButton, "ChatReplay");
+        });
+        Prefab("FormAccountSelect", go =>
+        {
+            var form = go.GetComponent<FormAccountSelect>();
+            form.Scroll.gameObject.AddComponent<PureContent>();
+            Rows(form.Scroll, "AccountItemWidget");
+            Button(go, "Change");
+        });
+        Prefab("FormCustomWindow", go =>
+        {
+            var form = go.GetComponent<FormCustomWindow>();
+            for (int i = 0; i < 2; i++)
+            {
+                form.Buttons.Add(Button(go, "Button"));
+                form.ButtonTexts.Add(Child<PureFXFLabelWidget>(form.Buttons[i].gameObject, "Text"));
+            }
+        });
+        Prefab("FormDonateUnits", go =>
+        {
+            var form = go.GetComponent<FormDonateUnits>();
+            form.UnitsCountInTheRow = 4;
+            Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
+        });
+        Prefab("FormFriends", go =>
+        {
+            var form = go.GetComponent<FormFriends>();
+            Rows(form.Scroll, "FriendsWidget");
+            Menu(form.SelectedItemMenu);
+            Button(go, "Close");
+        });
+        Prefab("FormInbox", go =>
+        {
+            var form = go.GetComponent<FormInbox>();
+            Rows(form.InboxMessagesScrollList, "InboxItemWidget");
+            Rows(form.ChatScrollList, "ChatMessageWidget");
+            Button(go, "ChatInput");
+            Button(go, "Close");
+            Button(go, "Send");
+        });
+        Prefab("FormLanguageSelect", go =>
+        {
+            var form = go.GetComponent<FormLanguageSelect>();
+            form.Scroll.gameObject.AddComponent<PureContent>();
+            Rows(form.Scroll, "LanguageSelectItemWidget");
+            Button(go, "LanguageSelectBackClicked");
+        });
+        Prefab("FormMessageBox", go => Button(go, "Ok"));
+        Prefab("FormMessageBoxYesNo", go =>
+        {
+            var form = go.GetComponent<FormMessageBoxYesNo>();
+            Message(form.YesButton, "ButtonYesClicked");
+            Button(go, "ButtonNoClicked");
+        });
+        Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormSearchJoinCreateSquad", go =>
+        {
+            var form = go.GetComponent<FormSearchJoinCreateSquad>();
+            Rows(form.FindToJoinScroll, null);
+            Rows(form.SearchResultsScroll, null);
+            Button(form.FindToJoinScroll.Item.gameObject, "SquadItem");
+            Button(form.SearchResultsScroll.Item.gameObject, "SquadItem");
+            Button(go, "Search");
+        });
+        Prefab("FormSettings", go =>
+        {
+            var form = go.GetComponent<FormSettings>();
+            Host.NewAsset("Music_Brd").transform.parent = form.musicSlider.transform;
+            Host.NewAsset("SFX_Brd").transform.parent = form.sfxSlider.transform;
+            Button(go, "OnCloseClicked");
+            Button(go, "SelectLanguageClicked");
+        });
+        Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
+        Prefab("FormShop", go =>
+        {
+            // One tile and icon per ShopCategory, in the enum's order, each naming its category.
+            var form = go.GetComponent<FormShop>();
+            string[] categories = Enum.GetNames(typeof(ShopCategory));
+            form.Categories = new PureWidget[categories.Length];
+            form.CategoriesIcons = new PureSprite[categories.Length];
+            for (int i = 0; i < categories.Length; i++)
+            {
+                form.Categories[i] = Button(form.MainCategories.gameObject, "OpenShopCategory");
+                form.Categories[i].gameObject.AddComponent<PureContent>().ContentString = categories[i];
+                form.CategoriesIcons[i] = Child<PureSprite>(form.Categories[i].gameObject, "Icon");
+            }
+            Rows(form.SubCategoryScroll, "ShopItemWidget");
+            Message(form.BackButton, "BackDialog");
+            Button(go, "CloseDialog");
+        });
+        Prefab("FormSquadControl", go =>
+        {
+            var form = go.GetComponent<FormSquadControl>();
+            Rows(form.ChatScrollList, "ChatMessageWidget");
+            Rows(form.MembersScrollList, null);
+            Button(form.MembersScrollList.Item.gameObject, "MemberItemMenu");
+            Menu(form.SelectedItemMenu);
+            Button(go, "Send");
+        });
+        Prefab("FormSquadInfo", go =>
+        {
+            var form = go.GetComponent<FormSquadInfo>();
+            Rows(form.MembersScroll, null);
+            Button(form.MembersScroll.Item.gameObject, "MemberItem");
+            Message(form.JoinButton, "Join");
+        });
+        Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
+        Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
+    }
+
+    /// <summary>The size of a list's row, and the list's own (a few rows).</summary>
+    const float RowSize = 100f, ListSize = 400f;
+
+    /// <summary>A button the prefab holds, named after the form's handler it sends (its ClickedMessage).</summary>
+    static PureButton Button(GameObject parent, string message)
+    {
+        return Message(Child<PureButton>(parent, message), message);
+    }
+
+    /// <summary>A clickable switch widget sending the form's handler of that name, as the prefab sets it.</summary>
+    static T Message<T>(T button, string message) where T : PureSwitchWidget
+    {
+        button.IsTriggerEnable = true;
+        button.ClickedMessage = message;
+        button.InitContent();
+        return button;
+    }
+
+    /// <summary>A scroll list's row prefab (none: the list's own row), the row's size and the list's.</summary>
+    static void Rows(PureScrollList list, string itemPrefab)
+    {
+        if (itemPrefab != null) list.Item = Resources.Load<GameObject>(itemPrefab).GetComponent<PureScrollItem>();
+        list.Item.Transform.Height = list.Item.Transform.Width = RowSize;
+        list.Transform.Height = list.Transform.Width = ListSize;
+    }
+
+    /// <summary>A named child carrying the component.</summary>
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = Host.NewAsset(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>A row's drop-down menu: its buttons, each sending the form the menu's handler.</summary>
+    static void Menu(SquadItemWidgetMenu menu)
+    {
+        for (int i = 0; i < 5; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
     }
 
     static void Prefab(string name, Action<GameObject> content)

@@ -26,19 +26,10 @@ public class GuiTests
         return gui;
     }
 
-    /// <summary>A button of the form as its prefab holds it: a trigger area and the handler name it sends.</summary>
-    internal static PureButton Button(Component parent, string clickedMessage, string content = null)
+    /// <summary>The button of the form's prefab that sends the handler of that name.</summary>
+    internal static PureButton Button(Component parent, string clickedMessage)
     {
-        var button = new GameObject(clickedMessage).AddComponent<PureButton>();
-        button.transform.parent = parent.transform;
-        button.IsTriggerEnable = true;
-        button.ClickedMessage = clickedMessage;
-        if (content != null)
-        {
-            button.gameObject.AddComponent<PureContent>().ContentString = content;
-        }
-        button.InitContent();
-        return button;
+        return parent.GetComponentsInChildren<PureButton>(true).First(b => b.ClickedMessage == clickedMessage + "_PureMessage");
     }
 
     /// <summary>A press and release over the widget, as PureCamera sends them.</summary>
@@ -83,11 +74,6 @@ public class GuiTests
     {
         GUIBehaviour gui = Scene();
         FormCustomWindow window = gui.FindForm<FormCustomWindow>();
-        for (int i = 0; i < 2; i++)
-        {
-            window.Buttons.Add(Button(window, "Button"));
-            window.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
-        }
         PopupManager.ShowPopups(new[]
         {
             new PopupParameters { localized = true, title = "News", description = "d", buttons = new[]
@@ -138,10 +124,8 @@ public class GuiTests
             { "shop_categories_enabled", new Dictionary<string, object> { { "Shield", 1 } } },
         });
         FormShop form = gui.FindForm<FormShop>();
-        PureButton army = Button(form.MainCategories, "OpenShopCategory", "Army");
-        PureButton shield = Button(form.MainCategories, "OpenShopCategory", "Shield");
-        form.Categories = new PureWidget[] { army, shield };
-        form.CategoriesIcons = new[] { new GameObject("ArmyIcon").AddComponent<PureSprite>(), new GameObject("ShieldIcon").AddComponent<PureSprite>() };
+        PureWidget army = form.Categories[(int)ShopCategory.Army];
+        PureWidget shield = form.Categories[(int)ShopCategory.Shield];
         var items = new Dictionary<ShopCategory, List<ShopItemDetails>>
         {
             { ShopCategory.Shield, new List<ShopItemDetails>
@@ -156,7 +140,7 @@ public class GuiTests
         Assert.True(form.Widget.Active);
         Assert.True(form.MainCategories.Active);
         Assert.False(army.Enabled);
-        Assert.Equal(0.25f, form.CategoriesIcons[0].Color.a);
+        Assert.Equal(0.25f, form.CategoriesIcons[(int)ShopCategory.Army].Color.a);
         Assert.True(shield.Enabled);
         Assert.False(form.BackButton.Enabled);
 
@@ -170,8 +154,6 @@ public class GuiTests
         Assert.True(form.BackButton.Enabled);
         Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.ItemsData.Cast<ShopItemDetails>().Select(i => i.ItemCode));
 
-        form.BackButton.IsTriggerEnable = true;
-        form.BackButton.ClickedMessage = "BackDialog";
         Click(form.BackButton);
         Assert.Null(tool.ChildTool);
         Assert.True(form.MainCategories.Active);
@@ -312,9 +294,6 @@ public class GuiTests
         GUIBehaviour gui = Scene();
         PlayerPrefsManager.SetString("Music_Volume", "0.25");
         FormSettings form = gui.FindForm<FormSettings>();
-        // The sliders' border sprites, as the prefab holds them.
-        new GameObject("Music_Brd").transform.parent = form.musicSlider.transform;
-        new GameObject("SFX_Brd").transform.parent = form.sfxSlider.transform;
         var tool = new SettingsTool(View());
         tool.SetupTool();
         Assert.True(form.Widget.Active);
@@ -336,10 +315,7 @@ public class GuiTests
         ConfigConstants.InitConstants();
         PlayerPrefs.SetString(UserInfo.LOCALE_SET_KEY, "de");
         FormSettings settings = gui.FindForm<FormSettings>();
-        new GameObject("Music_Brd").transform.parent = settings.musicSlider.transform;
-        new GameObject("SFX_Brd").transform.parent = settings.sfxSlider.transform;
         FormLanguageSelect languages = gui.FindForm<FormLanguageSelect>();
-        languages.Scroll.gameObject.AddComponent<PureContent>();
         var tool = new SettingsTool(View());
         tool.SetupTool();
 
@@ -355,6 +331,42 @@ public class GuiTests
         Assert.Null(tool.ChildTool);
         Assert.False(languages.Widget.Active);
         Assert.True(settings.Widget.Active);
+    }
+
+    /// <summary>Settings, language, a language, Yes: the client restarts, fetches that locale and shows its texts.</summary>
+    [Fact]
+    public void Choosing_a_language_restarts_the_client_in_that_languages_texts()
+    {
+        string localization = L10N.Localization;
+        using (GameServer server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}"))
+        {
+            try
+            {
+                server.Locales["de"] = "{\"l10n\":{\"ds_select_language\":{\"DE\":\"Sprache\"}}}";
+                // the prompt's text, as the English locale gives it
+                GlobalConstants.DialogStrings.ChangeLocalePrompt = "{0}?";
+                Assert.True(TestServer.Pump(() => App.get.CityMapView != null, 0.1f, 100));
+                new SettingsTool(App.get.CityMapView).SetupTool();
+                Click(Button(GUIBehaviour.get.FindForm<FormSettings>(), "SelectLanguageClicked"));
+                FormLanguageSelect languages = GUIBehaviour.get.FindForm<FormLanguageSelect>();
+                Assert.True(TestHost.StepUntil(() => languages.Scroll.GetUsedElementItems().Count == 2));
+                var german = languages.Scroll.GetUsedElementItems().Cast<LanguageSelectItemWidget>().Single(r => r.LocaleName == "de");
+
+                Click(Button(german, "LanguageItemClicked"));
+                FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+                Assert.True(box.Widget.Active);
+                Click(Button(box, "ButtonYesClicked"));
+
+                Assert.True(TestServer.Pump(() => global::Config.get.LocaleHash == "l-de" && App.get.CityMapView != null, 0.1f, 200));
+                Assert.Equal("DE", L10N.Localization);
+                Assert.Equal("Sprache", GlobalConstants.DialogStrings.SelectLanguageButtonText);
+            }
+            finally
+            {
+                L10N.Localization = localization;
+                GlobalConstants.DialogStrings.ChangeLocalePrompt = GlobalConstants.DialogStrings.SelectLanguageButtonText = null;
+            }
+        }
     }
 
     [Theory]
@@ -378,7 +390,9 @@ public class GuiTests
         Assert.Equal(closable, form.CloseButton.Active);
 
         // A row click leaves the chosen uid in the scroll's content.
-        form.Scroll.gameObject.AddComponent<PureContent>().ContentString = "other-2";
+        Assert.True(TestHost.StepUntil(() => form.Scroll.GetUsedElementItems().Count == 2));
+        Click(Button(form.Scroll.GetUsedElementItems().Single(r => ((SocialAPI.SendSocialStatusResponse.UserData)r.ScrollItemData).uid == "other-2"), "AccountItem"));
+        Assert.Equal("other-2", form.Scroll.Content.ContentString);
         Click(Button(form, "Change"));
 
         Assert.Equal("other-2", UserInfo.get.uniqueIdentifier);
@@ -460,8 +474,8 @@ public class GuiTests
     [Fact]
     public void A_disabled_hidden_or_untriggered_button_ignores_clicks()
     {
-        Scene();
-        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        var form = Scene().FindForm<FormMessageBoxYesNo>();
+        form.Widget.Active = true;
         int no = 0;
         form.NoCallback += () => no++;
         PureButton button = Button(form, "ButtonNoClicked");
@@ -490,8 +504,8 @@ public class GuiTests
     [Fact]
     public void A_press_shows_the_active_state_until_released_outside_and_then_sends_nothing()
     {
-        Scene();
-        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        var form = Scene().FindForm<FormMessageBoxYesNo>();
+        form.Widget.Active = true;
         int no = 0;
         form.NoCallback += () => no++;
         PureButton button = Button(form, "ButtonNoClicked");
@@ -511,8 +525,8 @@ public class GuiTests
     [Fact]
     public void A_blocking_parent_turns_a_click_into_a_release()
     {
-        Scene();
-        var form = new GameObject("Form").AddComponent<FormMessageBoxYesNo>();
+        var form = Scene().FindForm<FormMessageBoxYesNo>();
+        form.Widget.Active = true;
         int no = 0, released = 0;
         form.NoCallback += () => no++;
         PureButton button = Button(form, "ButtonNoClicked");

@@ -264,19 +264,17 @@ public class SquadTests : IDisposable
         SyncData.ChatMessage request = Items<SyncData.ChatMessage>(form.ChatScrollList).Single();
         Assert.Equal(ChatMessageMode.DonateMessage, request.type);
 
-        // the request's row in the chat, as the list binds it
-        var row = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("ChatMessageWidget"))).GetComponent<ChatMessageWidget>();
-        row.transform.parent = form.ChatScrollList.transform;
-        row.ScrollItemData = request;
+        // our marines in the world
+        LibModel.get.world["army"] = new Dictionary<string, object> { { "10101", new Dictionary<string, object> { { "count", 3 } } } };
+        // the request's row in the chat
+        Assert.True(StepUntil(() => form.ChatScrollList.GetUsedElementItems().Any(r => r.ScrollItemData == request)));
+        GuiTests.Click(GuiTests.Button(form.ChatScrollList.GetUsedElementItems().Single(r => r.ScrollItemData == request), "ChatDonate"));
         FormDonateUnits donate = GUIBehaviour.get.FindForm<FormDonateUnits>();
-        // the layout value the form's prefab holds
-        donate.UnitsCountInTheRow = 4;
-        GuiTests.Click(GuiTests.Button(row, "ChatDonate"));
         Assert.True(donate.Widget.Active);
         Assert.Equal(new[] { 10101 }, donate.UnitsInfo.Select(u => u.Code));
 
         DonateUnitsItemWidget marine = donate.GetComponentsInChildren<DonateUnitsItemWidget>(true).Single(w => w.ClassId == 10100);
-        GuiTests.Click(GuiTests.Button(marine, "OnDonateUnitClicked"));
+        GuiTests.Click(marine.OrderButton);
         Assert.Equal(1, DonateData.GetUnitsCountForUid(Friend));
         Assert.Equal(4, request.MinLimitLeftWithAllRequests());
         Assert.Equal(3, request.CurrentUserDonateLimitLeft());
@@ -326,19 +324,14 @@ public class SquadTests : IDisposable
     {
         var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", ours), Member(Friend, theirs)), SquadBuilding()));
         Assert.True(StepUntil(() => form.Widget.Active));
-        for (int i = 0; i < 5; i++)
-        {
-            form.SelectedItemMenu.Buttons.Add(GuiTests.Button(form.SelectedItemMenu, "SquadItemMenuButtonClicked"));
-        }
         form.UpdateScrollMembersData(LibModel.get.OurSquadInfo.members);
         form.UpdateScrollSquadMembers();
         Assert.Equal(theirs == SquadMemberRole.apprentice && ours != SquadMemberRole.recruit, form.ApplicantsButtonsGroup.Active);
 
-        // a row of the members list, as the list binds it
-        var row = new GameObject("Row").AddComponent<PureScrollItem>();
-        row.transform.parent = form.MembersScrollList.transform;
-        row.ScrollItemData = LibModel.get.OurSquadInfo.members.Single(m => m.uid == Friend);
-        GuiTests.Click(GuiTests.Button(row, "MemberItemMenu"));
+        // the friend's row of the members list
+        Func<PureScrollItem> row = () => form.MembersScrollList.GetUsedElementItems().SingleOrDefault(r => r.ScrollItemData is SyncData.SquadMember m && m.uid == Friend);
+        Assert.True(StepUntil(() => row() != null));
+        GuiTests.Click(GuiTests.Button(row(), "MemberItemMenu"));
 
         Assert.True(form.SelectedItemMenu.Active);
         Assert.Equal(titles.Split(' '), form.SelectedItemMenu.Buttons.Where(b => b.Active).Select(b => b.Content.ContentString));
@@ -411,16 +404,11 @@ public class SquadTests : IDisposable
     {
         GlobalConstants.SelectedItemMenuConstants.InviteToSquad = "InviteToSquad";
         InviteToSquadHelper.Clear();
+        SocialAPI.get.friends.Add(new SocialAPI.Friend { uid = Friend });
         var form = Open<FormFriends>(new FriendsTool(Builder(Member("me01", SquadMemberRole.commander))));
-        for (int i = 0; i < 3; i++)
-        {
-            form.SelectedItemMenu.Buttons.Add(GuiTests.Button(form.SelectedItemMenu, "SquadItemMenuButtonClicked"));
-        }
-        // a row of the friends list, as the list binds it
-        var row = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("FriendsWidget"))).GetComponent<FriendsWidget>();
-        row.transform.parent = form.Scroll.transform;
-        row.current_friend1 = new SocialAPI.Friend { uid = Friend };
-        PureButton menu = GuiTests.Button(row, "Friend1MenuClicked");
+        // the friend's row of the friends list
+        Assert.True(StepUntil(() => form.Scroll.GetUsedElementItems().Count == 1));
+        PureButton menu = GuiTests.Button(form.Scroll.GetUsedElementItems().Single(), "Friend1MenuClicked");
 
         for (int i = 0; i < 2; i++)
         {
