@@ -20,6 +20,12 @@ public static partial class Program
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
 
         Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
+        Prefab("AttackHistoryItemWidget", go =>
+        {
+            var row = go.GetComponent<AttackHistoryItemWidget>();
+            Message(row.ReplayButton, "Replay");
+            Message(row.RevengeButton, "Revenge");
+        });
         Prefab("ChatMessageWidget", go =>
         {
             var row = go.GetComponent<ChatMessageWidget>();
@@ -54,7 +60,7 @@ public static partial class Program
         {
             var form = go.GetComponent<FormFriends>();
             Rows(form.Scroll, "FriendsWidget");
-            Menu(form.SelectedItemMenu);
+            Menu(form.SelectedItemMenu, 5);
             Button(go, "Close");
         });
         Prefab("FormInbox", go =>
@@ -81,6 +87,11 @@ public static partial class Program
             Button(go, "ButtonNoClicked");
         });
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormScanAndHistory", go =>
+        {
+            Rows(go.GetComponent<FormScanAndHistory>().Scroll, "AttackHistoryItemWidget");
+            Button(go, "Close");
+        });
         Prefab("FormSearchJoinCreateSquad", go =>
         {
             var form = go.GetComponent<FormSearchJoinCreateSquad>();
@@ -122,7 +133,7 @@ public static partial class Program
             Rows(form.ChatScrollList, "ChatMessageWidget");
             Rows(form.MembersScrollList, null);
             Button(form.MembersScrollList.Item.gameObject, "MemberItemMenu");
-            Menu(form.SelectedItemMenu);
+            Menu(form.SelectedItemMenu, 5);
             Button(go, "Send");
         });
         Prefab("FormSquadInfo", go =>
@@ -132,8 +143,27 @@ public static partial class Program
             Button(form.MembersScroll.Item.gameObject, "MemberItem");
             Message(form.JoinButton, "Join");
         });
+        Prefab("FormTechLab", go =>
+        {
+            var form = go.GetComponent<FormTechLab>();
+            Rows(form.StatueScroll, "StatueWidget");
+        });
+        Prefab("FormTop", go =>
+        {
+            var form = go.GetComponent<FormTop>();
+            Rows(form.TopPlayersScroll, null);
+            Rows(form.TopSquadsScroll, null);
+            Rows(form.TopFriendsScroll, null);
+            Button(form.TopPlayersScroll.Item.gameObject, "PlayerItem");
+            Button(form.TopSquadsScroll.Item.gameObject, "SquadItem");
+            Button(form.TopFriendsScroll.Item.gameObject, "PlayerItem");
+            Menu(form.SelectedItemMenu, 4);
+            Button(go, "Close");
+        });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
+        Prefab("ShopItemWidget", go => Message(go.GetComponent<ShopItemWidget>().ShopButton, "ItemClicked"));
+        Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
     }
 
     /// <summary>The size of a list's row, and the list's own (a few rows).</summary>
@@ -171,9 +201,9 @@ public static partial class Program
     }
 
     /// <summary>A row's drop-down menu: its buttons, each sending the form the menu's handler.</summary>
-    static void Menu(SquadItemWidgetMenu menu)
+    static void Menu(SquadItemWidgetMenu menu, int buttons)
     {
-        for (int i = 0; i < 5; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
+        for (int i = 0; i < buttons; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
     }
 
     static void Prefab(string name, Action<GameObject> content)
