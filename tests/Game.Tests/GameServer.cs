@@ -26,6 +26,7 @@ public sealed class GameServer : IDisposable
     public Func<TestServer.Received, Tuple<int, byte[]>> OnOther;
 
     readonly List<Dictionary<string, object>> syncs = new List<Dictionary<string, object>>();
+    readonly string localization = L10N.Localization;
 
     GameServer(string world, string config)
     {
@@ -85,5 +86,12 @@ public sealed class GameServer : IDisposable
     {
         Http.Dispose();
         TestCipher.End();
+        // The code tables the start's localization fills are static: emptied for other tests.
+        L10N.Localization = localization;
+        foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
+        {
+            var codes = type.GetField("LocalizationCodes");
+            if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
+        }
     }
 }
