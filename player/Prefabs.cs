@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using PureGUI;
 using UnityEngine;
 
 /// <summary>
@@ -17,10 +19,57 @@ public static partial class Program
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
+
+        // A deploy bar's row: its width is the horizontal list's row size; its button picks the row's unit.
+        Prefab("DeployUnitWidget", go =>
+        {
+            go.GetComponent<PureTransform>().Width = 100;
+            Child(go, "Button").AddComponent<PureButton>().ClickedMessage = "ItemClicked";
+        });
+        Prefab("FormBattleResult", go =>
+        {
+            FormBattleResult form = go.GetComponent<FormBattleResult>();
+            form.ContinueButton.ClickedMessage = "Exit";
+            // Each counter's label, with the text child the editor saved: the counter reads it in its Awake.
+            foreach (SmoothTextCounter counter in new[] { form.overallDamageSprite, form.mineralsSprite, form.uraniumSprite, form.goldOreSprite, form.fameSprite, form.crystalSprite })
+            {
+                PureFXFLabelWidget label = counter.gameObject.AddComponent<PureFXFLabelWidget>();
+                typeof(PureFXFLabelWidget).GetField("m_FXFTextLabel", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(label, Child(counter.gameObject, "_fxf_Label").AddComponent<FXF_Text>());
+            }
+            Stars(form.StarsAnimator);
+        });
+        Prefab("FormDeployUnits", go =>
+        {
+            FormDeployUnits form = go.GetComponent<FormDeployUnits>();
+            form.Scroll.Item = Resources.Load<GameObject>("DeployUnitWidget").GetComponent<DeployUnitWidget>();
+            form.PerkWidgetPrefab = form.Scroll.Item;
+        });
+        Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
+        Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
     }
 
     static void Prefab(string name, Action<GameObject> content)
     {
         Host.PrefabContent[name] = content;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = Host.NewAsset(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+
+    /// <summary>A star row: five star sprites under the animator, and a zoom curve whose last key ends a star's
+    /// animation.</summary>
+    static void Stars(StarsAnimator animator)
+    {
+        animator.Stars = new PureSprite[5];
+        for (int i = 0; i < animator.Stars.Length; i++)
+        {
+            animator.Stars[i] = Child(animator.gameObject, "Star" + i).AddComponent<PureSprite>();
+        }
+        animator.ZoomCurve.AddKey(0, 1);
     }
 }

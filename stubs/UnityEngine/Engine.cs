@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal sealed class Messages
         {
-            public MethodInfo Awake, Start, Update, LateUpdate, OnEnable, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationPause;
+            public MethodInfo Awake, Start, Update, LateUpdate, OnGUI, OnEnable, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationPause;
         }
 
         const BindingFlags DeclaredInstance = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -123,6 +123,7 @@ namespace UnityEngine
                 m.Start = FindMessage(type, "Start", 0);
                 m.Update = FindMessage(type, "Update", 0);
                 m.LateUpdate = FindMessage(type, "LateUpdate", 0);
+                m.OnGUI = FindMessage(type, "OnGUI", 0);
                 m.OnEnable = FindMessage(type, "OnEnable", 0);
                 m.OnDisable = FindMessage(type, "OnDisable", 0);
                 m.OnDestroy = FindMessage(type, "OnDestroy", 0);
@@ -600,6 +601,11 @@ namespace UnityEngine
             {
                 if (mb.m_Started && mb.m_OnEnabled && !mb.m_Destroyed) Call(mb, GetMessages(mb).LateUpdate);
             }
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            {
+                if (mb.m_Started && mb.m_OnEnabled && !mb.m_Destroyed) Call(mb, GetMessages(mb).OnGUI);
+            }
+            GUI.s_Pressed = null;
             ResumeEndOfFrame();
             ProcessDestroys();
             Compact();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (Unity 4.6 API): the immediate-mode GUI. Nothing is drawn and nothing is clicked.
+// Stand-in for UnityEngine (Unity 4.6 API): the immediate-mode GUI. Nothing is drawn; a text button is pressed only when
+// the host presses it (Host.PressButton).
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -37,9 +38,14 @@ namespace UnityEngine
 
         public static GUISkin skin { get; set; } = new GUISkin();
 
+        // The text of the button the host pressed for the next OnGUI pass.
+        internal static string s_Pressed;
+
         public static bool Button(Rect position, string text)
         {
-            return false;
+            if (s_Pressed == null || text != s_Pressed) return false;
+            s_Pressed = null;
+            return true;
         }
 
         public static bool Button(Rect position, Texture image)

@@ -33,6 +33,13 @@ namespace UnityEngine
         public static readonly System.Collections.Generic.Dictionary<string, Action<GameObject>> PrefabContent =
             new System.Collections.Generic.Dictionary<string, Action<GameObject>>();
 
+        /// <summary>Presses the IMGUI button with this text for the next frame's OnGUI pass: the first GUI.Button call
+        /// with that text returns true; unclaimed, the press is dropped after the pass.</summary>
+        public static void PressButton(string text)
+        {
+            GUI.s_Pressed = text;
+        }
+
         /// <summary>Called by Application.Quit: Run ends after the current frame.</summary>
         public static void Quit()
         {

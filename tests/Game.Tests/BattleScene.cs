@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
-using PureGUI;
 using UnityEngine;
 
 /// <summary>
-/// What a battle needs around it on the stand-in: the start program's entry scene, the small battle config
-/// (tests/Game.Tests/Data/battle_config.json), and the parts of the prefabs that the code reads but a blank
-/// placeholder lacks.
+/// What a battle needs around it on the stand-in: the start program's entry scene and the small battle config
+/// (tests/Game.Tests/Data/battle_config.json).
 /// </summary>
 public static class BattleScene
 {
@@ -32,44 +30,7 @@ public static class BattleScene
         App result = App.get;
         // App's Start makes the resources manager and the forms.
         Host.Step(1f / 30f);
-        WirePrefabs();
         return result;
-    }
-
-    /// <summary>
-    /// The deploy list's item is a DeployUnitWidget and the star rows have five stars in the real forms; a
-    /// placeholder has a plain scroll item and no stars.
-    /// </summary>
-    static void WirePrefabs()
-    {
-        FormDeployUnits deploy = Prefab("Forms/FormDeployUnits").GetComponent<FormDeployUnits>();
-        if (!(deploy.Scroll.Item is DeployUnitWidget))
-        {
-            deploy.Scroll.Item = Prefab("DeployUnitWidget").GetComponent<DeployUnitWidget>();
-        }
-        AddStars(Prefab("Forms/FormPlayingReplay").GetComponent<FormPlayingReplay>().starsAnimator);
-        AddStars(Prefab("Forms/FormResourcesInBattle").GetComponent<FormResourcesInBattle>().StarsAnimator);
-    }
-
-    static GameObject Prefab(string path)
-    {
-        return (GameObject)Resources.Load(path);
-    }
-
-    static void AddStars(StarsAnimator animator)
-    {
-        if (animator.Stars.Length > 0)
-        {
-            return;
-        }
-        PureSprite[] stars = new PureSprite[5];
-        for (int i = 0; i < stars.Length; i++)
-        {
-            GameObject star = Host.NewAsset("Star" + i);
-            star.transform.parent = animator.transform;
-            stars[i] = star.AddComponent<PureSprite>();
-        }
-        animator.Stars = stars;
     }
 
     public static Dictionary<string, object> Building(int code, int x, int y, int minerals = 0)

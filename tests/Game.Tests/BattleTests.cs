@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using Xunit;
 
@@ -83,6 +85,28 @@ public class BattleTests
             Assert.Equal(1000, LibModel.instance.Get("user", "resources", "minerals"));
             Assert.Equal(90, LibModel.instance.Get("user", "stats", "fame"));
         });
+    }
+
+    [Fact]
+    public void UnitPickedFromTheDeployBarIsTheOneATapDeploys()
+    {
+        App app = BattleScene.Start();
+        Dictionary<string, object> world = BattleScene.World(100, 1);
+        ((Dictionary<string, object>)world["army"])["701"] = new Dictionary<string, object> { { "count", 1 } };
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(world, BaseWithCannon()));
+        FormDeployUnits bar = GUIBehaviour.get.FindForm<FormDeployUnits>();
+        // The bar lists unit classes; the lowest, the marines', is picked first.
+        Assert.Equal(100, bar.SelectedUnitClass);
+
+        // The list gives its rows their data as it updates.
+        DeployUnitWidget ghosts = null;
+        Assert.True(TestHost.StepUntil(() => (ghosts = bar.Scroll.ElementsList.Cast<DeployUnitWidget>().FirstOrDefault(w => w.UnitClass == 700)) != null, 10));
+        ghosts.GetComponentInChildren<PureGUI.PureButton>().SendClickedMessage();
+        Assert.Equal(700, bar.SelectedUnitClass);
+        GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
+        Host.Step(0.1f);
+        Assert.True(((Unit)view.Units[701][0]).IsDeployed);
+        Assert.False(((Unit)view.Units[BattleScene.Marine][0]).IsDeployed);
     }
 
     [Fact]
@@ -179,6 +203,55 @@ public class BattleTests
         TestHost.StepUntil(() => LibModel.instance.Get("user", "stats", "fame") != 100, 10);
         Assert.Equal(95, LibModel.instance.Get("user", "stats", "fame"));
         Assert.Equal(100, LibModel.instance.Get("user", "resources", "minerals"));
+    }
+
+    [Fact]
+    public void ResultScreensExitTakesThePlayerBackToTheBuildersWorld()
+    {
+        using (GameServer server = GameServer.Start(JsonWriter.Serialize(BattleScene.World(100, 1, BattleScene.Building(BattleScene.CC, 0, 0)))))
+        {
+            BattleMapView view = BattleScene.Simulate(App.get, BattleScene.Battle(null, BaseWithCannon()));
+            Assert.True(view.DeployUnit(100, new Int2(-10, -10)));
+            view.EndBattleImmediately();
+            FormBattleResult result = GUIBehaviour.get.FindForm<FormBattleResult>();
+            Assert.True(TestServer.Pump(() => result.gameObject.activeSelf, 0.1f, 300));
+            int sent = server.Syncs.Count;
+
+            result.ContinueButton.SendClickedMessage();
+            Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder && App.get.CityMapView != null, 0.1f, 300));
+            Assert.Contains(server.Syncs.Skip(sent), s => s.ContainsKey("need_world") && Convert.ToInt32(s["need_world"]) != 0);
+            Assert.False(result.gameObject.activeSelf);
+        }
+    }
+
+    /// <summary>The debug panel's fake battle HUD lists the replays of Resources Tests/replays by name; a press on
+    /// one plays it.</summary>
+    [Fact]
+    public void FakeBattleHudStartsAStoredReplayByItsButton()
+    {
+        using (GameServer server = GameServer.Start(JsonWriter.Serialize(BattleScene.World(100, 0, BattleScene.Building(BattleScene.CC, 0, 0)))))
+        {
+            FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
+            panel.Init();
+            foreach (string title in new[] { "#G[GRAPHICS]##", "Show/Hide Fake battle HUD" })
+            {
+                DebugPanelElement element = panel.Scroll.ItemsData.Cast<DebugPanelElement>().Single(e => e.Title == title);
+                if (element.Argument == null) element.Subscription();
+                else element.SubscriptionWithArgument(element.Argument);
+            }
+            BattleMapView view = null;
+            App.get.OnBattleInstantiated += v => view = v;
+            Host.Step(0.1f);
+
+            Host.PressButton("Marine");
+            bool started = TestServer.Pump(() => view != null, 0.1f, 100);
+            // The HUD's test switch for the server clock.
+            SyncQueue.DontUpdateServerTimeTESTONLY = false;
+            Assert.True(started);
+            Assert.Equal(AppState.Replay, App.get.AppState);
+            Assert.IsType<ReplayTool>(view.ActiveTool);
+            Assert.True(TestHost.StepUntil(() => ((Unit)view.Units[BattleScene.Marine].Single()).IsDeployed, 100, 0.1f));
+        }
     }
 
     [Theory]
