@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using PureGUI;
 using UnityEngine;
 
@@ -34,12 +35,31 @@ public static partial class Program
             Message(row.MenuBtn, "ChatItemMenu");
             Message(row.ReplayButton, "ChatReplay");
         });
+        // A deploy bar's row: its width is the horizontal list's row size; its button picks the row's unit.
+        Prefab("DeployUnitWidget", go =>
+        {
+            go.GetComponent<PureTransform>().Width = RowSize;
+            Button(go, "ItemClicked");
+        });
         Prefab("FormAccountSelect", go =>
         {
             var form = go.GetComponent<FormAccountSelect>();
             form.Scroll.gameObject.AddComponent<PureContent>();
             Rows(form.Scroll, "AccountItemWidget");
             Button(go, "Change");
+        });
+        Prefab("FormBattleResult", go =>
+        {
+            FormBattleResult form = go.GetComponent<FormBattleResult>();
+            Message(form.ContinueButton, "Exit");
+            // Each counter's label, with the text child the editor saved: the counter reads it in its Awake.
+            foreach (SmoothTextCounter counter in new[] { form.overallDamageSprite, form.mineralsSprite, form.uraniumSprite, form.goldOreSprite, form.fameSprite, form.crystalSprite })
+            {
+                PureFXFLabelWidget label = counter.gameObject.AddComponent<PureFXFLabelWidget>();
+                typeof(PureFXFLabelWidget).GetField("m_FXFTextLabel", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(label, Child<FXF_Text>(counter.gameObject, "_fxf_Label"));
+            }
+            Stars(form.StarsAnimator);
         });
         Prefab("FormCustomWindow", go =>
         {
@@ -49,6 +69,12 @@ public static partial class Program
                 form.Buttons.Add(Button(go, "Button"));
                 form.ButtonTexts.Add(Child<PureFXFLabelWidget>(form.Buttons[i].gameObject, "Text"));
             }
+        });
+        Prefab("FormDeployUnits", go =>
+        {
+            FormDeployUnits form = go.GetComponent<FormDeployUnits>();
+            form.Scroll.Item = Resources.Load<GameObject>("DeployUnitWidget").GetComponent<DeployUnitWidget>();
+            form.PerkWidgetPrefab = form.Scroll.Item;
         });
         Prefab("FormDonateUnits", go =>
         {
@@ -86,7 +112,9 @@ public static partial class Program
             Message(form.YesButton, "ButtonYesClicked");
             Button(go, "ButtonNoClicked");
         });
+        Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {
             Rows(go.GetComponent<FormScanAndHistory>().Scroll, "AttackHistoryItemWidget");
@@ -209,5 +237,17 @@ public static partial class Program
     static void Prefab(string name, Action<GameObject> content)
     {
         Host.PrefabContent[name] = content;
+    }
+
+    /// <summary>A star row: five star sprites under the animator, and a zoom curve whose last key ends a star's
+    /// animation.</summary>
+    static void Stars(StarsAnimator animator)
+    {
+        animator.Stars = new PureSprite[5];
+        for (int i = 0; i < animator.Stars.Length; i++)
+        {
+            animator.Stars[i] = Child<PureSprite>(animator.gameObject, "Star" + i);
+        }
+        animator.ZoomCurve.AddKey(0, 1);
     }
 }
