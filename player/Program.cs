@@ -35,8 +35,8 @@ public static partial class Program
     }
 
     /// <summary>
-    /// The entry scene: the game camera with its controls and cameras, GUIBehaviour with its form list, and App with
-    /// AtlasManager beside it. Each object is filled in while inactive, as a scene file sets serialized values before
+    /// The entry scene: the game camera with its controls and cameras, GUIBehaviour with its form list, the land's grid
+    /// overlay, and App with AtlasManager beside it. Each object is filled in while inactive, as a scene file sets serialized values before
     /// Awake, then they are activated in that order. The GUI camera (PureCamera) needs no serialized value: its
     /// singleton makes it on first use.
     /// </summary>
@@ -69,12 +69,20 @@ public static partial class Program
             new GUIBehaviour.GUIForm { Name = "FormLoading", InitialzeOnLoading = true }
         };
 
+        // The land's grid overlay, which the builder fades in and out (SceneRenderMgr finds it by name).
+        GameObject grid = Inactive("Land_GridInear");
+        grid.AddComponent<MeshRenderer>();
+        SceneChessViewController chess = grid.AddComponent<SceneChessViewController>();
+        chess.ChessSampleBrightFadeInCurve = Curve(0, 0, 0.5f, 1);
+        chess.ChessSampleBrightFadeOutCurve = Curve(0, 1, 0.5f, 0);
+
         GameObject app = Inactive("App");
         app.AddComponent<AtlasManager>();
         app.AddComponent<App>();
 
         gameCamera.SetActive(true);
         gui.SetActive(true);
+        grid.SetActive(true);
         app.SetActive(true);
     }
 
