@@ -117,19 +117,27 @@ public class BuilderToolsTests : IDisposable
 
     #region Builder screens on the rules config and world
 
-    /// <summary>The start program's scene with the rules config and world (Data/) in the builder.</summary>
+    /// <summary>The start program's scene with the rules config and world (Data/) in the builder (a view of the test's
+    /// own, for the campaign and tutorial tests below).</summary>
     static BuilderMapView Builder()
     {
         TestHost.NewScene();
         Program.BuildScene();
-        // App's Start makes the resources manager and the forms.
         Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
         RulesWorld.Load(AppState.Builder);
-        // The rules config's quest would be started by the builder's quest check and queue its own command.
         ConfigNode("quests").Remove("500");
-        // What the locale gives the one mission text with a format.
         GlobalConstants.TaskNames.MissionIdFormat = "Mission {0}";
         return new GameObject("MapView").AddComponent<BuilderMapView>();
+    }
+
+    /// <summary>The start program's scene with the test key and the test server giving the rules config and world
+    /// (Data/): the builder's view as App makes it, initialized.</summary>
+    BuilderMapView Started()
+    {
+        var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
+        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json");
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        return (BuilderMapView)App.get.CityMapView;
     }
 
     static Dictionary<string, object> ConfigNode(params string[] path)
@@ -137,15 +145,31 @@ public class BuilderToolsTests : IDisposable
         return Config.get.Value<Dictionary<string, object>>(path);
     }
 
-    /// <summary>A map object of the world, as the view makes it from the world's map.</summary>
-    static MapObject Object(int id)
+    /// <summary>A tap on the ground under the map object, as the camera's raycast reports it: its panel shows.</summary>
+    static void Tap(BuilderMapView view, int id)
     {
-        var data = RulesWorld.Node("map", id.ToString());
-        var item = ConfigNode("items", data["code"].ToString());
-        item["builder_class_name"] = "BuilderMapObject";
-        // The map objects read the class id as a number, as the game's config holds it.
-        item["class_id"] = int.Parse(item["class_id"].ToString());
-        return MapObject.CreateBuilding(data, id);
+        MapObject obj = view.FindObjectById(id);
+        GameCamera.get.raycastControl.OnTouch(new Vector3(obj.Position.x, 0, obj.Position.y));
+        Assert.True(TestHost.StepUntil(() => GUIBehaviour.get.FindForm<FormSelectedObject>().Widget.Active, 10));
+    }
+
+    /// <summary>The selected object's panel button of the action, pressed and released as PureCamera sends them.</summary>
+    static void Press(string action)
+    {
+        FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
+        Press(form.Buttons[form.AvailableActions.IndexOf(action)]);
+    }
+
+    static void Press(PureWidget button)
+    {
+        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
+        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+    }
+
+    /// <summary>The commands of the actions the server received.</summary>
+    List<string> Sent()
+    {
+        return server.Actions.Select(a => (string)a["cmd"]).ToList();
     }
 
     /// <summary>The collector (map object 6) upgrades to a level 2 in config: the cost, then a check.</summary>
@@ -165,9 +189,10 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>
-    /// The collector's upgrade (config: the cost, then a check) previewed on the info-and-upgrade screen: only the
-    /// three blocking reasons gray the button and show the reason, one of them wins over a resource shortage, and
-    /// the preview's cost is what the dry run takes, not the next level's BuildCost.
+    /// The collector's upgrade (config: the cost, then a check) previewed on the info-and-upgrade screen that its
+    /// panel's upgrade button opens: only the three blocking reasons gray the button and show the reason, one of
+    /// them wins over a resource shortage, and the preview's cost is what the dry run takes, not the next level's
+    /// BuildCost.
     /// </summary>
     [Theory]
     [InlineData("command center upgrade level mismatch", false, 100, true)]
@@ -176,21 +201,19 @@ public class BuilderToolsTests : IDisposable
     [InlineData("not yet", true, 900, false)]
     public void UpgradeScreen_BlockingReasonsGrayTheButtonAndTheCostIsTheDryRuns(string check, bool checkPasses, int cost, bool blocked)
     {
-        BuilderMapView view = Builder();
+        BuilderMapView view = Started();
         CollectorUpgrade(cost, checkPasses ? "1" : "0", check);
+        Tap(view, 6);
+        Press("upgrade");
         FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
-        // The model view's widget, which the prefab holds beside it.
-        form.Model.gameObject.AddComponent<PureWidget>();
-        var tool = new UpgradeBuildingTool(view, Object(6), UpgradeBuildingTool.OpenMode.BuildingUpgrade);
-        tool.SetupTool();
 
-        Assert.True(form.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
         Assert.Equal(blocked ? new UpgradeAction(20101, 2, 6).Execute() : string.Empty, form.ReasonText);
         Assert.Equal(cost, form.Cost.Value);
         Assert.Equal(ResourceType.minerals, form.Cost.Type);
-        LibProcessor.get.ProcessRequests(true);
+        TestServer.Pump(() => false, 0.1f, 10);
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
-        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+        Assert.DoesNotContain("upgrade", Sent());
     }
 
     /// <summary>
@@ -200,32 +223,19 @@ public class BuilderToolsTests : IDisposable
     [Fact]
     public void Selection_ListsTheObjectsActionsAndPreviewsTheirCostsWithoutARealAction()
     {
-        BuilderMapView view = Builder();
+        BuilderMapView view = Started();
         CollectorUpgrade(250, "1", "no");
+        Tap(view, 6);
         FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
-        for (int i = 0; i < 4; i++)
-        {
-            form.Buttons.Add(new GameObject("Button" + i).AddComponent<PureButton>());
-            form.ButtonTexts.Add(new GameObject("Text" + i).AddComponent<PureFXFLabelWidget>());
-            var counter = new GameObject("Cost" + i).AddComponent<IconValueCostCounter>();
-            counter.ValueCounter = new GameObject("Value" + i).AddComponent<PureFXFLabelWidget>();
-            form.ButtonCostCounters.Add(counter);
-        }
-        view.BackToMainBuilderMode();
-        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
-        var tool = new SelectObjectTool(view, Object(6), false, null, SelectMode.Normal);
-        tool.SetupTool();
-        view.ActiveTool.AddChildTool(tool);
-        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
 
-        Assert.Equal(new[] { "info", "sell", "upgrade" }, form.AvailableActions);
-        int upgrade = form.AvailableActions.IndexOf("upgrade");
-        Assert.Equal("250", form.ButtonCostCounters[upgrade].ValueCounter.Text);
-        LibProcessor.get.ProcessRequests(true);
+        Assert.Equal(new[] { "info", "sell", "move", "upgrade" }, form.AvailableActions);
+        Assert.Equal("250", form.ButtonCostCounters[form.AvailableActions.IndexOf("upgrade")].ValueCounter.Text);
+        TestServer.Pump(() => false, 0.1f, 10);
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
         Assert.Equal(2, RulesWorld.Get("map", "6", "state"));
         Assert.Equal(0, RulesWorld.Get("user", "stats", "sold_by"));
-        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+        Assert.DoesNotContain("upgrade", Sent());
+        Assert.DoesNotContain("sell", Sent());
     }
 
     static Dictionary<string, object> Step(params object[] pairs)
