@@ -13,10 +13,13 @@ public static partial class Program
 {
     public static void RegisterPrefabComponents()
     {
+        Host.PrefabComponents["800001.1"] = new[] { "BubblesRotation", "ProgressBubble" };
+        Host.PrefabComponents["800006.1"] = new[] { "UpgradeArrowView" };
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
+        Host.PrefabComponents["FormOrderUnits"] = new[] { "PureMotionBehaviour" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
 
@@ -61,6 +64,9 @@ public static partial class Program
             }
             Stars(form.StarsAnimator);
         });
+        Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
+        Prefab("FormCampaignButton", go => go.GetComponent<FormCampaignButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
+        Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
         Prefab("FormCustomWindow", go =>
         {
             var form = go.GetComponent<FormCustomWindow>();
@@ -98,6 +104,10 @@ public static partial class Program
             Button(go, "Close");
             Button(go, "Send");
         });
+        // The ship model's widget beside its 3D setup.
+        Prefab("FormInfoAndUpgrade", go => go.GetComponent<FormInfoAndUpgrade>().Model.gameObject.AddComponent<PureWidget>());
+        // The order row's button carries the unit code it orders.
+        Prefab("FormLaboratoryResearch", go => go.GetComponent<FormLaboratoryResearch>().OrderItem.OrderButton.gameObject.AddComponent<PureContent>());
         Prefab("FormLanguageSelect", go =>
         {
             var form = go.GetComponent<FormLanguageSelect>();
@@ -114,6 +124,7 @@ public static partial class Program
         });
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormRecommendAchButton", go => go.GetComponent<FormRecommendAchButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {
@@ -128,6 +139,21 @@ public static partial class Program
             Button(form.FindToJoinScroll.Item.gameObject, "SquadItem");
             Button(form.SearchResultsScroll.Item.gameObject, "SquadItem");
             Button(go, "Search");
+        });
+        // The row of action buttons under the selected object, each with its label and cost; a button sends
+        // ActionButton with its action as content.
+        Prefab("FormSelectedObject", go =>
+        {
+            FormSelectedObject form = go.GetComponent<FormSelectedObject>();
+            for (int i = 0; i < 6; i++)
+            {
+                PureButton button = Button(go, "ActionButton");
+                form.Buttons.Add(button);
+                form.ButtonTexts.Add(Child<PureFXFLabelWidget>(button.gameObject, "Text"));
+                IconValueCostCounter cost = Child<IconValueCostCounter>(button.gameObject, "Cost");
+                cost.ValueCounter = Child<PureFXFLabelWidget>(cost.gameObject, "Value");
+                form.ButtonCostCounters.Add(cost);
+            }
         });
         Prefab("FormSettings", go =>
         {
@@ -171,6 +197,7 @@ public static partial class Program
             Button(form.MembersScroll.Item.gameObject, "MemberItem");
             Message(form.JoinButton, "Join");
         });
+        Prefab("FormTasksButton", go => go.GetComponent<FormTasksButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormTechLab", go =>
         {
             var form = go.GetComponent<FormTechLab>();
@@ -232,6 +259,15 @@ public static partial class Program
     static void Menu(SquadItemWidgetMenu menu, int buttons)
     {
         for (int i = 0; i < buttons; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
+    }
+
+    /// <summary>A curve through the given (time, value) pairs.</summary>
+    static AnimationCurve Curve(params float[] timeValue)
+    {
+        AnimationCurve curve = new AnimationCurve();
+        for (int i = 0; i < timeValue.Length; i += 2)
+            curve.AddKey(timeValue[i], timeValue[i + 1]);
+        return curve;
     }
 
     static void Prefab(string name, Action<GameObject> content)
