@@ -973,7 +973,6 @@ public class AITestsPack : TestsPackBase
     {
         MonoSingleton<App>.get.Speed = 4;
         AI ai = (AI)list[0];
-        ai.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
         ai.SetTargets();
         if (MonoSingleton<App>.get.AppState != AppState.Battle)
         {
@@ -992,7 +991,7 @@ public class AITestsPack : TestsPackBase
                 // rather than from zero.
                 if (!(obj as Unit).IsDeployed)
                 {
-                    (obj as Unit).IsDeployed = true;
+                    obj.SetState(new DeployWaitingState(obj, MonoSingleton<SyncQueue>.get.serverTime, obj.Position));
                     (obj as Unit).LastActionAt = MonoSingleton<SyncQueue>.get.serverTime;
                     AI.LastPerformedActionTime = MonoSingleton<SyncQueue>.get.serverTime;
                 }
@@ -1021,7 +1020,6 @@ public class AITestsPack : TestsPackBase
     {
         MonoSingleton<App>.get.Speed = 4;
         AI ai = (AI)list[0];
-        ai.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
         ai.SetTargets();
         if (MonoSingleton<App>.get.AppState != AppState.Battle)
         {
@@ -1036,7 +1034,7 @@ public class AITestsPack : TestsPackBase
             {
                 if (!(obj as Unit).IsDeployed)
                 {
-                    (obj as Unit).IsDeployed = true;
+                    obj.SetState(new DeployWaitingState(obj, MonoSingleton<SyncQueue>.get.serverTime, obj.Position));
                     (obj as Unit).LastActionAt = MonoSingleton<SyncQueue>.get.serverTime;
                     AI.LastPerformedActionTime = MonoSingleton<SyncQueue>.get.serverTime;
                 }
@@ -1069,7 +1067,6 @@ public class AITestsPack : TestsPackBase
     {
         MonoSingleton<App>.get.Speed = 4;
         AI ai = (AI)list[0];
-        ai.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
         ai.SetTargets();
         if (MonoSingleton<App>.get.AppState != AppState.Battle)
         {
@@ -1091,7 +1088,7 @@ public class AITestsPack : TestsPackBase
             {
                 if (!(obj as Unit).IsDeployed)
                 {
-                    (obj as Unit).IsDeployed = true;
+                    obj.SetState(new DeployWaitingState(obj, MonoSingleton<SyncQueue>.get.serverTime, obj.Position));
                     (obj as Unit).LastActionAt = MonoSingleton<SyncQueue>.get.serverTime;
                     AI.LastPerformedActionTime = MonoSingleton<SyncQueue>.get.serverTime;
                 }
@@ -1119,7 +1116,6 @@ public class AITestsPack : TestsPackBase
     {
         MonoSingleton<App>.get.Speed = 4;
         AI ai = (AI)list[0];
-        ai.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
         ai.SetTargets();
         if (MonoSingleton<App>.get.AppState != AppState.Battle)
         {
@@ -1141,7 +1137,7 @@ public class AITestsPack : TestsPackBase
             {
                 if (!(obj as Unit).IsDeployed)
                 {
-                    (obj as Unit).IsDeployed = true;
+                    obj.SetState(new DeployWaitingState(obj, MonoSingleton<SyncQueue>.get.serverTime, obj.Position));
                     (obj as Unit).LastActionAt = MonoSingleton<SyncQueue>.get.serverTime;
                     AI.LastPerformedActionTime = MonoSingleton<SyncQueue>.get.serverTime;
                 }
@@ -1169,7 +1165,6 @@ public class AITestsPack : TestsPackBase
     {
         MonoSingleton<App>.get.Speed = 4;
         AI ai = (AI)list[0];
-        ai.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
         ai.SetTargets();
         if (MonoSingleton<App>.get.AppState != AppState.Battle)
         {
@@ -1204,7 +1199,7 @@ public class AITestsPack : TestsPackBase
             {
                 if (!(obj as Unit).IsDeployed)
                 {
-                    (obj as Unit).IsDeployed = true;
+                    obj.SetState(new DeployWaitingState(obj, MonoSingleton<SyncQueue>.get.serverTime, obj.Position));
                     (obj as Unit).LastActionAt = MonoSingleton<SyncQueue>.get.serverTime;
                     AI.LastPerformedActionTime = MonoSingleton<SyncQueue>.get.serverTime;
                 }

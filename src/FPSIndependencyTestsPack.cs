@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -176,7 +177,6 @@ public class FPSIndependencyTestsPack : TestsPackBase
 
 		
 		AI aSolver = (AI) list[0];
-		aSolver.Init(_tester.Units, _tester.MapObjects, null, null, null, null);
 		aSolver.SetTargets();
 		int unitCounter = 0;
 		foreach (int classId in _tester.Units.Keys)
@@ -185,7 +185,7 @@ public class FPSIndependencyTestsPack : TestsPackBase
 			{
 				if (!(mapObject as Unit).IsDeployed)
 				{
-					(mapObject as Unit).IsDeployed = true;
+					mapObject.SetState(new DeployWaitingState(mapObject, MonoSingleton<SyncQueue>.Get.serverTime, mapObject.Position));
 				}
 				unitCounter++;
 			}
@@ -228,10 +228,10 @@ public class FPSIndependencyTestsPack : TestsPackBase
 		{
 			foreach (MapObject mapObject in _tester.Units[classId])
 			{
-				float moveSpeed = (mapObject as Unit).MoveSpeed;
+				int moveSpeed = (mapObject as Unit).MoveSpeed;
 				int attackSpeed = (mapObject as Unit).AttackSpeed;
 				(mapObject as Unit).Properties["AttackSpeed"] = attackSpeed/_speedMultiplier;
-				(mapObject as Unit).Properties["MoveSpeed"] = moveSpeed*100*_speedMultiplier;
+				(mapObject as Unit).Properties["MoveSpeed"] = moveSpeed*_speedMultiplier;
 				(mapObject as Unit).ResetAttackSpeed();
 				(mapObject as Unit).ResetMoveSpeed();
 

@@ -28,6 +28,9 @@ public class SyncQueueTestsPack : TestsPackBase
     /// </summary>
     public override IEnumerator InitTestsRoutine()
     {
+        // The faulty manager's posts are read and its canned replies given as plain JSON, which
+        // only the insecure protocol sends and reads.
+        MonoSingleton<SyncQueue>.get.UseInsecureProtocol = true;
         // Keys must be unique; adding a second test with the same name throws.
         Tests.Add("Error in response", ErrorInResponse());
         Tests.Add("Errors in a row", ErrorsInARow());

@@ -300,7 +300,8 @@ public class Tester : MonoBehaviour
         UnitPath.Reset();
         // The shared map of two-point paths, which unit paths fall back on.
         UnitPath.CreateAStarPathMap(GlobalConstants.UNITPATH_INDEX_TWO_POINTS, _map, MapObjects, _mapObjectsByPosition, _mapObjectsByType, 0, 0, MAP_SIZE);
-        AI.GetInstance().ClearQueue();
+        // As BattleMapView.Initialize does before it builds the map: the AI starts empty on this map's collections.
+        AI.GetInstance().Init(Units, MapObjects, new SortedDictionary<int, List<MapObject>>(), new SortedDictionary<int, List<MapObject>>(), new List<MapObject>(), new List<MapObject>());
     }
 
     /// <summary>
@@ -603,9 +604,7 @@ public class Tester : MonoBehaviour
         if (setTargets)
         {
             EnsureBattleState();
-            AI ai = AI.GetInstance();
-            ai.Init(Units, MapObjects, new SortedDictionary<int, List<MapObject>>(), new SortedDictionary<int, List<MapObject>>(), new List<MapObject>(), new List<MapObject>());
-            ai.SetTargets();
+            AI.GetInstance().SetTargets();
         }
         return new TestResult(true, null);
     }
