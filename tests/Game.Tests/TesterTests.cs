@@ -10,22 +10,8 @@ using Xunit;
 /// runner runs the pack's tests in order, each on a fresh map, polls every action until it completes, checks its
 /// value and logs the outcome. The failures left are the packs' stale expectations (see the per-pack notes).
 /// </summary>
-public class TesterTests : IDisposable
+public class TesterTests
 {
-    readonly string localization = L10N.Localization;
-
-    // The code tables the start's localization fills are static: emptied for other tests, as BuilderToolsTests does.
-    public void Dispose()
-    {
-        GlobalConstants.TaskNames.MissionIdFormat = null;
-        foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
-        {
-            var codes = type.GetField("LocalizationCodes");
-            if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
-        }
-        L10N.Localization = localization;
-    }
-
     // ProcessorTestsPack's tests as the server's /get_tests gives them: a collect whose expected changes are wrong and
     // one whose changes are right, on the rules config's collector.
     const string ProcessorTest = "{\"config\":{\"items\":{\"20101\":{\"code\":20101,\"class_id\":\"20100\",\"classes\":[\"collector\"]}}},\"user\":{\"world\":{\"user\":{\"resources\":{\"minerals\":500},\"limits\":{\"minerals\":6000}},"
