@@ -864,6 +864,7 @@ public class SyncQueue : MonoSingleton<SyncQueue>
 
         string my_string = FormatJson(response_text);
         bool retry = false;
+        bool restart = false;
 
         fxLog.Internal(this, "WWW Response (" + current_server_url + "):\n" + my_string);
 
@@ -981,12 +982,13 @@ public class SyncQueue : MonoSingleton<SyncQueue>
 
               // Restart only when some error is not notify-only and no world came back.
               // Notify-only errors show the report form, or no form when all are ignorable, and
-              // let the session go on.
+              // let the session go on. The restart waits until this reply is done with (below), so
+              // the reply is not handed to the restart's own handler.
               if (response.world == null &&
                   !DoNotSendRestartApp && 
                   !notify_only_errors)
               {
-                App.get.RestartApp();
+                restart = true;
               }
             }
           }
@@ -1011,6 +1013,10 @@ public class SyncQueue : MonoSingleton<SyncQueue>
             SuccessfulRequests++;
             OnServerResponse(response, status);
           }
+        }
+        if (restart)
+        {
+          App.get.RestartApp();
         }
       }
       else

@@ -285,7 +285,9 @@ public class BuilderToolsTests : IDisposable
         Assert.True(form.Widget.Active);
         Assert.Same(quest, Assert.Single(form.AllQuestsScrollList.ItemsData));
 
-        Click(form, "GetReward", "501");
+        TaskItemWidget row = Assert.Single(form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
+        Assert.Equal(status == 2, row.AchievementClaimRewardButton.Active);
+        row.AchievementClaimRewardButton.SendClickedMessage();
 
         Assert.Equal(spice, RulesWorld.Get("user", "resources", "spice"));
         Assert.Equal(rewarded, RulesWorld.Get("quests", "501", "rewarded"));
@@ -318,11 +320,9 @@ public class BuilderToolsTests : IDisposable
         CampaignMissions();
         LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 2) }, { "602", Step("status", 2) } };
         LibModel.get.world["pve"] = new Dictionary<string, object> { { "1", Step("minerals", 100, "stars", 3) }, { "601", Step("crystal_earned", 1) } };
-        // The mission row's start button carries its content, as the prefab's does.
-        GUIBehaviour.get.FindForm<FormCampaign>().SelectedMission.CampaignStartButton.gameObject.AddComponent<PureContent>();
         MainBuilderTool main = MainTool(view);
 
-        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
+        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
         Assert.True(TestHost.StepUntil(() => main.ChildTool is CampaignTool, 10));
         FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
         Assert.True(form.Widget.Active);
@@ -330,7 +330,8 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(new[] { "400", "40", "1" }, new[] { form.TotalMineralsCounter.Text, form.TotalUraniumsCounter.Text, form.TotalCrystalsCounter.Text });
         Assert.True(CampaignTool.CampaignClicked);
 
-        Click(form, "Attack", "602");
+        Assert.Equal("602", form.SelectedMission.CampaignStartButton.Content.ContentString);
+        form.SelectedMission.CampaignStartButton.SendClickedMessage();
         LibProcessor.get.ProcessRequests(true);
 
         Assert.False(CampaignTool.CampaignClicked);
@@ -369,34 +370,20 @@ public class BuilderToolsTests : IDisposable
         FormCampaignAsteroidsButtons buttons = GUIBehaviour.get.FindForm<FormCampaignAsteroidsButtons>();
         Assert.True(buttons.Widget.Active);
 
-        Click(buttons, "FightClicked");
+        buttons.FightButton.SendClickedMessage();
         FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
         Assert.True(ask.Widget.Active);
         LibProcessor.get.ProcessRequests(true);
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
         Assert.Equal(0, SyncQueue.get.actionQueueCount());
 
-        Click(ask, "ButtonYesClicked");
+        ask.YesButton.SendClickedMessage();
         LibProcessor.get.ProcessRequests(true);
 
         Assert.False(ask.Widget.Active);
         Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
         Assert.Equal(CampaignActionType.asteroids, RulesWorld.Get("user", "scan", "pvp"));
         Assert.Equal(1, SyncQueue.get.actionQueueCount());
-    }
-
-    /// <summary>The NPC portrait's icon, which the dialog form's prefab holds in its effect settings, and the
-    /// message text's place in the text group.</summary>
-    static void WireTutorialForm()
-    {
-        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
-        var box = new GameObject("Box").AddComponent<PureWidget>();
-        box.transform.parent = form.TextGroup.transform;
-        form.MessageSprite.transform.parent = box.transform;
-        NPCEffect effect = form.NPCEffect;
-        if (effect.IconEffect == null) effect.IconEffect = new NPCEffect.IconEffectConfig();
-        effect.IconEffect.Icon = new GameObject("Icon").AddComponent<PureResourceSprite>();
-        effect.IconEffect.Icon.transform.parent = effect.transform;
     }
 
     /// <summary>
@@ -413,14 +400,13 @@ public class BuilderToolsTests : IDisposable
             { "701", Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false) },
         };
         MainBuilderTool main = MainTool(view);
-        WireTutorialForm();
         var tool = new RecommendedAchDialogsTool(view, main.CreateQuestDetails(701, false, QuestStatus.Started, true));
         tool.SetupTool();
         main.AddChildTool(tool);
         FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
         Assert.True(form.Widget.Active);
 
-        Click(form, "Ok");
+        form.ContinueButton.SendClickedMessage();
 
         Assert.Equal(20100, view.HighlightClassId);
         Assert.Equal("upgrade", view.HighlightAction);
@@ -435,13 +421,12 @@ public class BuilderToolsTests : IDisposable
         CampaignMissions();
         LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 1) } };
         MainBuilderTool main = MainTool(view);
-        WireTutorialForm();
 
-        Click(GUIBehaviour.get.FindForm<FormCampaignButton>(), "Campaign");
+        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
         Assert.IsType<CampaignDialogsTool>(main.ChildTool);
         Assert.True(GUIBehaviour.get.FindForm<FormTutorial>().Widget.Active);
 
-        Click(GUIBehaviour.get.FindForm<FormTutorial>(), "Ok");
+        GUIBehaviour.get.FindForm<FormTutorial>().ContinueButton.SendClickedMessage();
         LibProcessor.get.ProcessRequests(true);
 
         Assert.Null(main.ChildTool);
@@ -481,6 +466,58 @@ public class BuilderToolsTests : IDisposable
 
         Assert.Equal(40, RulesWorld.Get("user", "campaign", "asteroid"));
         Assert.Equal(1, SyncQueue.get.actionQueueCount());
+    }
+
+    #endregion
+
+    #region After the first sync: the restart on a server error, a new player's tutorial
+
+    /// <summary>
+    /// The server refuses a batch's changes (changes_does_not_match, not notify-only): the queue is dropped and the
+    /// client restarts with one need_world request, takes in the server's world and builds the builder again.
+    /// </summary>
+    [Fact]
+    public void AnErrorReplyRestartsTheBuilderWithTheServersWorld()
+    {
+        App app = Start("{\"user\":{\"tutor\":{\"completed\":1},\"resources\":{\"minerals\":7}},\"map\":{}}");
+        server.OnSync = request =>
+        {
+            server.OnSync = null;
+            server.World = server.World.Replace("7", "9");
+            return server.Reply(request).Replace("\"system\":{", "\"system\":{\"errors\":[{\"code\":\"changes_does_not_match\",\"notify_only\":false}],");
+        };
+        SyncQueue.get.SendAction(new SyncData.SystemRequest
+        {
+            actions = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "cmd", "build" }, { "object_code", 40101 } } },
+        }, ActionType.server);
+
+        Assert.True(TestServer.Pump(() => LibModel.get.Get("user", "resources", "minerals") == 9 && app.CityMapView != null, 0.1f, 300));
+        Assert.False(app.IsSyncInProgress);
+        Assert.Equal(AppState.Builder, app.AppState);
+        Assert.Equal(new object[] { -1, 0, -1 }, server.Syncs.Select(s => s["request_num"]));
+        Assert.Equal(1, server.Syncs[2]["need_world"]);
+        Assert.Equal(0, SyncQueue.get.actionQueueCount());
+    }
+
+    /// <summary>
+    /// A new player's world names the quest to run on start (user/execute_quest_on_start) and the config's
+    /// execute_quest shows the first dialog: the builder's main tool runs it as its finish_quest is refused, the
+    /// tutorial dialog tool shows it, and execute_quest goes to the server.
+    /// </summary>
+    [Fact]
+    public void ANewPlayersWorldStartsTheTutorialsFirstDialog()
+    {
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":0},\"execute_quest_on_start\":{\"quest_id\":1}},\"map\":{}}",
+            "tutorial_config.json");
+        App app = App.get;
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+
+        Assert.True(TestServer.Pump(() => form.Widget.Active, 0.1f, 100));
+        Assert.IsType<TutorialDialogsTool>(app.CityMapView.ActiveTool.ChildTool);
+        Assert.Equal("Welcome, commander", form.Message);
+        Assert.Equal(FormTutorial.Avatars.ally, form.Avatar);
+        Assert.True(TestServer.Pump(() => server.Actions.Any(a => (string)a["cmd"] == "execute_quest"), 0.1f, 700));
+        Assert.Equal(1, server.Actions.Single(a => (string)a["cmd"] == "execute_quest")["quest_id"]);
     }
 
     #endregion

@@ -54,7 +54,7 @@ public sealed class GameServer : IDisposable
     /// <summary>The actions of every sync received so far, in order.</summary>
     public List<Dictionary<string, object>> Actions
     {
-        get { return Syncs.Where(s => s.ContainsKey("actions")).SelectMany(s => (IEnumerable<Dictionary<string, object>>)s["actions"]).ToList(); }
+        get { return Syncs.Where(s => s.ContainsKey("actions")).SelectMany(s => ((Array)s["actions"]).Cast<Dictionary<string, object>>()).ToList(); }
     }
 
     /// <summary>The default reply: the request's number, the clock, the files; the world when the request asks for it.</summary>
