@@ -65,7 +65,20 @@ public static partial class Program
             Stars(form.StarsAnimator);
         });
         Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
-        Prefab("FormCampaignButton", go => go.GetComponent<FormCampaignButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
+        // The selected mission's start button carries the mission's id and sends Attack.
+        Prefab("FormCampaign", go =>
+        {
+            PureButton start = go.GetComponent<FormCampaign>().SelectedMission.CampaignStartButton;
+            start.gameObject.AddComponent<PureContent>();
+            Message(start, "Attack");
+        });
+        Prefab("FormCampaignAsteroidsButtons", go => Message(go.GetComponent<FormCampaignAsteroidsButtons>().FightButton, "FightClicked"));
+        Prefab("FormCampaignButton", go =>
+        {
+            FormCampaignButton button = go.GetComponent<FormCampaignButton>();
+            Message(button.Button, "Campaign");
+            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+        });
         Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
         Prefab("FormCustomWindow", go =>
         {
@@ -88,6 +101,8 @@ public static partial class Program
             form.UnitsCountInTheRow = 4;
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
         });
+        Prefab("FormEarnRedmins", go => go.GetComponent<FormEarnRedmins>().AllQuestsScrollList.Item =
+            Resources.Load<GameObject>("TaskItemWidget").GetComponent<TaskItemWidget>());
         Prefab("FormFriends", go =>
         {
             var form = go.GetComponent<FormFriends>();
@@ -215,10 +230,35 @@ public static partial class Program
             Menu(form.SelectedItemMenu, 4);
             Button(go, "Close");
         });
+        // The message text sits in a box in the text group (its shown copy is placed by that grandparent); the NPC
+        // portrait's four effects each move a sprite of their own, the icon's taking the avatar.
+        Prefab("FormTutorial", go =>
+        {
+            FormTutorial form = go.GetComponent<FormTutorial>();
+            Message(form.ContinueButton, "Ok");
+            form.MessageSprite.transform.parent = Child<PureWidget>(form.TextGroup.gameObject, "Box").transform;
+            // The shown text fades in where it sits.
+            form.TextPositionCurve.AddKey(0.3f, 0);
+            form.TextAlphaCurve.AddKey(0, 0);
+            form.TextAlphaCurve.AddKey(0.3f, 1);
+            NPCEffect effect = form.NPCEffect;
+            effect.LinesEffect = new NPCEffect.LinesEffectConfig { Lines = Child<PureResourceSprite>(effect.gameObject, "Lines") };
+            effect.LinesNoiseEffect = new NPCEffect.LinesNoiseEffectConfig { LinesNoise = Child<PureResourceSprite>(effect.gameObject, "LinesNoise") };
+            effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
+            effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
+        });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
         Prefab("ShopItemWidget", go => Message(go.GetComponent<ShopItemWidget>().ShopButton, "ItemClicked"));
         Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
+        // A quest row: its reward button carries the quest's id and sends GetReward.
+        Prefab("TaskItemWidget", go =>
+        {
+            TaskItemWidget row = go.GetComponent<TaskItemWidget>();
+            row.Transform.Height = RowSize;
+            row.AchievementClaimRewardButton.gameObject.AddComponent<PureContent>();
+            Message(row.AchievementClaimRewardButton, "GetReward");
+        });
     }
 
     /// <summary>The size of a list's row, and the list's own (a few rows).</summary>
