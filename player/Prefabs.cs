@@ -64,6 +64,12 @@ public static partial class Program
             }
             Stars(form.StarsAnimator);
         });
+        Prefab("FormBaseEditor", go =>
+        {
+            var form = go.GetComponent<FormBaseEditor>();
+            Message(form.SaveButton, "SaveAndReturn");
+            Message(form.ReturnButton, "ReturnWithoutSaving");
+        });
         Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
         Prefab("FormCampaignButton", go => go.GetComponent<FormCampaignButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));

@@ -45,6 +45,8 @@ public class BuilderToolsTests : IDisposable
 
     #region Start, debug panel, fly-by
 
+    /// <summary>The first sync's reply names the config and locale, which load, and its world goes into the builder,
+    /// whose view finishes its set-up: App's preloader is gone and the view listens to touches.</summary>
     [Fact]
     public void FirstSync_LoadsTheConfigAndLocaleItsReplyNamesAndTakesTheWorldIntoTheBuilder()
     {
@@ -55,6 +57,9 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal("l-en", Config.get.LocaleHash);
         Assert.Equal(7, LibModel.get.Get("user", "resources", "minerals"));
         Assert.Same(LibModel.get.world, app.LastResponse.world);
+        Assert.True(TestServer.Pump(() => app.CityMapView != null && app.CityMapView.Initialized, 0.1f, 100));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(FormPreloader)));
+        Assert.Contains(app.CityMapView, GameCamera.get.dragControl.OnAnyTouchCallback.GetInvocationList().Select(d => d.Target));
     }
 
     /// <summary>Debug panel, misc group, "Show PreviewN": the Resources world replaces the last reply's world and
@@ -178,7 +183,6 @@ public class BuilderToolsTests : IDisposable
         var collector = ConfigNode("items", "20101");
         collector["UpgradeTo"] = 20102;
         collector["level"] = 1;
-        collector["Name"] = "Collector";
         ConfigNode("items")["20102"] = Step("code", 20102, "class_id", 20100, "classes", new[] { "building", "collector" }, "level", 2,
             "Name", "Collector", "BuildCost", 150, "BuildResource", "minerals");
         ConfigNode("actions", "collector", "2")["upgrade"] = new[]
@@ -236,6 +240,52 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(0, RulesWorld.Get("user", "stats", "sold_by"));
         Assert.DoesNotContain("upgrade", Sent());
         Assert.DoesNotContain("sell", Sent());
+    }
+
+    /// <summary>
+    /// The command centre's panel opens the base editor (edit_base, then Yes); the collector tapped is picked up, put
+    /// down on another cell and accepted. Return without saving (Yes) comes home with the server's world and sends no
+    /// edit; save (Yes) sends apply_base_edit with the collector's new cell and comes home.
+    /// </summary>
+    [Fact]
+    public void BaseEditor_OpensFromTheCommandCentresPanelAndSavesOrDropsAMove()
+    {
+        BuilderMapView view = Started();
+        FormBaseEditor editor = GUIBehaviour.get.FindForm<FormBaseEditor>();
+        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        foreach (bool save in new[] { false, true })
+        {
+            Tap(view, 1);
+            Press("edit_base");
+            Press(ask.YesButton);
+            Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Widget.Active, 10));
+            Assert.Equal(AppState.BaseEditor, App.get.AppState);
+            Tap(view, 6);
+            Assert.True(TestHost.StepUntil(() => GUIBehaviour.get.FindForm<FormSelectedObject>().AvailableActions.Contains("accept"), 10));
+            GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
+            Press("accept");
+            Press(save ? editor.SaveButton : editor.ReturnButton);
+            Press(ask.YesButton);
+            Assert.True(TestServer.Pump(() => App.get.CityMapView != view && App.get.CityMapView.ActiveTool is MainBuilderTool, 0.1f, 100));
+            view = (BuilderMapView)App.get.CityMapView;
+            Assert.Equal(save, Sent().Contains("apply_base_edit"));
+        }
+        var coords = (Dictionary<string, object>)server.Actions.Single(a => (string)a["cmd"] == "apply_base_edit")["obj_coords"];
+        Assert.Equal("{\"6\":{\"x\":-10,\"y\":-10}}", JsonWriter.Serialize(coords));
+    }
+
+    /// <summary>The collector's panel: sell, then Yes. The tool only queues the sale; the builder's frame sends it on
+    /// (SendActions) and the sync queue's batching timer (a minute) takes it to the server.</summary>
+    [Fact]
+    public void Sell_FromThePanelReachesTheServerByTheBuildersOwnSend()
+    {
+        BuilderMapView view = Started();
+        Tap(view, 6);
+        Press("sell");
+        Press(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("sell"), 1f, 90));
+        Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
     }
 
     static Dictionary<string, object> Step(params object[] pairs)
