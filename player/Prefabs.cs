@@ -64,6 +64,12 @@ public static partial class Program
             }
             Stars(form.StarsAnimator);
         });
+        Prefab("FormBaseEditor", go =>
+        {
+            var form = go.GetComponent<FormBaseEditor>();
+            Message(form.SaveButton, "SaveAndReturn");
+            Message(form.ReturnButton, "ReturnWithoutSaving");
+        });
         Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
         // The selected mission's start button carries the mission's id and sends Attack.
         Prefab("FormCampaign", go =>
