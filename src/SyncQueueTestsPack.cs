@@ -406,10 +406,10 @@ public class SyncQueueTestsPack : TestsPackBase
             else
             {
                 _counter++;
-                // The mock is not cleared here; the next reply replaces it when the queue sends,
-                // and until then the old done mock may be read again.
                 MonoSingleton<SyncQueue>.get.SendAction(requests[_counter], ActionType.server);
                 manager.SetIndex(_counter);
+                // Clearing the mock makes the next poll wait for the reply to this request.
+                manager.wwwMock = null;
             }
         }
         return new TestResult(false, null);
@@ -476,6 +476,8 @@ public class SyncQueueTestsPack : TestsPackBase
             results[_responsesCounter] = result;
             _responseReceived = true;
             _responsesCounter++;
+            // The next poll waits for the reply to the request queued behind this one.
+            manager.wwwMock = null;
         }
         return new TestResult(false, null);
     }

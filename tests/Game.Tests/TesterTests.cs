@@ -23,10 +23,13 @@ public class TesterTests
     [Theory]
     // Every test passes and the wrong expectation fails.
     [InlineData("ProcessorTestsPack", 1, 1)]
-    // The failures are stale expectations and the missing Devastator (see the report).
-    [InlineData("AITestsPack", 2, 21)]
+    // AI: paths and targets from beyond the wave depth (400, ten cells) go straight to the priority point, the
+    // config's Devastator has no favourite target, and the state machine tests meet today's AI rules.
+    [InlineData("AITestsPack", 3, 20)]
     [InlineData("FPSIndependencyTestsPack", 14, 0)]
-    [InlineData("SyncQueueTestsPack", 1, 4)]
+    // Sync: the offline flag is read the frame the mock reply ends, before the queue's coroutine handles it (an
+    // order Unity does not promise), and the canned reply has no request_num, so the queue resends its batch.
+    [InlineData("SyncQueueTestsPack", 2, 3)]
     [InlineData("BattleResultsCompareTestsPack", 1, 0)]
     public void PackRunsToItsEndFromATesterInTheProgramsScene(string pack, int passed, int failed)
     {
