@@ -15,6 +15,7 @@ public static partial class Program
     {
         Host.PrefabComponents["800001.1"] = new[] { "BubblesRotation", "ProgressBubble" };
         Host.PrefabComponents["800006.1"] = new[] { "UpgradeArrowView" };
+        Host.PrefabComponents["800100.1"] = new[] { "AsteroidBubble", "BubblesRotation", "PureWidget" };
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
@@ -22,7 +23,10 @@ public static partial class Program
         Host.PrefabComponents["FormOrderUnits"] = new[] { "PureMotionBehaviour" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
+        Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
 
+        // An asteroid's bubble: the avatar group's button.
+        Prefab("800100.1", go => Button(go.GetComponent<AsteroidBubble>().AvatarBubbleGroup.gameObject, "AvatarButtonClicked"));
         Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
         Prefab("AttackHistoryItemWidget", go =>
         {
@@ -51,6 +55,7 @@ public static partial class Program
             Rows(form.Scroll, "AccountItemWidget");
             Button(go, "Change");
         });
+        Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
         Prefab("FormBattleResult", go =>
         {
             FormBattleResult form = go.GetComponent<FormBattleResult>();
@@ -109,6 +114,12 @@ public static partial class Program
         });
         Prefab("FormEarnRedmins", go => go.GetComponent<FormEarnRedmins>().AllQuestsScrollList.Item =
             Resources.Load<GameObject>("TaskItemWidget").GetComponent<TaskItemWidget>());
+        Prefab("FormEarnRedminsButton", go =>
+        {
+            FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();
+            Message(button.Button, "Tasks");
+            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+        });
         Prefab("FormFriends", go =>
         {
             var form = go.GetComponent<FormFriends>();
@@ -145,7 +156,12 @@ public static partial class Program
         });
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
-        Prefab("FormRecommendAchButton", go => go.GetComponent<FormRecommendAchButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
+        Prefab("FormRecommendAchButton", go =>
+        {
+            FormRecommendAchButton button = go.GetComponent<FormRecommendAchButton>();
+            Message(button.Button, "Clicked");
+            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+        });
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {

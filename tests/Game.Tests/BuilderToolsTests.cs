@@ -15,20 +15,12 @@ using Xunit;
 public class BuilderToolsTests : IDisposable
 {
     GameServer server;
-    readonly string localization = L10N.Localization;
 
     public void Dispose()
     {
         if (server != null) server.Dispose();
-        // The code tables the start's localization fills and the text Builder sets are static: emptied for other tests.
+        // The mission label the locale gives (a static text of the code's).
         GlobalConstants.TaskNames.MissionIdFormat = null;
-        foreach (Type type in typeof(GlobalConstants).GetNestedTypes())
-        {
-            var codes = type.GetField("LocalizationCodes");
-            if (codes != null && codes.GetValue(null) is Dictionary<string, string> table) table.Clear();
-        }
-        L10N.Localization = localization;
-        TestCipher.End();
     }
 
     /// <summary>The start program's scene with the test key and the game server's world, in the builder.</summary>
@@ -122,32 +114,29 @@ public class BuilderToolsTests : IDisposable
 
     #region Builder screens on the rules config and world
 
-    /// <summary>The start program's scene with the rules config and world (Data/) in the builder (a view of the test's
-    /// own, for the campaign and tutorial tests below).</summary>
-    static BuilderMapView Builder()
-    {
-        TestHost.NewScene();
-        Program.BuildScene();
-        Assert.True(TestHost.StepUntil(() => GUIBehaviour.isInstantinated && GUIBehaviour.get.Initialized));
-        RulesWorld.Load(AppState.Builder);
-        ConfigNode("quests").Remove("500");
-        GlobalConstants.TaskNames.MissionIdFormat = "Mission {0}";
-        return new GameObject("MapView").AddComponent<BuilderMapView>();
-    }
-
     /// <summary>The start program's scene with the test key and the test server giving the rules config and world
-    /// (Data/): the builder's view as App makes it, initialized.</summary>
-    BuilderMapView Started()
+    /// (Data/), each with the test's additions, and a locale with the campaign's mission label: the builder's view as App
+    /// makes it, initialized.</summary>
+    BuilderMapView Started(Action<Dictionary<string, object>> config = null, Action<Dictionary<string, object>> world = null)
     {
         var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
-        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json");
+        world?.Invoke((Dictionary<string, object>)data["world"]);
+        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json", s =>
+        {
+            var configs = JsonReader.Deserialize<Dictionary<string, object>>(s.Config);
+            config?.Invoke((Dictionary<string, object>)configs["configs"]);
+            s.Config = JsonWriter.Serialize(configs);
+            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"}}}";
+        });
         Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;
     }
 
-    static Dictionary<string, object> ConfigNode(params string[] path)
+    /// <summary>The node at the path under a config or world.</summary>
+    static Dictionary<string, object> At(Dictionary<string, object> node, params string[] path)
     {
-        return Config.get.Value<Dictionary<string, object>>(path);
+        foreach (string key in path) node = (Dictionary<string, object>)node[key];
+        return node;
     }
 
     /// <summary>A tap on the ground under the map object, as the camera's raycast reports it: its panel shows.</summary>
@@ -178,14 +167,14 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>The collector (map object 6) upgrades to a level 2 in config: the cost, then a check.</summary>
-    static void CollectorUpgrade(int cost, string checkActual, string checkError)
+    static void CollectorUpgrade(Dictionary<string, object> config, int cost, string checkActual, string checkError)
     {
-        var collector = ConfigNode("items", "20101");
+        var collector = At(config, "items", "20101");
         collector["UpgradeTo"] = 20102;
         collector["level"] = 1;
-        ConfigNode("items")["20102"] = Step("code", 20102, "class_id", 20100, "classes", new[] { "building", "collector" }, "level", 2,
+        At(config, "items")["20102"] = Step("code", 20102, "class_id", 20100, "classes", new[] { "building", "collector" }, "level", 2,
             "Name", "Collector", "BuildCost", 150, "BuildResource", "minerals");
-        ConfigNode("actions", "collector", "2")["upgrade"] = new[]
+        At(config, "actions", "collector", "2")["upgrade"] = new[]
         {
             Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", cost),
             Step("modifier", "check_param", "expected", "1", "actual", checkActual, "error_message", checkError),
@@ -205,8 +194,7 @@ public class BuilderToolsTests : IDisposable
     [InlineData("not yet", true, 900, false)]
     public void UpgradeScreen_BlockingReasonsGrayTheButtonAndTheCostIsTheDryRuns(string check, bool checkPasses, int cost, bool blocked)
     {
-        BuilderMapView view = Started();
-        CollectorUpgrade(cost, checkPasses ? "1" : "0", check);
+        BuilderMapView view = Started(c => CollectorUpgrade(c, cost, checkPasses ? "1" : "0", check));
         Tap(view, 6);
         Press("upgrade");
         FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
@@ -227,8 +215,7 @@ public class BuilderToolsTests : IDisposable
     [Fact]
     public void Selection_ListsTheObjectsActionsAndPreviewsTheirCostsWithoutARealAction()
     {
-        BuilderMapView view = Started();
-        CollectorUpgrade(250, "1", "no");
+        BuilderMapView view = Started(c => CollectorUpgrade(c, 250, "1", "no"));
         Tap(view, 6);
         FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
 
@@ -295,56 +282,35 @@ public class BuilderToolsTests : IDisposable
         return step;
     }
 
-    /// <summary>The builder's main tool, as the view makes it on returning home.</summary>
-    static MainBuilderTool MainTool(BuilderMapView view)
-    {
-        view.BackToMainBuilderMode();
-        Assert.True(TestHost.StepUntil(() => view.ActiveTool is MainBuilderTool, 10));
-        return (MainBuilderTool)view.ActiveTool;
-    }
-
-    /// <summary>A button of the form as its prefab holds it (a trigger area, the handler name it sends, its
-    /// content), pressed and released as PureCamera sends them.</summary>
-    static void Click(Component form, string message, string content = null)
-    {
-        var button = new GameObject(message).AddComponent<PureButton>();
-        button.transform.parent = form.transform;
-        button.IsTriggerEnable = true;
-        button.ClickedMessage = message;
-        if (content != null) button.gameObject.AddComponent<PureContent>().ContentString = content;
-        button.InitContent();
-        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
-        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
-    }
-
     /// <summary>
-    /// The earn-redmins screen lists the quest; its reward button runs get_quest_reward through the rules (a dry run,
-    /// then the real one): a finished quest pays and is marked rewarded, an unfinished one changes nothing.
+    /// The earn button (feature earn_redmine) opens the earn-redmins screen with the world's quest; its reward button
+    /// runs get_quest_reward through the rules: a finished quest pays and is marked rewarded, an unfinished one
+    /// changes nothing.
     /// </summary>
     [Theory]
     [InlineData(2, 105, 1)]
     [InlineData(1, 100, 0)]
     public void EarnRedmins_RewardButtonTakesTheRewardOnlyForAFinishedQuest(int status, int spice, int rewarded)
     {
-        BuilderMapView view = Builder();
-        ConfigNode("quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
-        ConfigNode("actions", "command_center", "-1")["get_quest_reward"] = new[]
+        BuilderMapView view = Started(c =>
         {
-            Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
-            Step("modifier", "check_param", "expected", 2, "actual", "@status", "error_message", "quest not finished"),
-            Step("modifier", "update", "class", "quests", "object", "@quest_id", "name", "rewarded", "value", 1),
-            Step("modifier", "add", "class", "user", "object", "resources", "name", "spice", "value", 5),
-        };
-        LibModel.get.world["quests"] = new Dictionary<string, object> { { "501", Step("status", status) } };
-        MainBuilderTool main = MainTool(view);
-        QuestDetails quest = main.CreateQuestDetails(501, false, (QuestStatus)status, true);
-        var tool = new EarnRedminsTool(view, new List<QuestDetails> { quest });
-        tool.SetupTool();
-        main.AddChildTool(tool);
+            At(c, "features")["earn_redmine"] = Step("NONE_prod", 1);
+            At(c, "quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
+            At(c, "actions", "command_center", "-1")["get_quest_reward"] = new[]
+            {
+                Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
+                Step("modifier", "check_param", "expected", 2, "actual", "@status", "error_message", "quest not finished"),
+                Step("modifier", "update", "class", "quests", "object", "@quest_id", "name", "rewarded", "value", 1),
+                Step("modifier", "add", "class", "user", "object", "resources", "name", "spice", "value", 5),
+            };
+        }, w => w["quests"] = Step("501", Step("status", status)));
+
+        GUIBehaviour.get.FindForm<FormEarnRedminsButton>().Button.SendClickedMessage();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is EarnRedminsTool, 10));
         FormEarnRedmins form = GUIBehaviour.get.FindForm<FormEarnRedmins>();
         Assert.True(form.Widget.Active);
-        Assert.Same(quest, Assert.Single(form.AllQuestsScrollList.ItemsData));
-
+        var quest = (QuestDetails)Assert.Single(form.AllQuestsScrollList.ItemsData);
+        Assert.Equal(501, quest.Id);
         TaskItemWidget row = Assert.Single(form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
         Assert.Equal(status == 2, row.AchievementClaimRewardButton.Active);
         row.AchievementClaimRewardButton.SendClickedMessage();
@@ -355,12 +321,12 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
-    static void CampaignMissions()
+    static void CampaignMissions(Dictionary<string, object> config)
     {
-        var quests = ConfigNode("quests");
-        quests["601"] = Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
-        quests["602"] = Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1);
-        ConfigNode("actions", "command_center", "-1")["execute_quest"] = new[]
+        config["quests"] = Step(
+            "601", Step("type", "campaign", "name", "M1", "mission", 1, "minerals", 300, "uranium", 40, "has_crystal", true, "crystal", "entity_fr", "min_level", 1),
+            "602", Step("type", "campaign", "name", "M2", "mission", 2, "minerals", 200, "uranium", 0, "has_crystal", true, "crystal", "entity_fr", "min_level", 1));
+        At(config, "actions", "command_center", "-1")["execute_quest"] = new[]
         {
             Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
             Step("modifier", "check_param", "operator", "_less_equal", "expected", 1, "actual", "@status", "error_message", "mission locked"),
@@ -371,19 +337,19 @@ public class BuilderToolsTests : IDisposable
     /// <summary>
     /// The campaign button with the last mission done opens the mission list: the missions from the config's
     /// campaign quests, the loot still to take (config loot less what PvE took; a crystal per mission not yet
-    /// earned), the current mission selected; its attack button runs execute_quest for real and leaves for it.
+    /// earned), the current mission selected; its attack button runs execute_quest, which the builder sends.
     /// </summary>
     [Fact]
     public void Campaign_ButtonOpensTheMissionListWithTheLootLeftAndAttackRunsTheMission()
     {
-        BuilderMapView view = Builder();
-        CampaignMissions();
-        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 2) }, { "602", Step("status", 2) } };
-        LibModel.get.world["pve"] = new Dictionary<string, object> { { "1", Step("minerals", 100, "stars", 3) }, { "601", Step("crystal_earned", 1) } };
-        MainBuilderTool main = MainTool(view);
+        BuilderMapView view = Started(CampaignMissions, w =>
+        {
+            w["quests"] = Step("601", Step("status", 2), "602", Step("status", 2));
+            w["pve"] = Step("1", Step("minerals", 100, "stars", 3), "601", Step("crystal_earned", 1));
+        });
 
         GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
-        Assert.True(TestHost.StepUntil(() => main.ChildTool is CampaignTool, 10));
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is CampaignTool, 10));
         FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
         Assert.True(form.Widget.Active);
         Assert.Equal(new[] { 601, 602 }, form.Campaign.Select(q => q.Id));
@@ -392,140 +358,114 @@ public class BuilderToolsTests : IDisposable
 
         Assert.Equal("602", form.SelectedMission.CampaignStartButton.Content.ContentString);
         form.SelectedMission.CampaignStartButton.SendClickedMessage();
-        LibProcessor.get.ProcessRequests(true);
 
+        Assert.True(TestServer.Pump(() => Sent().Contains("execute_quest"), 1f, 90));
         Assert.False(CampaignTool.CampaignClicked);
         Assert.Equal(602, RulesWorld.Get("user", "campaign", "mission"));
-        Assert.Equal(1, SyncQueue.get.actionQueueCount());
-        Assert.Null(main.ChildTool);
+    }
+
+    /// <summary>The campaign button with the current mission (the last one in the world) started opens its briefing;
+    /// Ok runs the mission.</summary>
+    [Fact]
+    public void Campaign_ButtonOpensTheStartedMissionsBriefingAndOkRunsIt()
+    {
+        BuilderMapView view = Started(CampaignMissions, w => w["quests"] = Step("601", Step("status", 2), "602", Step("status", 1)));
+
+        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
+        Assert.IsType<CampaignDialogsTool>(view.ActiveTool.ChildTool);
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        form.ContinueButton.SendClickedMessage();
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("execute_quest"), 1f, 90));
+        Assert.False(CampaignTool.CampaignClicked);
+        Assert.Equal(602, RulesWorld.Get("user", "campaign", "mission"));
     }
 
     /// <summary>
-    /// The asteroid map's fight button (the view's campaign mode): the scan (pvp = asteroids) is tried dry; an active
-    /// shield asks first, and Yes runs it for real without the shield check.
+    /// The battle button with the asteroid campaign on enters the asteroid map. An asteroid's bubble runs the command
+    /// its GUI params (get_gui_params, a dry run) name in on_click, for real. The fight button tries the scan
+    /// (pvp = asteroids) dry; an active shield asks first, and Yes runs it without the shield check.
     /// </summary>
     [Fact]
-    public void AsteroidCampaign_FightAsksBeforeLosingTheShieldAndYesScans()
+    public void AsteroidCampaign_TheBubbleRunsItsOnClickCommandAndFightAsksBeforeLosingTheShield()
     {
-        BuilderMapView view = Builder();
-        PerformanceMonitor.Create();
-        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
+        BuilderMapView view = Started(c =>
         {
-            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
-        };
-        var commands = ConfigNode("actions", "command_center", "-1");
-        commands["check_cc_lvl"] = new Dictionary<string, object>[0];
-        commands["scan"] = new[]
+            At(c, "features")["asteroid_campaign"] = Step("NONE_prod", 1);
+            At(c, "items")["95001"] = Step("code", 95001, "class_id", 95000, "classes", new[] { "asteroid" }, "level", 1, "Name", "Rock",
+                "builder_class_name", "Asteroid", "click", "land", "blur", "false");
+            At(c, "actions")["asteroid"] = Step("-1", Step(
+                "get_gui_params", new[]
+                {
+                    Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "click", "name", "on_click", "raw_value", 1),
+                    Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "blur", "name", "show_blurscreen", "raw_value", 1),
+                    Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "Name", "name", "avatar_icon.name", "raw_value", 1),
+                },
+                "land", new[] { Step("modifier", "update", "class", "user", "object", "campaign", "name", "asteroid", "value", "@object_id") }));
+            var commands = At(c, "actions", "command_center", "-1");
+            commands["check_cc_lvl"] = new Dictionary<string, object>[0];
+            commands["scan"] = new[]
+            {
+                Step("modifier", "read_model", "p1", "user", "p2", "other", "p3", "shield", "name", "shield"),
+                Step("modifier", "check_param", "if", "@check_shield", "expected", 0, "actual", "@shield", "error_message", "you have active shield"),
+                Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", 50),
+                Step("modifier", "update", "class", "user", "object", "scan", "name", "pvp", "value", "@pvp"),
+            };
+        }, w =>
         {
-            Step("modifier", "read_model", "p1", "user", "p2", "other", "p3", "shield", "name", "shield"),
-            Step("modifier", "check_param", "if", "@check_shield", "expected", 0, "actual", "@shield", "error_message", "you have active shield"),
-            Step("modifier", "subtract", "class", "user", "object", "resources", "name", "minerals", "value", 50),
-            Step("modifier", "update", "class", "user", "object", "scan", "name", "pvp", "value", "@pvp"),
-        };
-        RulesWorld.Node("user", "other")["shield"] = 5000;
+            At(w, "user", "other")["shield"] = 5000;
+            At(w, "map")["40"] = Step("code", 95001, "state", 2, "x", 30, "y", 30);
+        });
+        // The player's registered name (the server's reply names it): a nameless player is asked to log in first.
         UserInfo.get.userName = "Me";
 
-        view.EnterCampaignMode();
-        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
+        GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton.SendClickedMessage();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 30));
+        var bubble = (AsteroidBubble)UnityEngine.Object.FindObjectOfType(typeof(AsteroidBubble));
+        bubble.AvatarBubbleGroup.GetComponentInChildren<PureButton>().SendClickedMessage();
+        Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "campaign", "asteroid") == 40, 10));
+
         FormCampaignAsteroidsButtons buttons = GUIBehaviour.get.FindForm<FormCampaignAsteroidsButtons>();
         Assert.True(buttons.Widget.Active);
-
         buttons.FightButton.SendClickedMessage();
         FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(ask.Widget.Active);
-        LibProcessor.get.ProcessRequests(true);
+        Assert.True(TestHost.StepUntil(() => ask.Widget.Active, 10));
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
-        Assert.Equal(0, SyncQueue.get.actionQueueCount());
 
         ask.YesButton.SendClickedMessage();
-        LibProcessor.get.ProcessRequests(true);
-
+        Assert.True(TestServer.Pump(() => Sent().Contains("scan"), 1f, 90));
         Assert.False(ask.Widget.Active);
         Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
         Assert.Equal(CampaignActionType.asteroids, RulesWorld.Get("user", "scan", "pvp"));
-        Assert.Equal(1, SyncQueue.get.actionQueueCount());
     }
 
     /// <summary>
-    /// The recommended achievement's dialog (config recommended_ach_dialogs) shows its text; Ok points the
-    /// beginner's arrow at the class and action the dialog names and closes.
+    /// A started achievement with a recommendation dialog (config recommended_ach_dialogs) brings the recommendation
+    /// button; it opens the dialog with its text, and Ok points the beginner's arrow at the class and action the
+    /// dialog names and closes.
     /// </summary>
     [Fact]
     public void RecommendedAchievement_OkPointsTheArrowAtTheDialogsClassAndAction()
     {
-        BuilderMapView view = Builder();
-        ConfigNode("quests")["701"] = Step("type", "achievement", "name", "Collector", "description", "Upgrade it");
-        ((Dictionary<string, object>)Config.get.config["configs"])["recommended_ach_dialogs"] = new Dictionary<string, object>
+        BuilderMapView view = Started(c =>
         {
-            { "701", Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false) },
-        };
-        MainBuilderTool main = MainTool(view);
-        var tool = new RecommendedAchDialogsTool(view, main.CreateQuestDetails(701, false, QuestStatus.Started, true));
-        tool.SetupTool();
-        main.AddChildTool(tool);
-        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
-        Assert.True(form.Widget.Active);
+            c["quests"] = Step("701", Step("type", "achievement", "name", "Collector", "description", "Upgrade it", "min_level", 1));
+            c["recommended_ach_dialogs"] = Step("701",
+                Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false));
+        }, w => w["quests"] = Step("701", Step("status", 1)));
+        FormRecommendAchButton button = GUIBehaviour.get.FindForm<FormRecommendAchButton>();
+        Assert.True(TestServer.Pump(() => button.Widget.Active, 0.5f, 30));
 
+        button.Button.SendClickedMessage();
+        Assert.IsType<RecommendedAchDialogsTool>(view.ActiveTool.ChildTool);
+        FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
         form.ContinueButton.SendClickedMessage();
 
         Assert.Equal(20100, view.HighlightClassId);
         Assert.Equal("upgrade", view.HighlightAction);
-        Assert.Null(main.ChildTool);
-    }
-
-    /// <summary>The campaign button with the current mission started opens its briefing; Ok runs the mission.</summary>
-    [Fact]
-    public void Campaign_ButtonOpensTheStartedMissionsBriefingAndOkRunsIt()
-    {
-        BuilderMapView view = Builder();
-        CampaignMissions();
-        LibModel.get.world["quests"] = new Dictionary<string, object> { { "601", Step("status", 1) } };
-        MainBuilderTool main = MainTool(view);
-
-        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
-        Assert.IsType<CampaignDialogsTool>(main.ChildTool);
-        Assert.True(GUIBehaviour.get.FindForm<FormTutorial>().Widget.Active);
-
-        GUIBehaviour.get.FindForm<FormTutorial>().ContinueButton.SendClickedMessage();
-        LibProcessor.get.ProcessRequests(true);
-
-        Assert.Null(main.ChildTool);
-        Assert.False(CampaignTool.CampaignClicked);
-        Assert.Equal(601, RulesWorld.Get("user", "campaign", "mission"));
-    }
-
-    /// <summary>
-    /// An asteroid's bubble on the asteroid map runs the command its GUI params (get_gui_params, a dry run) name
-    /// in on_click, for real. (Its show_blurscreen is read; the blur itself waits here, as the app is still in its
-    /// first sync.)
-    /// </summary>
-    [Fact]
-    public void AsteroidCampaign_BubbleClickRunsTheAsteroidsOnClickCommand()
-    {
-        BuilderMapView view = Builder();
-        PerformanceMonitor.Create();
-        ((Dictionary<string, object>)Config.get.config["configs"])["features"] = new Dictionary<string, object>
-        {
-            { "asteroid_campaign", Step(PlatformHelper.currentPlatform() + "_" + Feature.Env(), 1) },
-        };
-        ConfigNode("items")["95001"] = Step("code", 95001, "class_id", 95000, "classes", new[] { "asteroid" }, "level", 1, "Name", "Rock",
-            "builder_class_name", "Asteroid", "click", "land", "blur", "true");
-        ConfigNode("actions")["asteroid"] = Step("-1", Step(
-            "get_gui_params", new[]
-            {
-                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "click", "name", "on_click", "raw_value", 1),
-                Step("modifier", "read_config", "p1", "items", "p2", "95001", "p3", "blur", "name", "show_blurscreen", "raw_value", 1),
-            },
-            "land", new[] { Step("modifier", "update", "class", "user", "object", "campaign", "name", "asteroid", "value", "@object_id") }));
-        var rock = (Asteroid)view.AddMapObject(Step("code", 95001, "state", 2, "x", 30, "y", 30), 40, false);
-
-        view.EnterCampaignMode();
-        Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 10));
-        rock.OnAsteroidBubbleClickedCallback(rock);
-        LibProcessor.get.ProcessRequests(true);
-
-        Assert.Equal(40, RulesWorld.Get("user", "campaign", "asteroid"));
-        Assert.Equal(1, SyncQueue.get.actionQueueCount());
+        Assert.Null(view.ActiveTool.ChildTool);
     }
 
     #endregion

@@ -37,10 +37,12 @@ public sealed class GameServer : IDisposable
         App.customServerUrlFromURLSCHEME = Http.Url;
     }
 
-    /// <summary>The start program's scene with the test key and this server; steps until the state is Builder.</summary>
-    public static GameServer Start(string world, string configFile = "builder_config.json")
+    /// <summary>The start program's scene with the test key and this server (set up first by the caller's setUp, e.g.
+    /// its config or locales); steps until the state is Builder.</summary>
+    public static GameServer Start(string world, string configFile = "builder_config.json", Action<GameServer> setUp = null)
     {
         GameServer server = new GameServer(world, File.ReadAllText(Path.Combine(Data, configFile)));
+        setUp?.Invoke(server);
         Program.BuildScene();
         Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder, 0.1f, 600));
         return server;
