@@ -23,12 +23,14 @@ public class TesterTests
     [Theory]
     // Every test passes and the wrong expectation fails.
     [InlineData("ProcessorTestsPack", 1, 1)]
-    // AI: paths and targets from beyond the wave depth (400, ten cells) go straight to the priority point, the
-    // config's Devastator has no favourite target, and the state machine tests meet today's AI rules.
+    // AI: paths and targets from beyond the wave depth (400, ten cells; the A* fallback map has the same depth) go
+    // straight to the priority point, the config's Devastator has no favourite target, and the state machine tests
+    // meet today's AI rules.
     [InlineData("AITestsPack", 3, 20)]
     [InlineData("FPSIndependencyTestsPack", 14, 0)]
     // Sync: the offline flag is read the frame the mock reply ends, before the queue's coroutine handles it (an
-    // order Unity does not promise), and the canned reply has no request_num, so the queue resends its batch.
+    // order Unity does not promise); the canned reply has no request_num, so the queue resends its batch, and names
+    // another config's hash, so the app restarts for it and the last post is the restart's world request.
     [InlineData("SyncQueueTestsPack", 2, 3)]
     [InlineData("BattleResultsCompareTestsPack", 1, 0)]
     public void PackRunsToItsEndFromATesterInTheProgramsScene(string pack, int passed, int failed)
