@@ -51,6 +51,9 @@ public class Tester : MonoBehaviour
 
     private IEnumerator Start()
     {
+        // As BattleMapView.Initialize: the pack's battles run on an AI of their own, which a map
+        // view already in the scene does not run every frame.
+        AI.Reset();
         TestsPackBase pack = CreatePack();
         if (pack == null)
         {
@@ -277,6 +280,7 @@ public class Tester : MonoBehaviour
             foreach (MapObject unit in units)
             {
                 unit.Destroyed -= UnitDestroyedHandler;
+                (unit as Unit).Moved -= UnitMovedHandler;
                 unit.ReleaseGameObject();
             }
         }
@@ -317,9 +321,9 @@ public class Tester : MonoBehaviour
 
     /// <summary>
     /// Creates and registers a building as MapView.AddMapObject (without a model) and
-    /// RebuildMapObjectAdded do for a battle. A size above 0 gives the object its own copy of the
-    /// config with that square footprint. A cell already taken is left as it is, so crossing walls
-    /// share their corner.
+    /// RebuildMapObjectAdded do for a battle. A size above 0 is written into the item's config as
+    /// its square footprint before the building is made; the building then keeps its own copy.
+    /// A cell already taken is left as it is, so crossing walls share their corner.
     /// </summary>
     private MapObject AddBuilding(int code, Int2 position, int size)
     {
@@ -329,6 +333,13 @@ public class Tester : MonoBehaviour
         }
 
         EnsureBattleState();
+        // The footprint is read from the config item while the building is placed.
+        Dictionary<string, object> item = LibProcessor.GetConfigItemByCode(code);
+        if (size > 0 && item != null)
+        {
+            item["Width"] = size;
+            item["Height"] = size;
+        }
         Dictionary<string, object> objData = new Dictionary<string, object>();
         objData["code"] = code;
         objData["x"] = position.x;
@@ -339,12 +350,8 @@ public class Tester : MonoBehaviour
         {
             throw new InvalidOperationException(string.Format("No battle object for item {0}: is the config loaded?", code));
         }
-        if (size > 0)
-        {
-            obj.Properties = new Dictionary<string, object>(obj.Properties);
-            obj.Properties["Width"] = size;
-            obj.Properties["Height"] = size;
-        }
+        // A test that changes a tower's properties changes that tower only, not the ones of later tests.
+        obj.Properties = new Dictionary<string, object>(obj.Properties);
 
         MapObjectType type = obj.GetObjectType();
         MapObjects.Add(obj.ObjectId, obj);
@@ -357,6 +364,12 @@ public class Tester : MonoBehaviour
         // No model is instantiated (as AddMapObject with shouldInstantiate false): the tests draw
         // the map with the GUI.
         obj.SetObjStateBasedOnState();
+        // As BattleMapView's set-up: a turret in its normal state searches for the units moving into its range.
+        if (type == MapObjectType.Military && (obj.ObjState is TurretIdleState || obj.RealStateIsNormal()))
+        {
+            obj.SetState(new SearchingForTargetState(obj));
+            obj.ResetActionAndLastTime();
+        }
 
         int wNumAdded = obj.Width % 2;
         int hNumAdded = obj.Height % 2;
@@ -454,6 +467,7 @@ public class Tester : MonoBehaviour
         unit.IsDeployed = false;
         unit.Position = new Int2(position);
         unit.Destroyed += UnitDestroyedHandler;
+        unit.Moved += UnitMovedHandler;
 
         if (!Units.ContainsKey(code))
         {
@@ -474,10 +488,35 @@ public class Tester : MonoBehaviour
         return unit;
     }
 
+    /// <summary>
+    /// As BattleMapView.CheckTargetForTurrets: each turret that can hit the unit takes it as a
+    /// target when it is in range and drops it when it is not.
+    /// </summary>
+    private void UnitMovedHandler(MapObject obj)
+    {
+        foreach (MapObject building in MapObjects.Values)
+        {
+            AttackerBattleMapObject turret = building as AttackerBattleMapObject;
+            if (turret != null && turret.CanAttackTargetflyingOrGround(obj))
+            {
+                turret.CheckDistanceAndSetTargetForTurret(obj as Unit, obj.LastActionAt);
+            }
+        }
+    }
+
     private void UnitDestroyedHandler(MapObject obj, long time)
     {
         Unit unit = obj as Unit;
         unit.Destroyed -= UnitDestroyedHandler;
+        unit.Moved -= UnitMovedHandler;
+        foreach (MapObject building in MapObjects.Values)
+        {
+            AttackerBattleMapObject turret = building as AttackerBattleMapObject;
+            if (turret != null)
+            {
+                turret.Targets.Remove(unit);
+            }
+        }
         UnitPath path = UnitPath.GetPathMap(unit.Code);
         if (path != null)
         {

@@ -24,9 +24,9 @@ public class TesterTests
     // Every test passes and the wrong expectation fails.
     [InlineData("ProcessorTestsPack", 1, 1)]
     // AI: paths and targets from beyond the wave depth (400, ten cells; the A* fallback map has the same depth) go
-    // straight to the priority point, the config's Devastator has no favourite target, and the state machine tests
-    // meet today's AI rules.
-    [InlineData("AITestsPack", 3, 20)]
+    // straight to the priority point, a unit with no favourite target takes the nearest object, and the battles'
+    // winners are the test config's made-up cannon and marine values.
+    [InlineData("AITestsPack", 6, 17)]
     [InlineData("FPSIndependencyTestsPack", 14, 0)]
     // Sync: the offline flag is read the frame the mock reply ends, before the queue's coroutine handles it (an
     // order Unity does not promise); the canned reply has no request_num, so the queue resends its batch, and names
@@ -42,6 +42,8 @@ public class TesterTests
             List<string> log = new List<string>();
             Application.RegisterLogCallback((message, stack, type) => log.Add(message));
 
+            // The Tester joins the scene once its builder view is set up, as a user would place it.
+            Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.05f, 600));
             new GameObject("Tester").AddComponent<Tester>().TestsPackName = pack;
             bool ended = TestServer.Pump(() => log.Any(l => l.Contains("Tests pack")), 0.05f, 3000);
             // The sync pack leaves its faulty network manager in the static slot.
