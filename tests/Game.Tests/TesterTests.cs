@@ -24,8 +24,11 @@ public class TesterTests
     // Every test passes and the wrong expectation fails.
     [InlineData("ProcessorTestsPack", 1, 1)]
     // AI: paths and targets from beyond the wave depth (400, ten cells; the A* fallback map has the same depth) go
-    // straight to the priority point, a unit with no favourite target takes the nearest object, and the battles'
-    // winners are the test config's made-up cannon and marine values.
+    // straight to the priority point, a unit with no favourite target takes the nearest object, a wall costs at most
+    // 300 so two walls beat a detour, the pack's actions run one after another on one map (a unit finds what an
+    // earlier one left), a turret targets a unit by its cell, not its path end, and the battles' winners are the test
+    // config's made-up values. The devastator's splash is centred on its target (a unit's splash is on its own cell
+    // unless the config says so).
     [InlineData("AITestsPack", 6, 17)]
     [InlineData("FPSIndependencyTestsPack", 14, 0)]
     // Sync: the offline flag is read the frame the mock reply ends, before the queue's coroutine handles it (an
