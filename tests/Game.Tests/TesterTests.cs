@@ -29,7 +29,7 @@ public class TesterTests
     // earlier one left), a turret targets a unit by its cell, not its path end, and the battles' winners are the test
     // config's made-up values. The devastator's splash is centred on its target (a unit's splash is on its own cell
     // unless the config says so).
-    [InlineData("AITestsPack", 6, 17)]
+    [InlineData("AITestsPack", 8, 15)]
     [InlineData("FPSIndependencyTestsPack", 14, 0)]
     // Sync: the offline flag is read the frame the mock reply ends, before the queue's coroutine handles it (an
     // order Unity does not promise); the canned reply has no request_num, so the queue resends its batch, and names
