@@ -29,6 +29,9 @@ public static partial class Program
             var row = go.GetComponent<AttackHistoryItemWidget>();
             Message(row.ReplayButton, "Replay");
             Message(row.RevengeButton, "Revenge");
+            // The lost units' panel holds a few unit cells.
+            row.LostUnitItemPrefab.Transform.Width = RowSize;
+            row.LostUnitsPanel.Transform.Width = ListSize;
         });
         Prefab("ChatMessageWidget", go =>
         {
@@ -51,6 +54,7 @@ public static partial class Program
             Rows(form.Scroll, "AccountItemWidget");
             Button(go, "Change");
         });
+        Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
         Prefab("FormBattleResult", go =>
         {
             FormBattleResult form = go.GetComponent<FormBattleResult>();
@@ -95,6 +99,7 @@ public static partial class Program
             Menu(form.SelectedItemMenu, 5);
             Button(go, "Close");
         });
+        Prefab("FormFriendsButton", go => Message(go.GetComponent<FormFriendsButton>().Button, "Friends"));
         Prefab("FormInbox", go =>
         {
             var form = go.GetComponent<FormInbox>();
@@ -104,6 +109,7 @@ public static partial class Program
             Button(go, "Close");
             Button(go, "Send");
         });
+        Prefab("FormInboxButton", go => Message(go.GetComponent<FormInboxButton>().InboxButton, "Inbox"));
         // The ship model's widget beside its 3D setup.
         Prefab("FormInfoAndUpgrade", go => go.GetComponent<FormInfoAndUpgrade>().Model.gameObject.AddComponent<PureWidget>());
         // The order row's button carries the unit code it orders.
@@ -115,6 +121,7 @@ public static partial class Program
             Rows(form.Scroll, "LanguageSelectItemWidget");
             Button(go, "LanguageSelectBackClicked");
         });
+        Prefab("FormLastAttacks", go => Rows(go.GetComponent<FormLastAttacks>().Scroll, "LastAttackItem"));
         Prefab("FormMessageBox", go => Button(go, "Ok"));
         Prefab("FormMessageBoxYesNo", go =>
         {
@@ -124,6 +131,7 @@ public static partial class Program
         });
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
         Prefab("FormRecommendAchButton", go => go.GetComponent<FormRecommendAchButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
@@ -181,6 +189,8 @@ public static partial class Program
             Message(form.BackButton, "BackDialog");
             Button(go, "CloseDialog");
         });
+        Prefab("FormShopButton", go => Message(go.GetComponent<FormShopButton>().Button, "OpenDialog"));
+        Prefab("FormSquadButton", go => Message(go.GetComponent<FormSquadButton>().SquadButton, "Squad"));
         Prefab("FormSquadControl", go =>
         {
             var form = go.GetComponent<FormSquadControl>();
@@ -196,6 +206,7 @@ public static partial class Program
             Rows(form.MembersScroll, null);
             Button(form.MembersScroll.Item.gameObject, "MemberItem");
             Message(form.JoinButton, "Join");
+            Button(go, "Back");
         });
         Prefab("FormTasksButton", go => go.GetComponent<FormTasksButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormTechLab", go =>
@@ -217,7 +228,14 @@ public static partial class Program
         });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
-        Prefab("ShopItemWidget", go => Message(go.GetComponent<ShopItemWidget>().ShopButton, "ItemClicked"));
+        // A shop row: its buy and info buttons carry the item code.
+        Prefab("ShopItemWidget", go =>
+        {
+            var row = go.GetComponent<ShopItemWidget>();
+            Message(row.ShopButton, "ItemClicked").gameObject.AddComponent<PureContent>();
+            row.InfoButton.gameObject.AddComponent<PureContent>();
+            row.InfoBackButton.gameObject.AddComponent<PureContent>();
+        });
         Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
     }
 

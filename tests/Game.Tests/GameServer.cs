@@ -18,8 +18,17 @@ public sealed class GameServer : IDisposable
     /// <summary>The world a reply to need_world carries (JSON); a test may change it between syncs.</summary>
     public string World;
     public string Config;
-    /// <summary>Locale code to its file's JSON; every reply names them all.</summary>
-    public readonly Dictionary<string, string> Locales = new Dictionary<string, string> { { "en", "{\"l10n\":{}}" } };
+    /// <summary>Locale code to its file's JSON; every reply names them all. English gives the texts the tests' jobs
+    /// need: formats, and the names they compare or pick by.</summary>
+    public readonly Dictionary<string, string> Locales = new Dictionary<string, string> { { "en", "{\"l10n\":{" + string.Join(",", new[]
+    {
+        "ds_change_locale_prompt:{0}?", "fbu_experience_counter_format:{0}", "fsjcs_search_sheet_message_panel_searching:Searching", "fsjcs_search_sheet_message_panel_not_found:NotFound",
+        "fsqc_accept_menu:AcceptMenu", "fsqc_reject_menu:RejectMenu", "fsqc_join_request_button:SquadJoinRequestButton",
+        "fsqc_join_button:SquadInfoJoinButton", "fsqc_promote_to_commander:PromoteToCommander", "fsqc_promote_to_sergeant:PromoteToSergeant",
+        "fsqc_demote_to_recruit:DemoteToRecruit", "fsqc_kick_from_squad:KickFromSquad", "fsqc_visit_command:Visit",
+        "shop_string_build_more_com_cen_lev_format:{0}", "shop_string_unlock_com_cen_lev_format:{0}", "shop_string_rise_user_level_format:{0}",
+        "ftech_statue_placed_counter_text:{0}/{1}", "ftech_statue_widget_error_description:{0}", "sim_invite_to_squad:InviteToSquad",
+    }.Select(t => "\"" + t.Substring(0, t.IndexOf(':')) + "\":{\"EN\":\"" + t.Substring(t.IndexOf(':') + 1) + "\"}")) + "}}" } };
     /// <summary>Gives the whole reply to a sync request instead of the default one; null: the default.</summary>
     public Func<Dictionary<string, object>, string> OnSync;
     /// <summary>Answers a request to another route (top lists, replays, ...); null: an empty sealed object.</summary>
@@ -37,10 +46,12 @@ public sealed class GameServer : IDisposable
         App.customServerUrlFromURLSCHEME = Http.Url;
     }
 
-    /// <summary>The start program's scene with the test key and this server; steps until the state is Builder.</summary>
-    public static GameServer Start(string world, string configFile = "builder_config.json")
+    /// <summary>The start program's scene with the test key and this server (set up first by setUp); steps until the
+    /// state is Builder.</summary>
+    public static GameServer Start(string world, string configFile = "builder_config.json", Action<GameServer> setUp = null)
     {
         GameServer server = new GameServer(world, File.ReadAllText(Path.Combine(Data, configFile)));
+        if (setUp != null) setUp(server);
         Program.BuildScene();
         Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder, 0.1f, 600));
         return server;
@@ -58,12 +69,13 @@ public sealed class GameServer : IDisposable
         get { return Syncs.Where(s => s.ContainsKey("actions")).SelectMany(s => ((IEnumerable<object>)s["actions"]).Cast<Dictionary<string, object>>()).ToList(); }
     }
 
-    /// <summary>The default reply: the request's number, the clock, the files; the world when the request asks for it.</summary>
-    public string Reply(Dictionary<string, object> request, string extra = "")
+    /// <summary>The default reply: the request's number, the clock, the files; the world when the request asks for it;
+    /// extra members of the reply and of its system part.</summary>
+    public string Reply(Dictionary<string, object> request, string extra = "", string system = "")
     {
         bool needWorld = request.ContainsKey("need_world") && Convert.ToInt32(request["need_world"]) != 0;
         string locales = string.Join(",", Locales.Keys.Select(l => "\"" + l + "\":{\"url\":\"/" + l + ".json\",\"md5\":\"l-" + l + "\"}"));
-        return "{\"system\":{\"request_num\":" + request["request_num"] + ",\"download_time\":1700000000000,"
+        return "{\"system\":{" + system + "\"request_num\":" + request["request_num"] + ",\"download_time\":1700000000000,"
             + "\"files\":{\"config\":{\"/config.json\":\"c1\"}},\"locale_files\":{" + locales + "}}"
             + (needWorld ? ",\"world\":" + World : "") + extra + "}";
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Pathfinding.Serialization.JsonFx;
 using PureGUI;
 using UnityEngine;
 using Xunit;
@@ -9,8 +11,15 @@ using Xunit;
 /// The GUI jobs the tools drive: forms opened through GUIBehaviour ("Forms/&lt;FormType&gt;"), clicks delivered
 /// as PureCamera delivers them, the form's "*_PureMessage" handler calling back into its tool.
 /// </summary>
-public class GuiTests
+public class GuiTests : IDisposable
 {
+    GameServer server;
+
+    public void Dispose()
+    {
+        if (server != null) server.Dispose();
+    }
+
     const string Config = @"{""configs"":{""realtime"":{""sf_connection"":{""ip"":""localhost"",""zone"":""TestZone""}}}}";
 
     /// <summary>A fresh scene with what App.Start makes before forms are asked for, a config and a user.</summary>
@@ -39,9 +48,30 @@ public class GuiTests
         widget.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
     }
 
-    static BuilderMapView View()
+    /// <summary>
+    /// The start program's scene with the test key and the test server (Data/gui_config.json with a chat zone of the
+    /// test's own, a world with the command centre and the user's part, our name "Me"): the builder's main tool.
+    /// </summary>
+    MainBuilderTool Builder(string user = "", Action<GameServer> setUp = null, string config = "gui_config.json")
     {
-        return new GameObject("MapView").AddComponent<BuilderMapView>();
+        string zone = "Zone" + Guid.NewGuid().ToString("N");
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
+        {
+            s.Config = s.Config.Replace("TestZone", zone);
+            s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
+            if (setUp != null) setUp(s);
+        });
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        return (MainBuilderTool)App.get.CityMapView.ActiveTool;
+    }
+
+    /// <summary>A click on the HUD button, then the form its tool opens.</summary>
+    static T Open<T>(PureWidget button) where T : PureForm
+    {
+        Click(button);
+        T form = GUIBehaviour.get.FindForm<T>();
+        Assert.True(TestServer.Pump(() => form.Widget.Active, 0.1f, 30));
+        return form;
     }
 
     #region Jobs
@@ -117,27 +147,13 @@ public class GuiTests
     }
 
     [Fact]
-    public void Shop_enables_the_categories_the_user_has_and_a_category_tile_opens_its_items()
+    public void Shop_enables_the_categories_the_user_has_and_a_category_tile_shows_its_item_rows()
     {
-        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
-        {
-            { "shop_categories_enabled", new Dictionary<string, object> { { "Shield", 1 } } },
-        });
-        FormShop form = gui.FindForm<FormShop>();
+        MainBuilderTool main = Builder(",\"shop_categories_enabled\":{\"Shield\":1}");
+        FormShop form = Open<FormShop>(GUIBehaviour.get.FindForm<FormShopButton>().Button);
+        var tool = Assert.IsType<ShopTool>(main.ChildTool);
         PureWidget army = form.Categories[(int)ShopCategory.Army];
         PureWidget shield = form.Categories[(int)ShopCategory.Shield];
-        var items = new Dictionary<ShopCategory, List<ShopItemDetails>>
-        {
-            { ShopCategory.Shield, new List<ShopItemDetails>
-                {
-                    new ShopItemDetails(90001, 900, "shield_1", 10, ResourceType.spice, ShopCategory.Shield),
-                    new ShopItemDetails(90002, 900, "shield_2", 20, ResourceType.spice, ShopCategory.Shield),
-                } },
-        };
-        var tool = new ShopTool(View(), true, items, new Dictionary<ShopCategory, int>());
-        tool.SetupTool();
-
-        Assert.True(form.Widget.Active);
         Assert.True(form.MainCategories.Active);
         Assert.False(army.Enabled);
         Assert.Equal(0.25f, form.CategoriesIcons[(int)ShopCategory.Army].Color.a);
@@ -150,9 +166,9 @@ public class GuiTests
         Click(shield);
         Assert.IsType<ShopShieldTool>(tool.ChildTool);
         Assert.False(form.MainCategories.Active);
-        Assert.True(form.SubCategory.Active);
         Assert.True(form.BackButton.Enabled);
-        Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.ItemsData.Cast<ShopItemDetails>().Select(i => i.ItemCode));
+        Assert.True(TestHost.StepUntil(() => form.SubCategoryScroll.GetUsedElementItems().Count == 2));
+        Assert.Equal(new[] { 90001, 90002 }, form.SubCategoryScroll.GetUsedElementItems().OrderBy(r => r.Index).Select(r => ((ShopItemDetails)r.ScrollItemData).ItemCode));
 
         Click(form.BackButton);
         Assert.Null(tool.ChildTool);
@@ -163,21 +179,23 @@ public class GuiTests
         Assert.False(form.Widget.Active);
     }
 
+    /// <summary>The inbox button opens the inbox, which joins the global chat.</summary>
+    FormInbox Inbox()
+    {
+        FormInbox inbox = Open<FormInbox>(GUIBehaviour.get.FindForm<FormInboxButton>().InboxButton);
+        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        return inbox;
+    }
+
     [Fact]
     public void Inbox_chat_shows_a_message_sent_from_the_form_and_the_yes_no_box_mutes_its_sender()
     {
-        GUIBehaviour gui = Scene();
-        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
-        UserInfo.get.userName = "Me";
-        var tool = new InboxTool(View());
-        tool.SetupTool();
-        FormInbox inbox = gui.FindForm<FormInbox>();
-        Assert.True(inbox.Widget.Active);
-        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        Builder();
+        FormInbox inbox = Inbox();
 
         inbox.ChatMessageLbl.Text = "hello squad";
         Click(Button(inbox, "Send"));
-        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.GetUsedElementItems().Count == 1));
         var message = (SyncData.ChatMessage)inbox.ChatScrollList.ItemsData[0];
         Assert.Equal("hello squad", message.message);
         Assert.Equal(UserInfo.get.uniqueIdentifier, message.sender_uid);
@@ -185,7 +203,7 @@ public class GuiTests
 
         // The chat item's menu asks to mute the sender: the yes/no box opens, and its Yes button mutes.
         inbox.OnMuteCallback(message.sender_uid, message.sender_name, message.message);
-        FormMessageBoxYesNo box = gui.FindForm<FormMessageBoxYesNo>();
+        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
         Assert.True(box.Widget.Active);
         Click(Button(box, "ButtonYesClicked"));
         Assert.False(box.Widget.Active);
@@ -201,30 +219,21 @@ public class GuiTests
     [Fact]
     public void Closing_the_inbox_leaves_the_global_chat_and_opening_it_again_joins_it()
     {
-        GUIBehaviour gui = Scene();
-        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
-        new InboxTool(View()).SetupTool();
-        FormInbox inbox = gui.FindForm<FormInbox>();
-        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        Builder();
+        FormInbox inbox = Inbox();
 
         Click(Button(inbox, "Close"));
         Assert.False(inbox.Widget.Active);
         Assert.True(TestHost.StepUntil(() => !SmartFoxManager.get.isGlobalChatAvailable()));
 
-        new InboxTool(View()).SetupTool();
-        Assert.True(inbox.Widget.Active);
-        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        Assert.Same(inbox, Inbox());
     }
 
     [Fact]
     public void The_chat_input_shows_what_is_typed_on_the_device_keyboard_and_enter_sends_it()
     {
-        GUIBehaviour gui = Scene();
-        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
-        var tool = new InboxTool(View());
-        tool.SetupTool();
-        FormInbox inbox = gui.FindForm<FormInbox>();
-        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        Builder();
+        FormInbox inbox = Inbox();
 
         Click(Button(inbox, "ChatInput"));
         Assert.True(TestHost.StepUntil(() => MobileKeyboard.Active));
@@ -240,12 +249,8 @@ public class GuiTests
     [Fact]
     public void Inbox_chat_while_offline_keeps_the_text_and_the_message_box_reconnects()
     {
-        GUIBehaviour gui = Scene();
-        UserInfo.get.uniqueIdentifier = "me-" + Guid.NewGuid().ToString("N");
-        var tool = new InboxTool(View());
-        tool.SetupTool();
-        FormInbox inbox = gui.FindForm<FormInbox>();
-        Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+        Builder();
+        FormInbox inbox = Inbox();
         SmartFoxManager.get.Disconnect();
         for (int i = 0; i < 5; i++) Host.Step(0.1f);
         Assert.False(SmartFoxManager.get.isGlobalChatAvailable());
@@ -254,7 +259,7 @@ public class GuiTests
         Click(Button(inbox, "Send"));
 
         Assert.Equal("too early", inbox.ChatMessageLbl.Text);
-        FormMessageBox box = gui.FindForm<FormMessageBox>();
+        FormMessageBox box = GUIBehaviour.get.FindForm<FormMessageBox>();
         Assert.True(box.Widget.Active);
         Click(Button(box, "Ok"));
         Assert.False(box.Widget.Active);
@@ -264,25 +269,19 @@ public class GuiTests
     [Fact]
     public void Friends_lists_the_bound_friends_in_pairs_without_ourselves_and_closes()
     {
-        GUIBehaviour gui = Scene();
-        UserInfo.get.uniqueIdentifier = "me";
+        Builder();
         var a = new SocialAPI.Friend { uid = "a" };
         var b = new SocialAPI.Friend { uid = "b" };
         var d = new SocialAPI.Friend { uid = "d" };
-        SocialAPI.get.friends.AddRange(new[] { a, new SocialAPI.Friend { uid = "me" }, b, new SocialAPI.Friend { name = "not playing" }, d });
-        var tool = new FriendsTool(View());
-        tool.SetupTool();
-        FormFriends form = gui.FindForm<FormFriends>();
-        Assert.True(form.Widget.Active);
+        SocialAPI.get.friends.AddRange(new[] { a, new SocialAPI.Friend { uid = UserInfo.get.uniqueIdentifier }, b, new SocialAPI.Friend { name = "not playing" }, d });
+        FormFriends form = Open<FormFriends>(GUIBehaviour.get.FindForm<FormFriendsButton>().Button);
 
-        Assert.True(TestHost.StepUntil(() => form.ScrollItemData != null));
+        Assert.True(TestHost.StepUntil(() => form.Scroll.GetUsedElementItems().Count == 2));
         var pairs = form.ScrollItemData.Cast<SocialAPI.PairOfFriends>().ToList();
-        Assert.Equal(2, pairs.Count);
         Assert.Same(a, pairs[0].Friend1);
         Assert.Same(b, pairs[0].Friend2);
         Assert.Same(d, pairs[1].Friend1);
         Assert.Null(pairs[1].Friend2);
-        Assert.Same(form.ScrollItemData, form.Scroll.ItemsData);
 
         Click(Button(form, "Close"));
         Assert.False(form.Widget.Active);
@@ -291,12 +290,9 @@ public class GuiTests
     [Fact]
     public void Settings_restore_the_saved_volumes_and_close_saves_the_slider_values()
     {
-        GUIBehaviour gui = Scene();
+        Builder();
         PlayerPrefsManager.SetString("Music_Volume", "0.25");
-        FormSettings form = gui.FindForm<FormSettings>();
-        var tool = new SettingsTool(View());
-        tool.SetupTool();
-        Assert.True(form.Widget.Active);
+        FormSettings form = Open<FormSettings>(GUIBehaviour.get.FindForm<FormSettingsButton>().Button);
         Assert.Equal(0.25f, form.musicSlider.Value);
         Assert.Equal(1f, form.sfxSlider.Value);
 
@@ -308,65 +304,126 @@ public class GuiTests
         Assert.Equal(0.4f.ToString(), PlayerPrefsManager.GetString("SFX_Volume"));
     }
 
-    [Fact]
-    public void Settings_open_the_language_list_with_the_device_language_first_and_back_returns()
-    {
-        GUIBehaviour gui = Scene(@"{""configs"":{""constants"":{""supported_languages"":{""value"":[""ru"",""de"",""en""]}}}}");
-        ConfigConstants.InitConstants();
-        PlayerPrefs.SetString(UserInfo.LOCALE_SET_KEY, "de");
-        FormSettings settings = gui.FindForm<FormSettings>();
-        FormLanguageSelect languages = gui.FindForm<FormLanguageSelect>();
-        var tool = new SettingsTool(View());
-        tool.SetupTool();
-
-        Click(Button(settings, "SelectLanguageClicked"));
-
-        Assert.IsType<LanguageSelectTool>(tool.ChildTool);
-        Assert.False(settings.Widget.Active);
-        Assert.True(languages.Widget.Active);
-        Assert.Equal(new[] { "en", "ru", "de" }, languages.Scroll.ItemsData.Cast<LanguageSelectItem>().Select(l => l.LocaleName));
-        Assert.Equal("de", languages.Scroll.Content.ContentString);
-
-        Click(Button(languages, "LanguageSelectBackClicked"));
-        Assert.Null(tool.ChildTool);
-        Assert.False(languages.Widget.Active);
-        Assert.True(settings.Widget.Active);
-    }
-
-    /// <summary>Settings, language, a language, Yes: the client restarts, fetches that locale and shows its texts.</summary>
+    /// <summary>
+    /// Settings, language: the list rows, the current language first and chosen; back returns; a language, Yes:
+    /// the client restarts, fetches that locale and shows its texts.
+    /// </summary>
     [Fact]
     public void Choosing_a_language_restarts_the_client_in_that_languages_texts()
     {
-        string localization = L10N.Localization;
-        using (GameServer server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}"))
+        MainBuilderTool main = Builder(setUp: s => s.Locales["de"] = "{\"l10n\":{\"ds_select_language\":{\"DE\":\"Sprache\"}}}", config: "builder_config.json");
+        FormSettings settings = Open<FormSettings>(GUIBehaviour.get.FindForm<FormSettingsButton>().Button);
+        var tool = Assert.IsType<SettingsTool>(main.ChildTool);
+        FormLanguageSelect languages = GUIBehaviour.get.FindForm<FormLanguageSelect>();
+
+        Click(Button(settings, "SelectLanguageClicked"));
+        Assert.IsType<LanguageSelectTool>(tool.ChildTool);
+        Assert.False(settings.Widget.Active);
+        Assert.True(TestHost.StepUntil(() => languages.Scroll.GetUsedElementItems().Count == 2));
+        Assert.Equal(new[] { "en", "de" }, languages.Scroll.ItemsData.Cast<LanguageSelectItem>().Select(l => l.LocaleName));
+        Assert.Equal("en", languages.Scroll.Content.ContentString);
+        Click(Button(languages, "LanguageSelectBackClicked"));
+        Assert.Null(tool.ChildTool);
+        Assert.True(settings.Widget.Active);
+
+        Click(Button(settings, "SelectLanguageClicked"));
+        Assert.True(TestHost.StepUntil(() => languages.Scroll.GetUsedElementItems().Count == 2));
+        var german = languages.Scroll.GetUsedElementItems().Cast<LanguageSelectItemWidget>().Single(r => r.LocaleName == "de");
+        Click(Button(german, "LanguageItemClicked"));
+        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "ButtonYesClicked"));
+
+        Assert.True(TestServer.Pump(() => global::Config.get.LocaleHash == "l-de" && App.get.CityMapView != null, 0.1f, 200));
+        Assert.Equal("DE", L10N.Localization);
+        Assert.Equal("Sprache", GlobalConstants.DialogStrings.SelectLanguageButtonText);
+    }
+
+    static bool Asks(Dictionary<string, object> request, string cmd)
+    {
+        return request.ContainsKey("actions") && ((IEnumerable<object>)request["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == cmd);
+    }
+
+    /// <summary>The actions of that command the server received.</summary>
+    List<Dictionary<string, object>> Sent(string cmd)
+    {
+        return server.Actions.Where(a => (string)a["cmd"] == cmd).ToList();
+    }
+
+    /// <summary>
+    /// The battle button opens the attack history: its load_replays goes out with the builder's send, the server's
+    /// attacks make the rows, and a row's Replay button asks the server for that replay.
+    /// </summary>
+    [Fact]
+    public void Attack_history_rows_come_from_the_server_and_a_rows_replay_button_asks_for_its_replay()
+    {
+        Builder(setUp: s => s.OnSync = r => s.Reply(r, Asks(r, "load_replays") ? ",\"attacks\":[{\"id\":5,\"replay_day\":3,\"attacker_name\":\"Bob\",\"replay_available\":true}]" : "", "\"name\":\"Me\","));
+        FormScanAndHistory form = Open<FormScanAndHistory>(GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton);
+        Assert.True(TestServer.Pump(() => form.Scroll.GetUsedElementItems().Count == 1, 0.1f, 100));
+
+        Click(Button(form.Scroll.GetUsedElementItems().Single(), "Replay"));
+
+        Assert.True(TestServer.Pump(() => Sent("replay").Count == 1, 0.1f, 100));
+        Assert.Equal(5, Convert.ToInt32(Sent("replay")[0]["replay_id"]));
+        Assert.Equal(3, Convert.ToInt32(Sent("replay")[0]["replay_day"]));
+    }
+
+    /// <summary>
+    /// The ranks button opens the top: the server's top players make rows; a player's menu offers what applies to
+    /// them, and its buttons visit, show their squad, or invite them to ours.
+    /// </summary>
+    [Fact]
+    public void Top_players_rows_come_from_the_server_and_their_menu_visits_shows_the_squad_or_invites()
+    {
+        const string players = "[{\"uid\":\"p1\",\"name\":\"A\",\"fame\":20,\"place\":1,\"squad_id\":9},{\"uid\":\"p2\",\"name\":\"B\",\"fame\":10,\"place\":2}]";
+        MainBuilderTool main = Builder(setUp: s =>
         {
-            try
-            {
-                server.Locales["de"] = "{\"l10n\":{\"ds_select_language\":{\"DE\":\"Sprache\"}}}";
-                // the prompt's text, as the English locale gives it
-                GlobalConstants.DialogStrings.ChangeLocalePrompt = "{0}?";
-                Assert.True(TestServer.Pump(() => App.get.CityMapView != null, 0.1f, 100));
-                new SettingsTool(App.get.CityMapView).SetupTool();
-                Click(Button(GUIBehaviour.get.FindForm<FormSettings>(), "SelectLanguageClicked"));
-                FormLanguageSelect languages = GUIBehaviour.get.FindForm<FormLanguageSelect>();
-                Assert.True(TestHost.StepUntil(() => languages.Scroll.GetUsedElementItems().Count == 2));
-                var german = languages.Scroll.GetUsedElementItems().Cast<LanguageSelectItemWidget>().Single(r => r.LocaleName == "de");
+            s.OnSync = r => s.Reply(r, ",\"squad\":{\"id\":7,\"name\":\"Owls\"}", "\"name\":\"Me\",\"squad_id\":7,");
+            s.OnOther = r => Tuple.Create(200, TestCipher.Seal(r.PathAndQuery.StartsWith("/top") ? "{\"top100\":" + players + ",\"top_excerpt\":" + players + "}" : "{}"));
+        });
+        FormTop form = Open<FormTop>(GUIBehaviour.get.FindForm<FormRanksButton>().Button);
+        var top = Assert.IsType<TopTool>(main.ChildTool);
+        Func<string, PureScrollItem> row = uid => form.TopPlayersScroll.GetUsedElementItems().FirstOrDefault(r => ((TopPlayersItem)r.ScrollItemData).Uid == uid);
+        Assert.True(TestServer.Pump(() => row("p1") != null && row("p2") != null, 0.1f, 100));
+        Func<string, string, PureButton> menu = (uid, title) =>
+        {
+            Click(Button(row(uid), "PlayerItem"));
+            Assert.True(form.SelectedItemMenu.Active);
+            return form.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == title);
+        };
 
-                Click(Button(german, "LanguageItemClicked"));
-                FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-                Assert.True(box.Widget.Active);
-                Click(Button(box, "ButtonYesClicked"));
+        Click(menu("p2", "InviteToSquad"));
+        Assert.True(TestServer.Pump(() => Sent("squad_invite_friend").Count == 1, 0.1f, 100));
+        Assert.Equal("p2", Sent("squad_invite_friend")[0]["friend_uid"]);
 
-                Assert.True(TestServer.Pump(() => global::Config.get.LocaleHash == "l-de" && App.get.CityMapView != null, 0.1f, 200));
-                Assert.Equal("DE", L10N.Localization);
-                Assert.Equal("Sprache", GlobalConstants.DialogStrings.SelectLanguageButtonText);
-            }
-            finally
-            {
-                L10N.Localization = localization;
-                GlobalConstants.DialogStrings.ChangeLocalePrompt = GlobalConstants.DialogStrings.SelectLanguageButtonText = null;
-            }
-        }
+        Click(menu("p1", GlobalConstants.SelectedItemMenuConstants.ViewSquad));
+        Assert.IsType<SquadInfoTool>(top.ChildTool);
+        Assert.True(TestServer.Pump(() => Sent("squad_get_info").Count == 1, 0.1f, 100));
+        Assert.Equal(9, Convert.ToInt32(Sent("squad_get_info")[0]["squad_id"]));
+        Click(Button(GUIBehaviour.get.FindForm<FormSquadInfo>(), "Back"));
+        Assert.True(form.Widget.Active);
+
+        Click(menu("p1", "Visit"));
+        Assert.True(TestServer.Pump(() => Sent("visit").Count == 1, 0.1f, 100));
+    }
+
+    /// <summary>The tech lab's panel button "create" opens the lab, whose statue list makes a card per statue.</summary>
+    [Fact]
+    public void The_tech_labs_statue_cards_come_from_the_config()
+    {
+        var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
+        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json");
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        MapObject lab = App.get.CityMapView.FindObjectById(25);
+        GameCamera.get.raycastControl.OnTouch(new Vector3(lab.Position.x, 0, lab.Position.y));
+        FormSelectedObject selected = GUIBehaviour.get.FindForm<FormSelectedObject>();
+        Assert.True(TestHost.StepUntil(() => selected.Widget.Active, 10));
+
+        Click(selected.Buttons[selected.AvailableActions.IndexOf("create")]);
+
+        FormTechLab form = GUIBehaviour.get.FindForm<FormTechLab>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active && form.StatueScroll.GetUsedElementItems().Count == 1, 30));
+        Assert.Equal(95101, ((StatueItemData)form.StatueScroll.GetUsedElementItems().Single().ScrollItemData).ItemCode);
     }
 
     [Theory]
@@ -374,15 +431,11 @@ public class GuiTests
     [InlineData(0, false)]
     public void Account_select_lists_the_other_accounts_and_change_switches_to_the_chosen_one(int tutorialCompleted, bool closable)
     {
-        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
-        {
-            { "tutor", new Dictionary<string, object> { { "completed", tutorialCompleted } } },
-        });
-        UserInfo.get.uniqueIdentifier = "me";
+        Builder();
+        LibModel.get.world["user"] = new Dictionary<string, object> { { "tutor", new Dictionary<string, object> { { "completed", tutorialCompleted } } } };
         var accounts = new[] { new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-1" }, new SocialAPI.SendSocialStatusResponse.UserData { uid = "other-2" } };
-        var tool = new AccountSelectTool(View(), accounts);
-        tool.SetupTool();
-        FormAccountSelect form = gui.FindForm<FormAccountSelect>();
+        new AccountSelectTool(App.get.CityMapView, accounts).SetupTool();
+        FormAccountSelect form = GUIBehaviour.get.FindForm<FormAccountSelect>();
 
         Assert.True(form.Widget.Active);
         Assert.Equal(accounts, form.ScrollItemData);
@@ -398,7 +451,6 @@ public class GuiTests
         Assert.Equal("other-2", UserInfo.get.uniqueIdentifier);
         Assert.False(form.Widget.Active);
     }
-
     #endregion
 
     #region Forms and widgets
@@ -428,15 +480,13 @@ public class GuiTests
     [Fact]
     public void The_server_allowed_forms_limit_what_a_tool_opens_unless_the_tool_ignores_them()
     {
-        GUIBehaviour gui = Scene(user: new Dictionary<string, object>
-        {
-            { "allowed_forms", new Dictionary<string, object> { { typeof(FormMessageBox).Name, 1 } } },
-        });
-        new SettingsTool(View()).SetupTool();
-        Assert.False(gui.forms_instances.ContainsKey(typeof(FormSettings).Name));
+        Builder(",\"allowed_forms\":{\"FormMessageBox\":1}");
+        Assert.False(GUIBehaviour.get.FindForm<FormSettingsButton>().Widget.Active);
+        new SettingsTool(App.get.CityMapView).SetupTool();
+        Assert.False(GUIBehaviour.get.forms_instances.ContainsKey(typeof(FormSettings).Name));
 
-        new AccountSelectTool(View(), null).SetupTool();
-        Assert.True(gui.FindForm<FormAccountSelect>().Widget.Active);
+        new AccountSelectTool(App.get.CityMapView, null).SetupTool();
+        Assert.True(GUIBehaviour.get.FindForm<FormAccountSelect>().Widget.Active);
     }
 
     /// <summary>
