@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Pathfinding.Serialization.JsonFx;
@@ -9,110 +8,85 @@ using PureGUI;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
-using Sfs2X.Util;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Squads and donations: the squad building's request through the rules and the squad chat, the chat server's
-/// donation answers, the squad tool's forms, and the squad data a response puts on the model. The game server's
-/// side (the `squad_*` rules, the chat server's squad extension) is not here: where its answer matters, the test
-/// gives it, as the server would.
+/// Squads and donations from the start program's scene with the test key and the test server (Data/gui_config.json:
+/// the squad building, its commands, the chat server): the squad building's request through the rules and the squad
+/// chat, the chat server's donation answers, the squad forms the builder's squad button opens, and the squad data a
+/// response puts on the model. The game server's side (the `squad_*` rules, the chat server's squad extension) is
+/// not here: where its answer matters, the test gives it, as the server would.
 /// </summary>
 public class SquadTests : IDisposable
 {
-    const int SquadCode = 45101, SquadId = 7;
+    const int SquadId = 7;
     const string Friend = "friend01";
 
     // a zone of this test's own: the chat server lives for the whole process
     readonly string zone = "Zone" + Guid.NewGuid().ToString("N");
     readonly List<Sfs2X.SmartFox> clients = new List<Sfs2X.SmartFox>();
-    // as App does once the chat login is done
-    readonly Action joinSquad = () => SmartFoxManager.get.ConnectToSquad(SquadId);
-    ToolBase tool;
-
-    public SquadTests()
-    {
-        RulesWorld.Start(AppState.Builder);
-        StatUtils.DisableStats = true;
-        LoadConfig();
-        UserInfo.get.uniqueIdentifier = "me01";
-        UserInfo.get.userName = "Me";
-        LibModel.get.SFLoginPassword = "pass";
-        DonateData.ResetDonateQueue();
-        AllUnits.UpdateAllUnits();
-        SmartFoxManager.onLoggedIn += joinSquad;
-        // What the locale gives the squad forms' texts: each its own text.
-        foreach (Type texts in new[] { typeof(GlobalConstants.FormSquadControlConstants), typeof(GlobalConstants.FormSearchJoinCreateSquadConstants) })
-        {
-            foreach (FieldInfo field in texts.GetFields().Where(f => f.FieldType == typeof(string)))
-            {
-                field.SetValue(null, field.Name);
-            }
-        }
-    }
+    GameServer server;
 
     public void Dispose()
     {
-        if (tool != null) tool.Destroy();
+        if (server != null) server.Dispose();
         DonateData.ResetDonateQueue();
-        SmartFoxManager.onLoggedIn -= joinSquad;
-        StatUtils.DisableStats = false;
         clients.ForEach(c => c.Disconnect());
     }
 
-    /// <summary>The rules config with the squad building, its commands and the chat server of this test.</summary>
-    void LoadConfig()
+    /// <summary>
+    /// The builder on the command centre and the squad building, we being "Me"; with members, our
+    /// squad (7, "Owls") and its members as the server's replies give them (a member without uid is us). answer:
+    /// more of a reply to a request, by the request.
+    /// </summary>
+    BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null)
     {
-        string path = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data", "rules_config.json");
-        var root = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
-        var configs = (Dictionary<string, object>)root["configs"];
-        var squad = JsonReader.Deserialize<Dictionary<string, object>>(@"{
-            ""item"":{""code"":45101,""class_id"":""45100"",""classes"":[""building"",""squad""],""donate_req_time"":600},
-            ""actions"":{""2"":{
-                ""send_request"":[{""modifier"":""sfs_create_request_client""}],
-                ""squad_kick"":[{""modifier"":""squad_kick""}],
-                ""squad_search"":[{""modifier"":""squad_search""}],
-                ""squad_find_to_join"":[{""modifier"":""squad_find_to_join""}],
-                ""squad_send_request"":[{""modifier"":""squad_send_request""}],
-                ""squad_invite_friend"":[{""modifier"":""squad_invite_friend""}]}}}");
-        ((Dictionary<string, object>)configs["items"])[SquadCode.ToString()] = squad["item"];
-        ((Dictionary<string, object>)configs["actions"])["squad"] = squad["actions"];
-        // marines can be donated
-        var marine = (Dictionary<string, object>)((Dictionary<string, object>)configs["units"])["10101"];
-        marine["classes"] = new[] { "unit", "units" };
-        marine["Resource"] = "minerals";
-        configs["realtime"] = new Dictionary<string, object>
-        {
-            { "sf_connection", new Dictionary<string, object> { { "ip", "localhost" }, { "zone", zone } } },
-        };
-        Config.get.LoadFromJSON(JsonWriter.Serialize(root));
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1},\"upgrades\":{\"10100\":10101}},"
+            + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}",
+            "gui_config.json", s =>
+            {
+                s.Config = s.Config.Replace("TestZone", zone);
+                s.OnSync = r =>
+                {
+                    string extra = ",\"login_password\":\"pass\"" + (answer != null ? answer(r) : "");
+                    if (members == null) return s.Reply(r, extra, "\"name\":\"Me\",");
+                    foreach (SyncData.SquadMember m in members) m.uid = m.uid ?? (string)r["user_id"];
+                    var squad = new SyncData.SquadInfo { id = SquadId, name = "Owls", members_count = members.Length, members = members };
+                    return s.Reply(r, extra + ",\"squad\":{\"id\":7,\"name\":\"Owls\"},\"squads\":{\"7\":" + JsonWriter.Serialize(squad) + "}",
+                        "\"name\":\"Me\",\"squad_id\":7,");
+                };
+            });
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        return (BuilderMapView)App.get.CityMapView;
     }
 
-    static SquadBuilderMapObject SquadBuilding()
+    static bool Asks(Dictionary<string, object> request, string cmd)
     {
-        var squad = new SquadBuilderMapObject { Code = SquadCode, State = 2, ObjectId = 30 };
-        squad.Properties = LibProcessor.GetConfigItemByCode(SquadCode);
-        return squad;
+        return request.ContainsKey("actions") && ((IEnumerable<object>)request["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == cmd);
     }
 
-    /// <summary>The actions of the command queued for the game server, oldest first.</summary>
-    static List<Dictionary<string, object>> Queued(string cmd)
+    /// <summary>The actions of that command the server received, once it has received one.</summary>
+    List<Dictionary<string, object>> Sent(string cmd)
     {
-        var queue = (IList)typeof(SyncQueue).GetField("_actionsQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SyncQueue.get);
-        return queue.Cast<Request>().SelectMany(r => r.Data.actions).Where(a => (string)a["cmd"] == cmd).ToList();
+        Func<List<Dictionary<string, object>>> sent = () => server.Actions.Where(a => (string)a["cmd"] == cmd).ToList();
+        Assert.True(StepUntil(() => sent().Count > 0, 100));
+        return sent();
+    }
+
+    /// <summary>The squad button, then the form the squad tool opens.</summary>
+    T OpenSquad<T>() where T : PureForm
+    {
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormSquadButton>().SquadButton);
+        T form = GUIBehaviour.get.FindForm<T>();
+        Assert.True(StepUntil(() => form.Widget.Active));
+        return form;
     }
 
     // Another squad member on a client of the test's own, logged in under the name and in the squad room.
     Sfs2X.SmartFox Player(string name, List<string> heard) => ChatClients.Join(clients, zone, name, "squad_" + SquadId, heard);
 
-    bool StepUntil(Func<bool> done, int frames = 30) => ChatClients.StepUntil(clients, done, frames);
-
-    void JoinSquadChat()
-    {
-        SmartFoxManager.get.ConnectToSFOrChangeSquadRoom(SquadId);
-        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
-    }
+    bool StepUntil(Func<bool> done, int frames = 30) => TestServer.Pump(() => { clients.ForEach(c => c.ProcessEvents()); return done(); }, 0.1f, frames);
 
     /// <summary>
     /// An answer of the chat server's squad extension (which the in-process server does not run) reaching our
@@ -141,31 +115,7 @@ public class SquadTests : IDisposable
 
     static SyncData.SquadMember Member(string uid, SquadMemberRole role)
     {
-        return new SyncData.SquadMember { uid = uid, name = uid, type = (int)role };
-    }
-
-    /// <summary>
-    /// The GUI as App.Start makes it and a builder view holding the command centre and the squad building; with
-    /// our squad, its data on the model as a response puts it.
-    /// </summary>
-    BuilderMapView Builder(params SyncData.SquadMember[] ourMembers)
-    {
-        // as App.StartApp makes them
-        SmartFoxManager.Create();
-        ResourcesManager.Create();
-        var init = GUIBehaviour.Create().InitializeForms();
-        while (init.MoveNext()) { }
-        var view = new GameObject("MapView").AddComponent<BuilderMapView>();
-        typeof(MapView).GetField("_commandCenter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, new CommandCenterBuilderMapObject { Code = 40101, ObjectId = 1 });
-        typeof(MapView).GetField("_squad", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, SquadBuilding());
-        ((Dictionary<string, object>)LibModel.get.world["user"])["squad"] = new Dictionary<string, object> { { "built", 1 } };
-        if (ourMembers.Length > 0)
-        {
-            LibModel.get.squadId = SquadId;
-            LibModel.get.OurSquadBasicInfo = new SyncData.SquadBasicInfo { id = SquadId, name = "Owls" };
-            LibModel.get.OurSquadInfo = new SyncData.SquadInfo { id = SquadId, name = "Owls", members_count = ourMembers.Length, members = ourMembers };
-        }
-        return view;
+        return new SyncData.SquadMember { uid = uid, name = uid ?? "Me", type = (int)role };
     }
 
     static IEnumerable<T> Items<T>(PureScrollList list)
@@ -173,40 +123,32 @@ public class SquadTests : IDisposable
         return list.ItemsData == null ? Enumerable.Empty<T>() : list.ItemsData.Cast<T>();
     }
 
-    T Open<T>(ToolBase opened) where T : PureForm
-    {
-        tool = opened;
-        tool.SetupTool();
-        return GUIBehaviour.get.FindForm<T>();
-    }
-
     #region Donations
 
     [Fact]
     public void The_squad_building_posts_a_donation_request_only_while_the_squad_chat_is_up()
     {
-        SquadBuilderMapObject squad = SquadBuilding();
+        var squad = (SquadBuilderMapObject)Builder(new[] { Member(null, SquadMemberRole.recruit) }).FindSquad();
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
 
-        Assert.Contains("server is not available", squad.SendDonateRequest("help"));
-        LibProcessor.get.ProcessRequests(true);
-        Assert.Empty(Queued("send_request"));
-
-        JoinSquadChat();
         Assert.Equal(GlobalConstants.FormSelectedObjectConstants.DonateRequestSent, squad.SendDonateRequest("help"));
-        LibProcessor.get.ProcessRequests(true);
-
-        Dictionary<string, object> sent = Assert.Single(Queued("send_request"));
+        Dictionary<string, object> sent = Assert.Single(Sent("send_request"));
         Assert.Equal("help", sent["message"]);
-        Assert.Equal(600, sent["req_timeout"]);
+        Assert.Equal(600, Convert.ToInt32(sent["req_timeout"]));
         // The request went to the chat server through SmartFoxManager: it took the first message id.
         SmartFoxManager.get.SendChatMessageToSquad("hi");
         Assert.Equal(1, SmartFoxManager.get.SquadMessages().Single().id);
+
+        SmartFoxManager.get.Disconnect();
+        Assert.True(StepUntil(() => !SmartFoxManager.get.isSquadChatAvailable()));
+        Assert.Contains("server is not available", squad.SendDonateRequest("help"));
     }
 
     [Fact]
     public void A_members_donation_request_arrives_as_a_request_message_newer_ones_replace_it_and_a_delete_removes_it()
     {
-        JoinSquadChat();
+        Builder(new[] { Member(null, SquadMemberRole.recruit) });
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
         var requests = new List<SyncData.ChatMessage>();
         var deleted = new List<string>();
         Action<SyncData.ChatMessage> onRequest = requests.Add;
@@ -246,13 +188,14 @@ public class SquadTests : IDisposable
     [Fact]
     public void Donating_to_a_request_in_the_squad_chat_counts_the_unit_against_the_request_and_sends_it()
     {
-        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", SquadMemberRole.recruit), Member(Friend, SquadMemberRole.recruit)), SquadBuilding()));
+        Builder(new[] { Member(null, SquadMemberRole.recruit), Member(Friend, SquadMemberRole.recruit) });
+        var form = OpenSquad<FormSquadControl>();
         Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
         ExtensionAnswers("squad_donate_request_message", DonateRequest(Friend, 100, 6));
         SyncData.ChatMessage request = Items<SyncData.ChatMessage>(form.ChatScrollList).Single();
         Assert.Equal(ChatMessageMode.DonateMessage, request.type);
 
-        // our marines in the world
+        // our marines (the world's units wait for a research centre's rally point, which this world lacks)
         LibModel.get.world["army"] = new Dictionary<string, object> { { "10101", new Dictionary<string, object> { { "count", 3 } } } };
         // the request's row in the chat
         Assert.True(StepUntil(() => form.ChatScrollList.GetUsedElementItems().Any(r => r.ScrollItemData == request)));
@@ -267,9 +210,8 @@ public class SquadTests : IDisposable
         Assert.Equal(4, request.MinLimitLeftWithAllRequests());
         Assert.Equal(3, request.CurrentUserDonateLimitLeft());
 
-        // the builder's send job: one queued donation goes to the chat server
-        DonateData.SendActionToSF();
-        Assert.False(DonateData.HasDonateActions());
+        // the builder's send job takes the queued donation to the chat server
+        Assert.True(StepUntil(() => !DonateData.HasDonateActions(), 100));
         Assert.Equal(1, DonateData.GetUnitsCountForUid(Friend));
     }
 
@@ -280,8 +222,9 @@ public class SquadTests : IDisposable
     [Fact]
     public void The_squad_tool_shows_our_squad_marks_members_in_the_squad_room_online_and_chats_there()
     {
-        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", SquadMemberRole.commander), Member(Friend, SquadMemberRole.recruit)), SquadBuilding()));
-        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable() && form.Widget.Active));
+        Builder(new[] { Member(null, SquadMemberRole.commander), Member(Friend, SquadMemberRole.recruit) });
+        var form = OpenSquad<FormSquadControl>();
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
         Assert.Equal("Owls", form.SquadNameText.Text);
 
         var heard = new List<string>();
@@ -310,15 +253,12 @@ public class SquadTests : IDisposable
     [InlineData(SquadMemberRole.recruit, SquadMemberRole.apprentice, "Visit")]
     public void A_members_menu_offers_what_our_role_allows(SquadMemberRole ours, SquadMemberRole theirs, string titles)
     {
-        var form = Open<FormSquadControl>(new SquadTool(Builder(Member("me01", ours), Member(Friend, theirs)), SquadBuilding()));
-        Assert.True(StepUntil(() => form.Widget.Active));
-        form.UpdateScrollMembersData(LibModel.get.OurSquadInfo.members);
-        form.UpdateScrollSquadMembers();
-        Assert.Equal(theirs == SquadMemberRole.apprentice && ours != SquadMemberRole.recruit, form.ApplicantsButtonsGroup.Active);
-
+        Builder(new[] { Member(null, ours), Member(Friend, theirs) });
+        var form = OpenSquad<FormSquadControl>();
         // the friend's row of the members list
         Func<PureScrollItem> row = () => form.MembersScrollList.GetUsedElementItems().SingleOrDefault(r => r.ScrollItemData is SyncData.SquadMember m && m.uid == Friend);
         Assert.True(StepUntil(() => row() != null));
+        Assert.Equal(theirs == SquadMemberRole.apprentice && ours != SquadMemberRole.recruit, form.ApplicantsButtonsGroup.Active);
         GuiTests.Click(GuiTests.Button(row(), "MemberItemMenu"));
 
         Assert.True(form.SelectedItemMenu.Active);
@@ -329,71 +269,70 @@ public class SquadTests : IDisposable
             FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
             Assert.True(box.Widget.Active);
             GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
-            LibProcessor.get.ProcessRequests(true);
-            Assert.Equal(Friend, Assert.Single(Queued("squad_kick"))["uid"]);
+            Assert.Equal(Friend, Assert.Single(Sent("squad_kick"))["uid"]);
         }
     }
 
     [Fact]
     public void Without_a_squad_the_tool_offers_squads_to_join_and_a_search_shows_what_the_server_found()
     {
-        var form = Open<FormSearchJoinCreateSquad>(new SquadTool(Builder(), SquadBuilding()));
-        Assert.True(form.Widget.Active);
-        LibProcessor.get.ProcessRequests(true);
-        Assert.Single(Queued("squad_find_to_join"));
-        LibModel.get.SquadSearchResultsRandom = new[] { new SyncData.SquadInfo { id = 9 } };
-        Assert.True(StepUntil(() => Items<SyncData.SquadInfo>(form.FindToJoinScroll).Count() == 1));
+        Builder(answer: r => Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[{\"id\":9}]"
+            : Asks(r, "squad_search") ? ",\"squad_search_results\":[]" : "");
+        var form = OpenSquad<FormSearchJoinCreateSquad>();
+        Assert.Single(Sent("squad_find_to_join"));
+        Assert.True(StepUntil(() => form.FindToJoinScroll.GetUsedElementItems().Count == 1));
 
         form.SearchLbl.Text = " owl ";
         GuiTests.Click(GuiTests.Button(form, "Search"));
-        LibProcessor.get.ProcessRequests(true);
-        Assert.Equal("owl", Assert.Single(Queued("squad_search"))["name_search"]);
-        Assert.Equal("SearchSquadSearchSheetMessagePanelSearching", form.MessagePanelSearchSquadText.Text);
+        Assert.Equal("Searching", form.MessagePanelSearchSquadText.Text);
+        Assert.Equal("owl", Assert.Single(Sent("squad_search"))["name_search"]);
 
-        LibModel.get.SquadSearchResults = new SyncData.SquadInfo[0];
-        Assert.True(StepUntil(() => form.MessagePanelSearchSquadText.Text == "SearchSquadSearchSheetMessagePanelSquadsNotFound"));
+        Assert.True(StepUntil(() => form.MessagePanelSearchSquadText.Text == "NotFound"));
         Assert.True(form.MessagePanelSearchSquadText.Active);
         Assert.True(form.SearchResultsScroll.Active);
     }
 
+    /// <summary>
+    /// A squad's row in the squads to join opens its info (the server's squad_get_info answer): how an open, a
+    /// by-request or a closed squad is joined; joining by request sends the request and disables the join button.
+    /// </summary>
     [Theory]
     [InlineData(0, "SquadInfoJoinButton", true)]
     [InlineData(1, "SquadJoinRequestButton", true)]
     [InlineData(2, "SquadJoinRequestButton", false)]
     public void Squad_info_shows_how_an_open_a_by_request_or_a_closed_squad_is_joined(int type, string joinText, bool canJoin)
     {
-        var squad = new SyncData.SquadInfo { id = 9, name = "Hawks", type = type, members_count = 1, members = new[] { Member(Friend, SquadMemberRole.commander) } };
-        var form = Open<FormSquadInfo>(new SquadInfoTool(Builder(), squad, 9, FormSquadInfo.Mode.View, FormSquadInfo.ContentType.Members));
+        string hawks = "{\"id\":9,\"name\":\"Hawks\",\"type\":" + type + ",\"members_count\":1,\"members\":[{\"uid\":\"" + Friend + "\",\"type\":2}]}";
+        Builder(answer: r => Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[" + hawks + "]"
+            : Asks(r, "squad_get_info") ? ",\"squads\":{\"9\":" + hawks + "}" : "");
+        var search = OpenSquad<FormSearchJoinCreateSquad>();
+        Assert.True(StepUntil(() => search.FindToJoinScroll.GetUsedElementItems().Count == 1, 100));
+        GuiTests.Click(GuiTests.Button(search.FindToJoinScroll.GetUsedElementItems().Single(), "SquadItem"));
+        var form = GUIBehaviour.get.FindForm<FormSquadInfo>();
+        Assert.True(StepUntil(() => form.Widget.Active && form.SquadNameText.Text == "Hawks", 100));
 
-        Assert.True(form.Widget.Active);
-        Assert.Equal("Hawks", form.SquadNameText.Text);
         Assert.Equal(joinText, form.JoinButtonTextSprite.Text);
         Assert.Equal(canJoin, form.JoinButton.Enabled);
         Assert.Equal(Friend, ((SyncData.SquadMember)form.MembersScroll.ItemsData.Single()).uid);
-    }
-
-    [Fact]
-    public void Joining_a_squad_by_request_sends_the_request_and_disables_the_join_button()
-    {
-        var squad = new SyncData.SquadInfo { id = 9, name = "Hawks", type = 1, members_count = 1 };
-        var form = Open<FormSquadInfo>(new SquadInfoTool(Builder(), squad, 9, FormSquadInfo.Mode.View, FormSquadInfo.ContentType.Members));
-        GuiTests.Click(GuiTests.Button(form, "Join"));
-        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(box.Widget.Active);
-        GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
-        LibProcessor.get.ProcessRequests(true);
-
-        Assert.Equal(9, Assert.Single(Queued("squad_send_request"))["squad_id"]);
-        Assert.False(form.JoinButton.Enabled);
+        if (type == 1)
+        {
+            GuiTests.Click(GuiTests.Button(form, "Join"));
+            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+            Assert.True(box.Widget.Active);
+            GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
+            Assert.Equal(9, Convert.ToInt32(Assert.Single(Sent("squad_send_request"))["squad_id"]));
+            Assert.False(form.JoinButton.Enabled);
+        }
     }
 
     [Fact]
     public void A_friends_menu_invites_them_to_our_squad_once()
     {
-        GlobalConstants.SelectedItemMenuConstants.InviteToSquad = "InviteToSquad";
         InviteToSquadHelper.Clear();
+        Builder(new[] { Member(null, SquadMemberRole.commander) });
         SocialAPI.get.friends.Add(new SocialAPI.Friend { uid = Friend });
-        var form = Open<FormFriends>(new FriendsTool(Builder(Member("me01", SquadMemberRole.commander))));
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormFriendsButton>().Button);
+        var form = GUIBehaviour.get.FindForm<FormFriends>();
         // the friend's row of the friends list
         Assert.True(StepUntil(() => form.Scroll.GetUsedElementItems().Count == 1));
         PureButton menu = GuiTests.Button(form.Scroll.GetUsedElementItems().Single(), "Friend1MenuClicked");
@@ -403,9 +342,8 @@ public class SquadTests : IDisposable
             GuiTests.Click(menu);
             Assert.Equal(new[] { "Visit", "InviteToSquad" }, form.SelectedItemMenu.Buttons.Where(b => b.Active).Select(b => b.Content.ContentString));
             GuiTests.Click(form.SelectedItemMenu.Buttons[1]);
-            LibProcessor.get.ProcessRequests(true);
         }
-        Assert.Equal(Friend, Assert.Single(Queued("squad_invite_friend"))["friend_uid"]);
+        Assert.Equal(Friend, Assert.Single(Sent("squad_invite_friend"))["friend_uid"]);
     }
 
     #endregion
