@@ -368,6 +368,7 @@ public class BuilderMapView : MapView
         Dictionary<string, object> unitsWorld)
     {
         SubscribeToShowGUI();
+        AI.Reset();
         ai = AI.GetInstance(Units, MapObjects, SquadUnits, DefendersSquadUnits, AttackerHeroes, DefenderHeroes);
         if (MonoSingleton<App>.get.AppState == AppState.Builder)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Pathfinding.Serialization.JsonFx;
 using PureGUI;
 using UnityEngine;
 using Xunit;
@@ -50,12 +48,12 @@ public class GuiTests : IDisposable
 
     /// <summary>
     /// The start program's scene with the test key and the test server (Data/gui_config.json with a chat zone of the
-    /// test's own, a world with the command centre and the user's part, our name "Me"): the builder's main tool.
+    /// test's own, a world with the command centre, the tech lab, the squad building and the user's part, our name "Me"): the builder's main tool.
     /// </summary>
     MainBuilderTool Builder(string user = "", Action<GameServer> setUp = null, string config = "gui_config.json")
     {
         string zone = "Zone" + Guid.NewGuid().ToString("N");
-        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"25\":{\"code\":37101,\"state\":2,\"x\":30,\"y\":30},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
         {
             s.Config = s.Config.Replace("TestZone", zone);
             s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
@@ -144,6 +142,16 @@ public class GuiTests : IDisposable
         Assert.Equal(formType == typeof(FormPopupWarning), PopupManager.IsWarningPopupActive());
         Assert.True(PopupManager.CloseCurrentPopup());
         Assert.Null(PopupManager.CurrentPopup);
+    }
+
+    /// <summary>An AI left without collections (as an object's state makes it before any view gives them) does not
+    /// stop the builder's set-up: the view gives its own.</summary>
+    [Fact]
+    public void The_builder_sets_up_with_its_own_AI_whatever_AI_was_left()
+    {
+        AI.Reset();
+        AI.GetInstance();
+        Assert.IsType<MainBuilderTool>(Builder());
     }
 
     [Fact]
@@ -411,9 +419,7 @@ public class GuiTests : IDisposable
     [Fact]
     public void The_tech_labs_statue_cards_come_from_the_config()
     {
-        var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
-        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json");
-        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        Builder();
         MapObject lab = App.get.CityMapView.FindObjectById(25);
         GameCamera.get.raycastControl.OnTouch(new Vector3(lab.Position.x, 0, lab.Position.y));
         FormSelectedObject selected = GUIBehaviour.get.FindForm<FormSelectedObject>();
