@@ -16,8 +16,6 @@ public static class TestHost
     public static void NewScene()
     {
         Host.Reset();
-        // The AI queue is static: one that an earlier test's map objects made outside a view would carry into this scene.
-        AI.Reset();
         // What the prefabs carry, as the start program registers it before any prefab is loaded.
         Program.RegisterPrefabComponents();
         Host.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
