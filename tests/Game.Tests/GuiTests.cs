@@ -495,16 +495,11 @@ public class GuiTests : IDisposable
         Assert.True(GUIBehaviour.get.FindForm<FormAccountSelect>().Widget.Active);
     }
 
-    /// <summary>
-    /// Every form, but three whose set-up needs more than a blank prefab holds (FormCursorMarker: its animation
-    /// curve's keys; FormPlayingReplay: a ResourcesLootAnimation beside it; FormTutorial: the widgets of its NPC
-    /// effect settings).
-    /// </summary>
+    /// <summary>Every form of the game.</summary>
     public static IEnumerable<object[]> FormTypes()
     {
-        var needMore = new[] { typeof(FormCursorMarker), typeof(FormPlayingReplay), typeof(FormTutorial) };
         return typeof(GUIBehaviour).Assembly.GetTypes()
-            .Where(t => t.IsSubclassOf(typeof(PureForm)) && !t.IsAbstract && !needMore.Contains(t))
+            .Where(t => t.IsSubclassOf(typeof(PureForm)) && !t.IsAbstract)
             .OrderBy(t => t.Name)
             .Select(t => new object[] { t });
     }
