@@ -13,7 +13,14 @@ public static partial class Program
 {
     public static void RegisterPrefabComponents()
     {
+        Host.PrefabComponents["800000.1"] = new[] { "BubblesRotation", "HitpointsBubble" };
         Host.PrefabComponents["800001.1"] = new[] { "BubblesRotation", "ProgressBubble" };
+        Host.PrefabComponents["800002.1"] = new[] { "BubblesRotation", "HintBubble" };
+        Host.PrefabComponents["800003.1"] = new[] { "BubblesRotation", "NameLevelBubble" };
+        Host.PrefabComponents["800004.1"] = new[] { "BubblesRotation", "ObjectPropertiesCommon" };
+        // The count's sprite is the bubble's first (its hint's, before the properties' children).
+        foreach (string count in ResourceCountBubbles)
+            Host.PrefabComponents[count] = new[] { "BubblesRotation", "ResourceHintBubble", "ObjectPropertiesCommon" };
         Host.PrefabComponents["800006.1"] = new[] { "UpgradeArrowView" };
         Host.PrefabComponents["800100.1"] = new[] { "AsteroidBubble", "BubblesRotation", "PureWidget" };
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
@@ -25,6 +32,21 @@ public static partial class Program
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
         Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
 
+        // A bar's full width: the part left (hit points, progress) scales it.
+        Prefab("800000.1", go => go.GetComponent<HitpointsBubble>().ProgressSprite.Transform.Width = RowSize);
+        Prefab("800001.1", go => go.GetComponent<ProgressBubble>().ProgressSprite.Transform.Width = RowSize);
+        // A target marker's scale pulse while its object is attacked.
+        Prefab("800004.1", go => go.GetComponent<ObjectPropertiesCommon>().AttackMarkerScaleCurve = Curve(0, 1, 0.5f, 1.2f, 1, 1));
+        // A count of resources (or crystals) taken, the text of its hint sprite's font: it rises to its curve's last
+        // key's height and fades out.
+        foreach (string count in ResourceCountBubbles)
+            Prefab(count, go =>
+            {
+                Child<PureState>(go.GetComponent<ResourceHintBubble>().HintSprite.gameObject, "HintSprite_NormalState").gameObject.AddComponent<exSpriteFont>();
+                ObjectPropertiesCommon properties = go.GetComponent<ObjectPropertiesCommon>();
+                properties.ResourceCountDisappearCurve = Curve(0, 0, 1, 1);
+                properties.ResourceCountAlphaDisappearCurve = Curve(0, 1, 1, 0);
+            });
         // An asteroid's bubble: the avatar group's button.
         Prefab("800100.1", go => Button(go.GetComponent<AsteroidBubble>().AvatarBubbleGroup.gameObject, "AvatarButtonClicked"));
         Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
@@ -299,6 +321,9 @@ public static partial class Program
             Message(row.AchievementClaimRewardButton, "GetReward");
         });
     }
+
+    /// <summary>The resources count bubble and the crystals' (a statue's reclaim), alike.</summary>
+    static readonly string[] ResourceCountBubbles = { "800005.1", "800007.1", "800008.1", "800009.1", "800010.1" };
 
     /// <summary>The size of a list's row, and the list's own (a few rows).</summary>
     const float RowSize = 100f, ListSize = 400f;

@@ -49,6 +49,10 @@ public class BattleTests
         List<LogEntry> battle = BattleLogBuilder.Instance().BattleLog["battle"];
         Assert.Equal(view.BattleStartedTime + "/S", battle[0].ToString());
 
+        // The minerals the command centre loses to the hits rise over it in its count bubble.
+        Assert.True(TestHost.StepUntil(() => Resources.FindObjectsOfTypeAll<ResourceHintBubble>().Any(b => b.gameObject.activeInHierarchy
+            && b.HintSprite.Text == "#M+100##"), 100, 0.1f));
+
         string log;
         Assert.True(BattleScene.RunToEnd(view, out log));
         Assert.StartsWith("101i0:", log);
