@@ -37,6 +37,13 @@ public static partial class Program
             row.LostUnitItemPrefab.Transform.Width = RowSize;
             row.LostUnitsPanel.Transform.Width = ListSize;
         });
+        // A technology's cell: its info button opens the unit's info, its remove button marks one for removal.
+        Prefab("AvailableTechnologyWidget", go =>
+        {
+            AvailableTechnologyWidget row = go.GetComponent<AvailableTechnologyWidget>();
+            Message(row.InfoButton, "ItemInfoClicked");
+            Message(row.RemoveButton, "RemoveAvailableTechnologyItem");
+        });
         Prefab("ChatMessageWidget", go =>
         {
             var row = go.GetComponent<ChatMessageWidget>();
@@ -45,12 +52,20 @@ public static partial class Program
             Message(row.MenuBtn, "ChatItemMenu");
             Message(row.ReplayButton, "ChatReplay");
         });
+        // A debug menu row: a button or a checkbox, each sending the panel its handler.
+        Prefab("DebugPanelElementItem", go =>
+        {
+            DebugPanelElementItem row = go.GetComponent<DebugPanelElementItem>();
+            Message(row.ElemButton, "DebugPanelElementClicked");
+            Message(row.ElemCheckBox, "DebugPanelToggleElementClicked");
+        });
         // A deploy bar's row: its width is the horizontal list's row size; its button picks the row's unit.
         Prefab("DeployUnitWidget", go =>
         {
             go.GetComponent<PureTransform>().Width = RowSize;
             Button(go, "ItemClicked");
         });
+        Prefab("EditBaseItemWidget", go => Button(go, "EditItemClicked"));
         Prefab("FormAccountSelect", go =>
         {
             var form = go.GetComponent<FormAccountSelect>();
@@ -63,6 +78,8 @@ public static partial class Program
             var form = go.GetComponent<FormBaseEditor>();
             Message(form.SaveButton, "SaveAndReturn");
             Message(form.ReturnButton, "ReturnWithoutSaving");
+            Message(form.RemoveAllButton, "RemoveAll");
+            Rows(form.Scroll, "EditBaseItemWidget");
         });
         Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
         Prefab("FormBattleResult", go =>
@@ -77,14 +94,17 @@ public static partial class Program
                     .SetValue(label, Child<FXF_Text>(counter.gameObject, "_fxf_Label"));
             }
             Stars(form.StarsAnimator);
+            Rows(form.DeployedUnitsList, "LostUnitWidget");
         });
         Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
         // The selected mission's start button carries the mission's id and sends Attack.
         Prefab("FormCampaign", go =>
         {
-            PureButton start = go.GetComponent<FormCampaign>().SelectedMission.CampaignStartButton;
+            FormCampaign form = go.GetComponent<FormCampaign>();
+            PureButton start = form.SelectedMission.CampaignStartButton;
             start.gameObject.AddComponent<PureContent>();
             Message(start, "Attack");
+            Rows(form.CampaignScrollList, "MissionItemWidget");
         });
         Prefab("FormCampaignAsteroidsButtons", go => Message(go.GetComponent<FormCampaignAsteroidsButtons>().FightButton, "FightClicked"));
         Prefab("FormCampaignButton", go =>
@@ -103,6 +123,7 @@ public static partial class Program
                 form.ButtonTexts.Add(Child<PureFXFLabelWidget>(form.Buttons[i].gameObject, "Text"));
             }
         });
+        Prefab("FormDebugPanel", go => Rows(go.GetComponent<FormDebugPanel>().Scroll, "DebugPanelElementItem"));
         Prefab("FormDeployUnits", go =>
         {
             FormDeployUnits form = go.GetComponent<FormDeployUnits>();
@@ -141,8 +162,14 @@ public static partial class Program
             Button(go, "Send");
         });
         Prefab("FormInboxButton", go => Message(go.GetComponent<FormInboxButton>().InboxButton, "Inbox"));
-        // The ship model's widget beside its 3D setup.
-        Prefab("FormInfoAndUpgrade", go => go.GetComponent<FormInfoAndUpgrade>().Model.gameObject.AddComponent<PureWidget>());
+        // The ship model's widget beside its 3D setup; the technologies' list and the units' or perks' list.
+        Prefab("FormInfoAndUpgrade", go =>
+        {
+            FormInfoAndUpgrade form = go.GetComponent<FormInfoAndUpgrade>();
+            form.Model.gameObject.AddComponent<PureWidget>();
+            Rows(form.AvailableTechnologyScroll, "AvailableTechnologyWidget");
+            Rows(form.LabUnitsAndPerksScroll, "UnitOrderItemWidget_Normal");
+        });
         // The order row's button carries the unit code it orders.
         Prefab("FormLaboratoryResearch", go => go.GetComponent<FormLaboratoryResearch>().OrderItem.OrderButton.gameObject.AddComponent<PureContent>());
         Prefab("FormLanguageSelect", go =>
@@ -169,6 +196,7 @@ public static partial class Program
             Message(button.Button, "Clicked");
             button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
         });
+        Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {
@@ -244,6 +272,13 @@ public static partial class Program
             Message(form.JoinButton, "Join");
             Button(go, "Back");
         });
+        // The quests' list, at its full height when no recommended quest leads it.
+        Prefab("FormTaskManager", go =>
+        {
+            FormTaskManager form = go.GetComponent<FormTaskManager>();
+            Rows(form.AllQuestsScrollList, "TaskItemWidget");
+            form.AllQuestsScrollListDefaultHeight = ListSize;
+        });
         Prefab("FormTasksButton", go => go.GetComponent<FormTasksButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
         Prefab("FormTechLab", go =>
         {
@@ -281,6 +316,13 @@ public static partial class Program
         });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
+        // A mission on the campaign map: its attack and select buttons carry the mission's id.
+        Prefab("MissionItemWidget", go =>
+        {
+            MissionItemWidget row = go.GetComponent<MissionItemWidget>();
+            Message(row.AttackButton, "Attack").gameObject.AddComponent<PureContent>();
+            Message(row.SelectMissionButton, "SelectMissionClicked").gameObject.AddComponent<PureContent>();
+        });
         // A shop row: its buy and info buttons carry the item code.
         Prefab("ShopItemWidget", go =>
         {
@@ -298,6 +340,7 @@ public static partial class Program
             row.AchievementClaimRewardButton.gameObject.AddComponent<PureContent>();
             Message(row.AchievementClaimRewardButton, "GetReward");
         });
+        Prefab("UnitOrderItemWidget_Normal", go => Message(go.GetComponent<UnitOrderItemWidget_Normal>().InfoButton, "ItemInfoClicked"));
     }
 
     /// <summary>The size of a list's row, and the list's own (a few rows).</summary>

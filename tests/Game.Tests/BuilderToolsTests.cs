@@ -64,7 +64,10 @@ public class BuilderToolsTests : IDisposable
         App app = Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}");
         var preview = JsonReader.Deserialize<Dictionary<string, object>>(Resource(file));
         FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
+        // As the edge swipe opens it: the root's seven groups, four rows in view.
+        panel.Widget.Active = true;
         panel.Init();
+        Assert.True(TestHost.StepUntil(() => panel.Scroll.ElementsList.Count(r => r.Index >= 0) == 4, 10));
         Pick(panel, "#G[MISC]##");
         Pick(panel, entry);
 
@@ -251,6 +254,14 @@ public class BuilderToolsTests : IDisposable
             Assert.True(TestHost.StepUntil(() => GUIBehaviour.get.FindForm<FormSelectedObject>().AvailableActions.Contains("accept"), 10));
             GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
             Press("accept");
+            if (!save)
+            {
+                // Remove all (Yes): the pieces taken off the map, a row per kind and level.
+                Press(editor.RemoveAllButton);
+                Press(ask.YesButton);
+                Assert.NotEmpty(editor.Scroll.ItemsData);
+                Assert.True(TestHost.StepUntil(() => editor.Scroll.ElementsList.Any(r => r.Index >= 0), 10));
+            }
             Press(save ? editor.SaveButton : editor.ReturnButton);
             Press(ask.YesButton);
             Assert.True(TestServer.Pump(() => App.get.CityMapView != view && App.get.CityMapView.ActiveTool is MainBuilderTool, 0.1f, 100));
@@ -356,6 +367,9 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(new[] { "400", "40", "1" }, new[] { form.TotalMineralsCounter.Text, form.TotalUraniumsCounter.Text, form.TotalCrystalsCounter.Text });
         Assert.True(CampaignTool.CampaignClicked);
 
+        Assert.True(TestHost.StepUntil(() => form.CampaignScrollList.ElementsList.Count(r => r.Index >= 0) == 2, 10));
+        Assert.Equal(new[] { "601", "602" }, form.CampaignScrollList.ElementsList.Where(r => r.Index >= 0).OrderBy(r => r.Index)
+            .Select(r => ((MissionItemWidget)r).SelectMissionButton.Content.ContentString));
         Assert.Equal("602", form.SelectedMission.CampaignStartButton.Content.ContentString);
         form.SelectedMission.CampaignStartButton.SendClickedMessage();
 
