@@ -158,8 +158,7 @@ public static partial class Program
             form.UnitsCountInTheRow = 4;
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
         });
-        Prefab("FormEarnRedmins", go => go.GetComponent<FormEarnRedmins>().AllQuestsScrollList.Item =
-            Resources.Load<GameObject>("TaskItemWidget").GetComponent<TaskItemWidget>());
+        Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
         Prefab("FormEarnRedminsButton", go =>
         {
             FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();

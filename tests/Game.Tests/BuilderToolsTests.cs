@@ -322,6 +322,7 @@ public class BuilderToolsTests : IDisposable
         Assert.True(form.Widget.Active);
         var quest = (QuestDetails)Assert.Single(form.AllQuestsScrollList.ItemsData);
         Assert.Equal(501, quest.Id);
+        Assert.True(TestHost.StepUntil(() => form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>().Any(r => r.ScrollItemData == quest), 10));
         TaskItemWidget row = Assert.Single(form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
         Assert.Equal(status == 2, row.AchievementClaimRewardButton.Active);
         row.AchievementClaimRewardButton.SendClickedMessage();
