@@ -160,6 +160,16 @@ public static partial class Program
             Message(form.YesButton, "ButtonYesClicked");
             Button(go, "ButtonNoClicked");
         });
+        // A unit's order and info buttons carry its class id (the order button sends ItemClicked); a queue slot's remove
+        // button, its place in the queue.
+        Prefab("FormOrderUnits", go =>
+        {
+            FormOrderUnits form = go.GetComponent<FormOrderUnits>();
+            Message(form.OrderItem_Normal.OrderButton, "ItemClicked").gameObject.AddComponent<PureContent>();
+            form.OrderItem_Normal.InfoButton.gameObject.AddComponent<PureContent>();
+            form.OrderQueueItem.RemoveButton.gameObject.AddComponent<PureContent>();
+            Button(go, "Close");
+        });
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));

@@ -126,7 +126,7 @@ public class BuilderToolsTests : IDisposable
             var configs = JsonReader.Deserialize<Dictionary<string, object>>(s.Config);
             config?.Invoke((Dictionary<string, object>)configs["configs"]);
             s.Config = JsonWriter.Serialize(configs);
-            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"}}}";
+            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"}}}";
         });
         Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;
@@ -273,6 +273,30 @@ public class BuilderToolsTests : IDisposable
 
         Assert.True(TestServer.Pump(() => Sent().Contains("sell"), 1f, 90));
         Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
+    }
+
+    /// <summary>The factory's panel: order opens the order form, whose unit button queues the unit by the rules (its
+    /// cost taken); the form closes, and the builder's own send takes the order to the server.</summary>
+    [Fact]
+    public void OrderUnits_FromTheFactorysPanelQueuesTheUnitAndReachesTheServer()
+    {
+        // Room for units, all of it taken: the factory takes orders, and none of its queue finishes meanwhile.
+        BuilderMapView view = Started(null, w =>
+        {
+            At(w, "user", "limits")["units"] = 8;
+            At(w, "user", "stats")["units"] = 8;
+        });
+        Tap(view, 7);
+        Press("order");
+        FormOrderUnits form = GUIBehaviour.get.FindForm<FormOrderUnits>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Press(form.ArticlesItems.GetComponentsInChildren<UnitOrderItemWidget_Normal>()[0].OrderButton);
+
+        Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 475, 10));
+        Assert.Equal(5, RulesWorld.Get("map", "7", "a_0counter"));
+        Press(form.GetComponentsInChildren<PureButton>().Single(b => b.name == "Close"));
+        Assert.True(TestServer.Pump(() => Sent().Contains("order"), 1f, 90));
+        Assert.False(form.Widget.Active);
     }
 
     static Dictionary<string, object> Step(params object[] pairs)
