@@ -129,6 +129,8 @@ public class BuilderToolsTests : IDisposable
             var configs = JsonReader.Deserialize<Dictionary<string, object>>(s.Config);
             config?.Invoke((Dictionary<string, object>)configs["configs"]);
             s.Config = JsonWriter.Serialize(configs);
+            // The player's registered name, as the server's replies give it (a nameless player is asked to log in).
+            s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
             s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"}}}";
         });
         Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
@@ -456,8 +458,6 @@ public class BuilderToolsTests : IDisposable
             At(w, "user", "other")["shield"] = 5000;
             At(w, "map")["40"] = Step("code", 95001, "state", 2, "x", 30, "y", 30);
         });
-        // The player's registered name (the server's reply names it): a nameless player is asked to log in first.
-        UserInfo.get.userName = "Me";
 
         GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton.SendClickedMessage();
         Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 30));
