@@ -310,7 +310,12 @@ public static partial class Program
             Rows(form.AllQuestsScrollList, "TaskItemWidget");
             form.AllQuestsScrollListDefaultHeight = ListSize;
         });
-        Prefab("FormTasksButton", go => go.GetComponent<FormTasksButton>().Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1));
+        Prefab("FormTasksButton", go =>
+        {
+            FormTasksButton button = go.GetComponent<FormTasksButton>();
+            Message(button.Button, "Tasks");
+            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+        });
         Prefab("FormTechLab", go =>
         {
             var form = go.GetComponent<FormTechLab>();

@@ -358,6 +358,21 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(rewarded == 1, quest.Rewarded);
     }
 
+    /// <summary>The tasks button opens the task manager, whose list makes a row for the world's started achievement.</summary>
+    [Fact]
+    public void Tasks_ButtonOpensTheTaskManagerWithARowForTheWorldsQuest()
+    {
+        BuilderMapView view = Started();
+
+        GUIBehaviour.get.FindForm<FormTasksButton>().Button.SendClickedMessage();
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is TaskManagerTool, 10));
+        FormTaskManager form = GUIBehaviour.get.FindForm<FormTaskManager>();
+        Assert.True(form.Widget.Active);
+        var quest = (QuestDetails)Assert.Single(form.AllQuestsScrollList.ItemsData);
+        Assert.Equal(500, quest.Id);
+        Assert.True(TestHost.StepUntil(() => form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>().Any(r => r.ScrollItemData == quest), 10));
+    }
+
     /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
     static void CampaignMissions(Dictionary<string, object> config)
     {
