@@ -26,10 +26,13 @@ public static partial class Program
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
+        Host.PrefabComponents["FieldInfoWidget"] = new[] { "PureWidget" };
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
+        Host.PrefabComponents["FormInfoAndUpgrade"] = new[] { "InfoUpgradeSetup" };
         Host.PrefabComponents["FormOrderUnits"] = new[] { "PureMotionBehaviour" };
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
+        Host.PrefabComponents["LineScaleWidget"] = new[] { "PureWidget" };
         Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
 
         // A bar's full width: the part left (hit points, progress) scales it.
@@ -183,11 +186,17 @@ public static partial class Program
             Button(go, "Send");
         });
         Prefab("FormInboxButton", go => Message(go.GetComponent<FormInboxButton>().InboxButton, "Inbox"));
-        // The ship model's widget beside its 3D setup; the technologies' list and the units' or perks' list.
+        // The ship model's widget beside its 3D setup; the pools of field and scale lines (as many as a class shows);
+        // the technologies' list and the units' or perks' list.
         Prefab("FormInfoAndUpgrade", go =>
         {
             FormInfoAndUpgrade form = go.GetComponent<FormInfoAndUpgrade>();
             form.Model.gameObject.AddComponent<PureWidget>();
+            for (int i = 0; i < 4; i++)
+            {
+                form.FieldsWidgetsPool.Add(Instance<FieldInfoWidget>(go));
+                form.LineScaleWidgetsPool.Add(Instance<LineScaleWidget>(go));
+            }
             Rows(form.AvailableTechnologyScroll, "AvailableTechnologyWidget");
             Rows(form.LabUnitsAndPerksScroll, "UnitOrderItemWidget_Normal");
         });
@@ -414,6 +423,14 @@ public static partial class Program
         GameObject go = Host.NewAsset(name);
         go.transform.parent = parent.transform;
         return go.AddComponent<T>();
+    }
+
+    /// <summary>A copy of the prefab of the component's name, under the parent.</summary>
+    static T Instance<T>(GameObject parent) where T : Component
+    {
+        var copy = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(typeof(T).Name));
+        copy.transform.parent = parent.transform;
+        return copy.GetComponent<T>();
     }
 
     /// <summary>A row's drop-down menu: its buttons, each sending the form the menu's handler.</summary>

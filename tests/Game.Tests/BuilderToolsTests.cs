@@ -131,7 +131,7 @@ public class BuilderToolsTests : IDisposable
             s.Config = JsonWriter.Serialize(configs);
             // The player's registered name, as the server's replies give it (a nameless player is asked to log in).
             s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
-            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"}}}";
+            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"},\"fbu_experience_counter_format\":{\"EN\":\"{0}\"},\"fbu_upgrade_to_title\":{\"EN\":\"Upgrade to {0}\"}}}";
         });
         Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;
@@ -205,12 +205,29 @@ public class BuilderToolsTests : IDisposable
         FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
 
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Assert.Equal("Upgrade to Collector", form.TitleTextSprite.Text);
         Assert.Equal(blocked ? new UpgradeAction(20101, 2, 6).Execute() : string.Empty, form.ReasonText);
         Assert.Equal(cost, form.Cost.Value);
         Assert.Equal(ResourceType.minerals, form.Cost.Type);
         TestServer.Pump(() => false, 0.1f, 10);
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
         Assert.DoesNotContain("upgrade", Sent());
+    }
+
+    /// <summary>The military base's info screen lists the units its factory holds, a row per unit.</summary>
+    [Fact]
+    public void InfoScreen_ListsTheUnitsTheMilitaryBasesFactoryHolds()
+    {
+        BuilderMapView view = Started(null, w => w["factory_units"] = Step("7", Step("10100", 3)));
+        Tap(view, 8);
+        Press("info");
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        var unit = (AvailableTechnologyItem)Assert.Single(form.AvailableTechnologyScroll.ItemsData);
+        Assert.Equal(10101, unit.code);
+        Assert.Equal("3", unit.Text);
+        Assert.True(TestHost.StepUntil(() => form.AvailableTechnologyScroll.ElementsList.Any(r => r.ScrollItemData == unit), 10));
     }
 
     /// <summary>
