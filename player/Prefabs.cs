@@ -135,8 +135,7 @@ public static partial class Program
         Prefab("FormCampaignButton", go =>
         {
             FormCampaignButton button = go.GetComponent<FormCampaignButton>();
-            Message(button.Button, "Campaign");
-            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+            PulsingButton(button.Button, button.Pulse, "Campaign");
         });
         Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
         Prefab("FormCustomWindow", go =>
@@ -165,8 +164,7 @@ public static partial class Program
         Prefab("FormEarnRedminsButton", go =>
         {
             FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();
-            Message(button.Button, "Tasks");
-            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+            PulsingButton(button.Button, button.Pulse, "Tasks");
         });
         Prefab("FormFriends", go =>
         {
@@ -233,8 +231,7 @@ public static partial class Program
         Prefab("FormRecommendAchButton", go =>
         {
             FormRecommendAchButton button = go.GetComponent<FormRecommendAchButton>();
-            Message(button.Button, "Clicked");
-            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+            PulsingButton(button.Button, button.Pulse, "Clicked");
         });
         Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
@@ -322,8 +319,7 @@ public static partial class Program
         Prefab("FormTasksButton", go =>
         {
             FormTasksButton button = go.GetComponent<FormTasksButton>();
-            Message(button.Button, "Tasks");
-            button.Pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+            PulsingButton(button.Button, button.Pulse, "Tasks");
         });
         Prefab("FormTechLab", go =>
         {
@@ -351,8 +347,7 @@ public static partial class Program
             form.MessageSprite.transform.parent = Child<PureWidget>(form.TextGroup.gameObject, "Box").transform;
             // The shown text fades in where it sits.
             form.TextPositionCurve.AddKey(0.3f, 0);
-            form.TextAlphaCurve.AddKey(0, 0);
-            form.TextAlphaCurve.AddKey(0.3f, 1);
+            form.TextAlphaCurve = Curve(0, 0, 0.3f, 1);
             NPCEffect effect = form.NPCEffect;
             effect.LinesEffect = new NPCEffect.LinesEffectConfig { Lines = Child<PureResourceSprite>(effect.gameObject, "Lines") };
             effect.LinesNoiseEffect = new NPCEffect.LinesNoiseEffectConfig { LinesNoise = Child<PureResourceSprite>(effect.gameObject, "LinesNoise") };
@@ -437,6 +432,14 @@ public static partial class Program
     static void Menu(SquadItemWidgetMenu menu, int buttons)
     {
         for (int i = 0; i < buttons; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
+    }
+
+    /// <summary>A HUD button sending its handler's message, and the pulse that draws the eye to it: its alpha dips and
+    /// comes back over a second.</summary>
+    static void PulsingButton(PureButton button, SpritePulse pulse, string message)
+    {
+        Message(button, message);
+        pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
     }
 
     /// <summary>A curve through the given (time, value) pairs.</summary>

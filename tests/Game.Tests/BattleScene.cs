@@ -12,7 +12,7 @@ public static class BattleScene
 
     public static string ConfigJson
     {
-        get { return File.ReadAllText(Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data", "battle_config.json")); }
+        get { return File.ReadAllText(Path.Combine(GameServer.Data, "battle_config.json")); }
     }
 
     /// <summary>A fresh entry scene and the config; the text log is kept as on a stage build.</summary>

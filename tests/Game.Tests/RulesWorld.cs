@@ -9,8 +9,6 @@ using Pathfinding.Serialization.JsonFx;
 /// </summary>
 public static class RulesWorld
 {
-    static readonly string DataFolder = Path.Combine(TestHost.RepoRoot, "tests", "Game.Tests", "Data");
-
     public static void Start(AppState state = AppState.Loading)
     {
         TestHost.NewScene();
@@ -23,7 +21,7 @@ public static class RulesWorld
         LibProcessor.forceClientProcessorActionsForTESTS = false;
         LibModel.TESTING_FOR_CHANGES = false;
         ConfigConstants.buffs_round = 0;
-        Config.get.LoadFromJSON(File.ReadAllText(Path.Combine(DataFolder, "rules_config.json")));
+        Config.get.LoadFromJSON(File.ReadAllText(Path.Combine(GameServer.Data, "rules_config.json")));
         Config.InitBuffs(null);
 
         LibModel model = LibModel.get;
@@ -36,7 +34,7 @@ public static class RulesWorld
         model.DryCommit(true);
         model.LogGets = false;
 
-        var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(DataFolder, "rules_world.json")));
+        var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
         model.world = data["world"] as Dictionary<string, object>;
         model.our_world = model.world;
         model.opponent = data["opponent"] as Dictionary<string, object>;
