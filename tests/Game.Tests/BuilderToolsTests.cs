@@ -363,16 +363,23 @@ public class BuilderToolsTests : IDisposable
         Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is EarnRedminsTool, 10));
         FormEarnRedmins form = GUIBehaviour.get.FindForm<FormEarnRedmins>();
         Assert.True(form.Widget.Active);
-        var quest = (QuestDetails)Assert.Single(form.AllQuestsScrollList.ItemsData);
-        Assert.Equal(501, quest.Id);
-        Assert.True(TestHost.StepUntil(() => form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>().Any(r => r.ScrollItemData == quest), 10));
-        TaskItemWidget row = Assert.Single(form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
+        TaskItemWidget row = QuestRow(form.AllQuestsScrollList, 501);
+        var quest = (QuestDetails)row.ScrollItemData;
         Assert.Equal(status == 2, row.AchievementClaimRewardButton.Active);
         row.AchievementClaimRewardButton.SendClickedMessage();
 
         Assert.Equal(spice, RulesWorld.Get("user", "resources", "spice"));
         Assert.Equal(rewarded, RulesWorld.Get("quests", "501", "rewarded"));
         Assert.Equal(rewarded == 1, quest.Rewarded);
+    }
+
+    /// <summary>A quest list's one quest, which has the id, and its row once the list has made it.</summary>
+    static TaskItemWidget QuestRow(PureScrollList list, int id)
+    {
+        var quest = (QuestDetails)Assert.Single(list.ItemsData);
+        Assert.Equal(id, quest.Id);
+        Assert.True(TestHost.StepUntil(() => list.ElementsList.Cast<TaskItemWidget>().Any(r => r.ScrollItemData == quest), 10));
+        return Assert.Single(list.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
     }
 
     /// <summary>The tasks button opens the task manager, whose list makes a row for the world's started achievement.</summary>
@@ -385,9 +392,7 @@ public class BuilderToolsTests : IDisposable
         Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is TaskManagerTool, 10));
         FormTaskManager form = GUIBehaviour.get.FindForm<FormTaskManager>();
         Assert.True(form.Widget.Active);
-        var quest = (QuestDetails)Assert.Single(form.AllQuestsScrollList.ItemsData);
-        Assert.Equal(500, quest.Id);
-        Assert.True(TestHost.StepUntil(() => form.AllQuestsScrollList.ElementsList.Cast<TaskItemWidget>().Any(r => r.ScrollItemData == quest), 10));
+        QuestRow(form.AllQuestsScrollList, 500);
     }
 
     /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
