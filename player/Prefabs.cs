@@ -17,7 +17,6 @@ public static partial class Program
         Host.PrefabComponents["800001.1"] = new[] { "BubblesRotation", "ProgressBubble" };
         Host.PrefabComponents["800002.1"] = new[] { "BubblesRotation", "HintBubble" };
         Host.PrefabComponents["800003.1"] = new[] { "BubblesRotation", "NameLevelBubble" };
-        Host.PrefabComponents["800004.1"] = new[] { "BubblesRotation", "ObjectPropertiesCommon" };
         // The count's sprite is the bubble's first (its hint's, before the properties' children).
         foreach (string count in ResourceCountBubbles)
             Host.PrefabComponents[count] = new[] { "BubblesRotation", "ResourceHintBubble", "ObjectPropertiesCommon" };
@@ -38,17 +37,13 @@ public static partial class Program
         // A bar's full width: the part left (hit points, progress) scales it.
         Prefab("800000.1", go => go.GetComponent<HitpointsBubble>().ProgressSprite.Transform.Width = RowSize);
         Prefab("800001.1", go => go.GetComponent<ProgressBubble>().ProgressSprite.Transform.Width = RowSize);
-        // A target marker's scale pulse while its object is attacked.
-        Prefab("800004.1", go => go.GetComponent<ObjectPropertiesCommon>().AttackMarkerScaleCurve = Curve(0, 1, 0.5f, 1.2f, 1, 1));
         // A count of resources (or crystals) taken, the text of its hint sprite's font: it rises to its curve's last
-        // key's height and fades out.
+        // key's height.
         foreach (string count in ResourceCountBubbles)
             Prefab(count, go =>
             {
                 Child<PureState>(go.GetComponent<ResourceHintBubble>().HintSprite.gameObject, "HintSprite_NormalState").gameObject.AddComponent<exSpriteFont>();
-                ObjectPropertiesCommon properties = go.GetComponent<ObjectPropertiesCommon>();
-                properties.ResourceCountDisappearCurve = Curve(0, 0, 1, 1);
-                properties.ResourceCountAlphaDisappearCurve = Curve(0, 1, 1, 0);
+                go.GetComponent<ObjectPropertiesCommon>().ResourceCountDisappearCurve = Curve(0, 0, 1, 1);
             });
         // An asteroid's bubble: the avatar group's button.
         Prefab("800100.1", go => Button(go.GetComponent<AsteroidBubble>().AvatarBubbleGroup.gameObject, "AvatarButtonClicked"));
@@ -132,12 +127,8 @@ public static partial class Program
             Rows(form.CampaignScrollList, "MissionItemWidget");
         });
         Prefab("FormCampaignAsteroidsButtons", go => Message(go.GetComponent<FormCampaignAsteroidsButtons>().FightButton, "FightClicked"));
-        Prefab("FormCampaignButton", go =>
-        {
-            FormCampaignButton button = go.GetComponent<FormCampaignButton>();
-            PulsingButton(button.Button, button.Pulse, "Campaign");
-        });
-        Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
+        PulsingButton("FormCampaignButton", "Campaign");
+        Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0.5f, 1));
         Prefab("FormCustomWindow", go =>
         {
             var form = go.GetComponent<FormCustomWindow>();
@@ -161,11 +152,7 @@ public static partial class Program
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
         });
         Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
-        Prefab("FormEarnRedminsButton", go =>
-        {
-            FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();
-            PulsingButton(button.Button, button.Pulse, "Tasks");
-        });
+        PulsingButton("FormEarnRedminsButton", "Tasks");
         Prefab("FormFriends", go =>
         {
             var form = go.GetComponent<FormFriends>();
@@ -228,11 +215,7 @@ public static partial class Program
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
-        Prefab("FormRecommendAchButton", go =>
-        {
-            FormRecommendAchButton button = go.GetComponent<FormRecommendAchButton>();
-            PulsingButton(button.Button, button.Pulse, "Clicked");
-        });
+        PulsingButton("FormRecommendAchButton", "Clicked");
         Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
@@ -316,11 +299,7 @@ public static partial class Program
             Rows(form.AllQuestsScrollList, "TaskItemWidget");
             form.AllQuestsScrollListDefaultHeight = ListSize;
         });
-        Prefab("FormTasksButton", go =>
-        {
-            FormTasksButton button = go.GetComponent<FormTasksButton>();
-            PulsingButton(button.Button, button.Pulse, "Tasks");
-        });
+        PulsingButton("FormTasksButton", "Tasks");
         Prefab("FormTechLab", go =>
         {
             var form = go.GetComponent<FormTechLab>();
@@ -434,12 +413,15 @@ public static partial class Program
         for (int i = 0; i < buttons; i++) menu.Buttons.Add(Button(menu.gameObject, "SquadItemMenuButtonClicked"));
     }
 
-    /// <summary>A HUD button sending its handler's message, and the pulse that draws the eye to it: its alpha dips and
-    /// comes back over a second.</summary>
-    static void PulsingButton(PureButton button, SpritePulse pulse, string message)
+    /// <summary>A HUD button form: its one button sends its handler's message, and its pulse that draws the eye to it
+    /// lasts a second.</summary>
+    static void PulsingButton(string prefab, string message)
     {
-        Message(button, message);
-        pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+        Prefab(prefab, go =>
+        {
+            Message(go.GetComponentInChildren<PureButton>(), message);
+            go.GetComponentInChildren<SpritePulse>().AlphaCurve = Curve(1, 1);
+        });
     }
 
     /// <summary>A curve through the given (time, value) pairs.</summary>

@@ -73,8 +73,8 @@ public static partial class Program
         GameObject grid = Inactive("Land_GridInear");
         grid.AddComponent<MeshRenderer>();
         SceneChessViewController chess = grid.AddComponent<SceneChessViewController>();
-        chess.ChessSampleBrightFadeInCurve = Curve(0, 0, 0.5f, 1);
-        chess.ChessSampleBrightFadeOutCurve = Curve(0, 1, 0.5f, 0);
+        chess.ChessSampleBrightFadeInCurve = Curve(0.5f, 1);
+        chess.ChessSampleBrightFadeOutCurve = Curve(0.5f, 0);
 
         GameObject app = Inactive("App");
         app.AddComponent<AtlasManager>();

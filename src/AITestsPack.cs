@@ -964,8 +964,8 @@ public class AITestsPack : TestsPackBase
     }
 
     /// <summary>
-    /// Called repeatedly by the runner. Each call sets speed to 4, reinitialises the AI with the
-    /// current units and objects, switches the app to Battle if needed and runs the AI. It
+    /// Called repeatedly by the runner. Each call sets speed to 4, sets the AI's targets,
+    /// switches the app to Battle if needed and runs the AI. It
     /// completes when either all units or all towers are gone, and returns the number of towers
     /// left.
     /// </summary>
@@ -1059,8 +1059,8 @@ public class AITestsPack : TestsPackBase
 
 
     /// <summary>
-    /// Same loop as RunAITest1, but every tower's MinAttackRange is set to 160 after Init and
-    /// SetTargets and before Run, so the override is what the AI fights with. It returns true once
+    /// Same loop as RunAITest1, but every tower's MinAttackRange is set to 160 after SetTargets
+    /// and before Run, so the override is what the AI fights with. It returns true once
     /// no tower is left.
     /// </summary>
     private TestResult RunAITest4(params object[] list)

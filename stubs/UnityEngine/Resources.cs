@@ -104,11 +104,7 @@ namespace UnityEngine
                 GameObject prefab = AddListedComponents(Placeholder(name), name);
                 Action<GameObject> content;
                 if (Host.PrefabContent.TryGetValue(name, out content))
-                {
-                    // Cached first: content that refers back to its own prefab gets this one.
-                    cache[path] = prefab;
                     content(prefab);
-                }
                 return prefab;
             }
             return Blank(type, name);

@@ -20,16 +20,16 @@ public class GuiTests : IDisposable
 
     const string Config = @"{""configs"":{""realtime"":{""sf_connection"":{""ip"":""localhost"",""zone"":""TestZone""}}}}";
 
-    /// <summary>A fresh scene with what App.Start makes before forms are asked for, a config and a user.</summary>
-    static GUIBehaviour Scene(string config = Config, Dictionary<string, object> user = null)
+    /// <summary>A fresh scene with what App.Start makes before forms are asked for, the config and an empty user.</summary>
+    static GUIBehaviour Scene()
     {
         TestHost.NewScene();
         ResourcesManager.Create();
         GUIBehaviour gui = GUIBehaviour.Create();
         var init = gui.InitializeForms();
         while (init.MoveNext()) { }
-        global::Config.get.LoadFromJSON(config);
-        LibModel.get.world = LibModel.get.our_world = new Dictionary<string, object> { { "user", user ?? new Dictionary<string, object>() } };
+        global::Config.get.LoadFromJSON(Config);
+        LibModel.get.world = LibModel.get.our_world = new Dictionary<string, object> { { "user", new Dictionary<string, object>() } };
         return gui;
     }
 
