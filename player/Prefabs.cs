@@ -97,6 +97,7 @@ public static partial class Program
             form.Scroll.gameObject.AddComponent<PureContent>();
             Rows(form.Scroll, "AccountItemWidget");
             Button(go, "Change");
+            Message(form.CloseButton, "Close");
         });
         Prefab("FormBaseEditor", go =>
         {
@@ -137,6 +138,7 @@ public static partial class Program
             FormCampaignButton button = go.GetComponent<FormCampaignButton>();
             PulsingButton(button.Button, button.Pulse, "Campaign");
         });
+        Prefab("FormConnectMessage", go => Button(go, "Ok"));
         Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
         Prefab("FormCustomWindow", go =>
         {
@@ -166,6 +168,12 @@ public static partial class Program
             FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();
             PulsingButton(button.Button, button.Pulse, "Tasks");
         });
+        Prefab("FormFbPermissions", go =>
+        {
+            var form = go.GetComponent<FormFbPermissions>();
+            Message(form.yesButton, "ButtonYesClicked");
+            Message(form.noButton, "ButtonNoClicked");
+        });
         Prefab("FormFriends", go =>
         {
             var form = go.GetComponent<FormFriends>();
@@ -174,6 +182,12 @@ public static partial class Program
             Button(go, "Close");
         });
         Prefab("FormFriendsButton", go => Message(go.GetComponent<FormFriendsButton>().Button, "Friends"));
+        Prefab("FormGameCenterConnect", go =>
+        {
+            Button(go, "Apply");
+            Button(go, "Close");
+        });
+        Prefab("FormGameCircleConnectError", go => Button(go, "ButtonYesClicked"));
         Prefab("FormInbox", go =>
         {
             var form = go.GetComponent<FormInbox>();
@@ -206,14 +220,37 @@ public static partial class Program
             form.Scroll.gameObject.AddComponent<PureContent>();
             Rows(form.Scroll, "LanguageSelectItemWidget");
             Button(go, "LanguageSelectBackClicked");
+            Button(go, "LanguageSelectCloseClicked");
         });
-        Prefab("FormLastAttacks", go => Rows(go.GetComponent<FormLastAttacks>().Scroll, "LastAttackItem"));
-        Prefab("FormMessageBox", go => Button(go, "Ok"));
+        Prefab("FormLastAttacks", go =>
+        {
+            Rows(go.GetComponent<FormLastAttacks>().Scroll, "LastAttackItem");
+            Button(go, "Close");
+        });
+        Prefab("FormLoginInput", go =>
+        {
+            var form = go.GetComponent<FormLoginInput>();
+            Message(form.OkButton, "Ok");
+            Message(form.LaterButton, "Later");
+        });
+        Prefab("FormMessageBox", go =>
+        {
+            Button(go, "Ok");
+            Button(go, "Close");
+        });
         Prefab("FormMessageBoxYesNo", go =>
         {
             var form = go.GetComponent<FormMessageBoxYesNo>();
             Message(form.YesButton, "ButtonYesClicked");
             Button(go, "ButtonNoClicked");
+        });
+        // The input box sits in the input group, shown only when the dialog asks for text.
+        Prefab("FormMessageInputYesNo", go =>
+        {
+            var form = go.GetComponent<FormMessageInputYesNo>();
+            Message(form.ApplyButton, "Apply");
+            Button(go, "Cancel");
+            Button(form.InputGroup.gameObject, "InputBox");
         });
         // A unit's order and info buttons carry its class id (the order button sends ItemClicked); a queue slot's remove
         // button, its place in the queue.
@@ -226,7 +263,24 @@ public static partial class Program
             Button(go, "Close");
         });
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
-        Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormPopup", go =>
+        {
+            var form = go.GetComponent<FormPopup>();
+            Message(form.ButtonBottomSprite, "BottomButtonClicked");
+            Message(form.ButtonCloseSprite, "CloseClicked");
+        });
+        Prefab("FormPopupWarning", go => Message(go.GetComponent<FormPopupWarning>().ButtonBottomSprite, "BottomButtonClicked"));
+        Prefab("FormProblemReportRefresh", go =>
+        {
+            var form = go.GetComponent<FormProblemReportRefresh>();
+            Message(form.ReportButton, "ButtonReportClicked");
+            Message(form.RefreshButton, "ButtonRefreshClicked");
+        });
+        Prefab("FormQuit", go =>
+        {
+            Button(go, "ButtonYesClicked");
+            Button(go, "ButtonNoClicked");
+        });
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
         Prefab("FormRecommendAchButton", go =>
         {
@@ -235,6 +289,7 @@ public static partial class Program
         });
         Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
+        Prefab("FormRestartApp", go => Button(go, "Restart"));
         Prefab("FormScanAndHistory", go =>
         {
             Rows(go.GetComponent<FormScanAndHistory>().Scroll, "AttackHistoryItemWidget");
@@ -271,6 +326,12 @@ public static partial class Program
             Host.NewAsset("SFX_Brd").transform.parent = form.sfxSlider.transform;
             Button(go, "OnCloseClicked");
             Button(go, "SelectLanguageClicked");
+            Button(go, "OnFacebookClicked");
+            Button(go, "OnFacebookDisconnectClicked");
+            Button(go, "OnGooglePlusClicked");
+            Button(go, "OnGoogleDisconnectClicked");
+            Button(go, "OnSupportClicked");
+            Button(go, "OnFAQClicked");
         });
         Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
         Prefab("FormShop", go =>
@@ -291,6 +352,12 @@ public static partial class Program
             Button(go, "CloseDialog");
         });
         Prefab("FormShopButton", go => Message(go.GetComponent<FormShopButton>().Button, "OpenDialog"));
+        Prefab("FormSocialConnect", go =>
+        {
+            var form = go.GetComponent<FormSocialConnect>();
+            Message(form.yesButton, "ButtonYesClicked");
+            Message(form.noButton, "ButtonNoClicked");
+        });
         Prefab("FormSquadButton", go => Message(go.GetComponent<FormSquadButton>().SquadButton, "Squad"));
         Prefab("FormSquadControl", go =>
         {
@@ -354,7 +421,19 @@ public static partial class Program
             effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
             effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
         });
+        // The sound button shows on or off; either sends the switch.
+        Prefab("FormWebSettingsButton", go =>
+        {
+            var form = go.GetComponent<FormWebSettingsButton>();
+            Message(form.FullscreenButton, "OnFullScreenButtonClicked");
+            Message(form.SoundOnButton, "OnSoundButtonControlClicked");
+            Message(form.SoundOffButton, "OnSoundButtonControlClicked");
+            Button(go, "ZoomInClicked");
+            Button(go, "ZoomOutClicked");
+        });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
+        // An inbox row's button takes what the message offers.
+        Prefab("InboxItemWidget", go => Message(go.GetComponent<InboxItemWidget>().Button, "InboxMessageButton"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
         // A mission on the campaign map: its attack and select buttons carry the mission's id.
         Prefab("MissionItemWidget", go =>

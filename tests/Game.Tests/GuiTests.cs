@@ -126,21 +126,23 @@ public class GuiTests : IDisposable
         Assert.Null(PopupManager.CurrentPopup);
     }
 
+    /// <summary>A popup type picks its form; the form's close button (the warning's only button) closes it.</summary>
     [Theory]
-    [InlineData("info", typeof(FormPopup))]
-    [InlineData("warning", typeof(FormPopupWarning))]
-    [InlineData("custom", typeof(FormCustomWindow))]
-    [InlineData(null, typeof(FormCustomWindow))]
-    [InlineData("unknown", typeof(FormCustomWindow))]
-    public void A_popup_type_picks_its_form(string popupType, Type formType)
+    [InlineData("info", typeof(FormPopup), "CloseClicked")]
+    [InlineData("warning", typeof(FormPopupWarning), "BottomButtonClicked")]
+    [InlineData("custom", typeof(FormCustomWindow), "Button")]
+    [InlineData(null, typeof(FormCustomWindow), "Button")]
+    [InlineData("unknown", typeof(FormCustomWindow), "Button")]
+    public void A_popup_type_picks_its_form_and_its_button_closes_it(string popupType, Type formType, string close)
     {
         Scene();
-        PopupManager.ShowPopups(new[] { new PopupParameters { popup_type = popupType, localized = true, title = "T", description = "D", warning_param = new PopupWarningParam() } });
+        PopupManager.ShowPopups(new[] { new PopupParameters { popup_type = popupType, localized = true, title = "T", description = "D", warning_param = new PopupWarningParam(),
+            buttons = new[] { new PopupButton { text = "Ok" } } } });
 
         Assert.IsType(formType, PopupManager.CurrentPopup);
         Assert.True(PopupManager.IsAnyPopupActive());
         Assert.Equal(formType == typeof(FormPopupWarning), PopupManager.IsWarningPopupActive());
-        Assert.True(PopupManager.CloseCurrentPopup());
+        Click(Button((Component)PopupManager.CurrentPopup, close));
         Assert.Null(PopupManager.CurrentPopup);
     }
 
@@ -272,6 +274,23 @@ public class GuiTests : IDisposable
         Click(Button(box, "Ok"));
         Assert.False(box.Widget.Active);
         Assert.True(TestHost.StepUntil(() => SmartFoxManager.get.isGlobalChatAvailable()));
+    }
+
+    /// <summary>A gift the server's reply puts in the inbox: its row's button takes it (the gift's rule gives minerals), the
+    /// row goes, and the builder's send takes the gift's action to the server.</summary>
+    [Fact]
+    public void An_inbox_rows_button_takes_the_gift_and_its_action_reaches_the_server()
+    {
+        Builder(setUp: s => s.OnSync = r => s.Reply(r, ",\"actions_to_execute\":[{\"action_id\":7,\"cmd\":\"gift\",\"object_code\":40101,\"inbox\":true,"
+            + "\"inbox_params\":{\"show_button\":true,\"button_text\":\"Take\",\"title\":\"A gift\"}}]", "\"name\":\"Me\","));
+        FormInbox inbox = Inbox();
+        Assert.True(TestHost.StepUntil(() => inbox.InboxMessagesScrollList.GetUsedElementItems().Count == 1));
+
+        Click(((InboxItemWidget)inbox.InboxMessagesScrollList.GetUsedElementItems().Single()).Button);
+
+        Assert.Empty(inbox.InboxMessagesScrollList.ItemsData);
+        Assert.True(TestServer.Pump(() => Sent("gift").Count == 1, 1f, 90));
+        Assert.Equal(50, LibModel.instance.Get("user", "resources", "minerals"));
     }
 
     [Fact]
