@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using PureGUI;
 using UnityEngine;
@@ -76,6 +77,10 @@ public static partial class Program
             Message(row.DonateBtn, "ChatDonate");
             Message(row.MenuBtn, "ChatItemMenu");
             Message(row.ReplayButton, "ChatReplay");
+            // A join request's answers, and a visit to its sender (the squad chat's handlers).
+            Button(go, "ChatNo");
+            Button(go, "ChatVisit");
+            Button(go, "ChatYes");
         });
         // A debug menu row: a button or a checkbox, each sending the panel its handler.
         Prefab("DebugPanelElementItem", go =>
@@ -159,6 +164,7 @@ public static partial class Program
             var form = go.GetComponent<FormDonateUnits>();
             form.UnitsCountInTheRow = 4;
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
+            Button(go, "CloseClicked");
         });
         Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
         Prefab("FormEarnRedminsButton", go =>
@@ -170,8 +176,11 @@ public static partial class Program
         {
             var form = go.GetComponent<FormFriends>();
             Rows(form.Scroll, "FriendsWidget");
-            Menu(form.SelectedItemMenu, 5);
+            Menu(form.SelectedItemMenu, 3);
+            Button(go, "Achievments");
             Button(go, "Close");
+            Button(go, "FBInviteClicked");
+            Button(go, "OnGooglePlusClicked");
         });
         Prefab("FormFriendsButton", go => Message(go.GetComponent<FormFriendsButton>().Button, "Friends"));
         Prefab("FormInbox", go =>
@@ -247,7 +256,11 @@ public static partial class Program
             Rows(form.SearchResultsScroll, null);
             Button(form.FindToJoinScroll.Item.gameObject, "SquadItem");
             Button(form.SearchResultsScroll.Item.gameObject, "SquadItem");
-            Button(go, "Search");
+            // The sheets' tabs; the join sheet's search, the create sheet's inputs and settings.
+            Message(form.JoinSquadButton, "JoinSquadSheet");
+            Message(form.CreateSquadButton, "CreateSquadSheet");
+            foreach (string message in new[] { "ClearSearch", "Close", "CreateSquad", "NameInput", "Search", "SearchInput" }.Concat(SquadSettingsButtons))
+                Button(go, message);
         });
         // The row of action buttons under the selected object, each with its label and cost; a button sends
         // ActionButton with its action as content.
@@ -298,8 +311,10 @@ public static partial class Program
             Rows(form.ChatScrollList, "ChatMessageWidget");
             Rows(form.MembersScrollList, null);
             Button(form.MembersScrollList.Item.gameObject, "MemberItemMenu");
-            Menu(form.SelectedItemMenu, 5);
-            Button(go, "Send");
+            Menu(form.SelectedItemMenu, 4);
+            Message(form.RequestButton, "Request");
+            foreach (string message in new[] { "AcceptAll", "Close", "Leave", "RejectAll", "Send", "SquadInfo" })
+                Button(go, message);
         });
         Prefab("FormSquadInfo", go =>
         {
@@ -307,7 +322,9 @@ public static partial class Program
             Rows(form.MembersScroll, null);
             Button(form.MembersScroll.Item.gameObject, "MemberItem");
             Message(form.JoinButton, "Join");
-            Button(go, "Back");
+            Message(form.SaveButton, "Save");
+            foreach (string message in new[] { "Back", "Close" }.Concat(SquadSettingsButtons))
+                Button(go, message);
         });
         // The quests' list, at its full height when no recommended quest leads it.
         Prefab("FormTaskManager", go =>
@@ -335,8 +352,13 @@ public static partial class Program
             Button(form.TopPlayersScroll.Item.gameObject, "PlayerItem");
             Button(form.TopSquadsScroll.Item.gameObject, "SquadItem");
             Button(form.TopFriendsScroll.Item.gameObject, "PlayerItem");
-            Menu(form.SelectedItemMenu, 4);
-            Button(go, "Close");
+            Menu(form.SelectedItemMenu, 3);
+            // The sheets' tabs.
+            Message(form.TopPlayersButton, "TopPlayers");
+            Message(form.TopSquadsButton, "TopSquads");
+            Message(form.TopFriendsButton, "TopFriends");
+            foreach (string message in new[] { "Close", "FindMe", "LeaderBoard", "MySquad" })
+                Button(go, message);
         });
         // The message text sits in a box in the text group (its shown copy is placed by that grandparent); the NPC
         // portrait's four effects each move a sprite of their own, the icon's taking the avatar.
@@ -354,7 +376,12 @@ public static partial class Program
             effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
             effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
         });
-        Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
+        // A row of two friends, each with its menu button.
+        Prefab("FriendsWidget", go =>
+        {
+            Button(go, "Friend1MenuClicked");
+            Button(go, "Friend2MenuClicked");
+        });
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
         // A mission on the campaign map: its attack and select buttons carry the mission's id.
         Prefab("MissionItemWidget", go =>
@@ -385,6 +412,10 @@ public static partial class Program
 
     /// <summary>The resources count bubble and the crystals' (a statue's reclaim), alike.</summary>
     static readonly string[] ResourceCountBubbles = { "800005.1", "800007.1", "800008.1", "800009.1", "800010.1" };
+
+    /// <summary>The buttons of a squad's settings, alike on the create sheet and the squad's edit: description, type,
+    /// minimum fame and badge.</summary>
+    static readonly string[] SquadSettingsButtons = { "DecreaseMinFame", "DescriptionInput", "IncreaseMinFame", "NextBadge", "NextSquadType", "PreviousBadge" };
 
     /// <summary>The size of a list's row, and the list's own (a few rows).</summary>
     const float RowSize = 100f, ListSize = 400f;

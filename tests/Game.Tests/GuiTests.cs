@@ -378,7 +378,8 @@ public class GuiTests : IDisposable
 
     /// <summary>
     /// The ranks button opens the top: the server's top players make rows; a player's menu offers what applies to
-    /// them, and its buttons visit, show their squad, or invite them to ours.
+    /// them, and its buttons visit, show their squad, or invite them to ours. The tabs switch the sheets, the squads'
+    /// top coming from the server.
     /// </summary>
     [Fact]
     public void Top_players_rows_come_from_the_server_and_their_menu_visits_shows_the_squad_or_invites()
@@ -387,7 +388,8 @@ public class GuiTests : IDisposable
         MainBuilderTool main = Builder(setUp: s =>
         {
             s.OnSync = r => s.Reply(r, ",\"squad\":{\"id\":7,\"name\":\"Owls\"}", "\"name\":\"Me\",\"squad_id\":7,");
-            s.OnOther = r => Tuple.Create(200, TestCipher.Seal(r.PathAndQuery.StartsWith("/top") ? "{\"top100\":" + players + ",\"top_excerpt\":" + players + "}" : "{}"));
+            s.OnOther = r => Tuple.Create(200, TestCipher.Seal(r.PathAndQuery.StartsWith("/top") ? "{\"top100\":" + players + ",\"top_excerpt\":" + players + "}"
+                : r.PathAndQuery.StartsWith("/squads_top") ? "{\"top500\":[{\"squad_id\":9,\"place\":1}]}" : "{}"));
         });
         FormTop form = Open<FormTop>(GUIBehaviour.get.FindForm<FormRanksButton>().Button);
         var top = Assert.IsType<TopTool>(main.ChildTool);
@@ -410,6 +412,14 @@ public class GuiTests : IDisposable
         Assert.Equal(9, Convert.ToInt32(Sent("squad_get_info")[0]["squad_id"]));
         Click(Button(GUIBehaviour.get.FindForm<FormSquadInfo>(), "Back"));
         Assert.True(form.Widget.Active);
+
+        Click(form.TopSquadsButton);
+        Assert.True(TestServer.Pump(() => form.TopSquadsScroll.GetUsedElementItems().Any(r => ((SyncData.SquadInfo)r.ScrollItemData).id == 9), 0.1f, 100));
+        Assert.False(form.TopPlayersScroll.Active);
+        Click(form.TopFriendsButton);
+        Assert.True(form.TopFriendsScroll.Active);
+        Click(form.TopPlayersButton);
+        Assert.True(form.TopPlayersScroll.Active);
 
         Click(menu("p1", "Visit"));
         Assert.True(TestServer.Pump(() => Sent("visit").Count == 1, 0.1f, 100));

@@ -36,13 +36,13 @@ public class SquadTests : IDisposable
     }
 
     /// <summary>
-    /// The builder on the command centre and the squad building, we being "Me"; with members, our
-    /// squad (7, "Owls") and its members as the server's replies give them (a member without uid is us). answer:
-    /// more of a reply to a request, by the request.
+    /// The builder on the command centre and the squad building (room for 10 donated units), we being "Me"; with
+    /// members, our squad (7, "Owls") and its members as the server's replies give them (a member without uid is us).
+    /// answer: more of a reply to a request, by the request.
     /// </summary>
     BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null)
     {
-        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1},\"upgrades\":{\"10100\":10101}},"
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1,\"donate_limit\":10},\"upgrades\":{\"10100\":10101}},"
             + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}",
             "gui_config.json", s =>
             {
@@ -81,6 +81,27 @@ public class SquadTests : IDisposable
         T form = GUIBehaviour.get.FindForm<T>();
         Assert.True(StepUntil(() => form.Widget.Active));
         return form;
+    }
+
+    /// <summary>
+    /// A press on the form's input, then the text typed on the device keyboard that opens for it (the one left open
+    /// before put away first).
+    /// </summary>
+    void Type(PureForm form, string input, string text, PureFXFLabelWidget label)
+    {
+        MobileKeyboard.Active = false;
+        GuiTests.Click(GuiTests.Button(form, input));
+        Assert.True(StepUntil(() => MobileKeyboard.Active));
+        MobileKeyboard.Text = text;
+        Assert.True(StepUntil(() => label.Text == text));
+    }
+
+    /// <summary>The yes/no box that asks first, answered yes.</summary>
+    static void Confirm()
+    {
+        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
     }
 
     // Another squad member on a client of the test's own, logged in under the name and in the squad room.
@@ -242,6 +263,59 @@ public class SquadTests : IDisposable
         Assert.Equal(new[] { "hi", "hello" }, Items<SyncData.ChatMessage>(form.ChatScrollList).Select(m => m.message));
     }
 
+    [Fact]
+    public void Leave_asks_first_and_leaves_the_squad()
+    {
+        Builder(new[] { Member(null, SquadMemberRole.recruit), Member(Friend, SquadMemberRole.commander) });
+        var form = OpenSquad<FormSquadControl>();
+
+        GuiTests.Click(GuiTests.Button(form, "Leave"));
+        Confirm();
+        Assert.Single(Sent("squad_leave"));
+        Assert.Equal(0, LibModel.get.squadId);
+        Assert.False(form.Widget.Active);
+    }
+
+    [Fact]
+    public void The_request_button_asks_for_the_reinforcement_requests_message()
+    {
+        Builder(new[] { Member(null, SquadMemberRole.recruit) });
+        var form = OpenSquad<FormSquadControl>();
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
+
+        GuiTests.Click(form.RequestButton);
+        Assert.True(GUIBehaviour.get.FindForm<FormMessageInputYesNo>().Widget.Active);
+    }
+
+    /// <summary>
+    /// An applicant's join request in the squad chat: its Yes or No button, or Accept all, asks first and sends the
+    /// answer for the applicant.
+    /// </summary>
+    [Theory]
+    [InlineData("ChatYes", "squad_accept_invite")]
+    [InlineData("ChatNo", "squad_reject_invite")]
+    [InlineData("AcceptAll", "squad_accept_invite")]
+    public void An_applicant_is_answered_from_the_join_request_in_the_chat_or_accepted_with_all(string button, string cmd)
+    {
+        Builder(new[] { Member(null, SquadMemberRole.commander), Member(Friend, SquadMemberRole.apprentice) });
+        var form = OpenSquad<FormSquadControl>();
+        Assert.True(StepUntil(() => SmartFoxManager.get.isSquadChatAvailable()));
+        SFSObject data = new SFSObject();
+        data.PutInt("id", 1);
+        data.PutInt("type", (int)ChatMessageMode.YesNoMessage);
+        data.PutUtfString("uid", Friend);
+        data.PutUtfString("name", Friend);
+        Sfs2X.SmartFox friend = Player(Friend, new List<string>());
+        Assert.True(StepUntil(() => friend.JoinedRooms.Count == 1));
+        friend.Send(new PublicMessageRequest("may I join?", data, friend.JoinedRooms[0]));
+        Assert.True(StepUntil(() => form.ChatScrollList.GetUsedElementItems().Count == 1));
+
+        // the request's row's button, or the form's
+        GuiTests.Click(GuiTests.Button(button == "AcceptAll" ? form : form.ChatScrollList.GetUsedElementItems().Single(), button));
+        Confirm();
+        Assert.Equal(new[] { Friend }, ((IEnumerable<object>)Assert.Single(Sent(cmd))["uids"]).Cast<string>());
+    }
+
     [Theory]
     [InlineData(SquadMemberRole.commander, SquadMemberRole.recruit, "Visit PromoteToSergeant KickFromSquad")]
     [InlineData(SquadMemberRole.commander, SquadMemberRole.sergeant, "Visit PromoteToCommander DemoteToRecruit KickFromSquad")]
@@ -266,9 +340,7 @@ public class SquadTests : IDisposable
         if (titles.Contains("KickFromSquad"))
         {
             GuiTests.Click(form.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == "KickFromSquad"));
-            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-            Assert.True(box.Widget.Active);
-            GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
+            Confirm();
             Assert.Equal(Friend, Assert.Single(Sent("squad_kick"))["uid"]);
         }
     }
@@ -282,7 +354,7 @@ public class SquadTests : IDisposable
         Assert.Single(Sent("squad_find_to_join"));
         Assert.True(StepUntil(() => form.FindToJoinScroll.GetUsedElementItems().Count == 1));
 
-        form.SearchLbl.Text = " owl ";
+        Type(form, "SearchInput", " owl ", form.SearchLbl);
         GuiTests.Click(GuiTests.Button(form, "Search"));
         Assert.Equal("Searching", form.MessagePanelSearchSquadText.Text);
         Assert.Equal("owl", Assert.Single(Sent("squad_search"))["name_search"]);
@@ -290,6 +362,26 @@ public class SquadTests : IDisposable
         Assert.True(StepUntil(() => form.MessagePanelSearchSquadText.Text == "NotFound"));
         Assert.True(form.MessagePanelSearchSquadText.Active);
         Assert.True(form.SearchResultsScroll.Active);
+    }
+
+    [Fact]
+    public void The_create_sheet_takes_the_name_and_description_typed_on_the_device_keyboard_and_creates_the_squad()
+    {
+        Builder();
+        var form = OpenSquad<FormSearchJoinCreateSquad>();
+        // the form's first frame: its tabs take clicks from then on
+        Host.Step(0.1f);
+        GuiTests.Click(form.CreateSquadButton);
+        Assert.True(form.CreateSquadGroup.Active);
+        Assert.False(form.JoinSquadGroup.Active);
+
+        Type(form, "NameInput", "Eagles", form.NameLbl);
+        Type(form, "DescriptionInput", "we fly", form.DescriptionLbl);
+        GuiTests.Click(GuiTests.Button(form, "CreateSquad"));
+        Confirm();
+        Dictionary<string, object> sent = Assert.Single(Sent("squad_create"));
+        Assert.Equal("Eagles", sent["name"]);
+        Assert.Equal("we fly", sent["description"]);
     }
 
     /// <summary>
@@ -317,9 +409,7 @@ public class SquadTests : IDisposable
         if (type == 1)
         {
             GuiTests.Click(GuiTests.Button(form, "Join"));
-            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-            Assert.True(box.Widget.Active);
-            GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
+            Confirm();
             Assert.Equal(9, Convert.ToInt32(Assert.Single(Sent("squad_send_request"))["squad_id"]));
             Assert.False(form.JoinButton.Enabled);
         }
