@@ -23,6 +23,7 @@ public static partial class Program
             Host.PrefabComponents[count] = new[] { "BubblesRotation", "ResourceHintBubble", "ObjectPropertiesCommon" };
         Host.PrefabComponents["800006.1"] = new[] { "UpgradeArrowView" };
         Host.PrefabComponents["800100.1"] = new[] { "AsteroidBubble", "BubblesRotation", "PureWidget" };
+        Host.PrefabComponents["90101.1"] = new[] { "HyperionAnimationController" };
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
@@ -52,12 +53,22 @@ public static partial class Program
             });
         // An asteroid's bubble: the avatar group's button.
         Prefab("800100.1", go => Button(go.GetComponent<AsteroidBubble>().AvatarBubbleGroup.gameObject, "AvatarButtonClicked"));
+        // The ship model (the blur screen's): its animated root under the model, each looping its default clip.
+        Prefab("90101.1", go =>
+        {
+            GameObject root = Child<Animation>(go, "RootAnimation").gameObject;
+            go.GetComponent<HyperionAnimationController>().RootAnimation = root;
+            root.animation.clip = go.AddComponent<Animation>().clip = new AnimationClip();
+        });
         Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
         Prefab("AttackHistoryItemWidget", go =>
         {
             var row = go.GetComponent<AttackHistoryItemWidget>();
             Message(row.ReplayButton, "Replay");
             Message(row.RevengeButton, "Revenge");
+            Message(row.ScrollLeftButton, "ScrollLeft");
+            Message(row.ScrollRightButton, "ScrollRight");
+            Button(go, "ItemMenu");
             // The lost units' panel holds a few unit cells.
             row.LostUnitItemPrefab.Transform.Width = RowSize;
             row.LostUnitsPanel.Transform.Width = ListSize;
@@ -107,10 +118,18 @@ public static partial class Program
             Rows(form.Scroll, "EditBaseItemWidget");
         });
         Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
+        Prefab("FormBattleButtons", go =>
+        {
+            FormBattleButtons form = go.GetComponent<FormBattleButtons>();
+            Message(form.ScanButton, "Scan");
+            Message(form.RetreatButton, "Retreat");
+            Message(form.EndBattleButton, "EndBattle");
+        });
         Prefab("FormBattleResult", go =>
         {
             FormBattleResult form = go.GetComponent<FormBattleResult>();
             Message(form.ContinueButton, "Exit");
+            Message(form.ShareFBButton, "Share");
             // Each counter's label, with the text child the editor saved: the counter reads it in its Awake.
             foreach (SmoothTextCounter counter in new[] { form.overallDamageSprite, form.mineralsSprite, form.uraniumSprite, form.goldOreSprite, form.fameSprite, form.crystalSprite })
             {
@@ -121,7 +140,12 @@ public static partial class Program
             Stars(form.StarsAnimator);
             Rows(form.DeployedUnitsList, "LostUnitWidget");
         });
-        Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
+        Prefab("FormBlurScreen", go =>
+        {
+            FormBlurScreen form = go.GetComponent<FormBlurScreen>();
+            form.PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>();
+            Message(form.ReturnHomeButton, "ReturnHomeClicked");
+        });
         // The selected mission's start button carries the mission's id and sends Attack.
         Prefab("FormCampaign", go =>
         {
@@ -130,8 +154,15 @@ public static partial class Program
             start.gameObject.AddComponent<PureContent>();
             Message(start, "Attack");
             Rows(form.CampaignScrollList, "MissionItemWidget");
+            Button(go, "Close");
         });
-        Prefab("FormCampaignAsteroidsButtons", go => Message(go.GetComponent<FormCampaignAsteroidsButtons>().FightButton, "FightClicked"));
+        Prefab("FormCampaignAsteroidsButtons", go =>
+        {
+            FormCampaignAsteroidsButtons form = go.GetComponent<FormCampaignAsteroidsButtons>();
+            Message(form.FightButton, "FightClicked");
+            Message(form.HomeButton, "HomeClicked");
+            Message(form.BattleLogButton, "BattleLogClicked");
+        });
         Prefab("FormCampaignButton", go =>
         {
             FormCampaignButton button = go.GetComponent<FormCampaignButton>();
@@ -160,6 +191,7 @@ public static partial class Program
             form.UnitsCountInTheRow = 4;
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
         });
+        Prefab("FormDron", go => Button(go, "MoreDrones"));
         Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
         Prefab("FormEarnRedminsButton", go =>
         {
@@ -225,7 +257,25 @@ public static partial class Program
             form.OrderQueueItem.RemoveButton.gameObject.AddComponent<PureContent>();
             Button(go, "Close");
         });
-        Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
+        Prefab("FormPlayAgain", go =>
+        {
+            FormPlayAgain form = go.GetComponent<FormPlayAgain>();
+            Message(form.ReturnHomeButton, "ReturnHomeButtonClicked");
+            Message(form.ShareReplayButton, "Share");
+            Button(go, "ReplayButtonClicked");
+        });
+        Prefab("FormPlayingReplay", go =>
+        {
+            FormPlayingReplay form = go.GetComponent<FormPlayingReplay>();
+            Stars(form.starsAnimator);
+            Message(form.SpeedChangeButton, "SpeedChangeButtonClicked");
+            Message(form.PauseReplayButton, "Pause");
+            Message(form.ReturnHomeButton, "ReturnHomeButtonClicked");
+            Message(form.ShareReplayButton, "Share");
+            Button(go, "SaveTime");
+            Button(go, "LoadTime");
+            Button(go, "RunInChecker");
+        });
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
         Prefab("FormRecommendAchButton", go =>
@@ -233,12 +283,23 @@ public static partial class Program
             FormRecommendAchButton button = go.GetComponent<FormRecommendAchButton>();
             PulsingButton(button.Button, button.Pulse, "Clicked");
         });
-        Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
+        Prefab("FormReinforceConfirmation", go =>
+        {
+            FormReinforceConfirmation form = go.GetComponent<FormReinforceConfirmation>();
+            Rows(form.ReinforceUnitsScroll, "ReinforceItemWidget");
+            Message(form.ReinforceButton, "ReinforceButtonClicked");
+            Message(form.ChangeButton, "ChangeButtonClicked");
+            Button(go, "CloseClicked");
+        });
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {
-            Rows(go.GetComponent<FormScanAndHistory>().Scroll, "AttackHistoryItemWidget");
+            FormScanAndHistory form = go.GetComponent<FormScanAndHistory>();
+            Rows(form.Scroll, "AttackHistoryItemWidget");
+            Message(form.DefenceLogButton, "DefenceLog");
+            Message(form.AttackLogButton, "AttackLog");
             Button(go, "Close");
+            Button(go, "Scan");
         });
         Prefab("FormSearchJoinCreateSquad", go =>
         {
@@ -273,6 +334,15 @@ public static partial class Program
             Button(go, "SelectLanguageClicked");
         });
         Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
+        Prefab("FormSharingReplay", go =>
+        {
+            FormSharingReplay form = go.GetComponent<FormSharingReplay>();
+            Message(form.SquadButton, "ShareToSquadClicked");
+            Message(form.FacebookButton, "ShareToFacebookClicked");
+            Message(form.GoogleButton, "ShareToGoogleClicked");
+            Message(form.TwitterButton, "ShareToTwitterClicked");
+            Button(go, "CloseShareReplayForm");
+        });
         Prefab("FormShop", go =>
         {
             // One tile and icon per ShopCategory, in the enum's order, each naming its category.
@@ -354,6 +424,15 @@ public static partial class Program
             effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
             effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
         });
+        Prefab("FormUnitsLimit", go =>
+        {
+            FormUnitsLimit form = go.GetComponent<FormUnitsLimit>();
+            Message(form.ReinforcementButton, "ReinforceAllClicked");
+            Message(form.EnergyReinforcementButton, "EnergyReinforceAllClicked");
+            Button(go, "ShipClicked");
+            Button(go, "UnitsLimitBorderClicked");
+        });
+        Prefab("FormVisit", go => Message(go.GetComponent<FormVisit>().ReturnHomeButton, "ReturnHomeButtonClicked"));
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
         // A mission on the campaign map: its attack and select buttons carry the mission's id.

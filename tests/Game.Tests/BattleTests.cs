@@ -157,31 +157,31 @@ public class BattleTests
         TestHost.StepUntil(() => BattleScene.Log.Contains("/M/"), 100, 0.1f);
 
         // Speed steps 1, 2, 4 and back to 1, and the game clock follows it.
-        form.OnSpeedClicked();
+        GuiTests.Click(form.SpeedChangeButton);
         Assert.Equal(2, app.Speed);
         Assert.Equal(2f, Time.timeScale);
-        form.OnSpeedClicked();
-        form.OnSpeedClicked();
+        GuiTests.Click(form.SpeedChangeButton);
+        GuiTests.Click(form.SpeedChangeButton);
         Assert.Equal(1, app.Speed);
 
         // While paused the battle does not advance and the speed button does nothing.
-        form.OnPauseClicked();
+        GuiTests.Click(form.PauseReplayButton);
         Assert.True(view.ReplayPausedByUser);
         long pausedAt = SyncQueue.instance.serverTime;
         string log = BattleScene.Log;
         for (int i = 0; i < 20; i++) Host.Step(0.1f);
         Assert.Equal(pausedAt, SyncQueue.instance.serverTime);
         Assert.Equal(log, BattleScene.Log);
-        form.OnSpeedClicked();
+        GuiTests.Click(form.SpeedChangeButton);
         Assert.Equal(0, app.Speed);
-        form.OnPauseClicked();
+        GuiTests.Click(form.PauseReplayButton);
         Assert.False(view.ReplayPausedByUser);
         Host.Step(0.1f);
         Assert.True(SyncQueue.instance.serverTime > pausedAt);
 
-        // Exit leaves for home at normal speed; the tool lets go of the form.
-        app.Speed = 4;
-        form.OnExitClicked();
+        // Exit, at speed 2, leaves for home at normal speed; the tool lets go of the form.
+        GuiTests.Click(form.SpeedChangeButton);
+        GuiTests.Click(form.ReturnHomeButton);
         Assert.Equal(1, app.Speed);
         Assert.Null(form.OnExitClicked);
         Assert.Null(form.OnSpeedClicked);
@@ -195,8 +195,10 @@ public class BattleTests
         Assert.True(view.DeployUnit(100, new Int2(-10, -10)));
         TestHost.StepUntil(() => BattleScene.Log.Contains("/M/"), 50, 0.1f);
 
-        // The end button's "yes": the deployed marine walks off for the retreat time, then the battle ends.
-        view.EndBattleImmediately();
+        // The retreat button and its box's "yes": the deployed marine walks off for the retreat time, then the battle
+        // ends.
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButtons>().RetreatButton);
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
         string log;
         Assert.True(BattleScene.RunToEnd(view, out log, 0.1f, 200));
         Assert.DoesNotContain("/A/", log);
@@ -216,7 +218,15 @@ public class BattleTests
         {
             BattleMapView view = BattleScene.Simulate(App.get, BattleScene.Battle(null, BaseWithCannon()));
             Assert.True(view.DeployUnit(100, new Int2(-10, -10)));
-            view.EndBattleImmediately();
+            // Once the command centre falls (a star: the battle string with a format that the locale would give), the end
+            // button and its box's "yes".
+            GlobalConstants.BattleString.OpponentShiledActivatedForHours = "Shield {0} h";
+            App.get.Speed = 10;
+            Assert.True(TestServer.Pump(() => view.Stars > 0, 0.1f, 100));
+            GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButtons>().EndBattleButton);
+            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+            Assert.True(box.Widget.Active);
+            GuiTests.Click(box.YesButton);
             FormBattleResult result = GUIBehaviour.get.FindForm<FormBattleResult>();
             Assert.True(TestServer.Pump(() => result.gameObject.activeSelf, 0.1f, 300));
             int sent = server.Syncs.Count;
@@ -225,6 +235,41 @@ public class BattleTests
             Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder && App.get.CityMapView != null, 0.1f, 300));
             Assert.Contains(server.Syncs.Skip(sent), s => s.ContainsKey("need_world") && Convert.ToInt32(s["need_world"]) != 0);
             Assert.False(result.gameObject.activeSelf);
+        }
+    }
+
+    /// <summary>The attack history's Scan asks the server for an opponent and the battle starts on its base; before it
+    /// begins, the battle's own Scan asks for the next one.</summary>
+    [Fact]
+    public void ScanStartsABattleOnTheServersOpponentAndTheBattlesScanOnTheNext()
+    {
+        Dictionary<string, object>[] opponents = { BattleScene.World(300, 0, BattleScene.Building(BattleScene.CC, 0, 0)), BaseWithCannon() };
+        int scans = 0;
+        // The command centre's history and scan commands (no rules of their own) beside its battle; a scan's reply
+        // carries the next opponent.
+        using (GameServer.Start(JsonWriter.Serialize(BattleScene.World(100, 0, BattleScene.Building(BattleScene.CC, 0, 0))), "builder_config.json", s =>
+        {
+            s.Config = s.Config.Replace("{\"configs\":{", "{\"configs\":{\"action_types\":{\"server\":[\"load_replays\",\"scan\"]},")
+                .Replace("{\"-1\":{\"battle\":", "{\"-1\":{\"check_cc_lvl\":[],\"load_replays\":[],\"scan\":[],\"battle\":");
+            s.OnSync = r => s.Reply(r, r.ContainsKey("actions") && ((IEnumerable<object>)r["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == "scan")
+                ? ",\"opponent\":" + JsonWriter.Serialize(opponents[scans++]) : "", "\"name\":\"Me\",");
+        }))
+        {
+            Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+            GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton);
+            FormScanAndHistory history = GUIBehaviour.get.FindForm<FormScanAndHistory>();
+            Assert.True(TestServer.Pump(() => history.Widget.Active, 0.1f, 30));
+
+            GuiTests.Click(GuiTests.Button(history, "Scan"));
+            Assert.True(TestServer.Pump(() => App.get.BattleMapView != null && App.get.BattleMapView.Initialized, 0.1f, 300));
+            Assert.Equal(AppState.Battle, App.get.AppState);
+            Assert.Single(App.get.BattleMapView.MapObjects);
+
+            BattleMapView first = App.get.BattleMapView;
+            GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButtons>().ScanButton);
+            Assert.True(TestServer.Pump(() => App.get.BattleMapView != null && App.get.BattleMapView != first && App.get.BattleMapView.Initialized, 0.1f, 300));
+            Assert.Equal(2, App.get.BattleMapView.MapObjects.Count);
+            Assert.Equal(2, scans);
         }
     }
 
