@@ -23,6 +23,7 @@ public static partial class Program
             Host.PrefabComponents[count] = new[] { "BubblesRotation", "ResourceHintBubble", "ObjectPropertiesCommon" };
         Host.PrefabComponents["800006.1"] = new[] { "UpgradeArrowView" };
         Host.PrefabComponents["800100.1"] = new[] { "AsteroidBubble", "BubblesRotation", "PureWidget" };
+        Host.PrefabComponents["90101.1"] = new[] { "HyperionAnimationController" };
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
@@ -48,12 +49,22 @@ public static partial class Program
             });
         // An asteroid's bubble: the avatar group's button.
         Prefab("800100.1", go => Button(go.GetComponent<AsteroidBubble>().AvatarBubbleGroup.gameObject, "AvatarButtonClicked"));
+        // The ship model (the blur screen's): its animated root under the model, each looping its default clip.
+        Prefab("90101.1", go =>
+        {
+            GameObject root = Child<Animation>(go, "RootAnimation").gameObject;
+            go.GetComponent<HyperionAnimationController>().RootAnimation = root;
+            root.animation.clip = go.AddComponent<Animation>().clip = new AnimationClip();
+        });
         Prefab("AccountItemWidget", go => Button(go, "AccountItem"));
         Prefab("AttackHistoryItemWidget", go =>
         {
             var row = go.GetComponent<AttackHistoryItemWidget>();
             Message(row.ReplayButton, "Replay");
             Message(row.RevengeButton, "Revenge");
+            Message(row.ScrollLeftButton, "ScrollLeft");
+            Message(row.ScrollRightButton, "ScrollRight");
+            Button(go, "ItemMenu");
             // The lost units' panel holds a few unit cells.
             row.LostUnitItemPrefab.Transform.Width = RowSize;
             row.LostUnitsPanel.Transform.Width = ListSize;
@@ -108,10 +119,18 @@ public static partial class Program
             Rows(form.Scroll, "EditBaseItemWidget");
         });
         Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
+        Prefab("FormBattleButtons", go =>
+        {
+            FormBattleButtons form = go.GetComponent<FormBattleButtons>();
+            Message(form.ScanButton, "Scan");
+            Message(form.RetreatButton, "Retreat");
+            Message(form.EndBattleButton, "EndBattle");
+        });
         Prefab("FormBattleResult", go =>
         {
             FormBattleResult form = go.GetComponent<FormBattleResult>();
             Message(form.ContinueButton, "Exit");
+            Message(form.ShareFBButton, "Share");
             // Each counter's label, with the text child the editor saved: the counter reads it in its Awake.
             foreach (SmoothTextCounter counter in new[] { form.overallDamageSprite, form.mineralsSprite, form.uraniumSprite, form.goldOreSprite, form.fameSprite, form.crystalSprite })
             {
@@ -122,7 +141,12 @@ public static partial class Program
             Stars(form.StarsAnimator);
             Rows(form.DeployedUnitsList, "LostUnitWidget");
         });
-        Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
+        Prefab("FormBlurScreen", go =>
+        {
+            FormBlurScreen form = go.GetComponent<FormBlurScreen>();
+            form.PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>();
+            Message(form.ReturnHomeButton, "ReturnHomeClicked");
+        });
         // The selected mission's start button carries the mission's id and sends Attack.
         Prefab("FormCampaign", go =>
         {
@@ -131,8 +155,15 @@ public static partial class Program
             start.gameObject.AddComponent<PureContent>();
             Message(start, "Attack");
             Rows(form.CampaignScrollList, "MissionItemWidget");
+            Button(go, "Close");
         });
-        Prefab("FormCampaignAsteroidsButtons", go => Message(go.GetComponent<FormCampaignAsteroidsButtons>().FightButton, "FightClicked"));
+        Prefab("FormCampaignAsteroidsButtons", go =>
+        {
+            FormCampaignAsteroidsButtons form = go.GetComponent<FormCampaignAsteroidsButtons>();
+            Message(form.FightButton, "FightClicked");
+            Message(form.HomeButton, "HomeClicked");
+            Message(form.BattleLogButton, "BattleLogClicked");
+        });
         PulsingButton("FormCampaignButton", "Campaign");
         Prefab("FormConnectMessage", go => Button(go, "Ok"));
         Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0.5f, 1));
@@ -159,6 +190,7 @@ public static partial class Program
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
             Button(go, "CloseClicked");
         });
+        Prefab("FormDron", go => Button(go, "MoreDrones"));
         Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
         PulsingButton("FormEarnRedminsButton", "Tasks");
         Prefab("FormFbPermissions", go =>
@@ -258,7 +290,25 @@ public static partial class Program
             form.OrderQueueItem.RemoveButton.gameObject.AddComponent<PureContent>();
             Button(go, "Close");
         });
-        Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
+        Prefab("FormPlayAgain", go =>
+        {
+            FormPlayAgain form = go.GetComponent<FormPlayAgain>();
+            Message(form.ReturnHomeButton, "ReturnHomeButtonClicked");
+            Message(form.ShareReplayButton, "Share");
+            Button(go, "ReplayButtonClicked");
+        });
+        Prefab("FormPlayingReplay", go =>
+        {
+            FormPlayingReplay form = go.GetComponent<FormPlayingReplay>();
+            Stars(form.starsAnimator);
+            Message(form.SpeedChangeButton, "SpeedChangeButtonClicked");
+            Message(form.PauseReplayButton, "Pause");
+            Message(form.ReturnHomeButton, "ReturnHomeButtonClicked");
+            Message(form.ShareReplayButton, "Share");
+            Button(go, "SaveTime");
+            Button(go, "LoadTime");
+            Button(go, "RunInChecker");
+        });
         Prefab("FormPopup", go =>
         {
             var form = go.GetComponent<FormPopup>();
@@ -279,13 +329,24 @@ public static partial class Program
         });
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
         PulsingButton("FormRecommendAchButton", "Clicked");
-        Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
+        Prefab("FormReinforceConfirmation", go =>
+        {
+            FormReinforceConfirmation form = go.GetComponent<FormReinforceConfirmation>();
+            Rows(form.ReinforceUnitsScroll, "ReinforceItemWidget");
+            Message(form.ReinforceButton, "ReinforceButtonClicked");
+            Message(form.ChangeButton, "ChangeButtonClicked");
+            Button(go, "CloseClicked");
+        });
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormRestartApp", go => Button(go, "Restart"));
         Prefab("FormScanAndHistory", go =>
         {
-            Rows(go.GetComponent<FormScanAndHistory>().Scroll, "AttackHistoryItemWidget");
+            FormScanAndHistory form = go.GetComponent<FormScanAndHistory>();
+            Rows(form.Scroll, "AttackHistoryItemWidget");
+            Message(form.DefenceLogButton, "DefenceLog");
+            Message(form.AttackLogButton, "AttackLog");
             Button(go, "Close");
+            Button(go, "Scan");
         });
         Prefab("FormSearchJoinCreateSquad", go =>
         {
@@ -330,6 +391,15 @@ public static partial class Program
             Button(go, "OnFAQClicked");
         });
         Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
+        Prefab("FormSharingReplay", go =>
+        {
+            FormSharingReplay form = go.GetComponent<FormSharingReplay>();
+            Message(form.SquadButton, "ShareToSquadClicked");
+            Message(form.FacebookButton, "ShareToFacebookClicked");
+            Message(form.GoogleButton, "ShareToGoogleClicked");
+            Message(form.TwitterButton, "ShareToTwitterClicked");
+            Button(go, "CloseShareReplayForm");
+        });
         Prefab("FormShop", go =>
         {
             // One tile and icon per ShopCategory, in the enum's order, each naming its category.
@@ -422,6 +492,15 @@ public static partial class Program
             effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
             effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
         });
+        Prefab("FormUnitsLimit", go =>
+        {
+            FormUnitsLimit form = go.GetComponent<FormUnitsLimit>();
+            Message(form.ReinforcementButton, "ReinforceAllClicked");
+            Message(form.EnergyReinforcementButton, "EnergyReinforceAllClicked");
+            Button(go, "ShipClicked");
+            Button(go, "UnitsLimitBorderClicked");
+        });
+        Prefab("FormVisit", go => Message(go.GetComponent<FormVisit>().ReturnHomeButton, "ReturnHomeButtonClicked"));
         // The sound button shows on or off; either sends the switch.
         Prefab("FormWebSettingsButton", go =>
         {
