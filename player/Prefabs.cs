@@ -34,6 +34,7 @@ public static partial class Program
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
         Host.PrefabComponents["LineScaleWidget"] = new[] { "PureWidget" };
         Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
+        Host.PrefabComponents["TaskItemWidget"] = new[] { "StarsAnimator" };
 
         // A bar's full width: the part left (hit points, progress) scales it.
         Prefab("800000.1", go => go.GetComponent<HitpointsBubble>().ProgressSprite.Transform.Width = RowSize);
@@ -104,6 +105,7 @@ public static partial class Program
             Message(form.SaveButton, "SaveAndReturn");
             Message(form.ReturnButton, "ReturnWithoutSaving");
             Message(form.RemoveAllButton, "RemoveAll");
+            Message(form.EraseModeButton, "EraseMode");
             Rows(form.Scroll, "EditBaseItemWidget");
         });
         Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
@@ -137,7 +139,11 @@ public static partial class Program
             FormCampaignButton button = go.GetComponent<FormCampaignButton>();
             PulsingButton(button.Button, button.Pulse, "Campaign");
         });
-        Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1));
+        Prefab("FormCursorMarker", go =>
+        {
+            go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0, 0, 0.5f, 1);
+            Button(go, "ArrowClicked");
+        });
         Prefab("FormCustomWindow", go =>
         {
             var form = go.GetComponent<FormCustomWindow>();
@@ -146,8 +152,31 @@ public static partial class Program
                 form.Buttons.Add(Button(go, "Button"));
                 form.ButtonTexts.Add(Child<PureFXFLabelWidget>(form.Buttons[i].gameObject, "Text"));
             }
+            Message(form.ButtonCloseSprite, "CloseClicked");
         });
-        Prefab("FormDebugPanel", go => Rows(go.GetComponent<FormDebugPanel>().Scroll, "DebugPanelElementItem"));
+        // The label test's two switches (each handler reads its own box) and its buttons.
+        Prefab("FormDebugFormatTable", go =>
+        {
+            var form = go.GetComponent<FormDebugFormatTable>();
+            Message(form.EnableCheckBox, "EnableClicked");
+            Message(form.AnimateCheckBox, "AnimateClicked");
+            Button(go, "AddSpriteFonts");
+            Button(go, "RemoveSpriteFonts");
+            Button(go, "CloseDialog");
+        });
+        Prefab("FormDebugInfo", go =>
+        {
+            Message(go.GetComponent<FormDebugInfo>().TestNoConsumeCheckBox, "TestNoConsume");
+            Button(go, "Close");
+        });
+        Prefab("FormDebugPanel", go =>
+        {
+            var form = go.GetComponent<FormDebugPanel>();
+            Rows(form.Scroll, "DebugPanelElementItem");
+            Message(form.BackButton, "DebugPanelBackButtonClicked");
+            Message(form.HomeButton, "DebugPanelHomeButtonClicked");
+            Button(go, "CloseDebugPanel");
+        });
         Prefab("FormDeployUnits", go =>
         {
             FormDeployUnits form = go.GetComponent<FormDeployUnits>();
@@ -160,7 +189,12 @@ public static partial class Program
             form.UnitsCountInTheRow = 4;
             Message(form.DonateUnitsPrefab.OrderButton, "OnDonateUnitClicked");
         });
-        Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
+        Prefab("FormEarnRedmins", go =>
+        {
+            Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget");
+            Button(go, "Close");
+            Button(go, "ShowAchievements");
+        });
         Prefab("FormEarnRedminsButton", go =>
         {
             FormEarnRedminsButton button = go.GetComponent<FormEarnRedminsButton>();
@@ -214,6 +248,11 @@ public static partial class Program
             var form = go.GetComponent<FormMessageBoxYesNo>();
             Message(form.YesButton, "ButtonYesClicked");
             Button(go, "ButtonNoClicked");
+        });
+        Prefab("FormMessageForBeginners", go =>
+        {
+            Button(go, "Close");
+            Button(go, "Ok");
         });
         // A unit's order and info buttons carry its class id (the order button sends ItemClicked); a queue slot's remove
         // button, its place in the queue.
@@ -291,6 +330,11 @@ public static partial class Program
             Button(go, "CloseDialog");
         });
         Prefab("FormShopButton", go => Message(go.GetComponent<FormShopButton>().Button, "OpenDialog"));
+        Prefab("FormSkipTutorial", go =>
+        {
+            Button(go, "onFacebookClicked");
+            Button(go, "onSkipClicked");
+        });
         Prefab("FormSquadButton", go => Message(go.GetComponent<FormSquadButton>().SquadButton, "Squad"));
         Prefab("FormSquadControl", go =>
         {
@@ -309,12 +353,16 @@ public static partial class Program
             Message(form.JoinButton, "Join");
             Button(go, "Back");
         });
-        // The quests' list, at its full height when no recommended quest leads it.
+        // The quests' list, at its full height when no recommended quest leads it; the reward's counter, placed as a
+        // widget.
         Prefab("FormTaskManager", go =>
         {
             FormTaskManager form = go.GetComponent<FormTaskManager>();
             Rows(form.AllQuestsScrollList, "TaskItemWidget");
             form.AllQuestsScrollListDefaultHeight = ListSize;
+            form.RewardAnimationPrefab.gameObject.AddComponent<PureWidget>();
+            Button(go, "Close");
+            Button(go, "ShowAchievements");
         });
         Prefab("FormTasksButton", go =>
         {
@@ -343,17 +391,17 @@ public static partial class Program
         Prefab("FormTutorial", go =>
         {
             FormTutorial form = go.GetComponent<FormTutorial>();
-            Message(form.ContinueButton, "Ok");
+            ParamsButtons(form);
             form.MessageSprite.transform.parent = Child<PureWidget>(form.TextGroup.gameObject, "Box").transform;
             // The shown text fades in where it sits.
             form.TextPositionCurve.AddKey(0.3f, 0);
-            form.TextAlphaCurve = Curve(0, 0, 0.3f, 1);
             NPCEffect effect = form.NPCEffect;
             effect.LinesEffect = new NPCEffect.LinesEffectConfig { Lines = Child<PureResourceSprite>(effect.gameObject, "Lines") };
             effect.LinesNoiseEffect = new NPCEffect.LinesNoiseEffectConfig { LinesNoise = Child<PureResourceSprite>(effect.gameObject, "LinesNoise") };
             effect.IconEffect = new NPCEffect.IconEffectConfig { Icon = Child<PureResourceSprite>(effect.gameObject, "Icon") };
             effect.NoiseEffect = new NPCEffect.NoiseEffectConfig { Noise = Child<PureResourceSprite>(effect.gameObject, "Noise") };
         });
+        Prefab("FormWithParams", go => ParamsButtons(go.GetComponent<FormWithParams>()));
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
         // A mission on the campaign map: its attack and select buttons carry the mission's id.
@@ -372,13 +420,14 @@ public static partial class Program
             row.InfoBackButton.gameObject.AddComponent<PureContent>();
         });
         Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
-        // A quest row: its reward button carries the quest's id and sends GetReward.
+        // A quest row: its reward, challenge and optional step buttons carry the quest's (or challenge's) id; its stars.
         Prefab("TaskItemWidget", go =>
         {
             TaskItemWidget row = go.GetComponent<TaskItemWidget>();
-            row.Transform.Height = RowSize;
-            row.AchievementClaimRewardButton.gameObject.AddComponent<PureContent>();
-            Message(row.AchievementClaimRewardButton, "GetReward");
+            Message(row.AchievementClaimRewardButton, "GetReward").gameObject.AddComponent<PureContent>();
+            Message(row.ButtonOfferChallenge, "OfferChallenge").gameObject.AddComponent<PureContent>();
+            Message(row.AchievementOptionalStepButton, "OptionalStep").gameObject.AddComponent<PureContent>();
+            Stars(go.GetComponent<StarsAnimator>());
         });
         Prefab("UnitOrderItemWidget_Normal", go => Message(go.GetComponent<UnitOrderItemWidget_Normal>().InfoButton, "ItemInfoClicked"));
     }
@@ -440,6 +489,15 @@ public static partial class Program
     {
         Message(button, message);
         pulse.AlphaCurve = Curve(0, 1, 0.5f, 0.3f, 1, 1);
+    }
+
+    /// <summary>A message form's buttons (the tutorial's too): continue, second, close, and the force close.</summary>
+    static void ParamsButtons(FormWithParams form)
+    {
+        Message(form.ContinueButton, "Ok");
+        Message(form.SecondButton, "SecondButton");
+        Message(form.CloseButton, "Close");
+        Button(form.gameObject, "ForceClose");
     }
 
     /// <summary>A curve through the given (time, value) pairs.</summary>

@@ -36,7 +36,7 @@ public static partial class Program
 
     /// <summary>
     /// The entry scene: the game camera with its controls and cameras, GUIBehaviour with its form list, the land's grid
-    /// overlay, and App with AtlasManager beside it. Each object is filled in while inactive, as a scene file sets serialized values before
+    /// overlay, the debug panel's swipe, and App with AtlasManager beside it. Each object is filled in while inactive, as a scene file sets serialized values before
     /// Awake, then they are activated in that order. The GUI camera (PureCamera) needs no serialized value: its
     /// singleton makes it on first use.
     /// </summary>
@@ -76,6 +76,11 @@ public static partial class Program
         chess.ChessSampleBrightFadeInCurve = Curve(0, 0, 0.5f, 1);
         chess.ChessSampleBrightFadeOutCurve = Curve(0, 1, 0.5f, 0);
 
+        // The debug panel's edge swipe, which a link with the dip flag turns on, in this scene.
+        GameObject debug = Inactive("DebugInfo");
+        debug.AddComponent<DebugInfoInitializer>();
+        debug.AddComponent<DebugInfo>().EnableInScene = Application.loadedLevelName;
+
         GameObject app = Inactive("App");
         app.AddComponent<AtlasManager>();
         app.AddComponent<App>();
@@ -83,6 +88,7 @@ public static partial class Program
         gameCamera.SetActive(true);
         gui.SetActive(true);
         grid.SetActive(true);
+        debug.SetActive(true);
         app.SetActive(true);
     }
 

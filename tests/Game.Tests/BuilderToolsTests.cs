@@ -63,11 +63,7 @@ public class BuilderToolsTests : IDisposable
     {
         App app = Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}");
         var preview = JsonReader.Deserialize<Dictionary<string, object>>(Resource(file));
-        FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
-        // As the edge swipe opens it: the root's seven groups, four rows in view.
-        panel.Widget.Active = true;
-        panel.Init();
-        Assert.True(TestHost.StepUntil(() => panel.Scroll.ElementsList.Count(r => r.Index >= 0) == 4, 10));
+        FormDebugPanel panel = OpenPanel();
         Pick(panel, "#G[MISC]##");
         Pick(panel, entry);
 
@@ -79,6 +75,26 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(((Dictionary<string, object>)preview["map"]).Keys, ((Dictionary<string, object>)LibModel.get.world["map"]).Keys);
         Assert.True(LibModel.get.TutorialCompleted());
         Assert.True(TestHost.StepUntil(() => app.CityMapView != null && app.CityMapView.ActiveTool is MainBuilderTool, 60));
+    }
+
+    /// <summary>The debug panel's back button returns to the group it came from, home to the root (where both hide),
+    /// and its close button hides the panel.</summary>
+    [Fact]
+    public void DebugPanel_BackAndHomeButtonsLeaveTheGroupAndCloseHidesThePanel()
+    {
+        Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}");
+        FormDebugPanel panel = OpenPanel();
+        Pick(panel, "#G[MISC]##");
+        Pick(panel, "#G[REVIEW]##");
+
+        GuiTests.Click(panel.BackButton);
+        Assert.Contains(panel.Scroll.ItemsData.Cast<DebugPanelElement>(), e => e.Title == "#G[REVIEW]##");
+        Assert.True(panel.HomeButton.Active);
+        GuiTests.Click(panel.HomeButton);
+        Assert.Contains(panel.Scroll.ItemsData.Cast<DebugPanelElement>(), e => e.Title == "#G[MISC]##");
+        Assert.False(panel.BackButton.Active);
+        GuiTests.Click(GuiTests.Button(panel, "CloseDebugPanel"));
+        Assert.False(panel.Widget.Active);
     }
 
     /// <summary>
@@ -103,6 +119,16 @@ public class BuilderToolsTests : IDisposable
         Assert.True(TestHost.StepUntil(flyBy.Initialized, 30));
         flyBy.Play();
         Assert.True(flyBy.Playing);
+    }
+
+    /// <summary>The debug panel as the edge swipe opens it: the root's seven groups, four rows in view.</summary>
+    static FormDebugPanel OpenPanel()
+    {
+        FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
+        panel.Widget.Active = true;
+        panel.Init();
+        Assert.True(TestHost.StepUntil(() => panel.Scroll.ElementsList.Count(r => r.Index >= 0) == 4, 10));
+        return panel;
     }
 
     /// <summary>A row of the panel's current level, as its item calls it.</summary>
@@ -338,7 +364,7 @@ public class BuilderToolsTests : IDisposable
 
     /// <summary>
     /// The earn button (feature earn_redmine) opens the earn-redmins screen with the world's quest; its reward button
-    /// runs get_quest_reward through the rules: a finished quest pays and is marked rewarded, an unfinished one
+    /// runs get_quest_reward through the rules (Data/): a finished quest pays and is marked rewarded, an unfinished one
     /// changes nothing.
     /// </summary>
     [Theory]
@@ -350,13 +376,6 @@ public class BuilderToolsTests : IDisposable
         {
             At(c, "features")["earn_redmine"] = Step("NONE_prod", 1);
             At(c, "quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
-            At(c, "actions", "command_center", "-1")["get_quest_reward"] = new[]
-            {
-                Step("modifier", "read_model", "p1", "quests", "p2", "@quest_id", "p3", "status", "name", "status"),
-                Step("modifier", "check_param", "expected", 2, "actual", "@status", "error_message", "quest not finished"),
-                Step("modifier", "update", "class", "quests", "object", "@quest_id", "name", "rewarded", "value", 1),
-                Step("modifier", "add", "class", "user", "object", "resources", "name", "spice", "value", 5),
-            };
         }, w => w["quests"] = Step("501", Step("status", status)));
 
         GUIBehaviour.get.FindForm<FormEarnRedminsButton>().Button.SendClickedMessage();
@@ -382,17 +401,33 @@ public class BuilderToolsTests : IDisposable
         return Assert.Single(list.ElementsList.Cast<TaskItemWidget>(), r => r.ScrollItemData == quest);
     }
 
-    /// <summary>The tasks button opens the task manager, whose list makes a row for the world's started achievement.</summary>
+    /// <summary>
+    /// The tasks button opens the task manager on the world's finished achievement: its star plays, then its reward
+    /// button shows; the reward pays through the rules, the achievement's next step takes the row, and Close closes
+    /// the manager.
+    /// </summary>
     [Fact]
-    public void Tasks_ButtonOpensTheTaskManagerWithARowForTheWorldsQuest()
+    public void Tasks_ButtonOpensTheTaskManagerWhoseRewardButtonPaysAndShowsTheNextStep()
     {
-        BuilderMapView view = Started();
+        BuilderMapView view = Started(c =>
+        {
+            At(c, "quests", "500")["stars"] = 1;
+            At(c, "quests")["502"] = Step("type", "achievement", "name", "Build", "min_level", 1, "stars", 2);
+        }, w => w["quests"] = Step("500", Step("status", 2), "502", Step("status", 1)));
 
-        GUIBehaviour.get.FindForm<FormTasksButton>().Button.SendClickedMessage();
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormTasksButton>().Button);
         Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is TaskManagerTool, 10));
         FormTaskManager form = GUIBehaviour.get.FindForm<FormTaskManager>();
         Assert.True(form.Widget.Active);
-        QuestRow(form.AllQuestsScrollList, 500);
+        TaskItemWidget row = QuestRow(form.AllQuestsScrollList, 500);
+        Assert.True(TestHost.StepUntil(() => row.AchievementClaimRewardButton.Active, 30));
+        GuiTests.Click(row.AchievementClaimRewardButton);
+
+        Assert.Equal(105, RulesWorld.Get("user", "resources", "spice"));
+        QuestRow(form.AllQuestsScrollList, 502);
+        GuiTests.Click(GuiTests.Button(form, "Close"));
+        Assert.Null(view.ActiveTool.ChildTool);
+        Assert.False(form.Widget.Active);
     }
 
     /// <summary>Two campaign missions in config, and execute_quest: a started or finished mission runs.</summary>
@@ -519,16 +554,19 @@ public class BuilderToolsTests : IDisposable
     /// <summary>
     /// A started achievement with a recommendation dialog (config recommended_ach_dialogs) brings the recommendation
     /// button; it opens the dialog with its text, and Ok points the beginner's arrow at the class and action the
-    /// dialog names and closes.
+    /// dialog names and closes; its close button closes it pointing at nothing.
     /// </summary>
-    [Fact]
-    public void RecommendedAchievement_OkPointsTheArrowAtTheDialogsClassAndAction()
+    [Theory]
+    [InlineData("Ok", 20100, "upgrade")]
+    [InlineData("Close", -1, "")]
+    public void RecommendedAchievement_OkPointsTheArrowAtTheDialogsClassAndActionAndCloseDoesNot(string pressed, int classId, string action)
     {
         BuilderMapView view = Started(c =>
         {
             c["quests"] = Step("701", Step("type", "achievement", "name", "Collector", "description", "Upgrade it", "min_level", 1));
             c["recommended_ach_dialogs"] = Step("701",
-                Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false));
+                Step("description", "Try this: {0}", "avatar", "ally", "arrow_class_id", 20100, "arrow_action", "upgrade", "move_to_obj", false,
+                    "close_button", true));
         }, w => w["quests"] = Step("701", Step("status", 1)));
         FormRecommendAchButton button = GUIBehaviour.get.FindForm<FormRecommendAchButton>();
         Assert.True(TestServer.Pump(() => button.Widget.Active, 0.5f, 30));
@@ -537,10 +575,10 @@ public class BuilderToolsTests : IDisposable
         Assert.IsType<RecommendedAchDialogsTool>(view.ActiveTool.ChildTool);
         FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
-        form.ContinueButton.SendClickedMessage();
+        GuiTests.Click(GuiTests.Button(form, pressed));
 
-        Assert.Equal(20100, view.HighlightClassId);
-        Assert.Equal("upgrade", view.HighlightAction);
+        Assert.Equal(classId, view.HighlightClassId);
+        Assert.Equal(action, view.HighlightAction);
         Assert.Null(view.ActiveTool.ChildTool);
     }
 

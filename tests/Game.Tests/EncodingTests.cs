@@ -48,6 +48,19 @@ public class EncodingTests : IDisposable
         Assert.Equal("7", URLSchemeManager.get.WebJSAssetsVersion);
     }
 
+    /// <summary>A link with the dip flag, in the game started as its user runs it: the debug panel's edge swipe gets
+    /// its handler.</summary>
+    [Fact]
+    public void TheUrlSchemeDipFlagTurnsOnTheDebugPanelsSwipe()
+    {
+        using (GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}"))
+        {
+            URLSchemeManager.get.update(URLSchemeManager.APP_URL_SCHEME + "://open?data=" + DataParam("{\"flags\":{\"dip\":true}}"));
+
+            Assert.NotNull(((DebugInfoInitializer)UnityEngine.Object.FindObjectOfType(typeof(DebugInfoInitializer))).OpenFormCallback);
+        }
+    }
+
     [Theory]
     [InlineData("%%%")]
     [InlineData("AAAAAAAAAAAAAAAAAAAAAA")]
