@@ -21,6 +21,8 @@ public class BuilderToolsTests : IDisposable
         if (server != null) server.Dispose();
         // The mission label the locale gives (a static text of the code's).
         GlobalConstants.TaskNames.MissionIdFormat = null;
+        // The tutorial's version a config gave (a static of the code's).
+        ConfigConstants.tutor_version = 1;
     }
 
     /// <summary>The start program's scene with the test key and the game server's world, in the builder.</summary>
@@ -632,6 +634,25 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(FormTutorial.Avatars.ally, form.Avatar);
         Assert.True(TestServer.Pump(() => server.Actions.Any(a => (string)a["cmd"] == "execute_quest"), 0.1f, 700));
         Assert.Equal(1, server.Actions.Single(a => (string)a["cmd"] == "execute_quest")["quest_id"]);
+    }
+
+    /// <summary>
+    /// A new player's tutorial of version 2, with the forms the world allows: the skip prompt shows after its delay; its
+    /// skip button asks, and Yes sends skip_tutorial.
+    /// </summary>
+    [Fact]
+    public void TheTutorialsSkipButtonAsksAndYesSkipsIt()
+    {
+        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":0},\"allowed_forms\":{\"FormSkipTutorial\":1,\"FormMessageBoxYesNo\":1}},\"map\":{}}",
+            "tutorial_config.json", s => s.Config = s.Config.Replace("\"breadcrumb\"", "\"constants\":{\"tutor_version\":{\"value\":2}},\"breadcrumb\""));
+        FormSkipTutorial skip = GUIBehaviour.get.FindForm<FormSkipTutorial>();
+        Assert.True(TestServer.Pump(() => skip.Widget.Active, 0.5f, 60));
+
+        GuiTests.Click(GuiTests.Button(skip, "onSkipClicked"));
+        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(ask.Widget.Active);
+        GuiTests.Click(ask.YesButton);
+        Assert.True(TestServer.Pump(() => server.Actions.Any(a => (string)a["cmd"] == "skip_tutorial"), 0.1f, 300));
     }
 
     #endregion
