@@ -35,6 +35,7 @@ public static partial class Program
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
         Host.PrefabComponents["LineScaleWidget"] = new[] { "PureWidget" };
         Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
+        Host.PrefabComponents["TaskItemWidget"] = new[] { "StarsAnimator" };
 
         // A bar's full width: the part left (hit points, progress) scales it.
         Prefab("800000.1", go => go.GetComponent<HitpointsBubble>().ProgressSprite.Transform.Width = RowSize);
@@ -116,6 +117,7 @@ public static partial class Program
             Message(form.SaveButton, "SaveAndReturn");
             Message(form.ReturnButton, "ReturnWithoutSaving");
             Message(form.RemoveAllButton, "RemoveAll");
+            Message(form.EraseModeButton, "EraseMode");
             Rows(form.Scroll, "EditBaseItemWidget");
         });
         Prefab("FormBattleButton", go => Message(go.GetComponent<FormBattleButton>().BattleButton, "Battle"));
@@ -166,7 +168,11 @@ public static partial class Program
         });
         PulsingButton("FormCampaignButton", "Campaign");
         Prefab("FormConnectMessage", go => Button(go, "Ok"));
-        Prefab("FormCursorMarker", go => go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0.5f, 1));
+        Prefab("FormCursorMarker", go =>
+        {
+            go.GetComponent<FormCursorMarker>().AlphaCurve = Curve(0.5f, 1);
+            Button(go, "ArrowClicked");
+        });
         Prefab("FormCustomWindow", go =>
         {
             var form = go.GetComponent<FormCustomWindow>();
@@ -175,8 +181,31 @@ public static partial class Program
                 form.Buttons.Add(Button(go, "Button"));
                 form.ButtonTexts.Add(Child<PureFXFLabelWidget>(form.Buttons[i].gameObject, "Text"));
             }
+            Message(form.ButtonCloseSprite, "CloseClicked");
         });
-        Prefab("FormDebugPanel", go => Rows(go.GetComponent<FormDebugPanel>().Scroll, "DebugPanelElementItem"));
+        // The label test's two switches (each handler reads its own box) and its buttons.
+        Prefab("FormDebugFormatTable", go =>
+        {
+            var form = go.GetComponent<FormDebugFormatTable>();
+            Message(form.EnableCheckBox, "EnableClicked");
+            Message(form.AnimateCheckBox, "AnimateClicked");
+            Button(go, "AddSpriteFonts");
+            Button(go, "RemoveSpriteFonts");
+            Button(go, "CloseDialog");
+        });
+        Prefab("FormDebugInfo", go =>
+        {
+            Message(go.GetComponent<FormDebugInfo>().TestNoConsumeCheckBox, "TestNoConsume");
+            Button(go, "Close");
+        });
+        Prefab("FormDebugPanel", go =>
+        {
+            var form = go.GetComponent<FormDebugPanel>();
+            Rows(form.Scroll, "DebugPanelElementItem");
+            Message(form.BackButton, "DebugPanelBackButtonClicked");
+            Message(form.HomeButton, "DebugPanelHomeButtonClicked");
+            Button(go, "CloseDebugPanel");
+        });
         Prefab("FormDeployUnits", go =>
         {
             FormDeployUnits form = go.GetComponent<FormDeployUnits>();
@@ -191,7 +220,12 @@ public static partial class Program
             Button(go, "CloseClicked");
         });
         Prefab("FormDron", go => Button(go, "MoreDrones"));
-        Prefab("FormEarnRedmins", go => Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget"));
+        Prefab("FormEarnRedmins", go =>
+        {
+            Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget");
+            Button(go, "Close");
+            Button(go, "ShowAchievements");
+        });
         PulsingButton("FormEarnRedminsButton", "Tasks");
         Prefab("FormFbPermissions", go =>
         {
@@ -271,6 +305,11 @@ public static partial class Program
             var form = go.GetComponent<FormMessageBoxYesNo>();
             Message(form.YesButton, "ButtonYesClicked");
             Button(go, "ButtonNoClicked");
+        });
+        Prefab("FormMessageForBeginners", go =>
+        {
+            Button(go, "Close");
+            Button(go, "Ok");
         });
         // The input box sits in the input group, shown only when the dialog asks for text.
         Prefab("FormMessageInputYesNo", go =>
@@ -418,6 +457,11 @@ public static partial class Program
             Button(go, "CloseDialog");
         });
         Prefab("FormShopButton", go => Message(go.GetComponent<FormShopButton>().Button, "OpenDialog"));
+        Prefab("FormSkipTutorial", go =>
+        {
+            Button(go, "onFacebookClicked");
+            Button(go, "onSkipClicked");
+        });
         Prefab("FormSocialConnect", go =>
         {
             var form = go.GetComponent<FormSocialConnect>();
@@ -446,12 +490,16 @@ public static partial class Program
             foreach (string message in new[] { "Back", "Close" }.Concat(SquadSettingsButtons))
                 Button(go, message);
         });
-        // The quests' list, at its full height when no recommended quest leads it.
+        // The quests' list, at its full height when no recommended quest leads it; the reward's counter, placed as a
+        // widget.
         Prefab("FormTaskManager", go =>
         {
             FormTaskManager form = go.GetComponent<FormTaskManager>();
             Rows(form.AllQuestsScrollList, "TaskItemWidget");
             form.AllQuestsScrollListDefaultHeight = ListSize;
+            form.RewardAnimationPrefab.gameObject.AddComponent<PureWidget>();
+            Button(go, "Close");
+            Button(go, "ShowAchievements");
         });
         PulsingButton("FormTasksButton", "Tasks");
         Prefab("FormTechLab", go =>
@@ -481,11 +529,10 @@ public static partial class Program
         Prefab("FormTutorial", go =>
         {
             FormTutorial form = go.GetComponent<FormTutorial>();
-            Message(form.ContinueButton, "Ok");
+            ParamsButtons(form);
             form.MessageSprite.transform.parent = Child<PureWidget>(form.TextGroup.gameObject, "Box").transform;
             // The shown text fades in where it sits.
             form.TextPositionCurve.AddKey(0.3f, 0);
-            form.TextAlphaCurve = Curve(0, 0, 0.3f, 1);
             NPCEffect effect = form.NPCEffect;
             effect.LinesEffect = new NPCEffect.LinesEffectConfig { Lines = Child<PureResourceSprite>(effect.gameObject, "Lines") };
             effect.LinesNoiseEffect = new NPCEffect.LinesNoiseEffectConfig { LinesNoise = Child<PureResourceSprite>(effect.gameObject, "LinesNoise") };
@@ -511,6 +558,7 @@ public static partial class Program
             Button(go, "ZoomInClicked");
             Button(go, "ZoomOutClicked");
         });
+        Prefab("FormWithParams", go => ParamsButtons(go.GetComponent<FormWithParams>()));
         // A row of two friends, each with its menu button.
         Prefab("FriendsWidget", go =>
         {
@@ -536,13 +584,14 @@ public static partial class Program
             row.InfoBackButton.gameObject.AddComponent<PureContent>();
         });
         Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
-        // A quest row: its reward button carries the quest's id and sends GetReward.
+        // A quest row: its reward, challenge and optional step buttons carry the quest's (or challenge's) id; its stars.
         Prefab("TaskItemWidget", go =>
         {
             TaskItemWidget row = go.GetComponent<TaskItemWidget>();
-            row.Transform.Height = RowSize;
-            row.AchievementClaimRewardButton.gameObject.AddComponent<PureContent>();
-            Message(row.AchievementClaimRewardButton, "GetReward");
+            Message(row.AchievementClaimRewardButton, "GetReward").gameObject.AddComponent<PureContent>();
+            Message(row.ButtonOfferChallenge, "OfferChallenge").gameObject.AddComponent<PureContent>();
+            Message(row.AchievementOptionalStepButton, "OptionalStep").gameObject.AddComponent<PureContent>();
+            Stars(go.GetComponent<StarsAnimator>());
         });
         Prefab("UnitOrderItemWidget_Normal", go => Message(go.GetComponent<UnitOrderItemWidget_Normal>().InfoButton, "ItemInfoClicked"));
     }
@@ -611,6 +660,15 @@ public static partial class Program
             Message(go.GetComponentInChildren<PureButton>(), message);
             go.GetComponentInChildren<SpritePulse>().AlphaCurve = Curve(1, 1);
         });
+    }
+
+    /// <summary>A message form's buttons (the tutorial's too): continue, second, close, and the force close.</summary>
+    static void ParamsButtons(FormWithParams form)
+    {
+        Message(form.ContinueButton, "Ok");
+        Message(form.SecondButton, "SecondButton");
+        Message(form.CloseButton, "Close");
+        Button(form.gameObject, "ForceClose");
     }
 
     /// <summary>A curve through the given (time, value) pairs.</summary>
