@@ -26,6 +26,7 @@ public static partial class Program
         Host.PrefabComponents["BackLayerHelper.1"] = new[] { "BackLayerCustomPlateProp" };
         Host.PrefabComponents["BattleMapView"] = new[] { "MeshFilter", "MeshRenderer" };
         Host.PrefabComponents["BuilderMapView"] = new[] { "MeshFilter", "MeshRenderer" };
+        Host.PrefabComponents["crystal_drop.1"] = new[] { "CrystalDropEffectViewController" };
         Host.PrefabComponents["FieldInfoWidget"] = new[] { "PureWidget" };
         Host.PrefabComponents["FormDonateUnits"] = new[] { "BorderedWindowSizeManager" };
         Host.PrefabComponents["FormInfoAndUpgrade"] = new[] { "InfoUpgradeSetup" };
@@ -77,6 +78,15 @@ public static partial class Program
             Message(row.MenuBtn, "ChatItemMenu");
             Message(row.ReplayButton, "ChatReplay");
         });
+        // A statue's reclaim effect: the holder of its tuning, its god rays' particles and the parts it colours and shows.
+        Prefab("crystal_drop.1", go =>
+        {
+            CrystalDropEffectViewController effect = go.GetComponent<CrystalDropEffectViewController>();
+            effect.TechLabViewPropHolderPref = Child<TechLabViewPropHolder>(go, "TechLabViewPropHolderPref").gameObject;
+            effect.GodRays = Child<ParticleSystem>(go, "GodRays").gameObject;
+            foreach (string part in new[] { "EffectGroup", "ExplosionGlow", "ExplosionSmoke", "ParticleAlienSymbols", "Glow", "RadiusWave", "CrystalCircleIn", "CrystalCircleOut" })
+                typeof(CrystalDropEffectViewController).GetField(part).SetValue(effect, Child<MeshRenderer>(go, part).gameObject);
+        });
         // A debug menu row: a button or a checkbox, each sending the panel its handler.
         Prefab("DebugPanelElementItem", go =>
         {
@@ -122,6 +132,11 @@ public static partial class Program
             Rows(form.DeployedUnitsList, "LostUnitWidget");
         });
         Prefab("FormBlurScreen", go => go.GetComponent<FormBlurScreen>().PureRenderer3DSetupWidget.gameObject.AddComponent<PureTransform>());
+        Prefab("FormBuyForSpice", go =>
+        {
+            Message(go.GetComponent<FormBuyForSpice>().ButtonEnter, "BuyForSpice");
+            Button(go, "Close");
+        });
         // The selected mission's start button carries the mission's id and sends Attack.
         Prefab("FormCampaign", go =>
         {
@@ -184,6 +199,11 @@ public static partial class Program
             Button(go, "Send");
         });
         Prefab("FormInboxButton", go => Message(go.GetComponent<FormInboxButton>().InboxButton, "Inbox"));
+        Prefab("FormInfo", go =>
+        {
+            Button(go, "Close");
+            Button(go, "Ok");
+        });
         // The ship model's widget beside its 3D setup; the pools of field and scale lines (as many as a class shows);
         // the technologies' list and the units' or perks' list.
         Prefab("FormInfoAndUpgrade", go =>
@@ -197,9 +217,23 @@ public static partial class Program
             }
             Rows(form.AvailableTechnologyScroll, "AvailableTechnologyWidget");
             Rows(form.LabUnitsAndPerksScroll, "UnitOrderItemWidget_Normal");
+            Message(form.BackButton, "BackButtonClicked");
+            Message(form.UnderFieldsInfoButton, "UnderFieldsInfoButtonClicked");
+            Message(form.UpgradeButton, "UpgradeButtonClicked");
+            foreach (string message in new[] { "CancelButtonClicked", "CloseDialog", "ReasonTextClicked", "YesButtonClicked" })
+                Button(go, message);
         });
-        // The order row's button carries the unit code it orders.
-        Prefab("FormLaboratoryResearch", go => go.GetComponent<FormLaboratoryResearch>().OrderItem.OrderButton.gameObject.AddComponent<PureContent>());
+        Prefab("FormInfoAndUpgradeTest", go => Button(go, "Close"));
+        // The order row's button (a button in the row's order widget) carries the unit code it orders.
+        Prefab("FormLaboratoryResearch", go =>
+        {
+            FormLaboratoryResearch form = go.GetComponent<FormLaboratoryResearch>();
+            LaboratoryOrderItem item = form.OrderItem;
+            item.OrderButton = Button(item.OrderButton.gameObject, "LaboratoryOrderClicked");
+            item.OrderButton.gameObject.AddComponent<PureContent>();
+            Message(form.ButtonSpeedUp, "LaboratoryUpgradeFinishNowClicked");
+            Button(go, "CloseDialog");
+        });
         Prefab("FormLanguageSelect", go =>
         {
             var form = go.GetComponent<FormLanguageSelect>();
@@ -222,9 +256,12 @@ public static partial class Program
             FormOrderUnits form = go.GetComponent<FormOrderUnits>();
             Message(form.OrderItem_Normal.OrderButton, "ItemClicked").gameObject.AddComponent<PureContent>();
             form.OrderItem_Normal.InfoButton.gameObject.AddComponent<PureContent>();
-            form.OrderQueueItem.RemoveButton.gameObject.AddComponent<PureContent>();
-            Button(go, "Close");
+            Message(form.OrderQueueItem.RemoveButton, "RemoveQueueItem").gameObject.AddComponent<PureContent>();
+            Message(form.FinishNowButton, "FinishNow");
+            foreach (string message in new[] { "Close", "ShowSpaceport", "SwitchNext", "SwitchPrev" })
+                Button(go, message);
         });
+        Prefab("FormPerkTest", go => Button(go, "Close"));
         Prefab("FormPlayingReplay", go => Stars(go.GetComponent<FormPlayingReplay>().starsAnimator));
         Prefab("FormPopup", go => Message(go.GetComponent<FormPopup>().ButtonBottomSprite, "BottomButtonClicked"));
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
@@ -234,6 +271,14 @@ public static partial class Program
             PulsingButton(button.Button, button.Pulse, "Clicked");
         });
         Prefab("FormReinforceConfirmation", go => Rows(go.GetComponent<FormReinforceConfirmation>().ReinforceUnitsScroll, "ReinforceItemWidget"));
+        // The spice button; each resource's bar, a sprite whose full width its scale fills.
+        Prefab("FormResources", go =>
+        {
+            FormResources form = go.GetComponent<FormResources>();
+            foreach (SmoothScale scale in new[] { form.MineralsScale, form.UraniumScale, form.GoldOreScale })
+                scale.gameObject.AddComponent<PureSprite>().Transform.Width = RowSize;
+            Button(go, "BuySpice");
+        });
         Prefab("FormResourcesInBattle", go => Stars(go.GetComponent<FormResourcesInBattle>().StarsAnimator));
         Prefab("FormScanAndHistory", go =>
         {
@@ -273,6 +318,7 @@ public static partial class Program
             Button(go, "SelectLanguageClicked");
         });
         Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
+        Prefab("FormShield", go => Button(go, "OpenShield"));
         Prefab("FormShop", go =>
         {
             // One tile and icon per ShopCategory, in the enum's order, each naming its category.
@@ -321,10 +367,18 @@ public static partial class Program
             FormTasksButton button = go.GetComponent<FormTasksButton>();
             PulsingButton(button.Button, button.Pulse, "Tasks");
         });
+        // Its four content tabs each send ContentButtonClicked.
         Prefab("FormTechLab", go =>
         {
             var form = go.GetComponent<FormTechLab>();
             Rows(form.StatueScroll, "StatueWidget");
+            Message(form.BackButton, "BackButtonClicked");
+            Message(form.CreateFinishButton, "CreateFinishButtonClicked");
+            Message(form.DeployStatueButton, "DeployStatueButtonClicked");
+            Message(form.ReclaimStatueButton, "ReclaimStatueButtonClicked");
+            foreach (PureButton tab in new[] { form.EntityButton, form.ShadowButton, form.SpiritButton, form.ImpulseButton })
+                Message(tab, "ContentButtonClicked");
+            Button(go, "CloseButtonClicked");
         });
         Prefab("FormTop", go =>
         {
@@ -368,8 +422,8 @@ public static partial class Program
         {
             var row = go.GetComponent<ShopItemWidget>();
             Message(row.ShopButton, "ItemClicked").gameObject.AddComponent<PureContent>();
-            row.InfoButton.gameObject.AddComponent<PureContent>();
-            row.InfoBackButton.gameObject.AddComponent<PureContent>();
+            Message(row.InfoButton, "InfoClicked").gameObject.AddComponent<PureContent>();
+            Message(row.InfoBackButton, "InfoBackClicked").gameObject.AddComponent<PureContent>();
         });
         Prefab("StatueWidget", go => Button(go, "StatueItemClicked"));
         // A quest row: its reward button carries the quest's id and sends GetReward.

@@ -214,6 +214,31 @@ public class BuilderToolsTests : IDisposable
         Assert.DoesNotContain("upgrade", Sent());
     }
 
+    /// <summary>
+    /// The collector's upgrade screen, with fewer minerals than the upgrade costs (800 with the collector's own, collected
+    /// first; 900): its upgrade button asks to buy the missing 100 for spice, the box's button buys them and the upgrade
+    /// runs; both reach the server.
+    /// </summary>
+    [Fact]
+    public void UpgradeScreen_TheUpgradeButtonBuysTheMissingMineralsForSpiceAndUpgrades()
+    {
+        BuilderMapView view = Started(c => CollectorUpgrade(c, 900, "1", "no"));
+        Tap(view, 6);
+        Press("upgrade");
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Press(form.UpgradeButton);
+        FormBuyForSpice buy = GUIBehaviour.get.FindForm<FormBuyForSpice>();
+        Assert.True(TestHost.StepUntil(() => buy.Widget.Active, 10));
+        Press(buy.ButtonEnter);
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("upgrade"), 1f, 90));
+        Assert.Contains("buy_resource_for_spice", Sent());
+        Assert.Equal(0, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(90, RulesWorld.Get("user", "resources", "spice"));
+        Assert.False(form.Widget.Active);
+    }
+
     /// <summary>The military base's info screen lists the units its factory holds, a row per unit.</summary>
     [Fact]
     public void InfoScreen_ListsTheUnitsTheMilitaryBasesFactoryHolds()
@@ -306,7 +331,8 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>The factory's panel: order opens the order form, whose unit button queues the unit by the rules (its
-    /// cost taken); the form closes, and the builder's own send takes the order to the server.</summary>
+    /// cost taken) and whose queue slot's remove button cancels one (its cost given back); the form closes, and the
+    /// builder's own send takes the order and the cancel to the server.</summary>
     [Fact]
     public void OrderUnits_FromTheFactorysPanelQueuesTheUnitAndReachesTheServer()
     {
@@ -324,9 +350,45 @@ public class BuilderToolsTests : IDisposable
 
         Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 475, 10));
         Assert.Equal(5, RulesWorld.Get("map", "7", "a_0counter"));
+        // The queue slot's remove button cancels one of the units (its cost given back).
+        Press(form.QueueItems.GetComponentsInChildren<OrderQueueItemWidget>().Single(q => q.Active).RemoveButton);
+        Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 500, 10));
+        Assert.Equal(4, RulesWorld.Get("map", "7", "a_0counter"));
         Press(form.GetComponentsInChildren<PureButton>().Single(b => b.name == "Close"));
-        Assert.True(TestServer.Pump(() => Sent().Contains("order"), 1f, 90));
+        Assert.True(TestServer.Pump(() => Sent().Contains("order") && Sent().Contains("cancel_unit"), 1f, 90));
         Assert.False(form.Widget.Active);
+    }
+
+    /// <summary>
+    /// The laboratory's panel: research opens its order list, where the unit's row (its next level researchable, the
+    /// factory's class able to build it) opens the unit's upgrade screen; its upgrade button starts the research by the
+    /// rules (its cost taken), and the builder's own send takes it to the server.
+    /// </summary>
+    [Fact]
+    public void Research_TheLaboratoryListsRowOpensTheUnitsUpgradeWhichStartsTheResearch()
+    {
+        BuilderMapView view = Started(c =>
+        {
+            At(c, "items", "36101")["builder_class_name"] = "LaboratoryBuilderMapObject";
+            At(c, "items", "50101")["CanBuildClasses"] = new[] { "10100" };
+            var unit = At(c, "units", "10101");
+            unit["UpgradeTo"] = 10102;
+            unit["level"] = 1;
+            unit["Name"] = "Marine";
+            At(c, "units")["10102"] = Step("code", 10102, "class_id", 10100, "classes", new[] { "unit", "units" }, "level", 2, "Name", "Marine");
+        }, w => At(w, "user", "upgrades")["50100"] = 50101);
+        Tap(view, 24);
+        Press("upgrade_unit");
+        FormLaboratoryResearch lab = GUIBehaviour.get.FindForm<FormLaboratoryResearch>();
+        Assert.True(TestHost.StepUntil(() => lab.Widget.Active, 10));
+        Press(lab.Items.GetComponentsInChildren<LaboratoryOrderItem>().Single(i => i.Class == 10100).OrderButton);
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Press(form.UpgradeButton);
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("upgrade_unit"), 1f, 90));
+        Assert.Equal(440, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(10100, RulesWorld.Get("map", "24", "upgrade_class"));
     }
 
     static Dictionary<string, object> Step(params object[] pairs)
