@@ -415,11 +415,15 @@ public class GuiTests : IDisposable
         Assert.True(TestServer.Pump(() => Sent("visit").Count == 1, 0.1f, 100));
     }
 
-    /// <summary>The tech lab's panel button "create" opens the lab, whose statue list makes a card per statue.</summary>
+    /// <summary>
+    /// The tech lab's panel button "create" opens the lab, whose statue list makes a card per statue of the content tab
+    /// chosen (none of the shadow type). The card's create button starts the statue, the same button finishes it for spice (the buy box's button),
+    /// and reclaim (Yes) takes it apart for crystals; each reaches the server. Close closes the lab.
+    /// </summary>
     [Fact]
     public void The_tech_labs_statue_cards_come_from_the_config()
     {
-        Builder();
+        Builder(",\"resources\":{\"spice\":50}");
         MapObject lab = App.get.CityMapView.FindObjectById(25);
         GameCamera.get.raycastControl.OnTouch(new Vector3(lab.Position.x, 0, lab.Position.y));
         FormSelectedObject selected = GUIBehaviour.get.FindForm<FormSelectedObject>();
@@ -429,7 +433,30 @@ public class GuiTests : IDisposable
 
         FormTechLab form = GUIBehaviour.get.FindForm<FormTechLab>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active && form.StatueScroll.GetUsedElementItems().Count == 1, 30));
-        Assert.Equal(95101, ((StatueItemData)form.StatueScroll.GetUsedElementItems().Single().ScrollItemData).ItemCode);
+        Click(form.ShadowButton);
+        Assert.Equal(StatueType.Shadow, form.SelectedContentType);
+        Assert.False(form.StatueScroll.Active);
+        Click(form.EntityButton);
+        Assert.True(form.StatueScroll.Active);
+        StatueWidget card = (StatueWidget)form.StatueScroll.GetUsedElementItems().Single();
+        Assert.Equal(95101, ((StatueItemData)card.ScrollItemData).ItemCode);
+
+        Click(Button(card, "StatueItemClicked"));
+        Assert.Equal(FormTechLab.State.StatueChosen, form.FormState);
+        Click(form.CreateFinishButton);
+        Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.InProcess, 10));
+        Click(form.CreateFinishButton);
+        Click(GUIBehaviour.get.FindForm<FormBuyForSpice>().ButtonEnter);
+        Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.Finished, 10));
+        Assert.Equal(0, LibModel.get.Get("user", "resources", "spice"));
+        Click(form.ReclaimStatueButton);
+        Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.Start, 10));
+        Assert.Equal(2, LibModel.get.Get("user", "resources", "entity_fr"));
+        Assert.True(TestServer.Pump(() => new[] { "create", "finish_now", "reclaim" }.All(c => Sent(c).Count == 1), 1f, 90));
+
+        Click(Button(form, "CloseButtonClicked"));
+        Assert.False(form.Widget.Active);
     }
 
     [Theory]
