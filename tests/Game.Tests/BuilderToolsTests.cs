@@ -330,6 +330,33 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
     }
 
+    /// <summary>A deployed statue's panel: reclaim, then Yes, takes it off the map by the rules (its crystals given) and
+    /// drops its crystal's effect; the builder's own send takes the reclaim to the server.</summary>
+    [Fact]
+    public void StatueReclaim_FromThePanelTakesTheStatueOffAndDropsItsCrystal()
+    {
+        BuilderMapView view = Started(c =>
+        {
+            var statue = At(c, "items", "95101");
+            statue["builder_class_name"] = "Statue";
+            statue["ReclaimCrystal"] = "entity_fr";
+            statue["ReclaimValue"] = 2;
+            At(c, "actions")["statue"] = Step("2", Step("statue_reclaim", new[]
+            {
+                Step("modifier", "add", "class", "user", "object", "resources", "name", "entity_fr", "value", 2),
+                Step("modifier", "remove_object", "id", "@object_id"),
+            }));
+        }, w => At(w, "map")["30"] = Step("code", 95101, "state", 2, "x", 20, "y", 20));
+        Tap(view, 30);
+        Press("statue_reclaim");
+        Press(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+
+        Assert.True(TestServer.Pump(() => view.FindObjectById(30) == null, 0.1f, 300));
+        Assert.Equal(7, RulesWorld.Get("user", "resources", "entity_fr"));
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(CrystalDropEffectViewController)));
+        Assert.True(TestServer.Pump(() => Sent().Contains("statue_reclaim"), 1f, 90));
+    }
+
     /// <summary>The factory's panel: order opens the order form, whose unit button queues the unit by the rules (its
     /// cost taken) and whose queue slot's remove button cancels one (its cost given back); the form closes, and the
     /// builder's own send takes the order and the cancel to the server.</summary>
