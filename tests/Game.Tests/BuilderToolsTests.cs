@@ -242,6 +242,31 @@ public class BuilderToolsTests : IDisposable
         Assert.DoesNotContain("upgrade", Sent());
     }
 
+    /// <summary>
+    /// The collector's upgrade screen, with fewer minerals than the upgrade costs (800 with the collector's own, collected
+    /// first; 900): its upgrade button asks to buy the missing 100 for spice, the box's button buys them and the upgrade
+    /// runs; both reach the server.
+    /// </summary>
+    [Fact]
+    public void UpgradeScreen_TheUpgradeButtonBuysTheMissingMineralsForSpiceAndUpgrades()
+    {
+        BuilderMapView view = Started(c => CollectorUpgrade(c, 900, "1", "no"));
+        Tap(view, 6);
+        Press("upgrade");
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Press(form.UpgradeButton);
+        FormBuyForSpice buy = GUIBehaviour.get.FindForm<FormBuyForSpice>();
+        Assert.True(TestHost.StepUntil(() => buy.Widget.Active, 10));
+        Press(buy.ButtonEnter);
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("upgrade"), 1f, 90));
+        Assert.Contains("buy_resource_for_spice", Sent());
+        Assert.Equal(0, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(90, RulesWorld.Get("user", "resources", "spice"));
+        Assert.False(form.Widget.Active);
+    }
+
     /// <summary>The military base's info screen lists the units its factory holds, a row per unit.</summary>
     [Fact]
     public void InfoScreen_ListsTheUnitsTheMilitaryBasesFactoryHolds()
@@ -333,8 +358,36 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
     }
 
+    /// <summary>A deployed statue's panel: reclaim, then Yes, takes it off the map by the rules (its crystals given) and
+    /// drops its crystal's effect; the builder's own send takes the reclaim to the server.</summary>
+    [Fact]
+    public void StatueReclaim_FromThePanelTakesTheStatueOffAndDropsItsCrystal()
+    {
+        BuilderMapView view = Started(c =>
+        {
+            var statue = At(c, "items", "95101");
+            statue["builder_class_name"] = "Statue";
+            statue["ReclaimCrystal"] = "entity_fr";
+            statue["ReclaimValue"] = 2;
+            At(c, "actions")["statue"] = Step("2", Step("statue_reclaim", new[]
+            {
+                Step("modifier", "add", "class", "user", "object", "resources", "name", "entity_fr", "value", 2),
+                Step("modifier", "remove_object", "id", "@object_id"),
+            }));
+        }, w => At(w, "map")["30"] = Step("code", 95101, "state", 2, "x", 20, "y", 20));
+        Tap(view, 30);
+        Press("statue_reclaim");
+        Press(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+
+        Assert.True(TestServer.Pump(() => view.FindObjectById(30) == null, 0.1f, 300));
+        Assert.Equal(7, RulesWorld.Get("user", "resources", "entity_fr"));
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(CrystalDropEffectViewController)));
+        Assert.True(TestServer.Pump(() => Sent().Contains("statue_reclaim"), 1f, 90));
+    }
+
     /// <summary>The factory's panel: order opens the order form, whose unit button queues the unit by the rules (its
-    /// cost taken); the form closes, and the builder's own send takes the order to the server.</summary>
+    /// cost taken) and whose queue slot's remove button cancels one (its cost given back); the form closes, and the
+    /// builder's own send takes the order and the cancel to the server.</summary>
     [Fact]
     public void OrderUnits_FromTheFactorysPanelQueuesTheUnitAndReachesTheServer()
     {
@@ -352,9 +405,45 @@ public class BuilderToolsTests : IDisposable
 
         Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 475, 10));
         Assert.Equal(5, RulesWorld.Get("map", "7", "a_0counter"));
+        // The queue slot's remove button cancels one of the units (its cost given back).
+        Press(form.QueueItems.GetComponentsInChildren<OrderQueueItemWidget>().Single(q => q.Active).RemoveButton);
+        Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 500, 10));
+        Assert.Equal(4, RulesWorld.Get("map", "7", "a_0counter"));
         Press(form.GetComponentsInChildren<PureButton>().Single(b => b.name == "Close"));
-        Assert.True(TestServer.Pump(() => Sent().Contains("order"), 1f, 90));
+        Assert.True(TestServer.Pump(() => Sent().Contains("order") && Sent().Contains("cancel_unit"), 1f, 90));
         Assert.False(form.Widget.Active);
+    }
+
+    /// <summary>
+    /// The laboratory's panel: research opens its order list, where the unit's row (its next level researchable, the
+    /// factory's class able to build it) opens the unit's upgrade screen; its upgrade button starts the research by the
+    /// rules (its cost taken), and the builder's own send takes it to the server.
+    /// </summary>
+    [Fact]
+    public void Research_TheLaboratoryListsRowOpensTheUnitsUpgradeWhichStartsTheResearch()
+    {
+        BuilderMapView view = Started(c =>
+        {
+            At(c, "items", "36101")["builder_class_name"] = "LaboratoryBuilderMapObject";
+            At(c, "items", "50101")["CanBuildClasses"] = new[] { "10100" };
+            var unit = At(c, "units", "10101");
+            unit["UpgradeTo"] = 10102;
+            unit["level"] = 1;
+            unit["Name"] = "Marine";
+            At(c, "units")["10102"] = Step("code", 10102, "class_id", 10100, "classes", new[] { "unit", "units" }, "level", 2, "Name", "Marine");
+        }, w => At(w, "user", "upgrades")["50100"] = 50101);
+        Tap(view, 24);
+        Press("upgrade_unit");
+        FormLaboratoryResearch lab = GUIBehaviour.get.FindForm<FormLaboratoryResearch>();
+        Assert.True(TestHost.StepUntil(() => lab.Widget.Active, 10));
+        Press(lab.Items.GetComponentsInChildren<LaboratoryOrderItem>().Single(i => i.Class == 10100).OrderButton);
+        FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
+        Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
+        Press(form.UpgradeButton);
+
+        Assert.True(TestServer.Pump(() => Sent().Contains("upgrade_unit"), 1f, 90));
+        Assert.Equal(440, RulesWorld.Get("user", "resources", "minerals"));
+        Assert.Equal(10100, RulesWorld.Get("map", "24", "upgrade_class"));
     }
 
     static Dictionary<string, object> Step(params object[] pairs)
