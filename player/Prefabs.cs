@@ -33,6 +33,10 @@ public static partial class Program
         Host.PrefabComponents["FormPlayingReplay"] = new[] { "ResourcesLootAnimation" };
         Host.PrefabComponents["FlyBy"] = new[] { "CutsceneController", "CinemaDirector.Cutscene" };
         Host.PrefabComponents["LineScaleWidget"] = new[] { "PureWidget" };
+        // A map object's model, <code>.<asset_version> by the config's codes (a building's under MapObjects/, a unit's
+        // under Units/): its properties, which the object's view, animations and bubbles read.
+        Host.PrefabFamily = path => path.StartsWith(ResourcesManager.MAPOBJECTS_FOLDER_NAME) || path.StartsWith(ResourcesManager.UNITS_FOLDER_NAME) ? "MapObjectModel" : null;
+        Host.PrefabComponents["MapObjectModel"] = new[] { "ObjectPropertiesCommon" };
         Host.PrefabComponents["MasterAudio - PlaylistController"] = new[] { "PlaylistController" };
 
         // A bar's full width: the part left (hit points, progress) scales it.
@@ -356,6 +360,15 @@ public static partial class Program
         });
         Prefab("FriendsWidget", go => Button(go, "Friend1MenuClicked"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
+        // A map object's model: the idle animation a unit standing in the builder plays, with its length.
+        Prefab("MapObjectModel", go =>
+        {
+            ObjectPropertiesCommon properties = go.GetComponent<ObjectPropertiesCommon>();
+            properties.IdleAnimationsList = new[] { "idle" };
+            AnimationClip idle = new AnimationClip();
+            idle.SetCurve("", typeof(Transform), "localPosition.y", Curve(0, 0, 2, 0));
+            properties.BasicTransform.gameObject.AddComponent<Animation>().AddClip(idle, "idle");
+        });
         // A mission on the campaign map: its attack and select buttons carry the mission's id.
         Prefab("MissionItemWidget", go =>
         {

@@ -1,21 +1,31 @@
 // Stand-in for UnityEngine (Unity 4.6 API): Animation, AnimationState, AnimationClip and Animator. Nothing is animated:
-// an animation finishes at once.
+// an animation finishes at once; a clip keeps its length.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public sealed class AnimationClip : Object
     {
+        float curvesLength;
+
         public AnimationClip()
         {
         }
 
+        /// <summary>As long as its longest curve.</summary>
         public float length
         {
-            get { return 0f; }
+            get { return curvesLength; }
         }
 
         public WrapMode wrapMode { get; set; }
+
+        /// <summary>Animates nothing: the curve only makes the clip last at least to its last key.</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            curvesLength = Mathf.Max(curvesLength, curve[curve.length - 1].time);
+        }
     }
 
     public sealed class AnimationState
@@ -27,6 +37,9 @@ namespace UnityEngine
 
         public string name { get; private set; }
 
+        /// <summary>The clip of that name, if the Animation holds one.</summary>
+        internal AnimationClip clip;
+
         public float time { get; set; }
 
         public float normalizedTime { get; set; }
@@ -37,7 +50,7 @@ namespace UnityEngine
 
         public float length
         {
-            get { return 0f; }
+            get { return clip != null ? clip.length : 0f; }
         }
 
         public WrapMode wrapMode { get; set; }
@@ -46,6 +59,8 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        // The clips added, each under its name (copied with the component, as a prefab's clips are).
+        readonly List<AnimationClip> clips = new List<AnimationClip>();
 
         /// <summary>The default clip: none on a blank object.</summary>
         public AnimationClip clip { get; set; }
@@ -63,13 +78,22 @@ namespace UnityEngine
                 AnimationState state;
                 if (!states.TryGetValue(name, out state))
                     states[name] = state = new AnimationState(name);
+                state.clip = GetClip(name);
                 return state;
             }
         }
 
+        /// <summary>Keeps a copy of the clip under the name.</summary>
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            AnimationClip named = (AnimationClip)Instantiate(clip);
+            named.name = newName;
+            clips.Add(named);
+        }
+
         public AnimationClip GetClip(string name)
         {
-            return null;
+            return clips.Find(c => c.name == name);
         }
 
         public bool Play()

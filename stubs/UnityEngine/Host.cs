@@ -33,6 +33,10 @@ namespace UnityEngine
         public static readonly System.Collections.Generic.Dictionary<string, Action<GameObject>> PrefabContent =
             new System.Collections.Generic.Dictionary<string, Action<GameObject>>();
 
+        /// <summary>The rule for a family of prefabs that no entry names: prefab path to the name of the PrefabComponents
+        /// and PrefabContent entry its placeholder takes (null: none).</summary>
+        public static Func<string, string> PrefabFamily;
+
         /// <summary>Presses the IMGUI button with this text for the next frame's OnGUI pass: the first GUI.Button call
         /// with that text returns true; unclaimed, the press is dropped after the pass.</summary>
         public static void PressButton(string text)

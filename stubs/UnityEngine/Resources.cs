@@ -101,9 +101,12 @@ namespace UnityEngine
             }
             if (type.IsAssignableFrom(typeof(GameObject)))
             {
-                GameObject prefab = AddListedComponents(Placeholder(name), name);
+                // An exact entry wins over the family rule.
+                string entry = Host.PrefabComponents.ContainsKey(name) || Host.PrefabContent.ContainsKey(name) || Host.PrefabFamily == null
+                    ? name : Host.PrefabFamily(path) ?? name;
+                GameObject prefab = AddListedComponents(Placeholder(name), entry);
                 Action<GameObject> content;
-                if (Host.PrefabContent.TryGetValue(name, out content))
+                if (Host.PrefabContent.TryGetValue(entry, out content))
                 {
                     // Cached first: content that refers back to its own prefab gets this one.
                     cache[path] = prefab;

@@ -131,7 +131,7 @@ public class BuilderToolsTests : IDisposable
             s.Config = JsonWriter.Serialize(configs);
             // The player's registered name, as the server's replies give it (a nameless player is asked to log in).
             s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
-            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"},\"fbu_experience_counter_format\":{\"EN\":\"{0}\"},\"fbu_upgrade_to_title\":{\"EN\":\"Upgrade to {0}\"}}}";
+            s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"},\"fbu_experience_counter_format\":{\"EN\":\"{0}\"},\"fbu_upgrade_to_title\":{\"EN\":\"Upgrade to {0}\"},\"shop_string_level_format\":{\"EN\":\"Level {0}\"}}}";
         });
         Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;

@@ -26,7 +26,7 @@ public sealed class GameServer : IDisposable
         "fsqc_accept_menu:AcceptMenu", "fsqc_reject_menu:RejectMenu", "fsqc_join_request_button:SquadJoinRequestButton",
         "fsqc_join_button:SquadInfoJoinButton", "fsqc_promote_to_commander:PromoteToCommander", "fsqc_promote_to_sergeant:PromoteToSergeant",
         "fsqc_demote_to_recruit:DemoteToRecruit", "fsqc_kick_from_squad:KickFromSquad", "fsqc_kick_out_dialog_text:{0}", "fsqc_visit_command:Visit",
-        "shop_string_build_more_com_cen_lev_format:{0}", "shop_string_unlock_com_cen_lev_format:{0}", "shop_string_rise_user_level_format:{0}",
+        "shop_string_build_more_com_cen_lev_format:{0}", "shop_string_level_format:Level {0}", "shop_string_unlock_com_cen_lev_format:{0}", "shop_string_rise_user_level_format:{0}",
         "ftech_statue_placed_counter_text:{0}/{1}", "ftech_statue_widget_error_description:{0}", "sim_invite_to_squad:InviteToSquad",
     }.Select(t => "\"" + t.Substring(0, t.IndexOf(':')) + "\":{\"EN\":\"" + t.Substring(t.IndexOf(':') + 1) + "\"}")) + "}}" } };
     /// <summary>Gives the whole reply to a sync request instead of the default one; null: the default.</summary>

@@ -36,14 +36,15 @@ public class SquadTests : IDisposable
     }
 
     /// <summary>
-    /// The builder on the command centre and the squad building, we being "Me"; with members, our
-    /// squad (7, "Owls") and its members as the server's replies give them (a member without uid is us). answer:
-    /// more of a reply to a request, by the request.
+    /// The builder on the command centre, the squad building and a military base with our three marines at it, we being
+    /// "Me"; with members, our squad (7, "Owls") and its members as the server's replies give them (a member without uid
+    /// is us). answer: more of a reply to a request, by the request.
     /// </summary>
     BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null)
     {
         server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1},\"upgrades\":{\"10100\":10101}},"
-            + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}",
+            + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20},"
+            + "\"31\":{\"code\":60101,\"state\":2,\"x\":30,\"y\":10,\"factory_id\":3}},\"army\":{\"10101\":{\"count\":3}}}",
             "gui_config.json", s =>
             {
                 s.Config = s.Config.Replace("TestZone", zone);
@@ -195,8 +196,6 @@ public class SquadTests : IDisposable
         SyncData.ChatMessage request = Items<SyncData.ChatMessage>(form.ChatScrollList).Single();
         Assert.Equal(ChatMessageMode.DonateMessage, request.type);
 
-        // our marines (the world's units wait for a research centre's rally point, which this world lacks)
-        LibModel.get.world["army"] = new Dictionary<string, object> { { "10101", new Dictionary<string, object> { { "count", 3 } } } };
         // the request's row in the chat
         Assert.True(StepUntil(() => form.ChatScrollList.GetUsedElementItems().Any(r => r.ScrollItemData == request)));
         GuiTests.Click(GuiTests.Button(form.ChatScrollList.GetUsedElementItems().Single(r => r.ScrollItemData == request), "ChatDonate"));
