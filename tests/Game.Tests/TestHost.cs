@@ -19,6 +19,8 @@ public static class TestHost
         // The objects pool is static: the last test's map instances it keeps (taken, or given back as its view was
         // destroyed) died with that scene, and a dead one handed out again leaves a map object without its model.
         ObjectsPool.instance.reset(true);
+        // The device keyboard is static too: one the last test left open would take this test's typing.
+        MobileKeyboard.Active = false;
         // What the prefabs carry, as the start program registers it before any prefab is loaded.
         Program.RegisterPrefabComponents();
         Host.ResourcesFolder = Path.Combine(RepoRoot, "src", "Resources");
