@@ -274,6 +274,7 @@ public static partial class Program
             var form = go.GetComponent<FormInbox>();
             Rows(form.InboxMessagesScrollList, "InboxItemWidget");
             Rows(form.ChatScrollList, "ChatMessageWidget");
+            Menu(form.SelectedItemMenu, 4);
             Button(go, "ChatInput");
             Button(go, "Close");
             Button(go, "Send");
@@ -363,7 +364,7 @@ public static partial class Program
         {
             FormOrderUnits form = go.GetComponent<FormOrderUnits>();
             Message(form.OrderItem_Normal.OrderButton, "ItemClicked").gameObject.AddComponent<PureContent>();
-            form.OrderItem_Normal.InfoButton.gameObject.AddComponent<PureContent>();
+            Message(form.OrderItem_Normal.InfoButton, "ItemInfoClicked").gameObject.AddComponent<PureContent>();
             Message(form.OrderQueueItem.RemoveButton, "RemoveQueueItem").gameObject.AddComponent<PureContent>();
             Message(form.FinishNowButton, "FinishNow");
             foreach (string message in new[] { "Close", "ShowSpaceport", "SwitchNext", "SwitchPrev" })
@@ -433,6 +434,7 @@ public static partial class Program
             Rows(form.Scroll, "AttackHistoryItemWidget");
             Message(form.DefenceLogButton, "DefenceLog");
             Message(form.AttackLogButton, "AttackLog");
+            Menu(form.SelectedItemMenu, 3);
             Button(go, "Close");
             Button(go, "Scan");
         });

@@ -12,6 +12,8 @@ using Xunit;
 public class GuiTests : IDisposable
 {
     GameServer server;
+    /// <summary>The chat zone of the test's own that Builder's config names.</summary>
+    readonly string zone = "Zone" + Guid.NewGuid().ToString("N");
 
     public void Dispose()
     {
@@ -52,7 +54,6 @@ public class GuiTests : IDisposable
     /// </summary>
     MainBuilderTool Builder(string user = "", Action<GameServer> setUp = null, string config = "gui_config.json")
     {
-        string zone = "Zone" + Guid.NewGuid().ToString("N");
         server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"25\":{\"code\":37101,\"state\":2,\"x\":30,\"y\":30},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
         {
             s.Config = s.Config.Replace("TestZone", zone);
@@ -198,7 +199,7 @@ public class GuiTests : IDisposable
     }
 
     [Fact]
-    public void Inbox_chat_shows_a_message_sent_from_the_form_and_the_yes_no_box_mutes_its_sender()
+    public void Inbox_chat_shows_a_message_sent_from_the_form_and_another_senders_menu_mutes_them()
     {
         Builder();
         FormInbox inbox = Inbox();
@@ -211,19 +212,34 @@ public class GuiTests : IDisposable
         Assert.Equal(UserInfo.get.uniqueIdentifier, message.sender_uid);
         Assert.Equal(string.Empty, inbox.ChatMessageLbl.Text);
 
-        // The chat item's menu asks to mute the sender: the yes/no box opens, and its Yes button mutes.
-        inbox.OnMuteCallback(message.sender_uid, message.sender_name, message.message);
+        // Another player's message: its row's menu asks to mute them, the yes/no box opens, and its Yes button mutes.
+        var clients = new List<Sfs2X.SmartFox>();
+        Sfs2X.SmartFox other = ChatClients.Join(clients, zone, "p2", "global_chat", new List<string>());
+        Assert.True(ChatClients.StepUntil(clients, () => other.JoinedRooms.Count == 1));
+        Action<string> say = text =>
+        {
+            Sfs2X.Entities.Data.SFSObject data = new Sfs2X.Entities.Data.SFSObject();
+            data.PutInt("id", 2);
+            data.PutUtfString("uid", "p2");
+            data.PutInt("timestamp", 100);
+            data.PutInt("type", (int)ChatMessageMode.GlobalChatMessage);
+            other.Send(new Sfs2X.Requests.PublicMessageRequest(text, data, other.JoinedRooms[0]));
+        };
+        say("spam");
+        Assert.True(ChatClients.StepUntil(clients, () => inbox.ChatScrollList.GetUsedElementItems().Count == 2));
+        Click(inbox.ChatScrollList.GetUsedElementItems().Cast<ChatMessageWidget>().Single(r => ((SyncData.ChatMessage)r.ScrollItemData).sender_uid == "p2").MenuBtn);
+        Click(inbox.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == GlobalConstants.SelectedItemMenuConstants.Mute));
         FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
         Assert.True(box.Widget.Active);
         Click(Button(box, "ButtonYesClicked"));
         Assert.False(box.Widget.Active);
-        Assert.True(ChatMuteHelper.IsMuted(message.sender_uid));
-        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 0));
+        Assert.True(ChatMuteHelper.IsMuted("p2"));
+        Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
 
-        SmartFoxManager.get.SendChatMessageToGlobalChat("muted now");
-        Host.Step(0.1f);
-        Host.Step(0.1f);
+        say("muted now");
+        ChatClients.StepUntil(clients, () => false, 3);
         Assert.DoesNotContain(inbox.ChatScrollList.ItemsData.Cast<SyncData.ChatMessage>(), m => m.message == "muted now");
+        clients.ForEach(c => c.Disconnect());
     }
 
     [Fact]
