@@ -247,15 +247,13 @@ public class BattleTests
         int scans = 0;
         // The command centre's history and scan commands (no rules of their own) beside its battle; a scan's reply
         // carries the next opponent.
-        using (GameServer.Start(JsonWriter.Serialize(BattleScene.World(100, 0, BattleScene.Building(BattleScene.CC, 0, 0))), "builder_config.json", s =>
+        using (GameServer.StartBuilder(JsonWriter.Serialize(BattleScene.World(100, 0, BattleScene.Building(BattleScene.CC, 0, 0))), "builder_config.json", s =>
         {
             s.Config = s.Config.Replace("{\"configs\":{", "{\"configs\":{\"action_types\":{\"server\":[\"load_replays\",\"scan\"]},")
                 .Replace("{\"-1\":{\"battle\":", "{\"-1\":{\"check_cc_lvl\":[],\"load_replays\":[],\"scan\":[],\"battle\":");
-            s.OnSync = r => s.Reply(r, r.ContainsKey("actions") && ((IEnumerable<object>)r["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == "scan")
-                ? ",\"opponent\":" + JsonWriter.Serialize(opponents[scans++]) : "", "\"name\":\"Me\",");
+            s.OnSync = r => s.Reply(r, GameServer.Asks(r, "scan") ? ",\"opponent\":" + JsonWriter.Serialize(opponents[scans++]) : "", "\"name\":\"Me\",");
         }))
         {
-            Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
             GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton);
             FormScanAndHistory history = GUIBehaviour.get.FindForm<FormScanAndHistory>();
             Assert.True(TestServer.Pump(() => history.Widget.Active, 0.1f, 30));
@@ -280,14 +278,9 @@ public class BattleTests
     {
         using (GameServer server = GameServer.Start(JsonWriter.Serialize(BattleScene.World(100, 0, BattleScene.Building(BattleScene.CC, 0, 0)))))
         {
-            FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
-            panel.Init();
-            foreach (string title in new[] { "#G[GRAPHICS]##", "Show/Hide Fake battle HUD" })
-            {
-                DebugPanelElement element = panel.Scroll.ItemsData.Cast<DebugPanelElement>().Single(e => e.Title == title);
-                if (element.Argument == null) element.Subscription();
-                else element.SubscriptionWithArgument(element.Argument);
-            }
+            FormDebugPanel panel = BuilderToolsTests.OpenPanel();
+            BuilderToolsTests.Pick(panel, "#G[GRAPHICS]##");
+            BuilderToolsTests.Pick(panel, "Show/Hide Fake battle HUD");
             BattleMapView view = null;
             App.get.OnBattleInstantiated += v => view = v;
             Host.Step(0.1f);

@@ -124,7 +124,7 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>The debug panel as the edge swipe opens it: the root's seven groups, four rows in view.</summary>
-    static FormDebugPanel OpenPanel()
+    internal static FormDebugPanel OpenPanel()
     {
         FormDebugPanel panel = GUIBehaviour.get.FindForm<FormDebugPanel>();
         panel.Widget.Active = true;
@@ -134,7 +134,7 @@ public class BuilderToolsTests : IDisposable
     }
 
     /// <summary>A row of the panel's current level, as its item calls it.</summary>
-    static void Pick(FormDebugPanel panel, string title)
+    internal static void Pick(FormDebugPanel panel, string title)
     {
         DebugPanelElement element = panel.Scroll.ItemsData.Cast<DebugPanelElement>().Single(e => e.Title == title);
         if (element.Argument == null) element.Subscription();
@@ -152,16 +152,13 @@ public class BuilderToolsTests : IDisposable
     {
         var data = JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(GameServer.Data, "rules_world.json")));
         world?.Invoke((Dictionary<string, object>)data["world"]);
-        server = GameServer.Start(JsonWriter.Serialize(data["world"]), "rules_config.json", s =>
+        server = GameServer.StartBuilder(JsonWriter.Serialize(data["world"]), "rules_config.json", s =>
         {
             var configs = JsonReader.Deserialize<Dictionary<string, object>>(s.Config);
             config?.Invoke((Dictionary<string, object>)configs["configs"]);
             s.Config = JsonWriter.Serialize(configs);
-            // The player's registered name, as the server's replies give it (a nameless player is asked to log in).
-            s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
             s.Locales["en"] = "{\"l10n\":{\"tn_mission_id_format\":{\"EN\":\"Mission {0}\"},\"fbu_counter_level_text\":{\"EN\":\"Level {0}\"},\"fbu_experience_counter_format\":{\"EN\":\"{0}\"},\"fbu_upgrade_to_title\":{\"EN\":\"Upgrade to {0}\"},\"shop_string_level_format\":{\"EN\":\"Level {0}\"}}}";
         });
-        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;
     }
 
@@ -184,13 +181,7 @@ public class BuilderToolsTests : IDisposable
     static void Press(string action)
     {
         FormSelectedObject form = GUIBehaviour.get.FindForm<FormSelectedObject>();
-        Press(form.Buttons[form.AvailableActions.IndexOf(action)]);
-    }
-
-    static void Press(PureWidget button)
-    {
-        button.gameObject.SendMessage(PureCamera.OnActiveMethod, SendMessageOptions.DontRequireReceiver);
-        button.gameObject.SendMessage(PureCamera.OnClickedMethod, SendMessageOptions.DontRequireReceiver);
+        GuiTests.Click(form.Buttons[form.AvailableActions.IndexOf(action)]);
     }
 
     /// <summary>The commands of the actions the server received.</summary>
@@ -255,10 +246,10 @@ public class BuilderToolsTests : IDisposable
         Press("upgrade");
         FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
-        Press(form.UpgradeButton);
+        GuiTests.Click(form.UpgradeButton);
         FormBuyForSpice buy = GUIBehaviour.get.FindForm<FormBuyForSpice>();
         Assert.True(TestHost.StepUntil(() => buy.Widget.Active, 10));
-        Press(buy.ButtonEnter);
+        GuiTests.Click(buy.ButtonEnter);
 
         Assert.True(TestServer.Pump(() => Sent().Contains("upgrade"), 1f, 90));
         Assert.Contains("buy_resource_for_spice", Sent());
@@ -319,7 +310,7 @@ public class BuilderToolsTests : IDisposable
         {
             Tap(view, 1);
             Press("edit_base");
-            Press(ask.YesButton);
+            GuiTests.Click(ask.YesButton);
             Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Widget.Active, 10));
             Assert.Equal(AppState.BaseEditor, App.get.AppState);
             Tap(view, 6);
@@ -329,13 +320,13 @@ public class BuilderToolsTests : IDisposable
             if (!save)
             {
                 // Remove all (Yes): the pieces taken off the map, a row per kind and level.
-                Press(editor.RemoveAllButton);
-                Press(ask.YesButton);
+                GuiTests.Click(editor.RemoveAllButton);
+                GuiTests.Click(ask.YesButton);
                 Assert.NotEmpty(editor.Scroll.ItemsData);
                 Assert.True(TestHost.StepUntil(() => editor.Scroll.ElementsList.Any(r => r.Index >= 0), 10));
             }
-            Press(save ? editor.SaveButton : editor.ReturnButton);
-            Press(ask.YesButton);
+            GuiTests.Click(save ? editor.SaveButton : editor.ReturnButton);
+            GuiTests.Click(ask.YesButton);
             Assert.True(TestServer.Pump(() => App.get.CityMapView != view && App.get.CityMapView.ActiveTool is MainBuilderTool, 0.1f, 100));
             view = (BuilderMapView)App.get.CityMapView;
             Assert.Equal(save, Sent().Contains("apply_base_edit"));
@@ -352,7 +343,7 @@ public class BuilderToolsTests : IDisposable
         BuilderMapView view = Started();
         Tap(view, 6);
         Press("sell");
-        Press(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
 
         Assert.True(TestServer.Pump(() => Sent().Contains("sell"), 1f, 90));
         Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
@@ -377,7 +368,7 @@ public class BuilderToolsTests : IDisposable
         }, w => At(w, "map")["30"] = Step("code", 95101, "state", 2, "x", 20, "y", 20));
         Tap(view, 30);
         Press("statue_reclaim");
-        Press(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
 
         Assert.True(TestServer.Pump(() => view.FindObjectById(30) == null, 0.1f, 300));
         Assert.Equal(7, RulesWorld.Get("user", "resources", "entity_fr"));
@@ -401,15 +392,15 @@ public class BuilderToolsTests : IDisposable
         Press("order");
         FormOrderUnits form = GUIBehaviour.get.FindForm<FormOrderUnits>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
-        Press(form.ArticlesItems.GetComponentsInChildren<UnitOrderItemWidget_Normal>()[0].OrderButton);
+        GuiTests.Click(form.ArticlesItems.GetComponentsInChildren<UnitOrderItemWidget_Normal>()[0].OrderButton);
 
         Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 475, 10));
         Assert.Equal(5, RulesWorld.Get("map", "7", "a_0counter"));
         // The queue slot's remove button cancels one of the units (its cost given back).
-        Press(form.QueueItems.GetComponentsInChildren<OrderQueueItemWidget>().Single(q => q.Active).RemoveButton);
+        GuiTests.Click(form.QueueItems.GetComponentsInChildren<OrderQueueItemWidget>().Single(q => q.Active).RemoveButton);
         Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "resources", "minerals") == 500, 10));
         Assert.Equal(4, RulesWorld.Get("map", "7", "a_0counter"));
-        Press(form.GetComponentsInChildren<PureButton>().Single(b => b.name == "Close"));
+        GuiTests.Click(form.GetComponentsInChildren<PureButton>().Single(b => b.name == "Close"));
         Assert.True(TestServer.Pump(() => Sent().Contains("order") && Sent().Contains("cancel_unit"), 1f, 90));
         Assert.False(form.Widget.Active);
     }
@@ -436,10 +427,10 @@ public class BuilderToolsTests : IDisposable
         Press("upgrade_unit");
         FormLaboratoryResearch lab = GUIBehaviour.get.FindForm<FormLaboratoryResearch>();
         Assert.True(TestHost.StepUntil(() => lab.Widget.Active, 10));
-        Press(lab.Items.GetComponentsInChildren<LaboratoryOrderItem>().Single(i => i.Class == 10100).OrderButton);
+        GuiTests.Click(lab.Items.GetComponentsInChildren<LaboratoryOrderItem>().Single(i => i.Class == 10100).OrderButton);
         FormInfoAndUpgrade form = GUIBehaviour.get.FindForm<FormInfoAndUpgrade>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
-        Press(form.UpgradeButton);
+        GuiTests.Click(form.UpgradeButton);
 
         Assert.True(TestServer.Pump(() => Sent().Contains("upgrade_unit"), 1f, 90));
         Assert.Equal(440, RulesWorld.Get("user", "resources", "minerals"));

@@ -57,6 +57,31 @@ public sealed class GameServer : IDisposable
         return server;
     }
 
+    /// <summary>Start, then steps until the builder's view is set up. The replies give the player's registered name, "Me"
+    /// (a nameless player is asked to log in), unless setUp gives an OnSync of its own.</summary>
+    public static GameServer StartBuilder(string world, string configFile, Action<GameServer> setUp)
+    {
+        GameServer server = Start(world, configFile, s =>
+        {
+            s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
+            setUp(s);
+        });
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
+        return server;
+    }
+
+    /// <summary>Whether the request carries an action of that command.</summary>
+    public static bool Asks(Dictionary<string, object> request, string cmd)
+    {
+        return request.ContainsKey("actions") && ((IEnumerable<object>)request["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == cmd);
+    }
+
+    /// <summary>The actions of that command received so far.</summary>
+    public List<Dictionary<string, object>> Sent(string cmd)
+    {
+        return Actions.Where(a => (string)a["cmd"] == cmd).ToList();
+    }
+
     /// <summary>The sync requests received so far, decrypted.</summary>
     public List<Dictionary<string, object>> Syncs
     {

@@ -54,13 +54,11 @@ public class GuiTests : IDisposable
     /// </summary>
     MainBuilderTool Builder(string user = "", Action<GameServer> setUp = null, string config = "gui_config.json")
     {
-        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"25\":{\"code\":37101,\"state\":2,\"x\":30,\"y\":30},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
+        server = GameServer.StartBuilder("{\"user\":{\"tutor\":{\"completed\":1},\"stats\":{\"level\":1}" + user + "},\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"25\":{\"code\":37101,\"state\":2,\"x\":30,\"y\":30},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20}}}", config, s =>
         {
             s.Config = s.Config.Replace("TestZone", zone);
-            s.OnSync = r => s.Reply(r, "", "\"name\":\"Me\",");
             if (setUp != null) setUp(s);
         });
-        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (MainBuilderTool)App.get.CityMapView.ActiveTool;
     }
 
@@ -305,7 +303,7 @@ public class GuiTests : IDisposable
         Click(((InboxItemWidget)inbox.InboxMessagesScrollList.GetUsedElementItems().Single()).Button);
 
         Assert.Empty(inbox.InboxMessagesScrollList.ItemsData);
-        Assert.True(TestServer.Pump(() => Sent("gift").Count == 1, 1f, 90));
+        Assert.True(TestServer.Pump(() => server.Sent("gift").Count == 1, 1f, 90));
         Assert.Equal(50, LibModel.instance.Get("user", "resources", "minerals"));
     }
 
@@ -382,17 +380,6 @@ public class GuiTests : IDisposable
         Assert.Equal("Sprache", GlobalConstants.DialogStrings.SelectLanguageButtonText);
     }
 
-    static bool Asks(Dictionary<string, object> request, string cmd)
-    {
-        return request.ContainsKey("actions") && ((IEnumerable<object>)request["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == cmd);
-    }
-
-    /// <summary>The actions of that command the server received.</summary>
-    List<Dictionary<string, object>> Sent(string cmd)
-    {
-        return server.Actions.Where(a => (string)a["cmd"] == cmd).ToList();
-    }
-
     /// <summary>
     /// The battle button opens the attack history: its load_replays goes out with the builder's send, the server's
     /// attacks make the rows, and a row's Replay button asks the server for that replay.
@@ -400,15 +387,15 @@ public class GuiTests : IDisposable
     [Fact]
     public void Attack_history_rows_come_from_the_server_and_a_rows_replay_button_asks_for_its_replay()
     {
-        Builder(setUp: s => s.OnSync = r => s.Reply(r, Asks(r, "load_replays") ? ",\"attacks\":[{\"id\":5,\"replay_day\":3,\"attacker_name\":\"Bob\",\"replay_available\":true}]" : "", "\"name\":\"Me\","));
+        Builder(setUp: s => s.OnSync = r => s.Reply(r, GameServer.Asks(r, "load_replays") ? ",\"attacks\":[{\"id\":5,\"replay_day\":3,\"attacker_name\":\"Bob\",\"replay_available\":true}]" : "", "\"name\":\"Me\","));
         FormScanAndHistory form = Open<FormScanAndHistory>(GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton);
         Assert.True(TestServer.Pump(() => form.Scroll.GetUsedElementItems().Count == 1, 0.1f, 100));
 
         Click(Button(form.Scroll.GetUsedElementItems().Single(), "Replay"));
 
-        Assert.True(TestServer.Pump(() => Sent("replay").Count == 1, 0.1f, 100));
-        Assert.Equal(5, Convert.ToInt32(Sent("replay")[0]["replay_id"]));
-        Assert.Equal(3, Convert.ToInt32(Sent("replay")[0]["replay_day"]));
+        Assert.True(TestServer.Pump(() => server.Sent("replay").Count == 1, 0.1f, 100));
+        Assert.Equal(5, Convert.ToInt32(server.Sent("replay")[0]["replay_id"]));
+        Assert.Equal(3, Convert.ToInt32(server.Sent("replay")[0]["replay_day"]));
     }
 
     /// <summary>
@@ -438,13 +425,13 @@ public class GuiTests : IDisposable
         };
 
         Click(menu("p2", "InviteToSquad"));
-        Assert.True(TestServer.Pump(() => Sent("squad_invite_friend").Count == 1, 0.1f, 100));
-        Assert.Equal("p2", Sent("squad_invite_friend")[0]["friend_uid"]);
+        Assert.True(TestServer.Pump(() => server.Sent("squad_invite_friend").Count == 1, 0.1f, 100));
+        Assert.Equal("p2", server.Sent("squad_invite_friend")[0]["friend_uid"]);
 
         Click(menu("p1", GlobalConstants.SelectedItemMenuConstants.ViewSquad));
         Assert.IsType<SquadInfoTool>(top.ChildTool);
-        Assert.True(TestServer.Pump(() => Sent("squad_get_info").Count == 1, 0.1f, 100));
-        Assert.Equal(9, Convert.ToInt32(Sent("squad_get_info")[0]["squad_id"]));
+        Assert.True(TestServer.Pump(() => server.Sent("squad_get_info").Count == 1, 0.1f, 100));
+        Assert.Equal(9, Convert.ToInt32(server.Sent("squad_get_info")[0]["squad_id"]));
         Click(Button(GUIBehaviour.get.FindForm<FormSquadInfo>(), "Back"));
         Assert.True(form.Widget.Active);
 
@@ -457,7 +444,7 @@ public class GuiTests : IDisposable
         Assert.True(form.TopPlayersScroll.Active);
 
         Click(menu("p1", "Visit"));
-        Assert.True(TestServer.Pump(() => Sent("visit").Count == 1, 0.1f, 100));
+        Assert.True(TestServer.Pump(() => server.Sent("visit").Count == 1, 0.1f, 100));
     }
 
     /// <summary>
@@ -498,7 +485,7 @@ public class GuiTests : IDisposable
         Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
         Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.Start, 10));
         Assert.Equal(2, LibModel.get.Get("user", "resources", "entity_fr"));
-        Assert.True(TestServer.Pump(() => new[] { "create", "finish_now", "reclaim" }.All(c => Sent(c).Count == 1), 1f, 90));
+        Assert.True(TestServer.Pump(() => new[] { "create", "finish_now", "reclaim" }.All(c => server.Sent(c).Count == 1), 1f, 90));
 
         Click(Button(form, "CloseButtonClicked"));
         Assert.False(form.Widget.Active);

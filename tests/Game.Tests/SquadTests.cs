@@ -42,7 +42,7 @@ public class SquadTests : IDisposable
     /// </summary>
     BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null)
     {
-        server = GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1,\"donate_limit\":10},\"upgrades\":{\"10100\":10101}},"
+        server = GameServer.StartBuilder("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1,\"donate_limit\":10},\"upgrades\":{\"10100\":10101}},"
             + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20},"
             + "\"31\":{\"code\":60101,\"state\":2,\"x\":30,\"y\":10,\"factory_id\":3}},\"army\":{\"10101\":{\"count\":3}}}",
             "gui_config.json", s =>
@@ -58,21 +58,14 @@ public class SquadTests : IDisposable
                         "\"name\":\"Me\",\"squad_id\":7,");
                 };
             });
-        Assert.True(TestServer.Pump(() => App.get.CityMapView != null && App.get.CityMapView.Initialized, 0.1f, 100));
         return (BuilderMapView)App.get.CityMapView;
-    }
-
-    static bool Asks(Dictionary<string, object> request, string cmd)
-    {
-        return request.ContainsKey("actions") && ((IEnumerable<object>)request["actions"]).Cast<Dictionary<string, object>>().Any(a => (string)a["cmd"] == cmd);
     }
 
     /// <summary>The actions of that command the server received, once it has received one.</summary>
     List<Dictionary<string, object>> Sent(string cmd)
     {
-        Func<List<Dictionary<string, object>>> sent = () => server.Actions.Where(a => (string)a["cmd"] == cmd).ToList();
-        Assert.True(StepUntil(() => sent().Count > 0, 100));
-        return sent();
+        Assert.True(StepUntil(() => server.Sent(cmd).Count > 0, 100));
+        return server.Sent(cmd);
     }
 
     /// <summary>The squad button, then the form the squad tool opens.</summary>
@@ -347,8 +340,8 @@ public class SquadTests : IDisposable
     [Fact]
     public void Without_a_squad_the_tool_offers_squads_to_join_and_a_search_shows_what_the_server_found()
     {
-        Builder(answer: r => Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[{\"id\":9}]"
-            : Asks(r, "squad_search") ? ",\"squad_search_results\":[]" : "");
+        Builder(answer: r => GameServer.Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[{\"id\":9}]"
+            : GameServer.Asks(r, "squad_search") ? ",\"squad_search_results\":[]" : "");
         var form = OpenSquad<FormSearchJoinCreateSquad>();
         Assert.Single(Sent("squad_find_to_join"));
         Assert.True(StepUntil(() => form.FindToJoinScroll.GetUsedElementItems().Count == 1));
@@ -394,8 +387,8 @@ public class SquadTests : IDisposable
     public void Squad_info_shows_how_an_open_a_by_request_or_a_closed_squad_is_joined(int type, string joinText, bool canJoin)
     {
         string hawks = "{\"id\":9,\"name\":\"Hawks\",\"type\":" + type + ",\"members_count\":1,\"members\":[{\"uid\":\"" + Friend + "\",\"type\":2}]}";
-        Builder(answer: r => Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[" + hawks + "]"
-            : Asks(r, "squad_get_info") ? ",\"squads\":{\"9\":" + hawks + "}" : "");
+        Builder(answer: r => GameServer.Asks(r, "squad_find_to_join") ? ",\"squad_search_results_random\":[" + hawks + "]"
+            : GameServer.Asks(r, "squad_get_info") ? ",\"squads\":{\"9\":" + hawks + "}" : "");
         var search = OpenSquad<FormSearchJoinCreateSquad>();
         Assert.True(StepUntil(() => search.FindToJoinScroll.GetUsedElementItems().Count == 1, 100));
         GuiTests.Click(GuiTests.Button(search.FindToJoinScroll.GetUsedElementItems().Single(), "SquadItem"));
