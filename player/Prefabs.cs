@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using PureGUI;
 using UnityEngine;
@@ -90,9 +89,7 @@ public static partial class Program
             Message(row.MenuBtn, "ChatItemMenu");
             Message(row.ReplayButton, "ChatReplay");
             // A join request's answers, and a visit to its sender (the squad chat's handlers).
-            Button(go, "ChatNo");
-            Button(go, "ChatVisit");
-            Button(go, "ChatYes");
+            Buttons(go, "ChatNo", "ChatVisit", "ChatYes");
         });
         // A statue's reclaim effect: the holder of its tuning, its god rays' particles and the parts it colours and shows.
         Prefab("crystal_drop.1", go =>
@@ -208,9 +205,7 @@ public static partial class Program
             var form = go.GetComponent<FormDebugFormatTable>();
             Message(form.EnableCheckBox, "EnableClicked");
             Message(form.AnimateCheckBox, "AnimateClicked");
-            Button(go, "AddSpriteFonts");
-            Button(go, "RemoveSpriteFonts");
-            Button(go, "CloseDialog");
+            Buttons(go, "AddSpriteFonts", "RemoveSpriteFonts", "CloseDialog");
         });
         Prefab("FormDebugInfo", go =>
         {
@@ -242,8 +237,7 @@ public static partial class Program
         Prefab("FormEarnRedmins", go =>
         {
             Rows(go.GetComponent<FormEarnRedmins>().AllQuestsScrollList, "TaskItemWidget");
-            Button(go, "Close");
-            Button(go, "ShowAchievements");
+            Buttons(go, "Close", "ShowAchievements");
         });
         PulsingButton("FormEarnRedminsButton", "Tasks");
         Prefab("FormFbPermissions", go =>
@@ -257,16 +251,12 @@ public static partial class Program
             var form = go.GetComponent<FormFriends>();
             Rows(form.Scroll, "FriendsWidget");
             Menu(form.SelectedItemMenu, 3);
-            Button(go, "Achievments");
-            Button(go, "Close");
-            Button(go, "FBInviteClicked");
-            Button(go, "OnGooglePlusClicked");
+            Buttons(go, "Achievments", "Close", "FBInviteClicked", "OnGooglePlusClicked");
         });
         Prefab("FormFriendsButton", go => Message(go.GetComponent<FormFriendsButton>().Button, "Friends"));
         Prefab("FormGameCenterConnect", go =>
         {
-            Button(go, "Apply");
-            Button(go, "Close");
+            Buttons(go, "Apply", "Close");
         });
         Prefab("FormGameCircleConnectError", go => Button(go, "ButtonYesClicked"));
         Prefab("FormInbox", go =>
@@ -275,15 +265,12 @@ public static partial class Program
             Rows(form.InboxMessagesScrollList, "InboxItemWidget");
             Rows(form.ChatScrollList, "ChatMessageWidget");
             Menu(form.SelectedItemMenu, 4);
-            Button(go, "ChatInput");
-            Button(go, "Close");
-            Button(go, "Send");
+            Buttons(go, "ChatInput", "Close", "Send");
         });
         Prefab("FormInboxButton", go => Message(go.GetComponent<FormInboxButton>().InboxButton, "Inbox"));
         Prefab("FormInfo", go =>
         {
-            Button(go, "Close");
-            Button(go, "Ok");
+            Buttons(go, "Close", "Ok");
         });
         // The ship model's widget beside its 3D setup; the pools of field and scale lines (as many as a class shows);
         // the technologies' list and the units' or perks' list.
@@ -301,8 +288,7 @@ public static partial class Program
             Message(form.BackButton, "BackButtonClicked");
             Message(form.UnderFieldsInfoButton, "UnderFieldsInfoButtonClicked");
             Message(form.UpgradeButton, "UpgradeButtonClicked");
-            foreach (string message in new[] { "CancelButtonClicked", "CloseDialog", "ReasonTextClicked", "YesButtonClicked" })
-                Button(go, message);
+            Buttons(go, "CancelButtonClicked", "CloseDialog", "ReasonTextClicked", "YesButtonClicked");
         });
         Prefab("FormInfoAndUpgradeTest", go => Button(go, "Close"));
         // The order row's button (a button in the row's order widget) carries the unit code it orders.
@@ -320,8 +306,7 @@ public static partial class Program
             var form = go.GetComponent<FormLanguageSelect>();
             form.Scroll.gameObject.AddComponent<PureContent>();
             Rows(form.Scroll, "LanguageSelectItemWidget");
-            Button(go, "LanguageSelectBackClicked");
-            Button(go, "LanguageSelectCloseClicked");
+            Buttons(go, "LanguageSelectBackClicked", "LanguageSelectCloseClicked");
         });
         Prefab("FormLastAttacks", go =>
         {
@@ -336,8 +321,7 @@ public static partial class Program
         });
         Prefab("FormMessageBox", go =>
         {
-            Button(go, "Ok");
-            Button(go, "Close");
+            Buttons(go, "Ok", "Close");
         });
         Prefab("FormMessageBoxYesNo", go =>
         {
@@ -347,8 +331,7 @@ public static partial class Program
         });
         Prefab("FormMessageForBeginners", go =>
         {
-            Button(go, "Close");
-            Button(go, "Ok");
+            Buttons(go, "Close", "Ok");
         });
         // The input box sits in the input group, shown only when the dialog asks for text.
         Prefab("FormMessageInputYesNo", go =>
@@ -367,8 +350,7 @@ public static partial class Program
             Message(form.OrderItem_Normal.InfoButton, "ItemInfoClicked").gameObject.AddComponent<PureContent>();
             Message(form.OrderQueueItem.RemoveButton, "RemoveQueueItem").gameObject.AddComponent<PureContent>();
             Message(form.FinishNowButton, "FinishNow");
-            foreach (string message in new[] { "Close", "ShowSpaceport", "SwitchNext", "SwitchPrev" })
-                Button(go, message);
+            Buttons(go, "Close", "ShowSpaceport", "SwitchNext", "SwitchPrev");
         });
         Prefab("FormPerkTest", go => Button(go, "Close"));
         Prefab("FormPlayAgain", go =>
@@ -386,9 +368,7 @@ public static partial class Program
             Message(form.PauseReplayButton, "Pause");
             Message(form.ReturnHomeButton, "ReturnHomeButtonClicked");
             Message(form.ShareReplayButton, "Share");
-            Button(go, "SaveTime");
-            Button(go, "LoadTime");
-            Button(go, "RunInChecker");
+            Buttons(go, "SaveTime", "LoadTime", "RunInChecker");
         });
         Prefab("FormPopup", go =>
         {
@@ -405,8 +385,7 @@ public static partial class Program
         });
         Prefab("FormQuit", go =>
         {
-            Button(go, "ButtonYesClicked");
-            Button(go, "ButtonNoClicked");
+            Buttons(go, "ButtonYesClicked", "ButtonNoClicked");
         });
         Prefab("FormRanksButton", go => Message(go.GetComponent<FormRanksButton>().Button, "RanksClicked"));
         PulsingButton("FormRecommendAchButton", "Clicked");
@@ -435,8 +414,7 @@ public static partial class Program
             Message(form.DefenceLogButton, "DefenceLog");
             Message(form.AttackLogButton, "AttackLog");
             Menu(form.SelectedItemMenu, 3);
-            Button(go, "Close");
-            Button(go, "Scan");
+            Buttons(go, "Close", "Scan");
         });
         Prefab("FormSearchJoinCreateSquad", go =>
         {
@@ -448,8 +426,8 @@ public static partial class Program
             // The sheets' tabs; the join sheet's search, the create sheet's inputs and settings.
             Message(form.JoinSquadButton, "JoinSquadSheet");
             Message(form.CreateSquadButton, "CreateSquadSheet");
-            foreach (string message in new[] { "ClearSearch", "Close", "CreateSquad", "NameInput", "Search", "SearchInput" }.Concat(SquadSettingsButtons))
-                Button(go, message);
+            Buttons(go, "ClearSearch", "Close", "CreateSquad", "NameInput", "Search", "SearchInput");
+            Buttons(go, SquadSettingsButtons);
         });
         // The row of action buttons under the selected object, each with its label and cost; a button sends
         // ActionButton with its action as content.
@@ -471,14 +449,8 @@ public static partial class Program
             var form = go.GetComponent<FormSettings>();
             Host.NewAsset("Music_Brd").transform.parent = form.musicSlider.transform;
             Host.NewAsset("SFX_Brd").transform.parent = form.sfxSlider.transform;
-            Button(go, "OnCloseClicked");
-            Button(go, "SelectLanguageClicked");
-            Button(go, "OnFacebookClicked");
-            Button(go, "OnFacebookDisconnectClicked");
-            Button(go, "OnGooglePlusClicked");
-            Button(go, "OnGoogleDisconnectClicked");
-            Button(go, "OnSupportClicked");
-            Button(go, "OnFAQClicked");
+            Buttons(go, "OnCloseClicked", "SelectLanguageClicked", "OnFacebookClicked", "OnFacebookDisconnectClicked", "OnGooglePlusClicked",
+                "OnGoogleDisconnectClicked", "OnSupportClicked", "OnFAQClicked");
         });
         Prefab("FormSettingsButton", go => Message(go.GetComponent<FormSettingsButton>().Button, "OnSettingsButtonClicked"));
         Prefab("FormSharingReplay", go =>
@@ -511,8 +483,7 @@ public static partial class Program
         Prefab("FormShopButton", go => Message(go.GetComponent<FormShopButton>().Button, "OpenDialog"));
         Prefab("FormSkipTutorial", go =>
         {
-            Button(go, "onFacebookClicked");
-            Button(go, "onSkipClicked");
+            Buttons(go, "onFacebookClicked", "onSkipClicked");
         });
         Prefab("FormSocialConnect", go =>
         {
@@ -529,8 +500,7 @@ public static partial class Program
             Button(form.MembersScrollList.Item.gameObject, "MemberItemMenu");
             Menu(form.SelectedItemMenu, 4);
             Message(form.RequestButton, "Request");
-            foreach (string message in new[] { "AcceptAll", "Close", "Leave", "RejectAll", "Send", "SquadInfo" })
-                Button(go, message);
+            Buttons(go, "AcceptAll", "Close", "Leave", "RejectAll", "Send", "SquadInfo");
         });
         Prefab("FormSquadInfo", go =>
         {
@@ -539,8 +509,8 @@ public static partial class Program
             Button(form.MembersScroll.Item.gameObject, "MemberItem");
             Message(form.JoinButton, "Join");
             Message(form.SaveButton, "Save");
-            foreach (string message in new[] { "Back", "Close" }.Concat(SquadSettingsButtons))
-                Button(go, message);
+            Buttons(go, "Back", "Close");
+            Buttons(go, SquadSettingsButtons);
         });
         // The quests' list, at its full height when no recommended quest leads it; the reward's counter, placed as a
         // widget.
@@ -550,8 +520,7 @@ public static partial class Program
             Rows(form.AllQuestsScrollList, "TaskItemWidget");
             form.AllQuestsScrollListDefaultHeight = ListSize;
             form.RewardAnimationPrefab.gameObject.AddComponent<PureWidget>();
-            Button(go, "Close");
-            Button(go, "ShowAchievements");
+            Buttons(go, "Close", "ShowAchievements");
         });
         PulsingButton("FormTasksButton", "Tasks");
         // Its four content tabs each send ContentButtonClicked.
@@ -581,8 +550,7 @@ public static partial class Program
             Message(form.TopPlayersButton, "TopPlayers");
             Message(form.TopSquadsButton, "TopSquads");
             Message(form.TopFriendsButton, "TopFriends");
-            foreach (string message in new[] { "Close", "FindMe", "LeaderBoard", "MySquad" })
-                Button(go, message);
+            Buttons(go, "Close", "FindMe", "LeaderBoard", "MySquad");
         });
         // The message text sits in a box in the text group (its shown copy is placed by that grandparent); the NPC
         // portrait's four effects each move a sprite of their own, the icon's taking the avatar.
@@ -604,8 +572,7 @@ public static partial class Program
             FormUnitsLimit form = go.GetComponent<FormUnitsLimit>();
             Message(form.ReinforcementButton, "ReinforceAllClicked");
             Message(form.EnergyReinforcementButton, "EnergyReinforceAllClicked");
-            Button(go, "ShipClicked");
-            Button(go, "UnitsLimitBorderClicked");
+            Buttons(go, "ShipClicked", "UnitsLimitBorderClicked");
         });
         Prefab("FormVisit", go => Message(go.GetComponent<FormVisit>().ReturnHomeButton, "ReturnHomeButtonClicked"));
         // The sound button shows on or off; either sends the switch.
@@ -615,15 +582,13 @@ public static partial class Program
             Message(form.FullscreenButton, "OnFullScreenButtonClicked");
             Message(form.SoundOnButton, "OnSoundButtonControlClicked");
             Message(form.SoundOffButton, "OnSoundButtonControlClicked");
-            Button(go, "ZoomInClicked");
-            Button(go, "ZoomOutClicked");
+            Buttons(go, "ZoomInClicked", "ZoomOutClicked");
         });
         Prefab("FormWithParams", go => ParamsButtons(go.GetComponent<FormWithParams>()));
         // A row of two friends, each with its menu button.
         Prefab("FriendsWidget", go =>
         {
-            Button(go, "Friend1MenuClicked");
-            Button(go, "Friend2MenuClicked");
+            Buttons(go, "Friend1MenuClicked", "Friend2MenuClicked");
         });
         // An inbox row's button takes what the message offers.
         Prefab("InboxItemWidget", go => Message(go.GetComponent<InboxItemWidget>().Button, "InboxMessageButton"));
@@ -679,6 +644,12 @@ public static partial class Program
     static PureButton Button(GameObject parent, string message)
     {
         return Message(Child<PureButton>(parent, message), message);
+    }
+
+    /// <summary>Buttons the prefab holds, each named after the form's handler it sends.</summary>
+    static void Buttons(GameObject parent, params string[] messages)
+    {
+        foreach (string message in messages) Button(parent, message);
     }
 
     /// <summary>A clickable switch widget sending the form's handler of that name, as the prefab sets it.</summary>
