@@ -105,7 +105,7 @@ public class BattleTests
         // The list gives its rows their data as it updates.
         DeployUnitWidget ghosts = null;
         Assert.True(TestHost.StepUntil(() => (ghosts = bar.Scroll.ElementsList.Cast<DeployUnitWidget>().FirstOrDefault(w => w.UnitClass == 700)) != null, 10));
-        ghosts.GetComponentInChildren<PureGUI.PureButton>().SendClickedMessage();
+        GuiTests.Click(ghosts.GetComponentInChildren<PureGUI.PureButton>());
         Assert.Equal(700, bar.SelectedUnitClass);
         GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
         Host.Step(0.1f);
@@ -231,7 +231,7 @@ public class BattleTests
             Assert.True(TestServer.Pump(() => result.gameObject.activeSelf, 0.1f, 300));
             int sent = server.Syncs.Count;
 
-            result.ContinueButton.SendClickedMessage();
+            GuiTests.Click(result.ContinueButton);
             Assert.True(TestServer.Pump(() => App.get.AppState == AppState.Builder && App.get.CityMapView != null, 0.1f, 300));
             Assert.Contains(server.Syncs.Skip(sent), s => s.ContainsKey("need_world") && Convert.ToInt32(s["need_world"]) != 0);
             Assert.False(result.gameObject.activeSelf);

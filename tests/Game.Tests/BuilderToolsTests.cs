@@ -460,14 +460,14 @@ public class BuilderToolsTests : IDisposable
             At(c, "quests")["501"] = Step("type", "earn_redmin", "name", "Like us");
         }, w => w["quests"] = Step("501", Step("status", status)));
 
-        GUIBehaviour.get.FindForm<FormEarnRedminsButton>().Button.SendClickedMessage();
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormEarnRedminsButton>().Button);
         Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is EarnRedminsTool, 10));
         FormEarnRedmins form = GUIBehaviour.get.FindForm<FormEarnRedmins>();
         Assert.True(form.Widget.Active);
         TaskItemWidget row = QuestRow(form.AllQuestsScrollList, 501);
         var quest = (QuestDetails)row.ScrollItemData;
         Assert.Equal(status == 2, row.AchievementClaimRewardButton.Active);
-        row.AchievementClaimRewardButton.SendClickedMessage();
+        GuiTests.Click(row.AchievementClaimRewardButton);
 
         Assert.Equal(spice, RulesWorld.Get("user", "resources", "spice"));
         Assert.Equal(rewarded, RulesWorld.Get("quests", "501", "rewarded"));
@@ -540,7 +540,7 @@ public class BuilderToolsTests : IDisposable
             w["pve"] = Step("1", Step("minerals", 100, "stars", 3), "601", Step("crystal_earned", 1));
         });
 
-        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormCampaignButton>().Button);
         Assert.True(TestHost.StepUntil(() => view.ActiveTool.ChildTool is CampaignTool, 10));
         FormCampaign form = GUIBehaviour.get.FindForm<FormCampaign>();
         Assert.True(form.Widget.Active);
@@ -552,7 +552,7 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(new[] { "601", "602" }, form.CampaignScrollList.ElementsList.Where(r => r.Index >= 0).OrderBy(r => r.Index)
             .Select(r => ((MissionItemWidget)r).SelectMissionButton.Content.ContentString));
         Assert.Equal("602", form.SelectedMission.CampaignStartButton.Content.ContentString);
-        form.SelectedMission.CampaignStartButton.SendClickedMessage();
+        GuiTests.Click(form.SelectedMission.CampaignStartButton);
 
         Assert.True(TestServer.Pump(() => Sent().Contains("execute_quest"), 1f, 90));
         Assert.False(CampaignTool.CampaignClicked);
@@ -566,11 +566,11 @@ public class BuilderToolsTests : IDisposable
     {
         BuilderMapView view = Started(CampaignMissions, w => w["quests"] = Step("601", Step("status", 2), "602", Step("status", 1)));
 
-        GUIBehaviour.get.FindForm<FormCampaignButton>().Button.SendClickedMessage();
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormCampaignButton>().Button);
         Assert.IsType<CampaignDialogsTool>(view.ActiveTool.ChildTool);
         FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
-        form.ContinueButton.SendClickedMessage();
+        GuiTests.Click(form.ContinueButton);
 
         Assert.True(TestServer.Pump(() => Sent().Contains("execute_quest"), 1f, 90));
         Assert.False(CampaignTool.CampaignClicked);
@@ -613,20 +613,20 @@ public class BuilderToolsTests : IDisposable
             At(w, "map")["40"] = Step("code", 95001, "state", 2, "x", 30, "y", 30);
         });
 
-        GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton.SendClickedMessage();
+        GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButton>().BattleButton);
         Assert.True(TestHost.StepUntil(() => view.ActiveTool is AsteroidsCampaignTool, 30));
         var bubble = (AsteroidBubble)UnityEngine.Object.FindObjectOfType(typeof(AsteroidBubble));
-        bubble.AvatarBubbleGroup.GetComponentInChildren<PureButton>().SendClickedMessage();
+        GuiTests.Click(bubble.AvatarBubbleGroup.GetComponentInChildren<PureButton>());
         Assert.True(TestHost.StepUntil(() => RulesWorld.Get("user", "campaign", "asteroid") == 40, 10));
 
         FormCampaignAsteroidsButtons buttons = GUIBehaviour.get.FindForm<FormCampaignAsteroidsButtons>();
         Assert.True(buttons.Widget.Active);
-        buttons.FightButton.SendClickedMessage();
+        GuiTests.Click(buttons.FightButton);
         FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
         Assert.True(TestHost.StepUntil(() => ask.Widget.Active, 10));
         Assert.Equal(500, RulesWorld.Get("user", "resources", "minerals"));
 
-        ask.YesButton.SendClickedMessage();
+        GuiTests.Click(ask.YesButton);
         Assert.True(TestServer.Pump(() => Sent().Contains("scan"), 1f, 90));
         Assert.False(ask.Widget.Active);
         Assert.Equal(450, RulesWorld.Get("user", "resources", "minerals"));
@@ -653,7 +653,7 @@ public class BuilderToolsTests : IDisposable
         FormRecommendAchButton button = GUIBehaviour.get.FindForm<FormRecommendAchButton>();
         Assert.True(TestServer.Pump(() => button.Widget.Active, 0.5f, 30));
 
-        button.Button.SendClickedMessage();
+        GuiTests.Click(button.Button);
         Assert.IsType<RecommendedAchDialogsTool>(view.ActiveTool.ChildTool);
         FormTutorial form = GUIBehaviour.get.FindForm<FormTutorial>();
         Assert.True(TestHost.StepUntil(() => form.Widget.Active, 10));
