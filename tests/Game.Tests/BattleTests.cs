@@ -224,9 +224,7 @@ public class BattleTests
             App.get.Speed = 10;
             Assert.True(TestServer.Pump(() => view.Stars > 0, 0.1f, 100));
             GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButtons>().EndBattleButton);
-            FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-            Assert.True(box.Widget.Active);
-            GuiTests.Click(box.YesButton);
+            GuiTests.Confirm();
             FormBattleResult result = GUIBehaviour.get.FindForm<FormBattleResult>();
             Assert.True(TestServer.Pump(() => result.gameObject.activeSelf, 0.1f, 300));
             int sent = server.Syncs.Count;

@@ -331,7 +331,7 @@ public class BuilderToolsTests : IDisposable
             view = (BuilderMapView)App.get.CityMapView;
             Assert.Equal(save, Sent().Contains("apply_base_edit"));
         }
-        var coords = (Dictionary<string, object>)server.Actions.Single(a => (string)a["cmd"] == "apply_base_edit")["obj_coords"];
+        var coords = (Dictionary<string, object>)server.Sent("apply_base_edit").Single()["obj_coords"];
         Assert.Equal("{\"6\":{\"x\":-10,\"y\":-10}}", JsonWriter.Serialize(coords));
     }
 
@@ -712,8 +712,8 @@ public class BuilderToolsTests : IDisposable
         Assert.IsType<TutorialDialogsTool>(app.CityMapView.ActiveTool.ChildTool);
         Assert.Equal("Welcome, commander", form.Message);
         Assert.Equal(FormTutorial.Avatars.ally, form.Avatar);
-        Assert.True(TestServer.Pump(() => server.Actions.Any(a => (string)a["cmd"] == "execute_quest"), 0.1f, 700));
-        Assert.Equal(1, server.Actions.Single(a => (string)a["cmd"] == "execute_quest")["quest_id"]);
+        Assert.True(TestServer.Pump(() => Sent().Contains("execute_quest"), 0.1f, 700));
+        Assert.Equal(1, server.Sent("execute_quest").Single()["quest_id"]);
     }
 
     /// <summary>
@@ -729,10 +729,8 @@ public class BuilderToolsTests : IDisposable
         Assert.True(TestServer.Pump(() => skip.Widget.Active, 0.5f, 60));
 
         GuiTests.Click(GuiTests.Button(skip, "onSkipClicked"));
-        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(ask.Widget.Active);
-        GuiTests.Click(ask.YesButton);
-        Assert.True(TestServer.Pump(() => server.Actions.Any(a => (string)a["cmd"] == "skip_tutorial"), 0.1f, 300));
+        GuiTests.Confirm();
+        Assert.True(TestServer.Pump(() => Sent().Contains("skip_tutorial"), 0.1f, 300));
     }
 
     #endregion

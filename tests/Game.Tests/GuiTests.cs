@@ -41,6 +41,15 @@ public class GuiTests : IDisposable
         return parent.GetComponentsInChildren<PureButton>(true).First(b => b.ClickedMessage == clickedMessage + "_PureMessage");
     }
 
+    /// <summary>The yes/no box that asks first, shown and answered yes.</summary>
+    internal static FormMessageBoxYesNo Confirm()
+    {
+        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Assert.True(box.Widget.Active);
+        Click(Button(box, "ButtonYesClicked"));
+        return box;
+    }
+
     /// <summary>A press and release over the widget, as PureCamera sends them.</summary>
     internal static void Click(PureWidget widget)
     {
@@ -227,10 +236,7 @@ public class GuiTests : IDisposable
         Assert.True(ChatClients.StepUntil(clients, () => inbox.ChatScrollList.GetUsedElementItems().Count == 2));
         Click(inbox.ChatScrollList.GetUsedElementItems().Cast<ChatMessageWidget>().Single(r => ((SyncData.ChatMessage)r.ScrollItemData).sender_uid == "p2").MenuBtn);
         Click(inbox.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == GlobalConstants.SelectedItemMenuConstants.Mute));
-        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(box.Widget.Active);
-        Click(Button(box, "ButtonYesClicked"));
-        Assert.False(box.Widget.Active);
+        Assert.False(Confirm().Widget.Active);
         Assert.True(ChatMuteHelper.IsMuted("p2"));
         Assert.True(TestHost.StepUntil(() => inbox.ChatScrollList.ItemsData.Count == 1));
 
@@ -371,9 +377,7 @@ public class GuiTests : IDisposable
         Assert.True(TestHost.StepUntil(() => languages.Scroll.GetUsedElementItems().Count == 2));
         var german = languages.Scroll.GetUsedElementItems().Cast<LanguageSelectItemWidget>().Single(r => r.LocaleName == "de");
         Click(Button(german, "LanguageItemClicked"));
-        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(box.Widget.Active);
-        Click(Button(box, "ButtonYesClicked"));
+        Confirm();
 
         Assert.True(TestServer.Pump(() => global::Config.get.LocaleHash == "l-de" && App.get.CityMapView != null, 0.1f, 200));
         Assert.Equal("DE", L10N.Localization);

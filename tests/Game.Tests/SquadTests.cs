@@ -90,14 +90,6 @@ public class SquadTests : IDisposable
         Assert.True(StepUntil(() => label.Text == text));
     }
 
-    /// <summary>The yes/no box that asks first, answered yes.</summary>
-    static void Confirm()
-    {
-        FormMessageBoxYesNo box = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
-        Assert.True(box.Widget.Active);
-        GuiTests.Click(GuiTests.Button(box, "ButtonYesClicked"));
-    }
-
     // Another squad member on a client of the test's own, logged in under the name and in the squad room.
     Sfs2X.SmartFox Player(string name, List<string> heard) => ChatClients.Join(clients, zone, name, "squad_" + SquadId, heard);
 
@@ -262,7 +254,7 @@ public class SquadTests : IDisposable
         var form = OpenSquad<FormSquadControl>();
 
         GuiTests.Click(GuiTests.Button(form, "Leave"));
-        Confirm();
+        GuiTests.Confirm();
         Assert.Single(Sent("squad_leave"));
         Assert.Equal(0, LibModel.get.squadId);
         Assert.False(form.Widget.Active);
@@ -304,7 +296,7 @@ public class SquadTests : IDisposable
 
         // the request's row's button, or the form's
         GuiTests.Click(GuiTests.Button(button == "AcceptAll" ? form : form.ChatScrollList.GetUsedElementItems().Single(), button));
-        Confirm();
+        GuiTests.Confirm();
         Assert.Equal(new[] { Friend }, ((IEnumerable<object>)Assert.Single(Sent(cmd))["uids"]).Cast<string>());
     }
 
@@ -332,7 +324,7 @@ public class SquadTests : IDisposable
         if (titles.Contains("KickFromSquad"))
         {
             GuiTests.Click(form.SelectedItemMenu.Buttons.Single(b => b.Active && b.Content.ContentString == "KickFromSquad"));
-            Confirm();
+            GuiTests.Confirm();
             Assert.Equal(Friend, Assert.Single(Sent("squad_kick"))["uid"]);
         }
     }
@@ -370,7 +362,7 @@ public class SquadTests : IDisposable
         Type(form, "NameInput", "Eagles", form.NameLbl);
         Type(form, "DescriptionInput", "we fly", form.DescriptionLbl);
         GuiTests.Click(GuiTests.Button(form, "CreateSquad"));
-        Confirm();
+        GuiTests.Confirm();
         Dictionary<string, object> sent = Assert.Single(Sent("squad_create"));
         Assert.Equal("Eagles", sent["name"]);
         Assert.Equal("we fly", sent["description"]);
@@ -401,7 +393,7 @@ public class SquadTests : IDisposable
         if (type == 1)
         {
             GuiTests.Click(GuiTests.Button(form, "Join"));
-            Confirm();
+            GuiTests.Confirm();
             Assert.Equal(9, Convert.ToInt32(Assert.Single(Sent("squad_send_request"))["squad_id"]));
             Assert.False(form.JoinButton.Enabled);
         }
