@@ -198,7 +198,7 @@ public class BattleTests
         // The retreat button and its box's "yes": the deployed marine walks off for the retreat time, then the battle
         // ends.
         GuiTests.Click(GUIBehaviour.get.FindForm<FormBattleButtons>().RetreatButton);
-        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        GuiTests.Confirm();
         string log;
         Assert.True(BattleScene.RunToEnd(view, out log, 0.1f, 200));
         Assert.DoesNotContain("/A/", log);

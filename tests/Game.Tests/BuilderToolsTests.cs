@@ -343,7 +343,7 @@ public class BuilderToolsTests : IDisposable
         BuilderMapView view = Started();
         Tap(view, 6);
         Press("sell");
-        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        GuiTests.Confirm();
 
         Assert.True(TestServer.Pump(() => Sent().Contains("sell"), 1f, 90));
         Assert.Equal(550, RulesWorld.Get("user", "resources", "minerals"));
@@ -368,7 +368,7 @@ public class BuilderToolsTests : IDisposable
         }, w => At(w, "map")["30"] = Step("code", 95101, "state", 2, "x", 20, "y", 20));
         Tap(view, 30);
         Press("statue_reclaim");
-        GuiTests.Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        GuiTests.Confirm();
 
         Assert.True(TestServer.Pump(() => view.FindObjectById(30) == null, 0.1f, 300));
         Assert.Equal(7, RulesWorld.Get("user", "resources", "entity_fr"));

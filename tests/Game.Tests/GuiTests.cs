@@ -486,7 +486,7 @@ public class GuiTests : IDisposable
         Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.Finished, 10));
         Assert.Equal(0, LibModel.get.Get("user", "resources", "spice"));
         Click(form.ReclaimStatueButton);
-        Click(GUIBehaviour.get.FindForm<FormMessageBoxYesNo>().YesButton);
+        Confirm();
         Assert.True(TestHost.StepUntil(() => form.FormState == FormTechLab.State.Start, 10));
         Assert.Equal(2, LibModel.get.Get("user", "resources", "entity_fr"));
         Assert.True(TestServer.Pump(() => new[] { "create", "finish_now", "reclaim" }.All(c => server.Sent(c).Count == 1), 1f, 90));
