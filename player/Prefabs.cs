@@ -593,7 +593,9 @@ public static partial class Program
         // An inbox row's button takes what the message offers.
         Prefab("InboxItemWidget", go => Message(go.GetComponent<InboxItemWidget>().Button, "InboxMessageButton"));
         Prefab("LanguageSelectItemWidget", go => Button(go, "LanguageItemClicked"));
-        // A map object's model: the idle animation a unit standing in the builder plays, with its length.
+        // A map object's model: the idle animation a unit standing in the builder plays, with its length; a wall's
+        // tower and wall pieces under the object (every model has them, a wall's code alone uses them), each with the
+        // mesh the wall renderer joins.
         Prefab("MapObjectModel", go =>
         {
             ObjectPropertiesCommon properties = go.GetComponent<ObjectPropertiesCommon>();
@@ -601,6 +603,18 @@ public static partial class Program
             AnimationClip idle = new AnimationClip();
             idle.SetCurve("", typeof(Transform), "localPosition.y", Curve(0, 0, 2, 0));
             properties.BasicTransform.gameObject.AddComponent<Animation>().AddClip(idle, "idle");
+            Func<string, Transform> part = name =>
+            {
+                MeshFilter mesh = Child<MeshFilter>(properties.ObjectTransform.gameObject, name);
+                mesh.sharedMesh = new Mesh();
+                return mesh.transform;
+            };
+            WallProperties wall = go.AddComponent<WallProperties>();
+            wall.Tower = part("tower");
+            wall.WallX = part("wall_x");
+            wall.WallZ = part("wall_z");
+            wall.LongWallX = part("long_wall_x");
+            wall.LongWallZ = part("long_wall_z");
         });
         // A mission on the campaign map: its attack and select buttons carry the mission's id.
         Prefab("MissionItemWidget", go =>

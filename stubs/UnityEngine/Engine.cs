@@ -570,7 +570,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            UnloadScene(false);
+            // What the unloading scene makes (a singleton an OnDisable asks for once its own is gone) goes with it.
+            for (int pass = 0; pass < 100 && SceneObjects().Count > 0; pass++) UnloadScene(false);
             foreach (Object o in s_PendingDestroy) o.m_DestroyPending = false;
             s_PendingDestroy.Clear();
             s_Behaviours.RemoveAll(mb => !mb.m_GameObject.m_IsAsset);

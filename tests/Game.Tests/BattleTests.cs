@@ -91,6 +91,38 @@ public class BattleTests
         });
     }
 
+    /// <summary>A base walled off on two sides: the marine's way to the command centre goes through a wall, whose 100 hit
+    /// points its four hits (25 each) take before it walks on and takes the centre.</summary>
+    [Fact]
+    public void MarineBreaksThroughAWallOnItsWayToTheCommandCentre()
+    {
+        App app = BattleScene.Start();
+        var buildings = new List<Dictionary<string, object>> { BattleScene.Building(BattleScene.CC, 0, 0) };
+        for (int i = -6; i <= 6; i++)
+        {
+            buildings.Add(BattleScene.Building(BattleScene.Wall, -4, i));
+            if (i > -4) buildings.Add(BattleScene.Building(BattleScene.Wall, i, -4));
+        }
+        var log = new List<string>();
+        Application.RegisterLogCallback((message, stack, type) => log.Add(message));
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(BattleScene.World(100, 1), BattleScene.World(2000, 0, buildings.ToArray())));
+        Application.RegisterLogCallback(null);
+        Assert.True(view.Initialized);
+        // Each wall's model has its tower and wall pieces, which its neighbours turn on and off.
+        Assert.DoesNotContain(log, l => l.Contains("Wall prefab has null references"));
+        GameCamera.get.raycastControl.OnTouch(new Vector3(-10, 0, -10));
+        Host.Step(0.1f);
+
+        string battle;
+        Assert.True(BattleScene.RunToEnd(view, out battle));
+        string wall = Regex.Match(battle, "101i0:\\d+/A/(\\d+);").Groups[1].Value;
+        Assert.Equal(BattleScene.Wall, buildings[int.Parse(wall) - 1]["code"]);
+        List<long> hits = Times(battle, "101i0", "A/" + wall);
+        Assert.Equal(4, hits.Count);
+        Assert.Contains(";" + wall + ":" + hits.Last() + "/De;", battle);
+        Assert.Contains(";1:", battle.Substring(battle.IndexOf(";" + wall + ":" + hits.Last() + "/De;")));
+    }
+
     [Fact]
     public void UnitPickedFromTheDeployBarIsTheOneATapDeploys()
     {

@@ -335,6 +335,30 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal("{\"6\":{\"x\":-10,\"y\":-10}}", JsonWriter.Serialize(coords));
     }
 
+    /// <summary>A row of three walls: the middle one's panel selects the row (select_row); the row tool turns it about
+    /// the middle wall (rotate_row) and accept sends a move for each outer wall, which stand across the middle one.</summary>
+    [Fact]
+    public void RowOfWalls_SelectRowRotatesTheRowAboutItsMiddleWallAndAcceptMovesTheOuterWalls()
+    {
+        BuilderMapView view = Started(c => At(c, "items")["20201"] = Step("code", 20201, "class_id", 20200, "classes", new[] { "building", "wall" }, "level", 1,
+            "builder_class_name", "WallMapObject", "battle_class_name", "WallMapObject", "Width", 1, "Height", 1, "Name", "Wall"),
+            w => { for (int x = -1; x <= 1; x++) At(w, "map")[(31 + x).ToString()] = Step("code", 20201, "state", 2, "x", x, "y", -5); });
+        Tap(view, 31);
+        Press("select_row");
+        Assert.True(TestHost.StepUntil(() => GUIBehaviour.get.FindForm<FormSelectedObject>().AvailableActions.Contains("rotate_row"), 10));
+        Press("rotate_row");
+        Press("accept");
+
+        Assert.True(TestServer.Pump(() => Sent().Count(c => c == "move") == 2, 1f, 90));
+        Assert.Equal(new[] { 30, 32 }, server.Sent("move").Select(a => Convert.ToInt32(a["object_id"])).OrderBy(id => id));
+        // Walls 30, 31 and 32 at (0,-6), (0,-5), (0,-4), in the model and on the map.
+        foreach (int id in new[] { 30, 31, 32 })
+        {
+            Assert.Equal(new[] { 0, id - 36 }, new[] { RulesWorld.Get("map", id.ToString(), "x"), RulesWorld.Get("map", id.ToString(), "y") });
+            Assert.Equal(new Int2(0, id - 36), view.FindObjectById(id).Position);
+        }
+    }
+
     /// <summary>The collector's panel: sell, then Yes. The tool only queues the sale; the builder's frame sends it on
     /// (SendActions) and the sync queue's batching timer (a minute) takes it to the server.</summary>
     [Fact]
