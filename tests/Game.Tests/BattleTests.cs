@@ -119,8 +119,9 @@ public class BattleTests
         Assert.Equal(BattleScene.Wall, buildings[int.Parse(wall) - 1]["code"]);
         List<long> hits = Times(battle, "101i0", "A/" + wall);
         Assert.Equal(4, hits.Count);
-        Assert.Contains(";" + wall + ":" + hits.Last() + "/De;", battle);
-        Assert.Contains(";1:", battle.Substring(battle.IndexOf(";" + wall + ":" + hits.Last() + "/De;")));
+        string wallDies = ";" + wall + ":" + hits.Last() + "/De;";
+        Assert.Contains(wallDies, battle);
+        Assert.Contains(";1:", battle.Substring(battle.IndexOf(wallDies)));
     }
 
     [Fact]

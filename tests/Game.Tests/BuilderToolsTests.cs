@@ -349,7 +349,7 @@ public class BuilderToolsTests : IDisposable
         Press("rotate_row");
         Press("accept");
 
-        Assert.True(TestServer.Pump(() => Sent().Count(c => c == "move") == 2, 1f, 90));
+        Assert.True(TestServer.Pump(() => server.Sent("move").Count == 2, 1f, 90));
         Assert.Equal(new[] { 30, 32 }, server.Sent("move").Select(a => Convert.ToInt32(a["object_id"])).OrderBy(id => id));
         // Walls 30, 31 and 32 at (0,-6), (0,-5), (0,-4), in the model and on the map.
         foreach (int id in new[] { 30, 31, 32 })
