@@ -481,7 +481,7 @@ public class OrderAction : ActionBase
             // (9,2)]. Only a slot matching the current code merges into entry 0; other repeated
             // codes stay separate entries.
             if (current == code)
-                unitsInQueue[0] = new KeyValuePair<int, int>(code, counter + 1);
+                unitsInQueue[0] = new KeyValuePair<int, int>(code, unitsInQueue[0].Value + counter);
             else
                 unitsInQueue.Add(new KeyValuePair<int, int>(code, counter));
         }
