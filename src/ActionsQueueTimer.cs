@@ -39,7 +39,7 @@ public class ActionsQueueTimer : MonoSingleton<ActionsQueueTimer>
 			// Time left on the running timer; a shorter or equal request than what remains is
 			// ignored, so ResetTimer only ever extends the deadline.
 			float num = (float)_waitTime + _lastTimer - Time.realtimeSinceStartup;
-			if (num < (float)seconds)
+			if (num >= (float)seconds)
 			{
 				return;
 			}

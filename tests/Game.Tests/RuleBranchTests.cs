@@ -356,7 +356,7 @@ public class RuleBranchTests
     }
 
     [Fact]
-    public void QueueTimer_SendsTheQueuedUserActionsSixtySecondsAfterTheFirst()
+    public void QueueTimer_SendsTheQueuedUserActionsSixtySecondsAfterTheLast()
     {
         RulesWorld.Start();
         SyncQueue.get.DontSendActionsTestOnly = true;
@@ -366,7 +366,7 @@ public class RuleBranchTests
         UnityEngine.Host.Step(30f);
         RulesWorld.Run(new BasicAction(40101, 1, -1, null, "tick"));
         RulesWorld.Run(new BasicAction(40101, 1, -1, null, "sorted"));
-        UnityEngine.Host.Step(29f);
+        UnityEngine.Host.Step(59f);
         Assert.False(SyncQueue.get.SyncIsInProgress);
         UnityEngine.Host.Step(1.5f);
 
