@@ -174,6 +174,19 @@ public class AnimationCurves : MonoBehaviour
             lastUpdateTime = Time.realtimeSinceStartup;
             time += deltaTime;
         }
+
+        // The last call reported each curve's final key value; apply it once more.
+        SetScaleAndOpacity(target, sprite, fxfSprite,
+            scale.HasValue ? scale : scaleX, scale.HasValue ? scale : scaleY, opacity);
+
+        SetOffsets(target, x, y);
+
+        SetRotationEulerAnglesValues(target, xEulerAngle, yEulerAngle, zEulerAngle);
+
+        if (opacity.HasValue && GotCurveValueOpacity != null)
+        {
+            GotCurveValueOpacity(opacity.Value);
+        }
     }
 
     /// <summary>
@@ -275,10 +288,16 @@ public class AnimationCurves : MonoBehaviour
     {
         value = null;
 
-        // Past the last key the curve is treated as finished, not clamped, so the final key value
-        // is the last value applied.
-        if (curve == null || curve.length == 0 || time > curve[curve.length - 1].time)
+        // Past the last key the curve is treated as finished and reports its final key value, so the
+        // final key value is the last value applied.
+        if (curve == null || curve.length == 0)
         {
+            return false;
+        }
+
+        if (time > curve[curve.length - 1].time)
+        {
+            value = curve[curve.length - 1].value;
             return false;
         }
 
