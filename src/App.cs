@@ -1704,7 +1704,7 @@ public class App : MonoSingleton<App>
         }
         
         _lastResponseWithOpponent = new SyncData();
-        _lastResponseWithOpponent.system = _lastResponseWithWorld.system;
+        _lastResponseWithOpponent.system = Reader.Deserialize<SyncData.SystemResponse>(Path.Serialize(_lastResponseWithWorld.system));
         _lastResponseWithOpponent.opponent_is_bot = false;
         var serialized_world = Path.Serialize(LibModel.instance.our_world);
         _lastResponseWithOpponent.opponent = Reader.Deserialize<Dictionary<string, object>>(serialized_world);
@@ -1733,7 +1733,7 @@ public class App : MonoSingleton<App>
         }
         
         _lastResponseWithOpponent = new SyncData();
-        _lastResponseWithOpponent.system = _lastResponseWithWorld.system;
+        _lastResponseWithOpponent.system = Reader.Deserialize<SyncData.SystemResponse>(Path.Serialize(_lastResponseWithWorld.system));
         _lastResponseWithOpponent.opponent_is_bot = false;
         _lastResponseWithOpponent.opponent = Config.instance.Value<Dictionary<string, object>>("tutorial", tutorialMission);
         _lastResponseWithOpponent.system.download_time = SyncQueue.instance.serverTime;
