@@ -170,6 +170,7 @@ public class AsteroidBubble : MonoBehaviour {
                     SetupResourceIconColor(resourceIconColor);
                     break;
                 case "resource_icon.sub_icon":
+                    ResourceSubIconSprite.Active = true;
                     FormUtility.SetImageFromAtlas(ResourceSubIconSprite.NormalState.Sprite, kv.Value.ToString());
                     break;
                 case "resource_icon.sub_text":
