@@ -1421,7 +1421,7 @@ public class AttackerBattleMapObject : BattleMapObject
 		// Cached on first call; a negative value means not computed yet.
 		if (_attackRangePow2 < 0)
 		{
-			_attackRangePow2 = AttackRange * AttackRange + 1;
+			_attackRangePow2 = (int)Math.Min((long)AttackRange * AttackRange + 1, int.MaxValue);
 		}
 		return _attackRangePow2;
 	}
