@@ -128,19 +128,19 @@ public class BadgeGenerator
             return 0;
 
         string[] val = ConfigConstants.GetConstantValue(template) as string[];
-        return (int)(float.Parse(val[0]) * RED_COEFF + float.Parse(val[1]) * GREEN_COEFF + float.Parse(val[2]));
+        return (int)(double.Parse(val[0]) * RED_COEFF + double.Parse(val[1]) * GREEN_COEFF + double.Parse(val[2]));
     }
 
     /// <summary>
     /// Reverses the packing: 12034056 gives r=12, then 34056 gives g=34, and b=56, each divided by
     /// 255 for Unity's 0..1 range.
     /// </summary>
-    public static Color GetColorFromInt(float color)
+    public static Color GetColorFromInt(int color)
     {
         Color c = Color.white;
 
         float r = Mathf.FloorToInt(color / RED_COEFF);
-        color -= r * RED_COEFF;
+        color -= Mathf.FloorToInt(r * RED_COEFF);
         float g = Mathf.FloorToInt(color / GREEN_COEFF);
         color -= Mathf.FloorToInt(g * GREEN_COEFF);
         float b = color;
