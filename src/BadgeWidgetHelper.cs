@@ -241,8 +241,13 @@ public class BadgeWidgetHelper
 			
 			bageSprite.color = BadgeGenerator.GetColorFromInt(in_badge.image_color);
 			
-			// A missing texture here gives null, and the width read on the next line then throws.
+			// A missing texture here gives null; the unfinished sprite object is then discarded.
 			Texture2D badgeIcond = SafeGetTexture(in_badge.image, false);
+			if(badgeIcond == null)
+			{
+				UnityEngine.Object.DestroyObject(bageSprite.gameObject);
+				return null;
+			}
 			
 			bageSprite.SetTexture(badgeIcond);
 			bageSprite.Size = new Vector2(badgeIcond.width, badgeIcond.height) * scaleFactor;
