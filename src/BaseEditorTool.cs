@@ -1013,8 +1013,8 @@ public class BaseEditorTool : ToolBase
 
 						gameObject.Position = new Int2(x, y);
 						
-						// Pieces saved as still on the map are pulled back into the list here.
-						if (ConfigConstants.allow_save_editor_state == 0 || !deleted)
+						// Pieces saved as removed are taken back into the list here.
+						if (ConfigConstants.allow_save_editor_state == 0 || deleted)
 							MarkDeleted(gameObject, false, false, false);
 					}
 				}
