@@ -613,9 +613,8 @@ public class BattleMapView : MapView
 
             if (addUnitsInstances)
 			{
-                // This pools by the count in Units rather than SquadUnits, and needs unitCode to
-                // be present in Units.
-                ObjectsPool.instance.check_and_fill(unitCode.ToString(), "1", ObjectPrefabType.Unit, Units[unitCode].Count, false);				
+                // This pools by the count in SquadUnits.
+                ObjectsPool.instance.check_and_fill(unitCode.ToString(), "1", ObjectPrefabType.Unit, SquadUnits[unitCode].Count, false);				
 			}
 			_totalAvailableUnitsAtStart += SquadUnits[unitCode].Count;
 
