@@ -61,7 +61,7 @@ public static class BattleModifier {
 		Dictionary <String, Object> tmp_my_world = ClassSingleton<LibModel>.get.world;
 		// From here on every Get/Set with "user" or "map" reads the opponent's world. Every exit
 		// path must restore tmp_my_world, or later code runs against the opponent's data. The
-		// early error returns below skip that restore.
+		// early error returns below restore it as well.
 		ClassSingleton<LibModel>.get.world = ClassSingleton<LibModel>.get.opponent;
 		
 		// 6. find elders and update
@@ -309,7 +309,7 @@ public static class BattleModifier {
 							// Balance after the collect minus the pre-collect stock gives this
 							// collector's yield. This needs the revert after each collector, or
 							// the next delta is inflated.
-							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_cc;
+							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - (opp_max_capacity_cc + user_amount_of_minerals_before_mission);
 						} else {
 							value_res = action2.CollectValue.Value;
 						}
@@ -323,7 +323,7 @@ public static class BattleModifier {
 					
 					// revert
 					if (ClassSingleton<LibModel>.get.DryMode) {
-						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_cc);
+						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_cc + user_amount_of_minerals_before_mission);
 					}
 				} else if (rt == ResourceType.uranium) {
 					if (no_limit_collect) {
@@ -335,7 +335,7 @@ public static class BattleModifier {
 					} else {
 						// can't take 100% 
 						if (ClassSingleton<LibModel>.get.DryMode) {
-							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_u;
+							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - (opp_max_capacity_u + user_amount_of_uranium_before_mission);
 						} else {
 							value_res = action2.CollectValue.Value;
 						}
@@ -346,7 +346,7 @@ public static class BattleModifier {
 					
 					// revert
 					if (ClassSingleton<LibModel>.get.DryMode) {
-						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_u);
+						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_u + user_amount_of_uranium_before_mission);
 					}
 				} else if (rt == ResourceType.gold_ore) { 
 					if (no_limit_collect) {
@@ -358,7 +358,7 @@ public static class BattleModifier {
 					} else {
 						// can't take 100% 
 						if (ClassSingleton<LibModel>.get.DryMode) {
-							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - opp_max_capacity_o;
+							value_res = ClassSingleton<LibModel>.get.Get("user", "resources", rt.ToString()) - (opp_max_capacity_o + user_amount_of_ore_before_mission);
 						} else {
 							value_res = action2.CollectValue.Value;
 						}
@@ -371,7 +371,7 @@ public static class BattleModifier {
 					
 					// revert
 					if (ClassSingleton<LibModel>.get.DryMode) {
-						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_o);
+						ClassSingleton<LibModel>.get.Set("user", "resources", rt.ToString(), opp_max_capacity_o + user_amount_of_ore_before_mission);
 					}
 				}
 					
@@ -533,7 +533,7 @@ public static class BattleModifier {
 						_modifier_params["event_id"] = "GPGS_EVENT_ID_CC_DEFEATED";
 						_modifier_params["value"] = 1;
 						Dictionary<String, Object> result = ClassSingleton<LibModifiers>.get.gpgs_increment_event(_modifier_params, cmd, item);
-						if (result != null && result.Count > 0) return result;
+						if (result != null && result.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return result; }
 					}
 				}
 			} else if (collector_ids.IndexOf(map_item_id) != -1) {
@@ -571,7 +571,7 @@ public static class BattleModifier {
 				_modifier_params["name"] = "attacks_left";
 				_modifier_params["value"] = item_shot.Value;
 				Dictionary<String, Object> result = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-				if (result != null && result.Count > 0) return result;
+				if (result != null && result.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return result; }
 			}
 		}
 		// 15. count stars
@@ -600,6 +600,7 @@ public static class BattleModifier {
 				}
 			} else if (MonoSingleton<App>.get.AppState != AppState.Replay) {
 				fxLog.Error("BattleModifier -> apply_battle_modifier", "Battle trophies are empty!");
+				ClassSingleton<LibModel>.get.world = tmp_my_world;
 				return new Dictionary<string, object> { { "code", "no battle trophies" } };
 			}
 		}
@@ -619,10 +620,10 @@ public static class BattleModifier {
 				_modifier_params["value"] = Math.Abs(trophies2);
 				if (trophies2 < 0) {
 					ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 				} else {
 					ret = ClassSingleton<LibModifiers>.get.add(_modifier_params, cmd, item);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 				}
 			}
 			
@@ -654,7 +655,7 @@ public static class BattleModifier {
 					_modifier_params["name"] = ResourceType.minerals.ToString();
 					_modifier_params["value"] = allow_loot ? loot_minerals : 0;
 					ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 					
 					_modifier_params.Clear();
 					_modifier_params = new Dictionary<String, Object>();
@@ -663,7 +664,7 @@ public static class BattleModifier {
 					_modifier_params["name"] = ResourceType.uranium.ToString();
 					_modifier_params["value"] = allow_loot ? loot_uranium : 0;
 					ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 					
 					_modifier_params.Clear();
 					_modifier_params = new Dictionary<String, Object>();
@@ -672,7 +673,7 @@ public static class BattleModifier {
 					_modifier_params["name"] = ResourceType.gold_ore.ToString();
 					_modifier_params["value"] = allow_loot ? loot_gold_ore : 0;
 					ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 					
 					// 17.3 increment win defends trophy
 					if (stars == 0) {
@@ -683,7 +684,7 @@ public static class BattleModifier {
 						_modifier_params["name"] = "win_defends";
 						_modifier_params["value"] = stars == 0 ? 1 : 0;
 						ret = ClassSingleton<LibModifiers>.get.add(_modifier_params, cmd, item);
-						if (ret != null && ret.Count > 0) return ret;
+						if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 					}
 					
 					// 17.4 increment count
@@ -741,7 +742,7 @@ public static class BattleModifier {
 							_modifier_params["name"] = "state";
 							_modifier_params["value"] = 4;
 							ret = ClassSingleton<LibModifiers>.get.update(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 						} else {
 							_modifier_params.Clear();
 							_modifier_params["class"] = "user";
@@ -749,12 +750,12 @@ public static class BattleModifier {
 							_modifier_params["name"] = class_id;
 							_modifier_params["value"] = 1;
 							ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 							
 							_modifier_params.Clear();
 							_modifier_params["id"] = code;
 							ret = ClassSingleton<LibModifiers>.get.remove_object(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 						}
 					}
 					
@@ -768,7 +769,7 @@ public static class BattleModifier {
 							_modifier_params["name"] = "count";
 							_modifier_params["value"] = kvp.Value;
 							ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 							
 							_modifier_params.Clear();
 							_modifier_params["p1"] = "units";
@@ -776,7 +777,7 @@ public static class BattleModifier {
 							_modifier_params["p3"] = "HousingSpace";
 							_modifier_params["name"] = "housing_space";
 							ret = ClassSingleton<LibModifiers>.get.read_config(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 							
 							_modifier_params.Clear();
 							_modifier_params["class"] = "user";
@@ -786,14 +787,14 @@ public static class BattleModifier {
 							// which this step reads.
 							_modifier_params["value"] = (int)cmd["housing_space"] * kvp.Value;
 							ret = ClassSingleton<LibModifiers>.get.subtract(_modifier_params, cmd, item);
-							if (ret != null && ret.Count > 0) return ret;
+							if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 						}
 					}
 					
 					// 17.7 destroy heroes
 					Dictionary <int, int> defender_heroes = DictionaryUtils.GetValueOrDefault<String, System.Object>(cmd, "defender_heroes_damage", null) as Dictionary<int, int>;
 					ret = ExecuteRegenCmd(defender_heroes, cmd, destroyed_objects);
-					if (ret != null && ret.Count > 0) return ret;
+					if (ret != null && ret.Count > 0) { ClassSingleton<LibModel>.get.world = tmp_my_world; return ret; }
 				}
 				
 				// 17.8 apply actions - building all adds actions and resources
