@@ -60,7 +60,7 @@ public class BombBattleMapObject : AttackerBattleMapObject {
         if (NumberOfBullets == 0 && !DamageEffectOnEnterAttack) {
             InstantiateDamageEffectAnyway(false);
         }
-        // Splash attacks log -1 as the target. Single-target attacks assume Target is a Unit.
+        // Splash attacks log -1 as the target. Single-target attacks log -1 when Target is not a Unit.
         if (SplashRadius > 0) {
             BattleLogBuilder.Instance().AddEntryBuilding(ObjectId, time, BuildingLogAction.A, -1);
             if (SplashCoordToTarget && Target != null) {
@@ -72,7 +72,8 @@ public class BombBattleMapObject : AttackerBattleMapObject {
             DealSplashDamage(time, favouriteTarget);
             CheckAttackSelfDestruction(time);
         } else {
-            BattleLogBuilder.Instance().AddEntryBuilding(ObjectId, time, BuildingLogAction.A, (Target as Unit).UnitIndex);
+            Unit targetUnit = Target as Unit;
+            BattleLogBuilder.Instance().AddEntryBuilding(ObjectId, time, BuildingLogAction.A, targetUnit != null ? targetUnit.UnitIndex : -1);
             DealDamage(time, favouriteTarget);
         }
     }
