@@ -835,7 +835,8 @@ public class BuilderMapView : MapView
             !DoNotStopTimeTESTONLY)
         {
             Time.timeScale = 0f;
-            _pausedTime = MonoSingleton<SyncQueue>.get.serverTime;
+            if (!_timeWasStopped)
+                _pausedTime = MonoSingleton<SyncQueue>.get.serverTime;
             _timeWasStopped = true;
         }
         else
