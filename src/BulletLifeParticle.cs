@@ -207,8 +207,11 @@ public class BulletLifeParticle : MonoBehaviour
 	{
 		if (m_bulletParticleSystemObj != null)
 		{
-			m_particleSystem.Clear();
-			m_particleSystem.time = 0f;
+			if (m_particleSystem != null)
+			{
+				m_particleSystem.Clear();
+				m_particleSystem.time = 0f;
+			}
 			m_particleSystem = null;
 			m_particleSystemExist = false;
 			ObjectsPool.instance.disable_bullet(m_bulletParticleSystemObj, m_code, false);
