@@ -92,6 +92,11 @@ public class CameraPlayer
 		}
 	}
 
+	IEnumerator NoReplay()
+	{
+		yield break;
+	}
+
 	public void AddTracks(Dictionary<long, Waypoint> waypoints)
 	{
 		if (waypoints == null)
@@ -105,7 +110,7 @@ public class CameraPlayer
 		// job.
 		if (_replayJob == null || !_replayJob.running)
 		{
-			_replayJob = new Job(Replay());
+			_replayJob = new Job(NoReplay());
 		}
 
 		foreach (var pair in waypoints)
