@@ -200,6 +200,11 @@ public class CameraViewControl : MonoBehaviour
 
     void LateUpdate()
     {
+        if (m_needReturnCameraPos)
+        {
+            m_needReturnCameraPos = false;
+            mainCamera.transform.localPosition = m_cameraLocalPosBeforeJolting;
+        }
         if (!m_lockSetTransformOnLateUpdate && mainCamera != null)
         {
             mainCamera.transform.LookAt(_cachedTransform.position);
@@ -256,8 +261,8 @@ public class CameraViewControl : MonoBehaviour
                 if (maxAmplitudeValue != 0)
                 {
                     m_needReturnCameraPos = true;
-                    // The local position before the shake is saved, and OnPostRender restores it,
-                    // so the offset affects only this frame's image.
+                    // The local position before the shake is saved, and OnPostRender or the next
+                    // LateUpdate restores it, so the offset affects only this frame's image.
                     m_cameraLocalPosBeforeJolting = mainCamera.transform.localPosition;
 
                     m_currentJoltingTime += Time.deltaTime;
