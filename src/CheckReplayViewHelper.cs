@@ -411,11 +411,11 @@ public class CheckReplayViewHelper : ReplayViewHelper
             return;
         }
         
-        // Loot array order is minerals, uranium, gold ore. Values are assigned, not added, so with
-        // several buildings of one code only the last processed one remains.
-        stat.resources_lost_minerals = resourceLoot[0];
-        stat.resources_lost_uranium = resourceLoot[1];
-        stat.resources_lost_gold_ore = resourceLoot[2];
+        // Loot array order is minerals, uranium, gold ore. Values are added, so several buildings
+        // of one code sum into the single record.
+        stat.resources_lost_minerals += resourceLoot[0];
+        stat.resources_lost_uranium += resourceLoot[1];
+        stat.resources_lost_gold_ore += resourceLoot[2];
     }
 
     private static void CreateReplayObjStat(int _code, bool _attacker, ResourceType _productionResource, SortedDictionary<int, ReplayObjStat> res)
