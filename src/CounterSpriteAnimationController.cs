@@ -28,8 +28,8 @@ public class CounterSpriteAnimationController : MonoSingleton<CounterSpriteAnima
 		CounterSpriteAnimation source = effects.GetComponent<CounterSpriteAnimation>();
 		SetStylesAndData(source, counterValue, fontStyle, iconInAtlasId);
 
-		// This is kept in a single field, so a later call replaces the data that an earlier, still
-		// running animation hands to its callback.
+		// The latest data is also kept in a single field; each callback receives the data of its
+		// own call.
 		_userTokenData = userTokenData;
 
 		source.StartAnimation((sender, res) =>
@@ -40,7 +40,7 @@ public class CounterSpriteAnimationController : MonoSingleton<CounterSpriteAnima
 
 				if (cb != null)
 				{
-					cb(_userTokenData);
+					cb(userTokenData);
 				}
 			});
 	}
