@@ -118,7 +118,7 @@ public class CutsceneController : MonoBehaviour
         }
 
         // These script switches are applied only when the cutscene runs on unscaled time.
-        if (cutscene.unscaledDeltaTime)
+        if (cutscene != null && cutscene.unscaledDeltaTime)
         {
             PerkTapUsageAnimation[] perkTapScripts = gameObject.GetComponentsInChildren<PerkTapUsageAnimation>(true);
 
