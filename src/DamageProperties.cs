@@ -26,7 +26,7 @@ public class DamageProperties : MonoBehaviour {
 			// example, 3 effects with in_value 0.5 gives floor(0.5*4) = 2, so the first two are
 			// on.
 			int inSystem = DamageEffects.Length + 1;
-			int damageLevel = (int)Mathf.Floor (in_value *inSystem);
+			int damageLevel = Mathf.Min ((int)Mathf.Floor (in_value *inSystem), DamageEffects.Length);
 			// Transforms are toggled only when the level changes. TurnOffAllEffectTransforms
 			// resets the level to 0 so the next call re-applies it.
 			if (damageLevel != m_currentDamageLevel)
