@@ -271,9 +271,10 @@ public class Drone : Unit
                 WorkingWithObject = CommandCenter;
             } else
             {
-                // Retries with no limit; if every candidate is under construction and there is no
-                // command center, this recursion does not end.
-                SetRandomObject();
+                // Picks among the candidates not under construction; if there are none, the
+                // target stays null.
+                List<MapObject> ready = MapObjects.FindAll((MapObject o) => { return o == null || !(o.ObjState is BuildingProcessState); });
+                WorkingWithObject = ready.Count > 0 ? ready[Random.Range(0, ready.Count)] : null;
             }
         }
         else
