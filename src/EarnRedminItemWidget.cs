@@ -139,6 +139,8 @@ public class EarnRedminItemWidget : PureScrollItem
 			{
 				AchievementRewardGroup.Active       = false;
 				AchievementCompleteText.Active      = true;
+				AchievementClaimRewardButton.Active = false;
+				AchievementClaimRewardButton.Enabled = false;
 			}
 			else
 			{
@@ -173,8 +175,8 @@ public class EarnRedminItemWidget : PureScrollItem
 				AchievementOptionalText.Active 		= false;
 
                 // While waiting, the reward group is swapped for the completed text.
-                AchievementRewardGroup.Active   = !wait;
-				AchievementCompleteText.Active  = wait;
+                AchievementRewardGroup.Active   = !wait && !(item.Status == QuestStatus.Finished && item.Rewarded);
+				AchievementCompleteText.Active  = wait || (item.Status == QuestStatus.Finished && item.Rewarded);
 			}
 		}
 
