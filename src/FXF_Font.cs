@@ -14,15 +14,17 @@ public class FXF_Font
 
     public void AddText( FXF_Text in_text)
     {
+        m_textSet.RemoveWhere(t => t == null);
         if (!m_textSet.Contains(in_text))
             m_textSet.Add(in_text);
     }
 
     public void RebuildAllText()
     {
+        m_textSet.RemoveWhere(t => t == null);
         foreach (FXF_Text text in m_textSet)
         {
-            // Entries that compare equal to null are skipped but stay in the set.
+            // Entries that compare equal to null are skipped.
             if (text != null)
                 text.OnNotifyWhatFontTextureWasRebuilt();
         }
