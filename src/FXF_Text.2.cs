@@ -580,14 +580,10 @@ public class FXF_Text : MonoBehaviour {
             m_meshFilter = gameObject.AddComponent<MeshFilter>();
         }
 
-        // An existing shared mesh is reused, so duplicated or reloaded objects keep their mesh
-        // asset.
-        m_textMesh = m_meshFilter.sharedMesh;
-
-        if (m_textMesh == null){     
-            m_textMesh = new Mesh();
-            m_textMesh.name = "FXF_Mesh";
-        }
+        // Each component builds into a mesh of its own, so duplicated or reloaded objects never
+        // share one.
+        m_textMesh = new Mesh();
+        m_textMesh.name = "FXF_Mesh";
 
         //subscribe to all notification what we need
         SubsystemMgrBase<FXF_FontMgr>.instance.RegisterText(this);
@@ -701,7 +697,10 @@ public class FXF_Text : MonoBehaviour {
         // order. Each end point emits a closing tag regardless of which range opened it.
         pointList.Sort(delegate (fxf_ColorRangePointType in_A, fxf_ColorRangePointType in_B)
                     {
-                        return in_A.charIndex.CompareTo(in_B.charIndex);
+                        int cmp = in_A.charIndex.CompareTo(in_B.charIndex);
+                        if (cmp != 0)
+                            return cmp;
+                        return in_B.isEndOfRegion.CompareTo(in_A.isEndOfRegion);
                     });
 
         // The starting capacity is one full open and close tag pair per range plus the text
@@ -809,7 +808,7 @@ public class FXF_Text : MonoBehaviour {
             if (validStartIndexToPopulate > 0 ){
                 text = text.Substring(0, validStartIndexToPopulate);
                 //воторое Populate для обрезанного текста
-                Populate(text, settings, offlineModeGenerator, isEditorMode);
+                Populate(m_cursorModeEnable ? text + FXF_Text.CURSOR_CHAR : text, settings, offlineModeGenerator, isEditorMode);
             }
         }
 
