@@ -89,7 +89,7 @@ public class FakeSceneReplayStarter : MonoBehaviour
 		SyncQueue.DontUpdateServerTimeTESTONLY = true;
 		StatUtils.DisableStats = true;
 		
-		var replay = _replays.Replays[_battleIndex];
+		var replay = JsonReader.Deserialize<ReplaysData>((Resources.Load("Tests/replays") as TextAsset).text).Replays[_battleIndex];
 		
 		// The stored length and session id are replaced, so every replay runs for _replayLength ms
 		// no matter what was recorded.
@@ -129,7 +129,10 @@ public class FakeSceneReplayStarter : MonoBehaviour
 
 		FormPlayingReplay form = GUIBehaviour.get.FindForm<FormPlayingReplay>();
 		if (form != null)
+		{
+			form.ReturnHomeButton.Clicked -= ReturnHomeButtonClicked;
 			form.ReturnHomeButton.Clicked += ReturnHomeButtonClicked;
+		}
 	}
 
 	void ReturnHomeButtonClicked(object obj)
@@ -140,8 +143,8 @@ public class FakeSceneReplayStarter : MonoBehaviour
 			_battleMapView.ResumeReplayTESTONLY();
 		}
 
-		// Resubscribes to OnBattleInstantiated, so each return home adds one more subscription.
-		StartCoroutine(WaitForCitySceneLoaded());
+		// Waits for the city again without adding another OnBattleInstantiated subscription.
+		StartCoroutine(WaitForCitySceneLoaded(false));
 	}
 
 	void BattleViewInitialized()
