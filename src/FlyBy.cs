@@ -297,8 +297,10 @@ public class FlyBy : MonoSingleton<FlyBy> {
 		}
 
 		// A running zoom is killed first, so only one job drives the height at a time.
-		if (_moveJob != null && _moveJob.running==true)
+		if (_moveJob != null && _moveJob.running==true) {
+			_moveJob.jobComplete -= Complete;
 			_moveJob.kill();
+		}
 		_moveJob      = new Job(MoveRoutine(endPercent, time, startPoint), false);
 		_moveJob.jobComplete += Complete;
 		_moveJob.start();
