@@ -524,14 +524,14 @@ public class FormBattleResult : PureGUI.PureForm
 	}
 	
 	/// <summary>
-	/// Element 0 of the vector is the X used for PvP, where the fame group is shown. Element 1 is
+	/// Element 1 of the vector is the X used for PvP, where the fame group is shown. Element 0 is
 	/// the X used otherwise.
 	/// </summary>
 	public void UpdateResourcesGroup(bool victory, bool PVP)
 	{
 		ResourcesGroup.Active = victory;
 		GotNothingGroup.Active = !victory;
-		GotNothingGroup.Transform.X = PVP ? GotNothingGroupXNoFameWithFame[0] : GotNothingGroupXNoFameWithFame[1];
+		GotNothingGroup.Transform.X = PVP ? GotNothingGroupXNoFameWithFame[1] : GotNothingGroupXNoFameWithFame[0];
 		GotNothingGroup.Transform.UpdateTransform();
 	}
 	
