@@ -179,9 +179,9 @@ public class FormBlurScreen : PureGUI.PureForm
 				fxLog.Warn(this, "BLUR SCREEN Pivot transform is null");
 			}
 
-			// This assumes SetModelToRenderer produced an object carrying this component.
-			HyperionAnimationController controller = PureRenderer3DSetupWidget.ObjectToRender.GetComponent<HyperionAnimationController>();
-			controller.PrepareHyperionForBlurScreenFormAnimation();
+			// Skipped when SetModelToRenderer produced no object or one without this component.
+			HyperionAnimationController controller = PureRenderer3DSetupWidget.ObjectToRender != null ? PureRenderer3DSetupWidget.ObjectToRender.GetComponent<HyperionAnimationController>() : null;
+			if (controller != null) controller.PrepareHyperionForBlurScreenFormAnimation();
 
 			//special  env
 			GameObject blurScreenHyperionEnvPrefab = ResourcesManager.FindPrefabForOtherObj("BlurScreenHyperionEnv", "1");
@@ -190,9 +190,11 @@ public class FormBlurScreen : PureGUI.PureForm
 
 				Transform envPivotTransform = m_blurScreenHyperionEnvObj.transform;
 				// Placed at the ship pivot so the particle environment lines up with the model.
-				// This needs pivotTransform to be non-null.
-				envPivotTransform.localPosition = pivotTransform.localPosition;
-				envPivotTransform.localRotation = pivotTransform.localRotation;
+				if (pivotTransform != null)
+				{
+					envPivotTransform.localPosition = pivotTransform.localPosition;
+					envPivotTransform.localRotation = pivotTransform.localRotation;
+				}
 
 				BlurScreenHyperionEnv env = m_blurScreenHyperionEnvObj.GetComponent<BlurScreenHyperionEnv>();
 				env.StartParticle();
