@@ -54,7 +54,7 @@ public class FormBuyForSpice : PureGUI.PureForm
 		// The spice icon goes right of the centred button text, and the resource icon goes left of
 		// the centred message. The offsets assume the icons are about as wide as IconSpice and
 		// IconMinerals.
-		float buttonTextHalfWidth = PureTextHelper.GetTextWidth(ButtonTextSprite) + IconSpice.Transform.Width / 2f;
+		float buttonTextHalfWidth = PureTextHelper.GetTextWidth(ButtonTextSprite) / 2f + IconSpice.Transform.Width / 2f;
 		float messageTextHalfWidth = PureTextHelper.GetTextWidth(MessageSprite) / 2f + IconMinerals.Transform.Width;
 		
         // All resource icons are hidden first, so at most one is shown. Any other resource type
