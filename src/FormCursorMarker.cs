@@ -86,6 +86,12 @@ public class FormCursorMarker : PureForm
 		RememberInitTransforms();
 	}
 
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		UnsubscribeFromScreenshotCapture();
+	}
+
 	protected override void OnEnable()
 	{
 		base.OnEnable();
