@@ -249,9 +249,8 @@ public class FormDeployUnits : PureForm
 		SelectedUnitClass = item.UnitClass;
 		var dataItem = item.ScrollItemData as DeployUnitsInfo;
 		
-		// The || means the callback runs whenever one is set, and also when it is null but the
-		// data changed, which would throw.
-		if (_selectedDeployUnitsInfo != dataItem || CallbackSelectedItemChanged != null)
+		// The callback runs whenever one is set.
+		if (CallbackSelectedItemChanged != null)
 		{
 			CallbackSelectedItemChanged(item);
 		}
