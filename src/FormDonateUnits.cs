@@ -112,8 +112,8 @@ public class FormDonateUnits : PureForm
 		for (int i = 0; i < UnitsInfo.Count; i++)
 		{
 			var unitDetail = UnitsInfo[i];
-			// Widgets are keyed by ClassId and never removed, so classes from earlier requests
-			// stay in the layout.
+			// Widgets are keyed by ClassId and never removed; classes missing from UnitsInfo
+			// are hidden when the widgets are placed.
 			var item = _allDonateUnits.Find(el => el.ClassId == unitDetail.ClassId);
 			if (item == null)
 			{
@@ -191,28 +191,32 @@ public class FormDonateUnits : PureForm
 		UpdateUnitsDonated(maxUnits, unitsDonated);
 		var fromX = 0f;
 		var fromY = 0f;
+		var placed = 0;
 		for (int i = 0; i < _allDonateUnits.Count; i++)
 		{
 			var item = _allDonateUnits[i];
+			var shown = UnitsInfo.Exists(u => u.ClassId == item.ClassId);
+			item.Active = shown;
+			if (!shown) continue;
 			// Starts a new row every UnitsCountInTheRow items, so that field must be above 0 or
 			// the modulo throws.
-			if (i > 0 && i % UnitsCountInTheRow == 0)
+			if (placed > 0 && placed % UnitsCountInTheRow == 0)
 			{
 				fromX = 0;
 				fromY += UnitsHeight + UnitsRowsOffsetY;
 			}
-			item.Active = true;
 			item.Transform.X = fromX;
 			item.Transform.Y = fromY;
 			item.Transform.UpdateTransform();
 			fromX += UnitsWidth + UnitsOffsetX;
+			placed++;
 		}
 		// Ceiling division: 7 items in rows of 3 gives 3 rows.
-		var totalRows = _allDonateUnits.Count % UnitsCountInTheRow > 0 ? _allDonateUnits.Count / UnitsCountInTheRow + 1 : _allDonateUnits.Count / UnitsCountInTheRow;
+		var totalRows = placed % UnitsCountInTheRow > 0 ? placed / UnitsCountInTheRow + 1 : placed / UnitsCountInTheRow;
 		// With no widgets totalRows is 0 and this goes negative by one row gap.
 		var unitCountersHeight = totalRows * UnitsHeight + (totalRows - 1) * UnitsRowsOffsetY;
-		var unitCountersWidth = _allDonateUnits.Count < UnitsCountInTheRow
-			? _allDonateUnits.Count * UnitsWidth + UnitsOffsetX * (_allDonateUnits.Count - 1)
+		var unitCountersWidth = placed < UnitsCountInTheRow
+			? placed * UnitsWidth + UnitsOffsetX * (placed - 1)
 			: UnitsCountInTheRow * UnitsWidth + UnitsOffsetX * (UnitsCountInTheRow - 1);
 		var donateUnitsCounterHeight = DonateUnitsCounterSprite.GetTextHeight();
 		// The gap below the counter is added only when it has text height.
