@@ -124,20 +124,27 @@ public class FormLaboratoryResearch : PureForm
 
         if (NextUnitUprgradeConfig != null)
         {
-			// If the config has no CanBuildClasses array, the cast gives null and the List
-			// constructor throws.
-			AvailableUnitUpgrades = new List<string>(NextUnitUprgradeConfig.GetValueOrDefault("CanBuildClasses", null) as string[]);
+			// If the config has no CanBuildClasses array, the cast gives null and the list is
+			// left unset.
+			string[] UnitClasses = NextUnitUprgradeConfig.GetValueOrDefault("CanBuildClasses", null) as string[];
+			if (UnitClasses != null)
+			{
+				AvailableUnitUpgrades = new List<string>(UnitClasses);
+			}
         }
         
         if (NextPerkUprgradeConfig != null)
         {
+			string[] PerkClasses = NextPerkUprgradeConfig.GetValueOrDefault("CanBuildClasses", null) as string[];
 			if (AvailableUnitUpgrades == null)
 			{
-                AvailableUnitUpgrades = new List<string>(NextPerkUprgradeConfig.GetValueOrDefault("CanBuildClasses", null) as string[]);
+                if (PerkClasses != null)
+                {
+                	AvailableUnitUpgrades = new List<string>(PerkClasses);
+                }
 			}
 			else
 			{
-                string[] PerkClasses = NextPerkUprgradeConfig.GetValueOrDefault("CanBuildClasses", null) as string[];
                 if (PerkClasses != null)
                 {
                 	AvailableUnitUpgrades.AddRange(PerkClasses);
