@@ -8,6 +8,8 @@ public class FormPerkTest : PureForm {
 	
 	private void OnEnable()
 	{
+		base.OnEnable();
+		
 		// When no "AirStrike" object exists, the renderer keeps its previous target.
 		if(PureCamera.IsInstantiated)
 		{
