@@ -168,10 +168,14 @@ public class FormPopupWarning : PureForm, PopupInterface
 		BottomButtonVisibility = false;
 		TimeText = string.Empty;
 		SetProgressScale(0);
-		// Killing the timer here may still raise jobComplete, so the finish handler can run during
-		// close.
+		// The timer is detached before it is killed, so its completion does not reach the finish
+		// handler during close.
 		if (timerJob != null)
-			timerJob.kill();
+		{
+			Job closingJob = timerJob;
+			ReleaseTimerJob();
+			closingJob.kill();
+		}
 		
 		Widget.Active = false;
 		if (OnClosed != null)
