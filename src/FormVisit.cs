@@ -56,9 +56,10 @@ public class FormVisit : PureForm
 
 	protected override void OnEnable()
 	{
+		base.OnEnable();
 		this.ReturnHomeText.Text = GlobalConstants.FormVisitConstants.ReturnHome;
 		this.MineralsLabelMax.Text = GlobalConstants.GuiButtons.MaxText;
-		// Base OnEnable is not called here, unlike the other forms.
+		// Base OnEnable is called first, like the other forms.
 		this.UraniumLabelMax.Text = GlobalConstants.GuiButtons.MaxText;
 	}
 
