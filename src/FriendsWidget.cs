@@ -173,6 +173,7 @@ public class FriendsWidget : PureScrollItem
             // The name group starts at the no badge position and only moves when a badge is set,
             // so reused rows don't keep the old offset.
             Friend1NameWidthBadgeGroup.Transform.X = Friend1GroupWithoutBadgeX;
+            Badge1.gameObject.SetActive(friend.squad_badge != null);
             
             if (friend.squad_badge != null)
             {
@@ -208,6 +209,7 @@ public class FriendsWidget : PureScrollItem
             FriendName2.Active = false;
             FriendSquad2.Text = friend.squad_name;
             Friend2NameWidthBadgeGroup.Transform.X = Friend2GroupWithoutBadgeX;
+            Badge2.gameObject.SetActive(friend.squad_badge != null);
 
             if (friend.squad_badge != null)
             {
