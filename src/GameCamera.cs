@@ -170,7 +170,7 @@ public class GameCamera : MonoSingleton<GameCamera>
 	
 	public bool IsCameraLocked()
 	{
-		return TouchControl.isInstantinated && TouchControl.get.gameObject.activeInHierarchy;
+		return TouchControl.isInstantinated && !TouchControl.get.gameObject.activeInHierarchy;
 	}
 	
 	public void LockCamera()
