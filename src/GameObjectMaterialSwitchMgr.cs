@@ -172,7 +172,7 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
 				    if (materialPair.isSkinRender)
 					{
 						SkinnedMeshRenderer renderer = nextObject.Key.GetComponent<SkinnedMeshRenderer>();
-                        // The saved copy of the shared material is assigned back. This drops the
+                        // The saved shared material is assigned back. This drops the
                         // per-renderer instance the effect was using.
                         renderer.sharedMaterial = materialPair.baseMaterial;
 					}
@@ -181,6 +181,7 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
 						MeshRenderer associator = nextObject.Key.GetComponent<MeshRenderer>();
                         associator.sharedMaterial = materialPair.baseMaterial;
 					}
+					UnityEngine.Object.Destroy(materialPair.currentCloneEffectMaterial);
 					allEffectInfo.m_usedGameObjects.Remove(nextObject.Key);
 				}
 
@@ -212,13 +213,13 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
 		SkinnedMeshRenderer skin = in_gameObject.GetComponent<SkinnedMeshRenderer>();
 		if (skin != null)
 		{
-			if (skin.material != null)
+			if (skin.sharedMaterial != null)
 			{
 				cashedPair = new BaseMaterialAndCurrentMaterialPair();
 
-                // Copy the shared material before reading .material, since that call gives the
+                // Save the shared material before reading .material, since that call gives the
                 // renderer its own instance, which is the one returned for the effect.
-                var newMaterial = new Material(skin.sharedMaterial); // set cashed info for later restore process
+                var newMaterial = skin.sharedMaterial; // set cashed info for later restore process
 				cashedPair.baseMaterial = newMaterial;
 
 				// save effected material for release
@@ -229,11 +230,11 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
 		else
 		{
 			MeshRenderer meshRender = in_gameObject.GetComponent<MeshRenderer>();
-			if (meshRender != null && meshRender.material != null)
+			if (meshRender != null && meshRender.sharedMaterial != null)
 			{
 				cashedPair = new BaseMaterialAndCurrentMaterialPair();
 
-				Material newMaterial = new Material(meshRender.sharedMaterial); // set cashed info for later restore process
+				Material newMaterial = meshRender.sharedMaterial; // set cashed info for later restore process
 				cashedPair.baseMaterial = newMaterial;
 
 				// save effected material for release
