@@ -88,9 +88,9 @@ public class Gatling : AttackerBattleMapObject
         int xOffset = rnd.Next(-splashRadius, splashRadius + _radiusRemainder);
         int yOffset = rnd.Next(-splashRadius, splashRadius + _radiusRemainder);
 
-        // Stores Damage, not the damage argument, so a passed damage value does not reach the
+        // Stores the damage argument, which falls back to Damage when none is passed, in the
         // splash entry.
-        _splashCoords.Add(new Int2(splashCoord.x + xOffset, splashCoord.y + yOffset), Damage);
+        _splashCoords.Add(new Int2(splashCoord.x + xOffset, splashCoord.y + yOffset), damage);
     }
 
     public override void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null)
