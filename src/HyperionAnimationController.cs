@@ -94,6 +94,14 @@ public class HyperionAnimationController : MonoBehaviour
 
         m_onDestroyHelpDictionary.Clear();
 
+        m_gunAnimationState = GUN_ANNIMATUIN_STATE_ENUM.IDLE;
+        m_currentActiveGunAnimation = null;
+        m_currentGunStateTime = 0.0f;
+        m_droneAnimationState = DRONE_SLOT_ANIMATION_STATE_ENUM.CLOSE;
+        m_currentActiveDroneAnimation = null;
+        m_currentSlotAnimationTime = 0.0f;
+        m_droneDeployed = false;
+        m_openSlotEffectDeployed = false;
     }
 
     public void SetHyperionToAttackState()
@@ -153,9 +161,9 @@ public class HyperionAnimationController : MonoBehaviour
             float activetimeInSeconds = 0.001f * (int)DictionaryUtils.GetValueOrDefault(in_perk.Properties, "activate_time", 0);
             // The turn toward the target eats into the perk's activation time, so the fire phase
             // gets the remainder. For example, 1.25 s minus 0.25 s leaves 1.0 s. A short or
-            // missing activate_time makes this zero or negative, which ends the fire phase on the
+            // missing activate_time makes this zero, which ends the fire phase on the
             // next frame.
-            desc.activateTimeWithoutTargeting = activetimeInSeconds - GUN_TARGETING_TIME;
+            desc.activateTimeWithoutTargeting = Mathf.Max(0.0f, activetimeInSeconds - GUN_TARGETING_TIME);
 
             if (m_gunAnimationState != GUN_ANNIMATUIN_STATE_ENUM.IDLE)
             {
@@ -242,14 +250,12 @@ public class HyperionAnimationController : MonoBehaviour
                         if (m_gunPerkAnimationQueue.Count > 0)
                         {
      
+                            m_currentGunStateTime -= m_currentActiveGunAnimation.activateTimeWithoutTargeting;
                             m_currentActiveGunAnimation = m_gunPerkAnimationQueue.Dequeue();
 
                             m_gunAnimationState = GUN_ANNIMATUIN_STATE_ENUM.TARGETING;
-                            // The finished perk's time is carried into the next perk's targeting
-                            // phase, but the amount subtracted is the new perk's
-                            // activateTimeWithoutTargeting. This only matches when both perks
-                            // share the same activation time.
-                            m_currentGunStateTime -= m_currentActiveGunAnimation.activateTimeWithoutTargeting;
+                            // The finished perk's leftover time is carried into the next perk's
+                            // targeting phase.
                             FindTargetRotation();
                         }
                         else
