@@ -187,6 +187,7 @@ public class InboxItemWidget : PureScrollItem
     /// </summary>
     private static Dictionary<ColorsValues, AtlasSpriteIndex[]> _buttonInAtlasColoredSpriteNames;
     private bool _inited;
+    private string _friendPhotoUid;
 
     /// <summary>
     /// Ignores data that is not an inbox message. Layout by reflection runs only on the first
@@ -240,7 +241,7 @@ public class InboxItemWidget : PureScrollItem
         // Must follow the Title and Message setters, since it measures the text they just set.
         AlignTitleAndMessageByVerticalCenter();
         
-        if (msg.type == SyncData.InboxMessage.Type.DefaultMessage && msg.sender_uid != null)
+        if (msg.type == SyncData.InboxMessage.Type.InviteToSquadMessage && msg.sender_uid != null)
         {
             ControlInviteToSquadFriendsFhoto(msg);
         }
@@ -252,24 +253,24 @@ public class InboxItemWidget : PureScrollItem
 
     
     /// <summary>
-    /// Shows the default icon until the picture arrives. The captured uid drops a late callback for
-    /// another sender by clearing the texture, which leaves the default icon.
+    /// Shows the default icon until the picture arrives. The row's current sender uid drops a late
+    /// callback for another sender, leaving the row's own picture or default icon.
     /// </summary>
     private void ControlInviteToSquadFriendsFhoto(SyncData.InboxMessage msg)
     {
         DefaultFriendIcon.gameObject.SetActive(true);
         FriendsPhoto.gameObject.SetActive(false);
 
-        string uid = msg.sender_uid;
+        _friendPhotoUid = msg.sender_uid;
         MonoSingleton<SocialAPI_FriendPictureLoader>.instance.UpdateFriendPic(
             msg.sender_uid,
             (int)FriendsPhoto.Size.x,
             (int)FriendsPhoto.Size.y,
             (Texture2D res, string friendUid) =>
             {
-                if (friendUid != uid)
+                if (friendUid != _friendPhotoUid)
                 {
-                    res = null;
+                    return;
                 }
                 SetupFriendPhoto(res);
             });
