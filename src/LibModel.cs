@@ -1245,9 +1245,10 @@ public class LibModel : ClassSingleton <LibModel>
         if (!Config.isInstantinated || !Config.Instance.ConfigLoaded)
             return 0;
 
-        // The command-center level is taken from the config item matching the stored upgrade code.
+        // The command-center level is taken from the config item matching the stored upgrade code,
+        // or the base code when none is stored.
         // It is 0 before config loads or when there is no match.
-        var commandCenterUpgrade = ClassSingleton <LibModel>.Instance.GetFromOurWorldNoDry("user", "upgrades", 40100.ToString());
+        var commandCenterUpgrade = ClassSingleton <LibModel>.Instance.GetUnitCodeByClass(40100);
         var configItemByCode = LibProcessor.GetConfigItemByCode(commandCenterUpgrade);
         if (configItemByCode == null) return 0;
 
