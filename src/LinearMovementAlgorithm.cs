@@ -44,7 +44,10 @@ public class LinearMovementAlgorithm : ModelMovementAlgorithm
             return destination;
         }
         position += distance * fraction;
-        rotation = Quaternion.LookRotation(destination - position);
+        if (destination != position)
+        {
+            rotation = Quaternion.LookRotation(destination - position);
+        }
         return position;
     }
 
