@@ -127,6 +127,10 @@ public class LinearRotationMovementAlgorithm : ModelMovementAlgorithm
     {
         Vector3 targetDirection = in_destination - in_position;
         targetDirection.Normalize();
+        if (targetDirection == Vector3.zero)
+        {
+            return;
+        }
         // Ignores direction changes smaller than the epsilon; 0 means the same direction and 2
         // means the opposite one.
         float directionChange = 1f - Vector3.Dot(targetDirection, _lastTargetDirectionVec);
