@@ -157,7 +157,7 @@ public class LostUnitWidget : PureScrollItem
         LevelText.Text = deployedUnit.UnitLevel.ToString();
         // Runs after the assignment from ShowLostUnits, so for heroes the loss group is always
         // hidden whatever ShowLostUnits says.
-        LostUnitsInfoGroup.Active = !deployedUnit.IsHero;
+        LostUnitsInfoGroup.Active = ShowLostUnits && !deployedUnit.IsHero;
 
         // Perks hide the skull icon, so the counter moves to the position without it.
         CountTextLostUnitsGroup.Transform.X = _isPerk ? LostUnitCounterXWithoutSkullIcon : LostUnitCounterXWithSkullIcon;
