@@ -3111,7 +3111,7 @@ public class MapObject
 		{
 			DisableAllStages();
 			
-			if(FillingStages.Length > 0 && FillingStages.Length >= Fill)
+			if(FillingStages.Length > 0 && FillingStages.Length > Fill)
 			{
 				FillingStages[Fill].gameObject.SetActive(true);
 			}
@@ -3220,7 +3220,7 @@ public class MapObject
 
 					if(!noCollectBubble)
 					{
-						ObjectsPool.instance.disable_obj(_resourceToCollect, _prefabCode, "1", ObjectPrefabType.Bubble);
+						ReturnCollectBubbleToPool();
 					}
 
 					// Resource must parse as a ResourceType name. Types other than minerals,
@@ -3624,6 +3624,7 @@ public class MapObject
         }
 
         ObjectsPool.instance.disable_obj(_resourceToCollect, _prefabCode, "1", ObjectPrefabType.Bubble);
+        _resourceToCollect = null;
     }
 
 	void ReturnCollectBubbleCountToPool()
@@ -5253,7 +5254,7 @@ public class MapObject
 				actions.Add("reinforce");
 			}
 			
-			List<string> resActions = fact.ResearchCenter.GetAvailableActions();
+			List<string> resActions = fact.ResearchCenter != null ? fact.ResearchCenter.GetAvailableActions() : new List<string>();
 			
 			for(int j = 0; j < resActions.Count; ++j)
 			{
