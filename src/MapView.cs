@@ -2370,7 +2370,7 @@ public partial class MapView : MonoBehaviour
 					}
 					else
 					{
-						sleepRobot = UpdateObjectAfterCodeChange(objectSetForBuildingAction, dic.Key, changesFlags);
+						sleepRobot = UpdateObjectAfterCodeChange(objectSetForBuildingAction, dic.Key, changesFlags) || sleepRobot;
 					}
 				}
 
@@ -2630,8 +2630,7 @@ public partial class MapView : MonoBehaviour
 		{
 			MapObjects[objKey].ObjectTransform.position = objectTransPos;
 		}
-		// objId is the laboratory id from the batch, and it may be -1.
-		if (MapObjects[objKey] is LaboratoryBuilderMapObject || MapObjects[objId] is ShipBuilderMapObject)
+		if (MapObjects[objKey] is LaboratoryBuilderMapObject || MapObjects[objKey] is ShipBuilderMapObject)
 		{
 			RefreshLaboratoryHint();
 		}
@@ -4106,9 +4105,9 @@ public partial class MapView : MonoBehaviour
 
 				if (_freeCellsForObstacles.Count > 0)
 				{
-					// The free-obstacle list stores world coordinates, but this removes grid
-					// indices, so the two differ by MapOffset.
-					_freeCellsForObstacles.Remove(new Int2(rows, cols));
+					// The free-obstacle list stores world coordinates, so the grid indices are
+					// shifted back by MapOffset.
+					_freeCellsForObstacles.Remove(new Int2(rows + MapOffset, cols + MapOffset));
 				}
 
 				if (rows >= 0 && rows < MapSize && cols >= 0 && cols < MapSize)
