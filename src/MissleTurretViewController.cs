@@ -35,7 +35,7 @@ public class MissleTurretViewController : DefenceBuildingEffectControllerBase
     }
 
     /// <summary>
-    /// A struct, so copies taken from the list do not share the job field with the list entry.
+    /// A struct, so copies taken from the list do not share the job field with the list entry; changed copies are written back to the list.
     /// </summary>
     private struct MissleBoneStructHelper
     {
@@ -86,6 +86,7 @@ public class MissleTurretViewController : DefenceBuildingEffectControllerBase
             Reset(ref helper);
 
             helper.animationJob = Job.make(StartMissleAnimation(helper));
+            m_strictHelperList[m_nextMissleBoneIndex] = helper;
 
             m_nextMissleBoneIndex++;
 
@@ -119,6 +120,7 @@ public class MissleTurretViewController : DefenceBuildingEffectControllerBase
         {
             var helper = m_strictHelperList[i];
             Reset(ref helper);
+            m_strictHelperList[i] = helper;
         }
     }
 }
