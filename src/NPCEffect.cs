@@ -73,6 +73,11 @@ public class NPCEffect : MonoBehaviour
         StartCoroutine("UpdateNoiseEffect");
     }
 
+    protected void OnDisable()
+    {
+        StopAllCoroutines();
+    }
+
     private IEnumerator UpdateLinesEffect()
     {
         float linesY = 0;
