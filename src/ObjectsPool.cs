@@ -114,6 +114,9 @@ public class ObjectsPool {
 
         var codes = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<Dictionary<string, int>>(json);
 
+        if (codes == null)
+            return;
+
         _pre_instantiation_job = new Job(pre_instantiation_routine(codes));
     }
 
