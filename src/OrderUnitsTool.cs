@@ -132,6 +132,7 @@ public class OrderUnitsTool : ToolBase
 			form.ShowSpaceportCallback += ShowSpaceportHandler;
 			if (_factoryObject != null)
 			{
+				_factoryObject.AtChanged -= AtChangedHandler;
 				_factoryObject.AtChanged += AtChangedHandler;
 			}
 			Forms.Add(form);
