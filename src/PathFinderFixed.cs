@@ -323,7 +323,7 @@ public class PathFinderFixed
 			
 			bool wallAndNotStart = OriginalMap[_newLocationX, _newLocationY] == MapObjectType.Wall;
 			// end points is allways walkable
-			if ((end == null) || ((end.x - _newLocationX != 0) && (end.y - _newLocationY != 0)))
+			if ((end == null) || ((end.x - _newLocationX != 0) || (end.y - _newLocationY != 0)))
 			{
 				if (!_isFlying)
 				{
