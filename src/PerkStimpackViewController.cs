@@ -86,8 +86,8 @@ public class PerkStimpackViewController : MonoBehaviour
 		m_perkEffectTimeLenght = in_timeLenght;
 		// With a length of 10 and fade-out of 1, fade-out starts at 9.
 		m_startFadeOutAtTime = in_timeLenght - FadeOutAnimationTimeLenght;
-		// Fade-out length is subtracted twice, so idle spans 10 - 2 = 8 in that example.
-		m_idleStatePerkEffectTimeLenght = in_timeLenght - (FadeOutAnimationTimeLenght + FadeOutAnimationTimeLenght);
+		// Fade-in and fade-out lengths are subtracted, so with a fade-in of 1 idle spans 10 - 2 = 8 in that example.
+		m_idleStatePerkEffectTimeLenght = in_timeLenght - (FadeInAnimationTimeLenght + FadeOutAnimationTimeLenght);
 		m_currentState = PerkStimpackState.FadeIn;
 		SetScale(1f, 1f);
 		SetMaterialParams(0f, 0f);
