@@ -16,9 +16,9 @@ public class PopupManager
 
 	public static void ShowPopups (PopupParameters[] parameters)
 	{
-		// Display starts only when the queue was empty. Otherwise the open popup's close event
+		// Display starts only when the queue was empty and no popup is open. Otherwise the open popup's close event
 		// moves the chain on. An empty array queues nothing.
-		bool isEmpty = popups.Count == 0;
+		bool isEmpty = popups.Count == 0 && !IsAnyPopupActive();
 		for (int i = 0; i < parameters.Length; ++i)
 		{
 			popups.Enqueue(parameters[i]);
