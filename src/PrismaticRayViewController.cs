@@ -377,14 +377,16 @@ public class PrismaticRayViewController : EffectsControllerBase {
         }
 
         foreach(var item in in_targets) {
-            if (m_TargetRayPairDictionary.ContainsKey(item)) {
+            if (m_TargetRayPairDictionary.ContainsKey(item) || item.DamagePoint == null) {
                 continue;
             }
 
             // Takes any free ray; with more targets than MultiCoreCount the pool is empty and
-            // Current gives null.
+            // the remaining targets get no ray.
             var enumerator = m_freeMultitragetRaysPool.GetEnumerator();
-            enumerator.MoveNext();
+            if (!enumerator.MoveNext()) {
+                break;
+            }
             PrismaticSimpleRay ray = enumerator.Current;
 
             m_freeMultitragetRaysPool.Remove(ray);
