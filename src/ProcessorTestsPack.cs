@@ -40,9 +40,9 @@ public class ProcessorTestsPack : TestsPackBase
                 fxLog.Debug(this, "Initializing: " + testName);
                 if(testsData[testName].actions == null || testsData[testName].actions.Count == 0)
                 {
-                    // An empty or missing action list stops the whole loop, so later tests are not
+                    // An empty or missing action list skips this test; later tests are still
                     // loaded.
-                    break;
+                    continue;
                 }
                 TestAction[] actions = new TestAction[testsData[testName].actions.Count];
                 TestBase test = new TestBase(testName, actions, null, null);
@@ -79,10 +79,9 @@ public class ProcessorTestsPack : TestsPackBase
                     var opponent = (testsData[testName].user["world"] as Dictionary<string, object>).ContainsKey("opponent") ? (testsData[testName].user["world"] as Dictionary<string, object>)["opponent"] : null;
 
                     var opponentChanges = DictionaryUtils.GetValueOrDefault(actionData.action, "opponent_changes", string.Empty).ToString();
-                    // Expected text is opponent changes followed by changes. It throws if only
-                    // opponent changes exist without changes, and the literal "ignore" disables
-                    // the comparison.
-                    var goodChanges = actionData.action.ContainsKey("changes") || !String.IsNullOrEmpty(opponentChanges) ? opponentChanges + actionData.action["changes"].ToString() : null;
+                    // Expected text is opponent changes followed by changes. A missing changes key
+                    // counts as empty, and the literal "ignore" disables the comparison.
+                    var goodChanges = actionData.action.ContainsKey("changes") || !String.IsNullOrEmpty(opponentChanges) ? opponentChanges + DictionaryUtils.GetValueOrDefault(actionData.action, "changes", string.Empty).ToString() : null;
 
                     // Argument order matters: ExecuteAction reads config, action data, state,
                     // not-first flag, world, ignore flag and opponent by position.
@@ -174,7 +173,7 @@ public class ProcessorTestsPack : TestsPackBase
 
         fxLog.Debug(this, "err: " + LogUtils.ToPrettyString(err));
         fxLog.Debug(this, string.Format("Actual Changes: {0} \nExpected Changes: {1}" , outputChanges, opponentChanges + changes));
-        fxLog.Debug(this, "Good? " + (shouldBeIgnored ? true : (outputChanges == _actionCopy["changes"].ToString())));
+        fxLog.Debug(this, "Good? " + (shouldBeIgnored ? true : (outputChanges == changes)));
 
         MonoSingleton<Config>.get.config = oldConfigs; // restore old configs since testing ended
 
