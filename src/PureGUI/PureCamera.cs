@@ -135,10 +135,9 @@ namespace PureGUI
 			{
 				foreach(var i in ClickLayers)
 				{
-					// Each layer index is masked to 0..31 before shifting, so one bit per listed
-					// layer is set and values above 31 wrap around instead of overflowing the int
-					// mask.
-					guiLayerMask |=1<<(((int)i)&31);
+					// Each listed LayerMask already holds layer bits, so its value is combined into
+					// the mask as is.
+					guiLayerMask |=i.value;
 				}
 			}
 			OrtographicCoefficient = 1.0f;
@@ -586,9 +585,12 @@ namespace PureGUI
 				var ray_of_the_mouse = camera.ScreenPointToRay(Input.mousePosition);
 				if(Physics.Raycast(ray_of_the_mouse, out hitInfo, camera.farClipPlane+1.0f, guiLayerMask))
 				{
-					// Assumes every collider on the GUI layers carries a PureWidget; the result of
-					// GetComponent is not checked for null.
-					hitInfo.collider.GetComponent<PureWidget>().SendMessage(OnMouseWheel, mouse_scroll_axis_value, SendMessageOptions.DontRequireReceiver);
+					// Colliders on the GUI layers without a PureWidget receive no wheel message.
+					var wheelWidget = hitInfo.collider.GetComponent<PureWidget>();
+					if(wheelWidget != null)
+					{
+						wheelWidget.SendMessage(OnMouseWheel, mouse_scroll_axis_value, SendMessageOptions.DontRequireReceiver);
+					}
 				}
 			}
 			
