@@ -23,8 +23,11 @@ namespace PureGUI
 					Screen.height 
 				)
 			);
-			camera.enabled = false;
-			clippings.Clear();
+			if(clippings.Count == 0)
+			{
+				camera.enabled = false;
+				clippings.Clear();
+			}
 		}
 		
 		private void LateUpdate()
