@@ -501,13 +501,26 @@ namespace PureGUI
 			}
 
 			m_FXFTextLabel.ClearColorRanges();
+			string formatedText = new string(formatedTextCharList.ToArray());
 			// The ranges go on a stack and are popped in reverse order of closing, so the label
 			// gets the last one closed first.
 			while (readyColorRanges.Count > 0)
 			{
-				m_FXFTextLabel.SetColorRange(readyColorRanges.Pop());
+				fxf_ColorRangeType range = readyColorRanges.Pop();
+				if (NeedSpaceExpandCjkText)
+				{
+					int endIndex = range.lenght > 0
+						? GetSpaceExpandedIndex(formatedText, range.startCharIndex + range.lenght - 1) + 1
+						: -1;
+					range.startCharIndex = GetSpaceExpandedIndex(formatedText, range.startCharIndex);
+					if (endIndex >= 0)
+					{
+						range.lenght = endIndex - range.startCharIndex;
+					}
+				}
+				m_FXFTextLabel.SetColorRange(range);
 			}
-			m_FXFTextLabel.Text = TryGetSpaceExpandedStringIfNeed(new string(formatedTextCharList.ToArray()));
+			m_FXFTextLabel.Text = TryGetSpaceExpandedStringIfNeed(formatedText);
 		}
 
 		/// <summary>
@@ -634,6 +647,24 @@ namespace PureGUI
                 return GetSpaceExpandedString(in_string);
             }
             return in_string;
+        }
+
+        private static int GetSpaceExpandedIndex(string in_string, int in_index)
+        {
+            int added = 0;
+            bool prevCjkChar = false;
+            var enumerator = StringInfo.GetTextElementEnumerator(in_string);
+            while (enumerator.MoveNext() && enumerator.ElementIndex <= in_index)
+            {
+                int code = char.ConvertToUtf32(enumerator.GetTextElement(), 0);
+                bool isCjk = CJK_START_CODE <= code && code < CJK_END_CODE;
+                if (isCjk && prevCjkChar)
+                {
+                    ++added;
+                }
+                prevCjkChar = isCjk;
+            }
+            return in_index + added;
         }
 
         private string GetSpaceExpandedString(string in_string)
