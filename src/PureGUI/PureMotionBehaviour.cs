@@ -48,7 +48,8 @@ namespace PureGUI
                         // capture is done, so they do not appear in their own backdrop.
                         foreach (var w in MotionWidgets)
                         {
-                            var needShapshot = Motion.TakeScreenshoot && PureCamera.SnapshotLayer.AlowScreenshot;
+                            var needShapshot = Motion.TakeScreenshoot && PureCamera.IsSnapshotLayerInstantiated
+                                && PureCamera.SnapshotLayer.AlowScreenshot;
                             w.gameObject.SetActive(!needShapshot);
                         }
                         gameObject.SetActive(true);
@@ -68,8 +69,7 @@ namespace PureGUI
 
         private IEnumerator DoMotionRoutine(MOTION_TYPE_ENUM in_motionType)
         {
-            // The check of whether the snapshot layer exists is made here and not in _StartMotion,
-            // which reads SnapshotLayer without checking.
+            // The check of whether the snapshot layer exists is made here as well as in _StartMotion.
             bool canTakeScreenshoot = Motion.TakeScreenshoot
                 && PureCamera.IsSnapshotLayerInstantiated
                 && PureCamera.SnapshotLayer.AlowScreenshot;
@@ -141,7 +141,7 @@ namespace PureGUI
                     ++motionCounter;
                     // Each widget after the previous one starts Delayed seconds later; with three
                     // widgets and Delayed 0.1, they start at 0, 0.1 and 0.2 seconds.
-                    if (in_customMotion.Delayed > 0.0f && enabled)
+                    if (motionCounter > 1 && in_customMotion.Delayed > 0.0f && enabled)
                     {
                         yield return StartCoroutine(PureTimer.Wait(in_customMotion.Delayed));
                     }
