@@ -164,13 +164,14 @@ namespace PureGUI
             {
                 if (Scroller)
                 {
-                    if (Scroller.Transform.X > m_minLimit)
+                    float scrollerPos = ScrollOrientation == PureScrollStyle.Vertical ? Scroller.Transform.Y : Scroller.Transform.X;
+                    if (scrollerPos > m_minLimit)
                     {
-                        return Scroller.Transform.X - m_minLimit;
+                        return scrollerPos - m_minLimit;
                     }
-                    else if(Scroller.Transform.X + m_scrollContentSize < m_maxLimit)
+                    else if(scrollerPos + m_scrollContentSize < m_maxLimit)
                     {
-                        return Scroller.Transform.X + m_scrollContentSize - m_maxLimit;
+                        return scrollerPos + m_scrollContentSize - m_maxLimit;
                     }
                 }
                 return 0f;
@@ -477,6 +478,10 @@ namespace PureGUI
             m_usedItemElementSet.Clear();
             m_freeItemElementSet.Clear();
             m_lastUpdateBaseItem = null;
+            if (UsePool && ItemsPool.ContainsKey(itemName))
+            {
+                ItemsPool[itemName] = new Stack<PureScrollItem>(ItemsPool[itemName].Where(p => p != null).Reverse());
+            }
             for (int i = 0; i < m_placedElements; ++i)
             {
                 var hasAddedBeforeByCounter = false;
@@ -502,6 +507,7 @@ namespace PureGUI
                 newParticalScrollItem.ScrollListOwner = this;
                 if (newParticalScrollItem.IsTriggerEnable)
                 {
+                    newParticalScrollItem.Clicked -= OnItemClicked;
                     newParticalScrollItem.Clicked += OnItemClicked;
                 }
 
@@ -1211,6 +1217,7 @@ namespace PureGUI
             if (m_currentScrollValue != in_scrollValue)
             {
                 m_needUpdate = true; // set need update visible elements only if scroll value has been changed
+                m_currentScrollValue = in_scrollValue;
                 UpdateOffsetPosition();
             }
 
@@ -1397,11 +1404,11 @@ namespace PureGUI
             // The loop walks back from the lowest used item toward index 0, placing each previous
             // data item directly before it using that item's real size. It stops once the range
             // start is covered or index 0 is reached.
-            while (minPosBeginValue > beginVisibleScrollRangeValue && minIndex != 0)
+            while (minPosBeginValue > beginVisibleScrollRangeValue && minIndex != 0 && m_freeItemElementSet.Count > 0)
             {
                 --minIndex;
-                // First() throws on an empty set. The loop expects the free set to hold an item,
-                // since the pool is sized to RealVisibleItemsCount + 1.
+                // First() throws on an empty set, so the loop also stops when the free set is
+                // empty.
                 PureScrollItem element = m_freeItemElementSet.First();
                 element.Index = minIndex;
                 element.ScrollItemData = ItemsData[minIndex];
@@ -1583,6 +1590,10 @@ namespace PureGUI
                     if (this.enabled)
                     {
                         yield return StartCoroutine(PureTimer.Wait(0.01f));
+                    }
+                    else
+                    {
+                        yield return null;
                     }
                 }
             }
