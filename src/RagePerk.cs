@@ -28,7 +28,7 @@ public class RagePerk : HeroPerk
 		// Healing is capped at HPMax; speed and damage are reset first so buffs do not stack.
 		hero.HP = Math.Min(hero.HP + (int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "hp_restore", 0), hero.HPMax);
 		hero.ResetMoveSpeed();
-		hero.SetMoveSpeed((int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "new_speed", "0"));
+		hero.SetMoveSpeed((int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "new_speed", int.MaxValue));
 		hero.ResetDamage();
 		hero.SetDamage(hero.Damage + (int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "damage_increase", 0));
 	}
