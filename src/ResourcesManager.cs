@@ -56,8 +56,8 @@ public class ResourcesManager : MonoSingleton<ResourcesManager>
 				postfix = string.Format(".{0}", postfix);
 			}
 
-			string path_format = (string.IsNullOrEmpty(asset_version) && string.IsNullOrEmpty(postfix))
-								? "{0}{1}"
+			string path_format = string.IsNullOrEmpty(asset_version)
+								? "{0}{1}{3}"
 								: "{0}{1}.{2}{3}";
 
 			string path = string.Format(path_format, folder, code, asset_version, postfix);
