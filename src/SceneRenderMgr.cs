@@ -64,7 +64,7 @@ public class SceneRenderMgr : SubsystemMgrBase<SceneRenderMgr> {
 		GameObject sceneMainLight = GameObject.Find(MAIN_SCENE_DIRECTIONAL_LIGHT_NAME);
 		if (sceneMainLight) {
 			// If the named object exists but has no Light, both fields stay null and
-			// SetShadowQuality will fail when it touches them.
+			// SetShadowQuality leaves the light alone.
 			if (sceneMainLight.light) {
 				m_mainSceneDirectionalLight = sceneMainLight;
 				m_lightComponent = sceneMainLight.light;
@@ -84,7 +84,9 @@ public class SceneRenderMgr : SubsystemMgrBase<SceneRenderMgr> {
 			// Culling mask 1 limits this light to layer 0 only.
 			m_lightComponent.cullingMask = 1;
 		}
-		m_mainSceneDirectionalLight.SetActive(false);
+		if (m_mainSceneDirectionalLight != null) {
+			m_mainSceneDirectionalLight.SetActive(false);
+		}
 	}
 	
 	public bool IsShadowsSelfReceive
@@ -145,9 +147,11 @@ public class SceneRenderMgr : SubsystemMgrBase<SceneRenderMgr> {
 			SetShadowShaderKeyword (SHADOW_RECEIVE_MAIN_GLOBAL_KEYWORD, in_isShadowsSelfReceive);
 			
 			// Needs PrepareLight to have run first, or these fields are null.
-			m_mainSceneDirectionalLight.SetActive(true);
-			m_lightComponent.shadowBias = 0.1f;
-			m_lightComponent.shadows = LightShadows.Soft;
+			if (m_lightComponent != null) {
+				m_mainSceneDirectionalLight.SetActive(true);
+				m_lightComponent.shadowBias = 0.1f;
+				m_lightComponent.shadows = LightShadows.Soft;
+			}
 
 			// Accessing these instances creates the wall and back-plate managers if they do not
 			// exist yet.
@@ -164,7 +168,9 @@ public class SceneRenderMgr : SubsystemMgrBase<SceneRenderMgr> {
 			
 			SetShadowShaderKeyword (SHADOW_RECEIVE_GROUND_GLOBAL_KEYWORD, false);
 			SetShadowShaderKeyword (SHADOW_RECEIVE_MAIN_GLOBAL_KEYWORD, false);
-			m_mainSceneDirectionalLight.SetActive(false);
+			if (m_mainSceneDirectionalLight != null) {
+				m_mainSceneDirectionalLight.SetActive(false);
+			}
 
 			WallRenderMgr.instance.CastShadows = false;
 			WallRenderMgr.instance.ReceiveShadows = false;
