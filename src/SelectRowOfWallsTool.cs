@@ -299,6 +299,10 @@ public class SelectRowOfWallsTool : ToolBase
                         linkedTool.PickNextObj();
                         linkedTool.RefreshSelectObjectHint();
                     }
+                    else
+                    {
+                        ParentTool.Destroy();
+                    }
                 }
                 else
                 {
@@ -367,9 +371,8 @@ public class SelectRowOfWallsTool : ToolBase
                     // The row is cleared so that the Destroy from ParentTool does not roll the
                     // walls back.
                     this._selectedRow = null;
-
+                    ParentTool.Destroy();
                 }
-                ParentTool.Destroy();
             }
         }
         else if (toolName == "refuse")
@@ -538,8 +541,8 @@ public class SelectRowOfWallsTool : ToolBase
         Int2 temporalBottomRight;
         List<Int2> temporalPositions = new List<Int2>();
 
-        // Each pass takes only the walls whose new rect is free, or holds just the wall itself, or
-        // whose spot is already claimed in temporalPositions. Walls blocked by a wall not yet
+        // Each pass takes only the walls whose new rect is free, or holds just the wall itself and
+        // walls already taken, or whose spot is already claimed in temporalPositions. Walls blocked by a wall not yet
         // moved wait for a later pass. If every remaining wall stays blocked, the loop never ends.
         while (_selectedRow.Count > 0)
         {
@@ -553,7 +556,7 @@ public class SelectRowOfWallsTool : ToolBase
                 {
                     _selectedRow[i].GetRect(positionTmp, out temporalTopLeft, out temporalBottomRight);
                     List<MapObject> objectsFound = View.FindObjectsForRect(temporalTopLeft, temporalBottomRight);
-                    if (objectsFound.Count > 0 && !(objectsFound.Count == 1 && objectsFound[0] == _selectedRow[i]))
+                    if (objectsFound.Exists(o => o != _selectedRow[i] && !regroupedRow.Contains(o)))
                     {
                         continue;
                     }
@@ -677,6 +680,7 @@ public class SelectRowOfWallsTool : ToolBase
 
     private void SelectWallForPosition(Int2 pos)
     {
+        float closestDistance = float.MaxValue;
         foreach (MapObject objR in _selectedRow)
         {
             //select the wall has I click on it and storage it as Object Selected
@@ -685,6 +689,12 @@ public class SelectRowOfWallsTool : ToolBase
             {
                 _selectedObj = objR;
                 break;
+            }
+            float distance = (objR.DestinationXZ - pos.ToVector3_XZ()).sqrMagnitude;
+            if (distance < closestDistance)
+            {
+                closestDistance = distance;
+                _selectedObj = objR;
             }
         }
     }
