@@ -150,9 +150,9 @@ public class SentryCannon : AttackerBattleMapObject
         }
         else
         {
-            // This hides the cannon only when it has never been toggled or is already flagged
-            // hidden. An object flagged enabled stays visible here.
-            if (!_enabled.HasValue || _enabled.Value == false)
+            // This hides the cannon only when it has never been toggled or is flagged
+            // enabled. An object already flagged hidden is left as it is.
+            if (!_enabled.HasValue || _enabled.Value == true)
             {
                 Hide();
             }
