@@ -102,9 +102,9 @@ public class SiegeCannonEffectController : DefenceBuildingEffectControllerBase
 			VRotateTransform.localRotation = Quaternion.AngleAxis(m_currentVericalAngle, Vector3.left);
 		}
 
-		if (m_isShotNow)
+		if (m_isShotNow || m_GunAnimationList.Count > 0)
 		{
-			if (m_waitFirstDelay)
+			if (m_waitFirstDelay && m_isShotNow)
 			{
 				m_currentWaitFirstDelayTime += dt;
 				if (m_currentWaitFirstDelayTime >= FirstShotDelayFromStartAttack)
@@ -121,7 +121,7 @@ public class SiegeCannonEffectController : DefenceBuildingEffectControllerBase
 				m_currentTimeAfterLastShot += dt;
 				// Fires each gun at most once per attack; after the last index nothing fires until
 				// IsShotNow is set again.
-				if (m_currentTimeAfterLastShot >= NextShotInterval && m_currentActiveShotIndex < GunTransforms.Length - 1)
+				if (m_isShotNow && m_currentTimeAfterLastShot >= NextShotInterval && m_currentActiveShotIndex < GunTransforms.Length - 1)
 				{
 					m_currentTimeAfterLastShot = 0;
 					m_currentActiveShotIndex++;
@@ -178,9 +178,9 @@ public class SiegeCannonEffectController : DefenceBuildingEffectControllerBase
 
 	private float GetAnimationTimeByAngle()
 	{
-		// The fraction is taken relative to MaxVerticalAngle, not to the min to max range.
-		// Example: 65 of 80 gives 0.8125.
-		float t = m_currentVericalAngle / MaxVerticalAngle;
+		// The fraction is taken relative to the min to max range.
+		// Example: 65 in 50 to 80 gives 0.5.
+		float t = Mathf.Clamp01((m_currentVericalAngle - MinVerticalAngle) / (MaxVerticalAngle - MinVerticalAngle));
 		if (!m_targetIsVertical)
 		{
 			t = 1 - t;
