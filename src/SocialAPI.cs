@@ -1017,6 +1017,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 				platform = PlatformHelper.currentPlatform(),
 				gc_id = _current_user.gc_id,
 				fb_id = _current_user.fb_id,
+				ios_adv_id = UIDHelper.IDFA,
 				uid = MonoSingleton<UserInfo>.get.uniqueIdentifier
 		});
 		
