@@ -758,11 +758,12 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 		if (GPSConnected()) {
 			try {
 				AndroidJavaClass klass = new AndroidJavaClass("gl.fx.galaxycontrol.fxSupport");
-				// The class is disposed in finally, but the activity is captured by the encryption
-				// callback. It may be used after its using block has disposed it.
+				// The class is disposed in finally. The activity is captured by the encryption
+				// callback, which disposes it after use.
 				try {
 					if (klass != null) {
-						using (AndroidJavaObject activity = klass.CallStatic<AndroidJavaObject>("instance")) {
+						AndroidJavaObject activity = klass.CallStatic<AndroidJavaObject>("instance");
+						{
 							if (activity != null) {
 								Dictionary<string, string> param = new Dictionary<string, string>();
 								param["uid"] = MonoSingleton<UserInfo>.get.uniqueIdentifier;
@@ -774,6 +775,7 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 								MonoSingleton<ProtocolCipher>.get.waitForProtocolOrExecuteImmediately(delegate {
 									MonoSingleton<ProtocolCipher>.get.Encrypt(payload_json, delegate(byte[] ciphertext) {
 										activity.Call("sendGift", Convert.ToBase64String(ciphertext), description);
+										activity.Dispose();
 									});
 								});
 							} else {
@@ -854,9 +856,9 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 			return;
 		}
 		
-		// _all_quests is only filled by allQuestsLoaded, so this lookup needs quests to have
-		// loaded first. The match is on the quest's current milestone id only.
-		GPGQuest quest = _all_quests.Find(q => q.currentMilestone.questMilestoneId == milestone.questMilestoneId);
+		// _all_quests is only filled by allQuestsLoaded, so before quests have loaded no quest
+		// is found. The match is on the quest's current milestone id only.
+		GPGQuest quest = _all_quests != null ? _all_quests.Find(q => q.currentMilestone.questMilestoneId == milestone.questMilestoneId) : null;
 		
 		GPGSQuestRewardRequest actualRequest = null;
 		
