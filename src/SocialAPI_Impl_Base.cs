@@ -414,8 +414,8 @@ public class SocialAPI_Impl_Base:MonoBehaviour
     }
 
     /// <summary>
-    /// Errors are logged and dropped. processingFbRequests is cleared only when an exception is
-    /// thrown here, or by processFbAppRequestsResult once it finishes.
+    /// Errors are logged and dropped. processingFbRequests is cleared when an error arrives or an
+    /// exception is thrown here, or by processFbAppRequestsResult once it finishes.
     /// </summary>
     protected void processFbResponseOnAppRequests(string error, object result)
     {
@@ -424,6 +424,7 @@ public class SocialAPI_Impl_Base:MonoBehaviour
             if (!string.IsNullOrEmpty(error))
             {
                 fxLog.Warn(this, "Error getting facebook requests: " + error);
+                processingFbRequests = false;
                 return;
             }
 
