@@ -148,7 +148,7 @@ public class SocialConnectionHelper : MonoSingleton<SocialConnectionHelper>
 		fxLog.Debug (this, string.Format ("FacebookFailedHandler. Code: {0}", error == null ? "Unknown" : error.code.ToString ()));
 		// The message form is used only for code 2 on iPhone; every other failure, or a null
 		// error, offers the connect form again with Try Again and Later.
-		if (PlatformHelper.currentPlatform () == Platforms.iphone && error != null && error.code == 2) {
+		if (PlatformHelper.currentPlatform () == Platforms.iphone && error != null && error.code == 2 && _formMessage != null) {
 			_formMessage.Show ();
 		} else if (_formConnect != null) 
 		{
@@ -367,13 +367,13 @@ public class SocialConnectionHelper : MonoSingleton<SocialConnectionHelper>
 
 			if ( _type == SocialType.gc && _formConnect != null )
 			{
-				// Amazon and iPhone use their own forms; these fields are not null-checked here
-				// even though InitializeForms may leave them null.
-				if (PlatformHelper.currentPlatform() == Platforms.amazon)
+				// Amazon and iPhone use their own forms; when InitializeForms left them null the
+				// generic connect form is shown instead.
+				if (PlatformHelper.currentPlatform() == Platforms.amazon && _formGameCircle != null)
 				{
 					_formGameCircle.Show();
 				}
-				else if (PlatformHelper.currentPlatform() == Platforms.iphone)
+				else if (PlatformHelper.currentPlatform() == Platforms.iphone && _formGameCenter != null)
 				{
 					_formGameCenter.Show();
 				}
