@@ -66,6 +66,14 @@ public class SpritePulse : MonoBehaviour
                 s.color = SetAlphaToColor(s.color, alphaEnd);
             }
 
+            if (Borders != null)
+            {
+                foreach (exSpriteBorder b in Borders)
+                {
+                    b.color = SetAlphaToColor(b.color, alphaEnd);
+                }
+            }
+
             SetOpacityValueForFonts(alphaEnd);
             SetOpacityValueForFxfFonts(alphaEnd);
         }
