@@ -1126,7 +1126,7 @@ public class StatUtils : MonoSingleton<StatUtils>
 			);
 			Dictionary<string, object> param = new Dictionary<string, object>(){
 				{ FBAppEventsConstants.EVENT_PARAM_CURRENCY, "USD" },
-				{ FBAppEventsConstants.EVENT_PARAM_CONTENT_ID, "product" },
+				{ FBAppEventsConstants.EVENT_PARAM_CONTENT_ID, product },
 				{ FBAppEventsConstants.EVENT_PARAM_LEVEL, ClassSingleton<LibProcessor>.get.cc_level() }
 			};
 			// Facebook receives the dollar amount directly, not the cents.
