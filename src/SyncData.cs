@@ -349,9 +349,8 @@ public class SyncData
 		// Clone Badge
 		public static Badge CreateCloneBage(Badge in_srcBadge)
 		{
-			// Copies image, back and their colours only, so the clone keeps decor at null and
-			// decor_color at 0. The source must not be null.
-			return new  Badge {image_color = in_srcBadge.image_color, image = in_srcBadge.image, back_color = in_srcBadge.back_color, back = in_srcBadge.back} ;
+			// Copies all six fields. The source must not be null.
+			return new  Badge {image_color = in_srcBadge.image_color, image = in_srcBadge.image, back_color = in_srcBadge.back_color, back = in_srcBadge.back, decor = in_srcBadge.decor, decor_color = in_srcBadge.decor_color} ;
 		}
 
 		/// <summary>
