@@ -809,6 +809,11 @@ public class SyncQueue : MonoSingleton<SyncQueue>
     {
       status = QueueStatus.Failed;
       fxLog.Error(e);
+      for (int i = 0; i < _actionsQueue.Count; i++)
+      {
+        _actionsQueue[i].Sent = false;
+      }
+      _syncIsInProgress = false;
       yield break;
     }
 
