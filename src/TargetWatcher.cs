@@ -16,6 +16,7 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
     float _speed = DEFAULT_SPEED;
 
     bool _targetIsTransform = false;
+    bool _startRequested = false;
 
     Vector3 _targetPosition;
     Transform _target;
@@ -103,6 +104,7 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
 
         if (shouldStart)
         {
+            _startRequested = true;
             Start();
         }
     }
@@ -116,14 +118,16 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
         _targetIsTransform = false;
         if (shouldStart)
         {
+            _startRequested = true;
             Start();
         }
     }
 
     void Start()
     {
-        if (_job == null)
+        if (_job == null && _startRequested)
         {
+            _startRequested = false;
             // Non-persistent follows are cancelled by any touch through AnyTouchHandler.
             if (!_persistent)
             {
