@@ -627,7 +627,7 @@ public class Unit : AttackerBattleMapObject {
         // Restores the target, because the defender scan inside CheckDefendersAndAttackIfPossible
         // may have replaced it even when no attack began.
         Target = target;
-        splashCoord = this.splashCoord;
+        this.splashCoord = splashCoord;
 
         if (isDefendersUnitAndCanBeTarget && !CanAttackTarget()) {
             ResetTargetAndCoord();
