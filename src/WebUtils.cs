@@ -26,8 +26,8 @@ public class WebUtils : MonoBehaviour
                 var valid_var_name = kv[0].Trim(new char[]{'?', ' '});
                 var valid_var_value = kv[1].Trim();
 
-                // A duplicate key throws, because Dictionary.Add rejects existing keys.
-                pairs.Add(valid_var_name, WWW.UnEscapeURL(valid_var_value));
+                // A duplicate key keeps the last value given for it.
+                pairs[valid_var_name] = WWW.UnEscapeURL(valid_var_value);
 			}
 		}
 		
