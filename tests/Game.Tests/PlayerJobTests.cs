@@ -244,6 +244,23 @@ public class PlayerJobTests
     }
 
     [Fact]
+    public void PvP_RealBattleThatFailsOnTheOpponentsFameLeavesTheModelOnOurWorld()
+    {
+        RulesWorld.Start(AppState.Battle);
+        // The opponent has 20 fame and would lose 30.
+        LibModel.get.battle_trophies = new Dictionary<string, int> { { "win_2", 12 }, { "win_opponent_lose_2", 30 } };
+        var cmd = new Dictionary<string, object> {
+            { "object_id", 1 }, { "at", 1000 }, { "battle_started_at", 1000000L },
+            { "damage_done", new Dictionary<string, int> { { "1", 1000 }, { "2", 250 } } },
+            { "deployed_units", new Dictionary<string, List<SyncData.DeployAction>>() } };
+
+        var error = LibProcessor.get.Exec(40101, "battle", -1, cmd, false)["0"] as Dictionary<string, object>;
+
+        Assert.Equal("insufficient_resource", error["code"]);
+        Assert.Same(LibModel.get.our_world, LibModel.get.world);
+    }
+
+    [Fact]
     public void Recharge_PreviewsCostAndEnergyThenFinishesTheRechargesDueFirst()
     {
         RulesWorld.Start();
