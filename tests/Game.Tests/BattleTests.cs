@@ -180,6 +180,34 @@ public class BattleTests
         }
     }
 
+    /// <summary>A replay watched before the tutorial is done pools its units up front; a squad unit (a thor) whose code is
+    /// not in the army is pooled by its squad count, and the view starts and plays the replay.</summary>
+    [Fact]
+    public void ReplayBeforeTheTutorialStartsWithASquadUnitThatIsNotInTheArmy()
+    {
+        App app = BattleScene.Start();
+        Dictionary<string, object> world = BattleScene.World(100, 0);
+        ((Dictionary<string, object>)world["user"])["tutor"] = new Dictionary<string, object> { { "completed", 0 } };
+        SyncData.DeployAction thor = BattleScene.Deploy(700, -10, -10);
+        thor["squad"] = 1;
+        var deploys = new Dictionary<string, SyncData.DeployAction[]>
+        {
+            { "101", new[] { BattleScene.Deploy(500, -10, -10) } },
+            { "401", new[] { thor } },
+        };
+        BattleMapView view = BattleScene.Simulate(app, BattleScene.Battle(world, BaseWithCannon(), deploys));
+        Assert.NotNull(view);
+        Assert.True(view.Initialized);
+        Assert.Equal(AppState.Replay, app.AppState);
+        Assert.False(LibModel.get.TutorialCompleted());
+        Assert.Single(view.SquadUnits[401]);
+        Assert.IsType<ReplayTool>(view.ActiveTool);
+
+        string log;
+        Assert.True(BattleScene.RunToEnd(view, out log));
+        Assert.StartsWith("101i0:500/D/-10.-10;", log);
+    }
+
     [Fact]
     public void ReplayFormDrivesSpeedPauseAndReturnHome()
     {
