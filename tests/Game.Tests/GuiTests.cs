@@ -738,6 +738,52 @@ public class GuiTests : IDisposable
         Assert.All(scroll.GetUsedElementItems(), r => Assert.Same(data[r.Index], ((TestRow)r).Bound));
     }
 
+    [Fact]
+    public void A_scroll_list_reports_the_offset_of_the_value_it_scrolled_to()
+    {
+        Scene();
+        var row = new GameObject("Row").AddComponent<TestRow>();
+        row.Transform.Height = 50f;
+        row.RootWidget = row;
+        row.gameObject.SetActive(false);
+        var list = new GameObject("List");
+        list.SetActive(false);
+        var scroll = list.AddComponent<PureScrollList>();
+        scroll.Item = row;
+        scroll.ScrollOrientation = PureScrollStyle.Vertical;
+        scroll.Transform.Height = 120f;
+        list.SetActive(true);
+        var data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        scroll.Refresh(data);
+        Assert.True(TestHost.StepUntil(() => scroll.Initialized));
+        float offset = -1f;
+        scroll.OnOffsetChanged += o => offset = (float)o;
+
+        scroll.ScrollTo(data.Count - 1, false);
+        TestHost.StepUntil(() => false, 10);
+
+        // The end of the list is the end of the scrollable length.
+        Assert.Equal(1f, offset, 3);
+    }
+
+    [Fact]
+    public void A_curve_animation_ends_on_the_curves_last_key()
+    {
+        Scene();
+        var widget = new GameObject("Badge").AddComponent<PureWidget>();
+        var animation = widget.gameObject.AddComponent<AnimationCurves>();
+        animation.AnimationScaleCurve = new AnimationCurve();
+        animation.AnimationScaleCurve.AddKey(0f, 0f);
+        animation.AnimationScaleCurve.AddKey(0.25f, 2f);
+        bool done = false;
+
+        animation.StartAnimation(widget, () => done = true);
+
+        // Frames of 0.1 s never land on the last key at 0.25 s.
+        Assert.True(TestHost.StepUntil(() => done, 30, 0.1f));
+        Assert.Equal(2f, widget.transform.localScale.x);
+    }
+
     class TestRow : PureScrollItem
     {
         public IScrollItemData Bound;
