@@ -134,6 +134,30 @@ public class GuiTests : IDisposable
         Assert.Null(PopupManager.CurrentPopup);
     }
 
+    /// <summary>A warning closed by its button while its countdown runs: the next warning, on the same form, stays open.</summary>
+    [Fact]
+    public void A_warning_closed_while_its_countdown_runs_leaves_the_next_warning_open()
+    {
+        GUIBehaviour gui = Scene();
+        PopupManager.ShowPopups(new[]
+        {
+            new PopupParameters { popup_type = "warning", localized = true, title = "First", description = "d", warning_param = new PopupWarningParam { total_time = 60 },
+                buttons = new[] { new PopupButton { text = "Ok" } } },
+            new PopupParameters { popup_type = "warning", localized = true, title = "Second", description = "d", warning_param = new PopupWarningParam { total_time = 60 },
+                buttons = new[] { new PopupButton { text = "Ok" } } },
+        });
+        FormPopupWarning popup = gui.FindForm<FormPopupWarning>();
+        for (int i = 0; i < 3; i++) Host.Step(0.1f);
+
+        Click(Button(popup, "BottomButtonClicked"));
+        Assert.Equal("Second", popup.TitleText);
+        for (int i = 0; i < 5; i++) Host.Step(0.1f);
+
+        Assert.True(popup.Widget.Active);
+        Assert.True(PopupManager.IsWarningPopupActive());
+        Assert.True(PopupManager.CloseCurrentPopup());
+    }
+
     /// <summary>A popup type picks its form; the form's close button (the warning's only button) closes it.</summary>
     [Theory]
     [InlineData("info", typeof(FormPopup), "CloseClicked")]
