@@ -461,6 +461,28 @@ public class BuilderToolsTests : IDisposable
         Assert.Equal(10100, RulesWorld.Get("map", "24", "upgrade_class"));
     }
 
+    /// <summary>
+    /// The laboratory's research list when the researched unit upgrade's config has no CanBuildClasses: the list is
+    /// still made, its unit row locked.
+    /// </summary>
+    [Fact]
+    public void Research_AUnitUpgradeWithoutBuildClassesListsTheUnitsRowLocked()
+    {
+        BuilderMapView view = Started(c =>
+        {
+            At(c, "items", "36101")["builder_class_name"] = "LaboratoryBuilderMapObject";
+            At(c, "items", "50101").Remove("CanBuildClasses");
+        }, w => At(w, "user", "upgrades")["50100"] = 50101);
+        Tap(view, 24);
+        Press("upgrade_unit");
+        FormLaboratoryResearch lab = GUIBehaviour.get.FindForm<FormLaboratoryResearch>();
+        Assert.True(TestHost.StepUntil(() => lab.Widget.Active, 10));
+
+        LaboratoryOrderItem row = lab.Items.GetComponentsInChildren<LaboratoryOrderItem>().Single(i => i.Class == 10100);
+        Assert.True(row.LockedGroup.Active);
+        Assert.False(row.ActiveGroup.Active);
+    }
+
     static Dictionary<string, object> Step(params object[] pairs)
     {
         var step = new Dictionary<string, object>();
