@@ -105,6 +105,9 @@ public class CC_SquadBadgeEffect : MonoBehaviour {
     /// </summary>
     private void CreateAndPrepareBadgeIcon(ref GameObject in_gameObject, SyncData.Badge in_badge, bool in_left) {
         in_gameObject = BadgeWidgetHelper.CreateBadgeIconSprite(in_badge, "CC_badge_icon(gen)", ICON_SCALE_FACTOR);
+        if (in_gameObject == null) {
+            return;
+        }
         FormUtility.SetLayer(gameObject.layer, in_gameObject);
         in_gameObject.transform.parent = in_left ? BageTransformL : BageTransformR;
         in_gameObject.transform.localPosition = new Vector3(0f, 0f, ICON_OFFSET_FACTOR);
