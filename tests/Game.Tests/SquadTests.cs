@@ -38,16 +38,17 @@ public class SquadTests : IDisposable
     /// <summary>
     /// The builder on the command centre, the squad building (room for 10 donated units) and a military base with our
     /// three marines at it, we being "Me"; with members, our squad (7, "Owls") and its members as the server's replies
-    /// give them (a member without uid is us). answer: more of a reply to a request, by the request.
+    /// give them (a member without uid is us). answer: more of a reply to a request, by the request; constants: more of the
+    /// config's constants.
     /// </summary>
-    BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null)
+    BuilderMapView Builder(SyncData.SquadMember[] members = null, Func<Dictionary<string, object>, string> answer = null, string constants = "")
     {
         server = GameServer.StartBuilder("{\"user\":{\"tutor\":{\"completed\":1},\"squad\":{\"built\":1,\"donate_limit\":10},\"upgrades\":{\"10100\":10101}},"
             + "\"map\":{\"1\":{\"code\":40101,\"state\":2,\"x\":10,\"y\":10},\"30\":{\"code\":45101,\"state\":2,\"x\":20,\"y\":20},"
             + "\"31\":{\"code\":60101,\"state\":2,\"x\":30,\"y\":10,\"factory_id\":3}},\"army\":{\"10101\":{\"count\":3}}}",
             "gui_config.json", s =>
             {
-                s.Config = s.Config.Replace("TestZone", zone);
+                s.Config = s.Config.Replace("TestZone", zone).Replace("\"constants\":{", "\"constants\":{" + constants);
                 s.OnSync = r =>
                 {
                     string extra = ",\"login_password\":\"pass\"" + (answer != null ? answer(r) : "");
@@ -366,6 +367,28 @@ public class SquadTests : IDisposable
         Dictionary<string, object> sent = Assert.Single(Sent("squad_create"));
         Assert.Equal("Eagles", sent["name"]);
         Assert.Equal("we fly", sent["description"]);
+    }
+
+    /// <summary>
+    /// The new squad's badge colours, from the config's channel lists, go to the server packed as r*1000000 + g*1000 + b,
+    /// and the sheet's badge shows the same channels.
+    /// </summary>
+    [Fact]
+    public void The_create_sheet_sends_the_generated_badge_colours_packed_exactly()
+    {
+        Builder(constants: "\"squad_badge_colors\":{\"value\":[\"c1\"]},\"squad_badge_back_colors\":{\"value\":[\"c2\"]},"
+            + "\"squad_badge_images\":{\"value\":[\"i1\"]},\"i1\":{\"value\":\"image_1\"},"
+            + "\"c1\":{\"value\":[\"200\",\"100\",\"50\"]},\"c2\":{\"value\":[\"17\",\"0\",\"3\"]},");
+        var form = OpenSquad<FormSearchJoinCreateSquad>();
+        Host.Step(0.1f);
+        Assert.Equal(50, Mathf.RoundToInt(form.Badge.ImageSprite.Sprite.NormalState.Color.b * 255));
+        GuiTests.Click(form.CreateSquadButton);
+        Type(form, "NameInput", "Eagles", form.NameLbl);
+        GuiTests.Click(GuiTests.Button(form, "CreateSquad"));
+        GuiTests.Confirm();
+        var badge = (Dictionary<string, object>)Assert.Single(Sent("squad_create"))["badge"];
+        Assert.Equal(200100050L, Convert.ToInt64(badge["ic"]));
+        Assert.Equal(17000003L, Convert.ToInt64(badge["bc"]));
     }
 
     /// <summary>
