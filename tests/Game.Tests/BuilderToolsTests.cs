@@ -23,6 +23,8 @@ public class BuilderToolsTests : IDisposable
         GlobalConstants.TaskNames.MissionIdFormat = null;
         // The tutorial's version a config gave (a static of the code's).
         ConfigConstants.tutor_version = 1;
+        // Saving the editor's state, which a config allowed (a static of the code's).
+        ConfigConstants.allow_save_editor_state = 0;
     }
 
     /// <summary>The start program's scene with the test key and the game server's world, in the builder.</summary>
@@ -333,6 +335,39 @@ public class BuilderToolsTests : IDisposable
         }
         var coords = (Dictionary<string, object>)server.Sent("apply_base_edit").Single()["obj_coords"];
         Assert.Equal("{\"6\":{\"x\":-10,\"y\":-10}}", JsonWriter.Serialize(coords));
+    }
+
+    /// <summary>
+    /// With saving the editor's state allowed: the collector erased in the base editor, return later (Yes) keeps the
+    /// edit; the command centre's panel then offers the saved edit (edit_base, Yes, Yes), which comes back with the
+    /// collector taken off the map and every other piece still on it.
+    /// </summary>
+    [Fact]
+    public void BaseEditor_ReturnLaterKeepsTheEditAndResumingItTakesOffOnlyTheErasedPiece()
+    {
+        BuilderMapView view = Started(c => At(c, "constants")["allow_save_editor_state"] = Step("value", 1));
+        FormBaseEditor editor = GUIBehaviour.get.FindForm<FormBaseEditor>();
+        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
+        Tap(view, 1);
+        Press("edit_base");
+        GuiTests.Click(ask.YesButton);
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Widget.Active, 10));
+        GuiTests.Click(editor.EraseModeButton);
+        GameCamera.get.raycastControl.OnTouch(new Vector3(1, 0, 1));
+        Assert.True(view.FindObjectById(6).Deleted);
+        GuiTests.Click(editor.SaveButton);
+        GuiTests.Click(ask.YesButton);
+        Assert.True(TestServer.Pump(() => App.get.CityMapView != view && App.get.CityMapView.ActiveTool is MainBuilderTool, 0.1f, 100));
+
+        view = (BuilderMapView)App.get.CityMapView;
+        Tap(view, 1);
+        Press("edit_base");
+        GuiTests.Click(ask.YesButton);
+        GuiTests.Click(ask.YesButton);
+        Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Scroll.ItemsData.Count > 0, 10));
+        Assert.True(view.FindObjectById(6).Deleted);
+        Assert.False(view.FindObjectById(1).Deleted);
+        Assert.False(view.FindObjectById(7).Deleted);
     }
 
     /// <summary>A row of three walls: the middle one's panel selects the row (select_row); the row tool turns it about
