@@ -87,7 +87,10 @@ public class QubicRootMovementAlgorithm : ModelMovementAlgorithm
 		// the turn between stages.
 		Vector3 velocity = destination - this._expectedPosition;
 		this._expectedPosition += velocity * stepRate;
-		rotation = Quaternion.LookRotation(destination - position);
+		if (destination != position)
+		{
+			rotation = Quaternion.LookRotation(destination - position);
+		}
 		position = Vector3.Lerp(position, this._expectedPosition, stepRate);
 		return position;
 	}
