@@ -38,8 +38,8 @@ public class ActionsQueueTimer : MonoSingleton<ActionsQueueTimer>
 		{
 			// Time left on the running timer; a shorter or equal request than what remains is
 			// ignored, so ResetTimer only ever extends the deadline.
-			float num = (float)_waitTime + _lastTimer - Time.realtimeSinceStartup;
-			if (num >= (float)seconds)
+			float num = _waitTime + _lastTimer - Time.realtimeSinceStartup;
+			if (num >= seconds)
 			{
 				return;
 			}
@@ -57,7 +57,7 @@ public class ActionsQueueTimer : MonoSingleton<ActionsQueueTimer>
 	/// </summary>
 	private IEnumerator TimerRoutine()
 	{
-		while (Time.realtimeSinceStartup < (float)_waitTime + _lastTimer)
+		while (Time.realtimeSinceStartup < _waitTime + _lastTimer)
 		{
 			yield return null;
 		}

@@ -1918,7 +1918,7 @@ public class App : MonoSingleton<App>
                         {
                             if(LibModel.isInstantinated && LibModel.instance.LastOppenentsIDs != null) 
                             {
-                                ((Queue<string>)LibModel.instance.LastOppenentsIDs).Clear();
+                                LibModel.instance.LastOppenentsIDs.Clear();
                             }
                             
                             SetBlurScreen(

@@ -248,7 +248,7 @@ public class AsteroidsCampaignTool : ToolBase
         {
             // A throwaway scan action whose dry run fills in ScanCost for the button label; it is
             // never executed for real.
-            var action = new ScanAction(CampaignActionType.asteroids, null, (int)MapType.attack);
+            var action = new ScanAction(CampaignActionType.asteroids, null, MapType.attack);
             action.Execute(true);
             var cost = action.ScanCost;
             if (cost != null)
@@ -502,7 +502,7 @@ public class AsteroidsCampaignTool : ToolBase
         }
         
         _scanClicked = true;
-        _action = new ScanAction(CampaignActionType.asteroids, null, (int)MapType.attack);
+        _action = new ScanAction(CampaignActionType.asteroids, null, MapType.attack);
         ExecuteScanAction();
     }
 

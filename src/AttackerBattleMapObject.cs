@@ -582,7 +582,7 @@ public class AttackerBattleMapObject : BattleMapObject
 			}
 			// With no splash center or no target, the attack still counts toward AttacksBeforeDie
 			// and still plays its effect, but deals no damage.
-			if (splashCoord == (Int2)null || Target == null)
+			if (splashCoord == null || Target == null)
 			{
 				DamageEffectOnAttack();
 				ResetTargetAndCoord();
@@ -796,7 +796,7 @@ public class AttackerBattleMapObject : BattleMapObject
 	public virtual void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null)
 	{
 		Vector3 targetPos = inPos;
-		if (splashCoord != (Int2)null)
+		if (splashCoord != null)
 		{
 			targetPos = splashCoord.ToVector3_XZ();
 		}
@@ -1234,7 +1234,7 @@ public class AttackerBattleMapObject : BattleMapObject
 			}
 			else
 			{
-				if (splashCoord == (Int2)null)
+				if (splashCoord == null)
 				{
 					return;
 				}
@@ -1277,13 +1277,13 @@ public class AttackerBattleMapObject : BattleMapObject
 					m_bulletLifeParticle.Initialize(BulletCode, this);
 					m_bulletLifeParticleCode = BulletCode;
 				}
-				m_bulletLifeParticle.AddBullet((long)i * intervalMs + BulletDelayMS, at, startPos, startTransform, targetPos, targetTransform);
+				m_bulletLifeParticle.AddBullet(i * intervalMs + BulletDelayMS, at, startPos, startTransform, targetPos, targetTransform);
 				continue;
 			}
 			GameObject bulletObject = new GameObject("BulletLifeObj");
 			BulletLife bulletLife = bulletObject.AddComponent<BulletLife>();
 			ModelMovementAlgorithm bulletMovementAlgorithm = GetBulletMovementAlgorithm();
-			bulletLife.Initialize((long)i * intervalMs + BulletDelayMS, at, BulletCode, startPos, startTransform, targetPos, bulletMovementAlgorithm, targetTransform, this);
+			bulletLife.Initialize(i * intervalMs + BulletDelayMS, at, BulletCode, startPos, startTransform, targetPos, bulletMovementAlgorithm, targetTransform, this);
 		}
 		_lastShotPoint = shotPointIndex;
 	}
@@ -1462,7 +1462,7 @@ public class AttackerBattleMapObject : BattleMapObject
 		float dx = fixedPosition.x - pos.x;
 		float dy = fixedPosition.z - pos.y;
 		float distancePow2 = dx * dx + dy * dy;
-		return distancePow2 <= (float)GetAttackRangePow2() && distancePow2 >= (float)GetMinAttackRangePow2();
+		return distancePow2 <= GetAttackRangePow2() && distancePow2 >= GetMinAttackRangePow2();
 	}
 
 	/// <summary>
@@ -2053,7 +2053,7 @@ public class AttackerBattleMapObject : BattleMapObject
 
 	public void CreateGroundEffect()
 	{
-		if (MarkerOnGroundEffectCode != -1 && splashCoord != (Int2)null)
+		if (MarkerOnGroundEffectCode != -1 && splashCoord != null)
 		{
 			Vector3 targetPos = splashCoord.ToVector3_XZ();
 			// A bomb centered on its own cell places the marker at its footprint position.

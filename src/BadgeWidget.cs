@@ -16,10 +16,10 @@ public class BadgeWidget : PureWidget
 	/// </summary>
 	public void SetScale(int percent)
 	{
-        float value = (float)percent / 100.0f;
+        float value = percent / 100.0f;
         var vectorScale = new Vector2(value, value);
-		((exSpriteBase)BackSprite.Sprite.NormalState.Sprite).scale = vectorScale;
-		((exSpriteBase)ImageSprite.Sprite.NormalState.Sprite).scale = vectorScale;
+BackSprite.Sprite.NormalState.Sprite.scale = vectorScale;
+ImageSprite.Sprite.NormalState.Sprite.scale = vectorScale;
 
 		BackSprite.Sprite.NormalState.Sprite.Commit ();
 		ImageSprite.Sprite.NormalState.Sprite.Commit ();

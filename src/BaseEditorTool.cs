@@ -528,7 +528,7 @@ public class BaseEditorTool : ToolBase
 		else
 		{
 			_currentMapObjectsCounter--;
-			_objects.Add(new EditObjectData(item, item.Code, item.ClassId, isDecor ? tag : string.Empty, (int)DictionaryUtils.GetValueOrDefault(item.Properties, "level", (object)0), objectName, tag, EditWidgetState.Normal, item.GetSortAttribute()));
+			_objects.Add(new EditObjectData(item, item.Code, item.ClassId, isDecor ? tag : string.Empty, (int)DictionaryUtils.GetValueOrDefault(item.Properties, "level", 0), objectName, tag, EditWidgetState.Normal, item.GetSortAttribute()));
 		}
 
 		// With nothing left on the map, erase mode has nothing to act on, so it is switched off.
@@ -1031,7 +1031,7 @@ public class BaseEditorTool : ToolBase
 		}
 
 		// The save keeps the edit's start time under the state key (see SaveCurrentState).
-		int creationTime = (int)DictionaryUtils.GetValueOrDefault(editState, BaseEditorHelper.BASE_EDITOR_STATE_KEY, (object)0);
+		int creationTime = (int)DictionaryUtils.GetValueOrDefault(editState, BaseEditorHelper.BASE_EDITOR_STATE_KEY, 0);
 
 		// An edit resumed from a save keeps its original start time. The shared server clock is
 		// also set to that time.

@@ -98,7 +98,7 @@ public class BattleLogBuilder {
             // throws.
             Int2 coords = param as Int2;
             entry = new LogEntryUnitMoveDeploy(timeStamp - _battleStartedTime, action, 
-                (int)coords.x, (int)coords.y, squad, hero, heroId, targetId, ignore, perkUnitCode);
+                coords.x, coords.y, squad, hero, heroId, targetId, ignore, perkUnitCode);
             UnitsLog[key].Add(entry);
         } else {
             entry = new LogEntryUnit(timeStamp - _battleStartedTime, action);

@@ -128,7 +128,7 @@ public class BattleMapObject : MapObject {
     /// a reference of 100 gives 0.25.
     /// </summary>
     public float GetLeftHpPart() {
-        return Mathf.Clamp01((float) HP / (float) _initialHP);
+        return Mathf.Clamp01(HP / (float) _initialHP);
     }
 
     /// <summary>

@@ -181,7 +181,7 @@ public static class BattleModifier {
 		int ore_loot_percent = 6;
 		int ore_collectors_percent = 75;
 		
-		int loot_version = (int)DictionaryUtils.GetValueOrDefault<String, System.Object>(cmd, "loot_version", (object)1);
+		int loot_version = (int)DictionaryUtils.GetValueOrDefault<String, System.Object>(cmd, "loot_version", 1);
 		double amplifier = 1;
 		
 		if (is_pvp) {
@@ -1076,9 +1076,9 @@ public static class BattleModifier {
 		}
 		
 		// 19 save to command what was earned res
-		cmd["minerals_available"] = (int)(minerals_collect_collectors-minerals_earned);
-		cmd["uranium_available"] = (int)(uranium_collect_collectors-uranium_earned);
-		cmd["gold_ore_available"] = (int)(ore_collect_collectors-ore_earned);
+		cmd["minerals_available"] = minerals_collect_collectors-minerals_earned;
+		cmd["uranium_available"] = uranium_collect_collectors-uranium_earned;
+		cmd["gold_ore_available"] = ore_collect_collectors-ore_earned;
 		
 		if (!ClassSingleton<LibModel>.get.DryMode && (int)DictionaryUtils.GetValueOrDefault<String, System.Object>(cmd, "loot_fix", 0) >= 1) 
 		{
@@ -1116,8 +1116,8 @@ public static class BattleModifier {
 			cmd["cc_minerals"] = ClassSingleton<LibModel>.get.Get("map", ccid.ToString(), ResourceType.minerals.ToString());
 			cmd["cc_uranium"] = ClassSingleton<LibModel>.get.Get("map", ccid.ToString(), ResourceType.uranium.ToString());
 			cmd["cc_hitpoints"] = cc_hp;
-			cmd["shield_time_p50"] = (int)(int.Parse(params_["shield_time_p50"].ToString()));
-			cmd["shield_time_cc"] = (int)(int.Parse(params_["shield_time_cc"].ToString()));
+			cmd["shield_time_p50"] = int.Parse(params_["shield_time_p50"].ToString());
+			cmd["shield_time_cc"] = int.Parse(params_["shield_time_cc"].ToString());
 			cmd["minerals_available"] = minerals_collect_collectors;
 			cmd["uranium_available"] = uranium_collect_collectors;
 			cmd["gold_ore_available"] = ore_collect_collectors;

@@ -383,7 +383,7 @@ public class BuilderMapView : MapView
                     var state = ClassSingleton<LibModel>.get.Get("map", kvp.Key, "state");
                     var stopped = ClassSingleton<LibModel>.get.Get("map", kvp.Key, "stopped");
                     var code = (int)DictionaryUtils.GetValueOrDefault(kvp.Value as Dictionary<string, object>,
-                        "code", (object)0);
+                        "code", 0);
                     var configItem = LibProcessor.GetConfigItemByCode(code);
                     // Objects whose timer has already run out are finished here, before the base
                     // is built. Active build sites, prototypes and referrals are finished; a
@@ -549,8 +549,8 @@ public class BuilderMapView : MapView
         // When there is no action or either field is missing, the delay falls back to 0 and the
         // next update runs on the following frame check. A negative gap is clamped to 0 the same
         // way.
-        int est_at = action == null ? 0 : (int)DictionaryUtils.GetValueOrDefault(action.Parameters, "est_at", (object)0);
-        int begin_of_the_next_day = action == null ? 0 : (int)DictionaryUtils.GetValueOrDefault(action.Parameters, "begin_of_the_next_day", (object)0);
+        int est_at = action == null ? 0 : (int)DictionaryUtils.GetValueOrDefault(action.Parameters, "est_at", 0);
+        int begin_of_the_next_day = action == null ? 0 : (int)DictionaryUtils.GetValueOrDefault(action.Parameters, "begin_of_the_next_day", 0);
         int delay = begin_of_the_next_day - est_at;
         if (est_at == 0 || begin_of_the_next_day == 0 || delay < 0) delay = 0;
         // The wait is measured in real-time seconds from now, e.g. est_at 1000 and next day 4600
@@ -586,11 +586,11 @@ public class BuilderMapView : MapView
 
         if (dict == null) return;
 
-        int interval = (int)DictionaryUtils.GetValueOrDefault(dict, "obst_gen_interval", (object)0);
+        int interval = (int)DictionaryUtils.GetValueOrDefault(dict, "obst_gen_interval", 0);
         // Generation is due only once a full interval has passed since last_gen.
         if (lastGen + interval > MonoSingleton<SyncQueue>.get.serverTimeSec) return;
 
-        int warehouseMax = (int)DictionaryUtils.GetValueOrDefault(dict, 91100.ToString(), (object)0);
+        int warehouseMax = (int)DictionaryUtils.GetValueOrDefault(dict, 91100.ToString(), 0);
         // A missing or zero limit disables generation; otherwise the current count must be below
         // the limit.
         if (warehouseMax == 0 || warehouseMax <= warehouseCount) return;
@@ -613,7 +613,7 @@ public class BuilderMapView : MapView
                 // obst class counter
                 totalObstsCount++;
                 // check spawn property
-                var spawnWeight = (int) DictionaryUtils.GetValueOrDefault(item, "can_spawn", (object)0);
+                var spawnWeight = (int) DictionaryUtils.GetValueOrDefault(item, "can_spawn", 0);
                 if (spawnWeight > 0)
                 {
                     maxSpawnWeight += spawnWeight;
@@ -622,13 +622,13 @@ public class BuilderMapView : MapView
                     // picks the first code, 3-7 the second. A duplicate key cannot occur because
                     // only positive weights are added.
                     obstCodeWeight.Add(maxSpawnWeight,
-                            int.Parse(DictionaryUtils.GetValueOrDefault(item, "code", (object)0).ToString()));
+                            int.Parse(DictionaryUtils.GetValueOrDefault(item, "code", 0).ToString()));
                 }
             }
         }
 
         var pos = new Int2();
-        var tag = (int)MonoSingleton<SyncQueue>.get.serverTimeSec;
+        var tag = MonoSingleton<SyncQueue>.get.serverTimeSec;
         // Seeded from the current server second, so two runs in the same second draw the same
         // obstacle codes.
         var gen = new MersenneTwister((uint) tag);
@@ -1209,7 +1209,7 @@ public class BuilderMapView : MapView
     {
         // Without a command center, the regular fly-by percent is used instead.
         return CommandCenter != null
-            ? (int)DictionaryUtils.GetValueOrDefault(CommandCenter.Properties, "fly_by_percent_from_asteroids", (object)0)
+            ? (int)DictionaryUtils.GetValueOrDefault(CommandCenter.Properties, "fly_by_percent_from_asteroids", 0)
             : GetFlyByPercent();
     }
 

@@ -116,7 +116,7 @@ public class BulletLife : MonoBehaviour
 		{
 			// The coefficient is clamped to 0..1 and shortens the remaining flight. For example,
 			// 1000 left with a coefficient of 0.25 leaves 750.
-			_at -= (long)((float)(_at - MonoSingleton<SyncQueue>.get.serverTime) * Mathf.Clamp01(component.BulletSpeedCoeff));
+			_at -= (long)((_at - MonoSingleton<SyncQueue>.get.serverTime) * Mathf.Clamp01(component.BulletSpeedCoeff));
 		}
 		return true;
 	}

@@ -107,7 +107,7 @@ public class BulletLifeParticle : MonoBehaviour
 		bulletInfo._targetTransform = in_targetTransform;
 		// The flight time is shortened by the speed coefficient. For example, a 1000 flight with a
 		// coefficient of 0.2 becomes 800, counted from the creation time.
-		long num2 = (long)((float)(bulletInfo._at - bulletInfo._createAt) * Mathf.Clamp01(1f - m_bulletSpeedMul));
+		long num2 = (long)((bulletInfo._at - bulletInfo._createAt) * Mathf.Clamp01(1f - m_bulletSpeedMul));
 		bulletInfo.bulletLifeTime = num2;
 		bulletInfo._at = bulletInfo._createAt + num2;
 		// Delayed bullets wait in a queue; the others start at once.
@@ -150,7 +150,7 @@ public class BulletLifeParticle : MonoBehaviour
 		long num2 = serverTime - in_bulletInfo._createAt;
 		// The progress runs from 0 at creation to 1 at the hit time. A flight time of 0 divides by
 		// zero.
-		float t = (float)num2 / (float)num;
+		float t = num2 / (float)num;
 		in_bulletInfo.particle.position = Vector3.Lerp(in_bulletInfo._currentPosition, in_bulletInfo._destination, t);
 		float angle;
 		Vector3 axis;

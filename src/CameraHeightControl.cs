@@ -74,7 +74,7 @@ public class CameraHeightControl : MonoBehaviour {
 		
 		// scaleFactor slows the height lerp and rescales the default height so it keeps the same
 		// absolute distance.
-		scaleFactor = (float)ConfigConstants.high_perfomance_scale_factor / 100f;
+		scaleFactor = ConfigConstants.high_perfomance_scale_factor / 100f;
 		highPerfomanceMode = true;
 	}
 	

@@ -523,7 +523,7 @@ public class ChatMessageWidget : PureGUI.PureScrollItem
         var filledSlots = message.squad_size - message.MinLimitLeftWithAllRequests();
         DonateProgressTextSprite.Text = string.Format("{0}/{1}", filledSlots, message.squad_size);
         // A squad size of zero with filled above zero would divide by zero.
-        if (filledSlots > 0) ScaleSprite.Transform.Width = ((float)filledSlots)/((float) message.squad_size)*_maxProgressScaleWidth;
+        if (filledSlots > 0) ScaleSprite.Transform.Width = filledSlots/((float) message.squad_size)*_maxProgressScaleWidth;
         else ScaleSprite.Transform.Width = 0;
         ScaleSprite.Transform.UpdateTransform();
     }

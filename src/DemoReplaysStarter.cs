@@ -196,7 +196,7 @@ public class DemoReplaysStarter : MonoBehaviour
 
         // The return-home and speed buttons are switched off during the demo so that speed is
         // controlled only by the "s" key.
-        FormPlayingReplay form = (FormPlayingReplay)MonoSingleton<GUIBehaviour>.get.FindForm<FormPlayingReplay>();
+        FormPlayingReplay form = MonoSingleton<GUIBehaviour>.get.FindForm<FormPlayingReplay>();
         if (form != null)
         {
             form.ReturnHomeButton.Active = false;

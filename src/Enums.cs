@@ -468,7 +468,7 @@ public enum SquadMemberRole
 /// </summary>
 public enum SquadRole
 {
-    genereal = (int)SquadMemberRole.commander
+    genereal = SquadMemberRole.commander
 }
 /// <summary>
 /// A squad's "type" number: 2 is closed to joining (SquadInfoTool). 0 (join freely) and 1 (join by

@@ -103,7 +103,7 @@ public class FXF_FontMgr : SubsystemMgrBase<FXF_FontMgr>
         {
             FXF_Font fxFont = null;
             if (m_FontDictionary.ContainsKey(uFont))
-                fxFont = (FXF_Font)m_FontDictionary[uFont];
+                fxFont = m_FontDictionary[uFont];
             else
             {
                 fxFont = new FXF_Font(uFont);

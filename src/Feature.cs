@@ -102,7 +102,7 @@ public static class Feature {
             // check platfrom \ build restrictions
             string key = GetKey();
 			// A feature without an entry for this key is treated as disabled.
-			int version = (int)DictionaryUtils.GetValueOrDefault(feature, key, (int)ALWAYS_DISABLED);
+			int version = (int)DictionaryUtils.GetValueOrDefault(feature, key, ALWAYS_DISABLED);
             // The entry is the minimum build number; with 14878 here an entry of 14900 turns the
             // feature off, while 14878 or lower keeps it on.
             if(version == ALWAYS_DISABLED || (version > BuildSettings.VERSION_NUMBER && BuildSettings.VERSION_NUMBER != BuildSettings.ALWAYS_LATEST_BUILD) ) {

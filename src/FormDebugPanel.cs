@@ -107,12 +107,12 @@ public class FormDebugPanel : PureForm
     // t grows by DeltaTime * 2000 each frame, and X runs from -310 to -310 + 650 = 340. At 60 fps
     // the step is about 33 units, so the slide takes about 20 frames. The final frame is clamped
     // to exactly 340.
-    while ((double) t <= (double) this._slideBoundary)
+    while ((double) t <= this._slideBoundary)
     {
       t += PureTimer.DeltaTime * this._slideSpeed;
       this.Transform.X = this._formInitialX + t;
       this.Transform.UpdateTransform();
-      if ((double) this.Transform.X >= (double) this._formInitialX + (double) this._slideBoundary)
+      if ((double) this.Transform.X >= this._formInitialX + (double) this._slideBoundary)
       {
         this.Transform.X = this._formInitialX + this._slideBoundary;
         this.Transform.UpdateTransform();
@@ -137,7 +137,7 @@ public class FormDebugPanel : PureForm
     {
       this._rootHashcode = this._rootLayerName.GetHashCode();
       this._currentMenuLevel = this._rootHashcode;
-      this.TitleText.Text = string.Format("DEBUG (build {0})", (object) BuildSettings.VERSION);
+      this.TitleText.Text = string.Format("DEBUG (build {0})", BuildSettings.VERSION);
       this.OpenGroupCallback += new CallbackObject(this.OpenGroupHandler);
       this.ShowSettingsFormCallback += new Callback(this.ShowSettingsFormHandler);
       this.AddFriendCallback += new Callback(this.AddFriendHandler);
@@ -198,7 +198,7 @@ public class FormDebugPanel : PureForm
       this._totalScrollElements.Add(new DebugPanelElement("Attack yourself + Perks", "/r/battle", this.AttackYourselfWithPerksCallback, false));
       this._totalScrollElements.Add(new DebugPanelElement("Remove all units from our squad", "/r/battle", this.ResetOurSquadCallback, false));
       this._totalScrollElements.Add(new DebugPanelElement("Remove all units from opponent's squad", "/r/battle", this.ResetOpponentSquadCallback, false));
-      this._totalScrollElements.Add(new DebugPanelElement(string.Format("Toggle deploy limit in battle\n(raise to {0} and back)", (object) this._newDeployLimit), "/r/battle", this.ToggleDeployLimitCallback, false));
+      this._totalScrollElements.Add(new DebugPanelElement(string.Format("Toggle deploy limit in battle\n(raise to {0} and back)", this._newDeployLimit), "/r/battle", this.ToggleDeployLimitCallback, false));
       this._totalScrollElements.Add(new DebugPanelElement("Start GM Siege Mode", "/r/battle", new Callback(this.StartGMMode), false));
       this._totalScrollElements.Add(new DebugPanelElement("Compare logs in the end of replay", "/r/battle", new Callback(this.SwitchCompareLogs), true));
       this._totalScrollElements.Add(new DebugPanelElement("Rate Info", "/r/rate", this.RateInfoCallback, false));
@@ -267,7 +267,7 @@ public class FormDebugPanel : PureForm
     {
       if (jo == null)
       {
-        fxLog.Error((Exception) new Exception("klass is null!"));
+        fxLog.Error(new Exception("klass is null!"));
       }
       else
       {
@@ -276,7 +276,7 @@ public class FormDebugPanel : PureForm
           if (androidJavaObject != null)
             androidJavaObject.Call("crashHard");
           else
-            fxLog.Error((Exception) new Exception("instance is null!"));
+            fxLog.Error(new Exception("instance is null!"));
         }
       }
     }
@@ -328,7 +328,7 @@ public class FormDebugPanel : PureForm
   private void ShowPerkPreviewForm()
   {
     FormInfoAndUpgradeTest formInfoAndUpgradeTest = MonoSingleton<GUIBehaviour>.get.FindForm<FormInfoAndUpgradeTest>();
-    if ((UnityEngine.Object) formInfoAndUpgradeTest != (UnityEngine.Object) null)
+    if (formInfoAndUpgradeTest != null)
       formInfoAndUpgradeTest.Widget.Active = true;
     this.CloseForm();
   }
@@ -380,30 +380,30 @@ public class FormDebugPanel : PureForm
     for (int index = 0; index < 10; ++index)
     {
       Dictionary<string, object> pushData = new Dictionary<string, object>();
-      pushData.Add(PushManager.ID_KEY, (object) (str + index.ToString()));
-      pushData.Add(PushManager.AT_KEY, (object) (MonoSingleton<SyncQueue>.get.serverTimeSec + 30 * (index + 1)));
-      pushData.Add(PushManager.TEXT_KEY, (object) ("This is a local push number " + (index + 1).ToString()));
+      pushData.Add(PushManager.ID_KEY, str + index.ToString());
+      pushData.Add(PushManager.AT_KEY, MonoSingleton<SyncQueue>.get.serverTimeSec + 30 * (index + 1));
+      pushData.Add(PushManager.TEXT_KEY, "This is a local push number " + (index + 1).ToString());
       MonoSingleton<PushManager>.get.RegisterPush(pushData);
     }
   }
 
   private void ShowHPDmg()
   {
-    if ((UnityEngine.Object) this._checkBoxReference == (UnityEngine.Object) null)
+    if (this._checkBoxReference == null)
       return;
     BattleVisualDebugHelper.DamageAndHP = this._checkBoxReference.IsChecked;
   }
 
   private void ShowTurretTarget()
   {
-    if ((UnityEngine.Object) this._checkBoxReference == (UnityEngine.Object) null)
+    if (this._checkBoxReference == null)
       return;
     BattleVisualDebugHelper.ShowTurretTarget = this._checkBoxReference.IsChecked;
   }
 
   private void AddPathForUnit(object classId)
   {
-    if ((UnityEngine.Object) this._checkBoxReference == (UnityEngine.Object) null)
+    if (this._checkBoxReference == null)
       return;
     if (this._checkBoxReference.IsChecked)
       BattleVisualDebugHelper.AddUnitToShowPath((int) classId);
@@ -414,8 +414,8 @@ public class FormDebugPanel : PureForm
   private void AddVisualDebug(string groupLayer)
   {
     List<int> intList = new List<int>();
-    intList.AddRange((IEnumerable<int>) GlobalConstants.UnitCLassIds.IdsList);
-    intList.AddRange((IEnumerable<int>) GlobalConstants.HeroesClassIds.IdsList);
+    intList.AddRange(GlobalConstants.UnitCLassIds.IdsList);
+    intList.AddRange(GlobalConstants.HeroesClassIds.IdsList);
     for (int index = 0; index < intList.Count; ++index)
     {
       // The config is looked up at id + 1, but the callback receives the class id itself. That id
@@ -432,8 +432,8 @@ public class FormDebugPanel : PureForm
           break;
       }
       // Only the name is used; the level argument does not appear in the format string.
-      string str = string.Format("{0}", (object) canditate["Name"].ToString(), (object) canditate["level"].ToString());
-      DebugPanelElement debugPanelElement = new DebugPanelElement(str, groupLayer, this.AddVisualDebugCallback, (object) num1, true);
+      string str = string.Format("{0}", canditate["Name"].ToString(), canditate["level"].ToString());
+      DebugPanelElement debugPanelElement = new DebugPanelElement(str, groupLayer, this.AddVisualDebugCallback, num1, true);
       // Seeded from the helper so the ticks reflect the paths already enabled when the list is
       // built.
       debugPanelElement.CurrentCheckState = BattleVisualDebugHelper.PathEnabledForUnit(num1);
@@ -547,13 +547,13 @@ public class FormDebugPanel : PureForm
     Dictionary<string, object> world = our ? ClassSingleton<LibModel>.get.our_world : ClassSingleton<LibModel>.get.opponent;
     if (world == null)
       return;
-    ClassSingleton<LibModel>.get.ExecuteOnWorld(world, (System.Action) (() =>
+    ClassSingleton<LibModel>.get.ExecuteOnWorld(world, () =>
     {
       int num = ClassSingleton<LibModel>.get.Get("buffs", code, "value");
       ClassSingleton<LibModel>.get.Set("buffs", code, "value", num + val);
       ClassSingleton<LibModel>.get.ClearLogTEST();
-      this.ShowMessage(string.Format(msg, (object) (num + val)), MessageDetailsType.Normal);
-    }));
+      this.ShowMessage(string.Format(msg, num + val), MessageDetailsType.Normal);
+    });
     // In a replay, the attacker's buffs are written into the last response's deployed units. The
     // re-received response then carries the new values instead of the ones recorded in the replay.
     if (MonoSingleton<App>.get.AppState == AppState.Replay && our)
@@ -587,7 +587,7 @@ public class FormDebugPanel : PureForm
       if (configUnitByCode != null)
       {
         string str1 = string.Format("#G[{0}]##", configUnitByCode["Name"].ToString());
-        string str2 = string.Format("{0}/{1}", (object) groupLayer, configUnitByCode["Name"].ToString());
+        string str2 = string.Format("{0}/{1}", groupLayer, configUnitByCode["Name"].ToString());
         this._totalScrollElements.Add(new DebugPanelElement(str1, groupLayer, this.OpenGroupCallback, str2, false));
       }
       // The loop bound is inclusive, so index2 takes the 11 values 0..10.
@@ -597,9 +597,9 @@ public class FormDebugPanel : PureForm
         Dictionary<string, object> canditate = LibProcessor.GetConfigUnitByCode(num);
         if (canditate != null)
         {
-          string str1 = string.Format("{0} (lvl {1})", (object) canditate["Name"].ToString(), (object) canditate["level"].ToString());
-          string str2 = string.Format("{0}/{1}", (object) groupLayer, canditate["Name"].ToString());
-          this._totalScrollElements.Add(new DebugPanelElement(str1, str2, cb, (object) num, false));
+          string str1 = string.Format("{0} (lvl {1})", canditate["Name"].ToString(), canditate["level"].ToString());
+          string str2 = string.Format("{0}/{1}", groupLayer, canditate["Name"].ToString());
+          this._totalScrollElements.Add(new DebugPanelElement(str1, str2, cb, num, false));
         }
       }
     }
@@ -618,7 +618,7 @@ public class FormDebugPanel : PureForm
     foreach (DebugPanelElement allScrollElement in this._totalScrollElements)
     {
       if (allScrollElement.MenuLevel == this._currentMenuLevel)
-        this._currentScrollList.Add((IScrollItemData) allScrollElement);
+        this._currentScrollList.Add(allScrollElement);
     }
     this.Scroll.ResetScroll();
     this.Scroll.Refresh(this._currentScrollList);
@@ -653,7 +653,7 @@ public class FormDebugPanel : PureForm
     if (MonoSingleton<App>.get.AppState == AppState.Battle)
       MonoSingleton<App>.get.ReReceiveLastResponse(false, false);
     else
-      this.ShowMessage(string.Format("{0} energy has been added to next battle", (object) energyToAdd), MessageDetailsType.Normal);
+      this.ShowMessage(string.Format("{0} energy has been added to next battle", energyToAdd), MessageDetailsType.Normal);
   }
 
   /// <summary>
@@ -668,29 +668,29 @@ public class FormDebugPanel : PureForm
     if (dictionary1 == null)
     {
       dictionary1 = new Dictionary<string, object>();
-      ClassSingleton<LibModel>.get.our_world["user"] = (object) dictionary1;
+      ClassSingleton<LibModel>.get.our_world["user"] = dictionary1;
     }
     Dictionary<string, object> dictionary2 = dictionary1["buildings"] as Dictionary<string, object>;
     if (dictionary2 == null)
     {
       dictionary2 = new Dictionary<string, object>();
-      dictionary1["buildings"] = (object) dictionary2;
+      dictionary1["buildings"] = dictionary2;
     }
-    dictionary2[90100.ToString()] = (object) 1;
+    dictionary2[90100.ToString()] = 1;
     Dictionary<string, object> dictionary3 = dictionary1["upgrades"] as Dictionary<string, object>;
     if (dictionary3 == null)
     {
       dictionary3 = new Dictionary<string, object>();
-      dictionary1["upgrades"] = (object) dictionary3;
+      dictionary1["upgrades"] = dictionary3;
     }
-    dictionary3[90100.ToString()] = (object) 90106;
+    dictionary3[90100.ToString()] = 90106;
     Dictionary<string, object> dictionary4 = dictionary1["resources"] as Dictionary<string, object>;
     if (dictionary4 == null)
     {
       dictionary4 = new Dictionary<string, object>();
-      dictionary1["resources"] = (object) dictionary4;
+      dictionary1["resources"] = dictionary4;
     }
-    dictionary4["energy"] = (object) energyToAdd;
+    dictionary4["energy"] = energyToAdd;
     return energyToAdd;
   }
 
@@ -713,7 +713,7 @@ public class FormDebugPanel : PureForm
     if (this.OnFpsInfoClicked == null)
       return;
     this._fpsShown = !this._fpsShown;
-    this.OnFpsInfoClicked((object) this._fpsShown);
+    this.OnFpsInfoClicked(this._fpsShown);
   }
 
   private void ToggleLodHUDHandler()
@@ -736,7 +736,7 @@ public class FormDebugPanel : PureForm
   private void ToggleTopAttackHandler()
   {
     FormTop formTop = MonoSingleton<GUIBehaviour>.get.FindForm<FormTop>();
-    if (!((UnityEngine.Object) formTop != (UnityEngine.Object) null))
+    if (!(formTop != null))
       return;
     // Relies on _checkBoxReference having been set by the toggle click handler. This entry is
     // registered as a toggle row.
@@ -754,8 +754,8 @@ public class FormDebugPanel : PureForm
     friend.fame = FormDebugPanel._friendCounter;
     friend.fb_id = FormDebugPanel._friendCounter.ToString();
     friend.gc_id = FormDebugPanel._friendCounter.ToString();
-    friend.name = string.Format("Friend_{0}", (object) FormDebugPanel._friendCounter);
-    friend.pic_url = string.Format("http://dummyimage.com/400x400/000/d2e82a.jpg&text={0}", (object) ("Friend" + (object) FormDebugPanel._friendCounter));
+    friend.name = string.Format("Friend_{0}", _friendCounter);
+    friend.pic_url = string.Format("http://dummyimage.com/400x400/000/d2e82a.jpg&text={0}", "Friend" + _friendCounter);
     MonoSingleton<SocialAPI>.get.friends.Add(friend);
     ++FormDebugPanel._friendCounter;
   }
@@ -810,33 +810,33 @@ public class FormDebugPanel : PureForm
   {
     this.CloseForm();
     string key = ((int) unitCode).ToString();
-    Dictionary<string, object> dictionary1 = DictionaryUtils.GetValueOrDefault<string, object>(ClassSingleton<LibModel>.get.our_world, "army", (object) null) as Dictionary<string, object>;
+    Dictionary<string, object> dictionary1 = DictionaryUtils.GetValueOrDefault<string, object>(ClassSingleton<LibModel>.get.our_world, "army", null) as Dictionary<string, object>;
     if (dictionary1 == null)
     {
       dictionary1 = new Dictionary<string, object>();
-      ClassSingleton<LibModel>.get.our_world["army"] = (object) dictionary1;
+      ClassSingleton<LibModel>.get.our_world["army"] = dictionary1;
     }
     Dictionary<string, object> dictionary2 = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
     if (!dictionary2.ContainsKey("upgrades"))
-      dictionary2["upgrades"] = (object) new Dictionary<string, object>();
+      dictionary2["upgrades"] = new Dictionary<string, object>();
     Dictionary<string, object> dictionary3 = dictionary2["upgrades"] as Dictionary<string, object>;
     // Throws if the code has no unit config. Codes come from AddUnits, which creates entries only
     // for codes that have one.
     string s = LibProcessor.GetConfigUnitByCode((int) unitCode)["class_id"].ToString();
-    string str = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, s, (object) key).ToString();
+    string str = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, s, key).ToString();
     if (dictionary1.ContainsKey(str))
       dictionary1.Remove(str);
     Dictionary<string, object> dictionary4 = dictionary1;
     string str1 = key;
     Dictionary<string, object> dictionary5 = new Dictionary<string, object>();
-    dictionary5.Add("count", (object) this._numberOfUnitsToDeploy);
+    dictionary5.Add("count", this._numberOfUnitsToDeploy);
     Dictionary<string, object> dictionary6 = dictionary5;
-    dictionary4[str1] = (object) dictionary6;
-    dictionary3[s] = (object) (int) unitCode;
+    dictionary4[str1] = dictionary6;
+    dictionary3[s] = (int) unitCode;
     if (MonoSingleton<App>.get.AppState == AppState.Battle)
       MonoSingleton<App>.get.ReReceiveLastResponse(false, false);
     else
-      this.ShowMessage(string.Format("{0} units of this type were added for next battle", (object) this._numberOfUnitsToDeploy), MessageDetailsType.Normal);
+      this.ShowMessage(string.Format("{0} units of this type were added for next battle", this._numberOfUnitsToDeploy), MessageDetailsType.Normal);
   }
 
   /// <summary>
@@ -847,33 +847,33 @@ public class FormDebugPanel : PureForm
   private bool AddFakeUnitsToSquad(Dictionary<string, object> world, int unitCode)
   {
     Dictionary<string, object> dictionary1 = world["user"] as Dictionary<string, object>;
-    Dictionary<string, object> dictionary2 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary1, "buildings", (object) null) as Dictionary<string, object>;
+    Dictionary<string, object> dictionary2 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary1, "buildings", null) as Dictionary<string, object>;
     if (dictionary2 == null)
     {
       this.ShowMessage("Buildings is null", MessageDetailsType.Critical);
       return false;
     }
-    int num1 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary2, "45200", (object) 0);
+    int num1 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary2, "45200", 0);
     if (num1 == 0)
     {
       this.ShowMessage("There's no squad here", MessageDetailsType.Normal);
       return false;
     }
     string key = unitCode.ToString();
-    Dictionary<string, object> dictionary3 = DictionaryUtils.GetValueOrDefault<string, object>(world, "squad_army", (object) null) as Dictionary<string, object>;
+    Dictionary<string, object> dictionary3 = DictionaryUtils.GetValueOrDefault<string, object>(world, "squad_army", null) as Dictionary<string, object>;
     if (dictionary3 == null)
     {
       dictionary3 = new Dictionary<string, object>();
-      world["squad_army"] = (object) dictionary3;
+      world["squad_army"] = dictionary3;
     }
-    Dictionary<string, object> dictionary4 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, key, (object) null) as Dictionary<string, object>;
+    Dictionary<string, object> dictionary4 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, key, null) as Dictionary<string, object>;
     if (dictionary4 == null)
     {
       dictionary4 = new Dictionary<string, object>();
-      dictionary3[key] = (object) dictionary4;
+      dictionary3[key] = dictionary4;
     }
-    int num2 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "count", (object) 0) + this._unitsMultiplier;
-    dictionary4["count"] = (object) num2;
+    int num2 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "count", 0) + this._unitsMultiplier;
+    dictionary4["count"] = num2;
     return true;
   }
 
@@ -912,7 +912,7 @@ public class FormDebugPanel : PureForm
   private void ToggleDeployUnitsLimitHandler()
   {
     this.CloseForm();
-    if (!((UnityEngine.Object) MonoSingleton<App>.get.BattleMapView != (UnityEngine.Object) null) || MonoSingleton<App>.get.AppState != AppState.Battle)
+    if (!(MonoSingleton<App>.get.BattleMapView != null) || MonoSingleton<App>.get.AppState != AppState.Battle)
     {
       this.ShowMessage("Battle only", MessageDetailsType.Critical);
     }
@@ -928,7 +928,7 @@ public class FormDebugPanel : PureForm
         MonoSingleton<App>.get.BattleMapView.OnlineUnitsLimit = this._newDeployLimit;
       }
       FormDeployUnits formDeployUnits = MonoSingleton<GUIBehaviour>.get.FindForm<FormDeployUnits>();
-      if (!((UnityEngine.Object) formDeployUnits != (UnityEngine.Object) null))
+      if (!(formDeployUnits != null))
         return;
       formDeployUnits.UpdateOnlineUnitsLimit(MonoSingleton<App>.get.BattleMapView.CurrentDeployedUnits, MonoSingleton<App>.get.BattleMapView.OnlineUnitsLimit);
     }
@@ -942,7 +942,7 @@ public class FormDebugPanel : PureForm
   {
     if (world == null)
       return;
-    world["squad_army"] = (object) null;
+    world["squad_army"] = null;
   }
 
   private void ResetOurSquadHandler()
@@ -958,7 +958,7 @@ public class FormDebugPanel : PureForm
   private void DebugPanelElementClicked_PureMessage(object sender)
   {
     DebugPanelElementItem parentWidgetItem = FormUtility.FindParentWidgetItem<DebugPanelElementItem>(sender as PureWidget);
-    if (!((UnityEngine.Object) parentWidgetItem != (UnityEngine.Object) null))
+    if (!(parentWidgetItem != null))
       return;
     this._debugPanelElementReference = parentWidgetItem;
     this._buttonReference = parentWidgetItem.ElemButton;
@@ -968,7 +968,7 @@ public class FormDebugPanel : PureForm
   private void DebugPanelToggleElementClicked_PureMessage(object sender)
   {
     DebugPanelElementItem parentWidgetItem = FormUtility.FindParentWidgetItem<DebugPanelElementItem>(sender as PureWidget);
-    if (!((UnityEngine.Object) parentWidgetItem != (UnityEngine.Object) null))
+    if (!(parentWidgetItem != null))
       return;
     this._debugPanelElementReference = parentWidgetItem;
     // This must be set before Call(), because toggle handlers such as SwitchCompareLogs, ShowHPDmg
@@ -1021,14 +1021,14 @@ public class FormDebugPanel : PureForm
   private void ShowMessage(string message, MessageDetailsType type = MessageDetailsType.Normal)
   {
     MapView mapView = MonoSingleton<App>.get.CityMapView ?? (MapView) MonoSingleton<App>.get.BattleMapView;
-    if (!((UnityEngine.Object) mapView != (UnityEngine.Object) null) || mapView.ActiveTool == null)
+    if (!(mapView != null) || mapView.ActiveTool == null)
       return;
     mapView.ActiveTool.ShowMessage(message, type);
   }
 
   private void RateInfoHandler()
   {
-    AskForReviewSupport.ReadAskForReviewPrefs((System.Action<AskForReviewData>) (data =>
+    AskForReviewSupport.ReadAskForReviewPrefs(data =>
     {
       string str1 = string.Empty;
       PopupParameters popupParameters = new PopupParameters();
@@ -1056,26 +1056,26 @@ public class FormDebugPanel : PureForm
       {
         popupParameters
       });
-    }));
+    });
   }
 
   private void RateInfoResetHandler()
   {
     PlayerPrefsManager.SetString(StatUtils.PREFS_KEY_INSTALLED_FOR_RATE, DateTimeUtils.GetCurrentUNIXTimestamp().ToString());
-    PlayerPrefsManager.SetStringEncrypted("ask_for_review_data", string.Empty, (System.Action) (() => {}));
+    PlayerPrefsManager.SetStringEncrypted("ask_for_review_data", string.Empty, () => {});
   }
 
   private void AddOneDayPassedToRateInfoHandler()
   {
-    AskForReviewSupport.ReadAskForReviewPrefs((System.Action<AskForReviewData>) (data =>
+    AskForReviewSupport.ReadAskForReviewPrefs(data =>
     {
       AskForReviewData askForReviewData = data ?? new AskForReviewData();
       // Shifts the last ask time back one day (86400 s). With no earlier ask, it stores now minus
       // one day.
       askForReviewData.lastAskDate = askForReviewData.lastAskDate > 0 ? askForReviewData.lastAskDate - 86400 : DateTimeUtils.GetCurrentUNIXTimestamp() - 86400;
-      string str = JsonWriter.Serialize((object) askForReviewData);
-      PlayerPrefsManager.SetStringEncrypted("ask_for_review_data", str, (System.Action) (() => {}));
-    }));
+      string str = JsonWriter.Serialize(askForReviewData);
+      PlayerPrefsManager.SetStringEncrypted("ask_for_review_data", str, () => {});
+    });
   }
 
   /// <summary>
@@ -1096,7 +1096,7 @@ public class FormDebugPanel : PureForm
   /// </summary>
   private void ReturnToGameHandler()
   {
-    if (!MonoSingleton<App>.isInstantinated || !((UnityEngine.Object) MonoSingleton<App>.get.CityMapView != (UnityEngine.Object) null))
+    if (!MonoSingleton<App>.isInstantinated || !(MonoSingleton<App>.get.CityMapView != null))
       return;
     MonoSingleton<GameCamera>.instance.GameCameraMode = GameCamera.CameraMode.Normal;
     MonoSingleton<App>.get.CityMapView.BackToMainBuilderMode();
@@ -1104,7 +1104,7 @@ public class FormDebugPanel : PureForm
 
   private void ShowAsteroidsMapHandler()
   {
-    if (!MonoSingleton<App>.isInstantinated || !((UnityEngine.Object) MonoSingleton<App>.get.CityMapView != (UnityEngine.Object) null))
+    if (!MonoSingleton<App>.isInstantinated || !(MonoSingleton<App>.get.CityMapView != null))
       return;
     MonoSingleton<GameCamera>.instance.GameCameraMode = GameCamera.CameraMode.Asteroids;
     MonoSingleton<App>.get.CityMapView.EnterCampaignMode();

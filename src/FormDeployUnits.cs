@@ -376,7 +376,7 @@ public class FormDeployUnits : PureForm
 		// Class 45200 skips the upgrade and config lookup, so its level stays 0, factory_pos stays
 		// null, and the perk check runs against id 0.
 		if (classId != 45200) {
-			perksOrMeeleClassId = (int)ClassSingleton<LibModel>.get.Get ("user", "upgrades", classId.ToString ());
+			perksOrMeeleClassId = ClassSingleton<LibModel>.get.Get ("user", "upgrades", classId.ToString ());
 
 			if (perksOrMeeleClassId == 0) {
 				// No stored upgrade means level 1, stored as classId + 1.

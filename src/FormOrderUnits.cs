@@ -319,7 +319,7 @@ public class FormOrderUnits : PureForm
 	
 	private void UpdateAlreadyBuiltUnitsCounters(UnitOrderItemWidget_Normal item, UnitDetails unit)
 	{
-		var count = (int) ClassSingleton<LibModel>.get.Get("factory_units", FactoryId.ToString(), unit.ClassId.ToString());
+		var count = ClassSingleton<LibModel>.get.Get("factory_units", FactoryId.ToString(), unit.ClassId.ToString());
 		item.UnitsCountGroup.Active = count > 0;
 		item.UnitsInQueue.Text = PureTextHelper.ToDigitNumber(count);
 	}

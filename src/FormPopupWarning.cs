@@ -282,7 +282,7 @@ public class FormPopupWarning : PureForm, PopupInterface
         
 	    // Example: current_time 30 and total_time 120 start the bar at 0.25 and the label at 90
 	    // seconds.
-	    var percentage = Mathf.Clamp01((float)_warningParams.current_time / (float)_warningParams.total_time);
+	    var percentage = Mathf.Clamp01(_warningParams.current_time / (float)_warningParams.total_time);
 	    var totalTimeLeft = _warningParams.total_time - _warningParams.current_time;
 	    float currentTime = _warningParams.current_time;
   

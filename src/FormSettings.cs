@@ -135,8 +135,8 @@ public class FormSettings : PureForm
 
         // The border lookups can come back null if the named child or component is not there. The
         // slider handlers retry the lookup and skip resizing while it stays null.
-        _sfxBorder = ((Transform)sfxSlider.transform.FindChild("SFX_Brd")).GetComponentInChildren<exSpriteBorder>();
-        _musicBorder = ((Transform)musicSlider.transform.FindChild("Music_Brd")).GetComponentInChildren<exSpriteBorder>();
+        _sfxBorder = sfxSlider.transform.FindChild("SFX_Brd").GetComponentInChildren<exSpriteBorder>();
+        _musicBorder = musicSlider.transform.FindChild("Music_Brd").GetComponentInChildren<exSpriteBorder>();
     }
 
 
@@ -238,7 +238,7 @@ public class FormSettings : PureForm
     {
         if (_musicBorder == null)
         {
-            _musicBorder = ((Transform)this.musicSlider.transform.FindChild("Music_Brd"))
+            _musicBorder = this.musicSlider.transform.FindChild("Music_Brd")
                 .GetComponentInChildren<exSpriteBorder>();
         }
 
@@ -272,7 +272,7 @@ public class FormSettings : PureForm
     {
         if (_sfxBorder == null)
         {
-            _sfxBorder = ((Transform)this.sfxSlider.transform.FindChild("SFX_Brd")).GetComponentInChildren<exSpriteBorder>();
+            _sfxBorder = this.sfxSlider.transform.FindChild("SFX_Brd").GetComponentInChildren<exSpriteBorder>();
         }
 
         PureSlider slider = sender as PureSlider;

@@ -139,13 +139,13 @@ public class FormShop : PureForm
         }
         if (shopItems == null)
         {
-            fxLog.Warn((object) this, "ShopItems is null");
+            fxLog.Warn(this, "ShopItems is null");
         }
         else
         {
             if (!shopItems.ContainsKey(shopCategory))
             {
-                fxLog.Warn((object) this, "FormShop.ShopItems: key \"" + shopCategory.ToString() + "\" not found");
+                fxLog.Warn(this, "FormShop.ShopItems: key \"" + shopCategory.ToString() + "\" not found");
                 this.LoadingText.Active = true;
                 this.SubCategoryScroll.ResetScrollPosAndBaseItem();
                 // An unknown category still clears the list, showing an empty scroll with the
@@ -204,11 +204,11 @@ public class FormShop : PureForm
   {
     // The tile's ContentString must name a ShopCategory member (case-insensitive), or Enum.Parse
     // throws.
-    ShopCategory category = (ShopCategory) Enum.Parse(typeof (ShopCategory), ((sender as PureButton).Transform.Widget as PureWidget).Content.ContentString, true);
+    ShopCategory category = (ShopCategory) Enum.Parse(typeof (ShopCategory), (sender as PureButton).Transform.Widget.Content.ContentString, true);
     if (this.ClickedCategoryCallback == null)
       return;
     this.SetBackButtonAvailability(true);
-    this.ClickedCategoryCallback((object) category);
+    this.ClickedCategoryCallback(category);
   }
 
   private ShopItemWidget FindShopItemWidget(PureTransform child)
@@ -220,7 +220,7 @@ public class FormShop : PureForm
       if (parent.Widget is ShopItemWidget)
         return parent.Widget as ShopItemWidget;
     }
-    return (ShopItemWidget) null;
+    return null;
   }
 
   private void InfoClicked_PureMessage(object sender)
@@ -228,7 +228,7 @@ public class FormShop : PureForm
     ShopItemWidget widget = this.FindShopItemWidget((sender as PureWidget).Transform);
     if (widget == null)
       return;
-    this.StartCoroutine("FlipBilletRoutine", (object) widget);
+    this.StartCoroutine("FlipBilletRoutine", widget);
   }
 
   private void InfoBackClicked_PureMessage(object sender)
@@ -236,7 +236,7 @@ public class FormShop : PureForm
     ShopItemWidget widget = this.FindShopItemWidget((sender as PureWidget).Transform);
     if (widget == null)
       return;
-    this.StartCoroutine("FlipBilletRoutine", (object) widget);
+    this.StartCoroutine("FlipBilletRoutine", widget);
   }
 
   /// <summary>
@@ -248,7 +248,7 @@ public class FormShop : PureForm
     widget.SetInfoText();
     // The 3D preview model is hidden while the card flips and is only shown again when a front
     // side ends up visible.
-    if ((widget.NormalItemsGroup.Active || widget.LockedItemsGroup.Active) && (UnityEngine.Object) widget.IconRoot != (UnityEngine.Object) null)
+    if ((widget.NormalItemsGroup.Active || widget.LockedItemsGroup.Active) && widget.IconRoot != null)
       widget.IconRoot.SetActive(false);
     float scale = widget.BilletGroup.transform.localScale.x;
     while ((double) scale > 0.0)
@@ -257,7 +257,7 @@ public class FormShop : PureForm
       if ((double) scale < 0.0)
         scale = 0.0f;
       widget.BilletGroup.transform.localScale = new Vector3(scale, 1f, 1f);
-      yield return (object) null;
+      yield return null;
     }
     // Locked cards toggle between the locked side and info; other cards toggle between the normal
     // side and info.
@@ -291,14 +291,14 @@ public class FormShop : PureForm
       if ((double) scale > 1.0)
         scale = 1f;
       widget.BilletGroup.transform.localScale = new Vector3(scale, 1f, 1f);
-      yield return (object) null;
+      yield return null;
     }
-    if ((widget.NormalItemsGroup.Active || widget.LockedItemsGroup.Active) && (UnityEngine.Object) widget.IconRoot != (UnityEngine.Object) null)
+    if ((widget.NormalItemsGroup.Active || widget.LockedItemsGroup.Active) && widget.IconRoot != null)
       widget.IconRoot.SetActive(true);
     ShopItemDetails shopItemDetails = widget.ScrollItemData as ShopItemDetails;
     // Store the flip state in the item data so a recycled scroll card shows the same side.
     shopItemDetails.Flipped = widget.InfoItemsGroup.Active;
-    widget.ScrollItemData = (IScrollItemData) shopItemDetails;
+    widget.ScrollItemData = shopItemDetails;
   }
 
   private void ItemClicked_PureMessage(object sender)
@@ -306,7 +306,7 @@ public class FormShop : PureForm
     PureWidget pureWidget = sender as PureWidget;
     if (this.ItemClickedCallback == null)
       return;
-    this.ItemClickedCallback((object) pureWidget.Content.ContentString);
+    this.ItemClickedCallback(pureWidget.Content.ContentString);
   }
 
     public void ResetScrollPosition()

@@ -51,7 +51,7 @@ public class FormShopButton : PureForm
     {
         if(this.ShopHandler != null)
         {
-            this.ShopHandler.Invoke((object)this);
+            this.ShopHandler.Invoke(this);
         }
     }
 }

@@ -112,7 +112,7 @@ public class FormSkipTutorial : PureForm
         float started = Time.realtimeSinceStartup;
         // Runs for the curve's length in real seconds, so it ignores time scale; the borders move
         // symmetrically and the skip group follows the bottom one.
-        while ((double) Time.realtimeSinceStartup - (double) started < (double) this.BordersCurve.length)
+        while ((double) Time.realtimeSinceStartup - (double) started < this.BordersCurve.length)
         {
             float val = this.BordersCurve.Evaluate(Time.realtimeSinceStartup - started);
             this.TopBorder.Transform.Y = val;
@@ -121,7 +121,7 @@ public class FormSkipTutorial : PureForm
             this.BottomBorder.Transform.UpdateTransform();
             this.SkipTutorialWidget.Transform.Y = -val + this._skipTutorialGroupYPosition;
             this.SkipTutorialWidget.Transform.UpdateTransform();
-            yield return (object) null;
+            yield return null;
         }
     }
 

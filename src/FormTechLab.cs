@@ -127,7 +127,7 @@ public class FormTechLab : PureForm
     {
         // Reading the state before it is set assigns Start through the setter, which also applies
         // the Start layout.
-        get { return _formSate ?? (State) (FormState = State.Start); }
+        get { return _formSate ?? (FormState = State.Start); }
         set
         {
             _formSate = value;
@@ -318,7 +318,7 @@ public class FormTechLab : PureForm
     {
         // Reading before any assignment stores Entity through the setter, which also updates the
         // buttons and fires OnStartStateContentTypeChanged.
-        get { return _selectedContentType ?? (StatueType) (SelectedContentType = StatueType.Entity); }
+        get { return _selectedContentType ?? (SelectedContentType = StatueType.Entity); }
         set
         {
             _selectedContentType = value;

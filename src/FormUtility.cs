@@ -751,13 +751,13 @@ public class FormUtility : MonoBehaviour
     {
         if (sender == null)
         {
-            return null as T;
+            return null;
         }
         PureTransform t = sender.Transform;
 
         if (t == null)
         {
-            return null as T;
+            return null;
         }
         while (t.Parent != null && t.Widget.GetType() != typeof(T))
         {
@@ -766,7 +766,7 @@ public class FormUtility : MonoBehaviour
 
         if (t == null)
         {
-            return null as T;
+            return null;
         }
         return t.Widget as T;
     }

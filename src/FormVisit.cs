@@ -76,7 +76,7 @@ public class FormVisit : PureForm
 		// The limit shows in the short digit format unless the flag for it is turned off.
 		this.CounterMineralsMax.Text = (!this.CounterMineralsMaxToDigitNumber ? num.ToString() : PureTextHelper.ToDigitNumber(num));
 		this.CounterUraniumMax.Text = (!this.CounterUraniumMaxToDigitNumber ? num1.ToString() : PureTextHelper.ToDigitNumber(num1));
-		this.MineralsScale.SetValue((float)fromOurWorldNoDry, 0f, (float)num);
-		this.UraniumScale.SetValue((float)fromOurWorldNoDry1, 0f, (float)num1);
+		this.MineralsScale.SetValue(fromOurWorldNoDry, 0f, num);
+		this.UraniumScale.SetValue(fromOurWorldNoDry1, 0f, num1);
 	}
 }

@@ -128,7 +128,7 @@ public class FormWebSettingsButton : PureForm
 		// first or last key.
 		while (this._currentTime != targetTime)
 		{
-			this._currentTime += Time.deltaTime * (float)sign;
+			this._currentTime += Time.deltaTime * sign;
 			this._currentTime = Mathf.Clamp(this._currentTime, beginTime, endTime);
 			this.ZoomGroup.Transform.X = this._zoomGroupOriginalX + this.PositionCurveX.Evaluate(this._currentTime);
 			this.ZoomGroup.Transform.UpdateTransform();

@@ -258,8 +258,8 @@ public class FormWithParams : PureForm
 		{
 			// During the tutorial the button's hit area is widened to the whole screen and shifted
 			// back over it, so a tap anywhere continues.
-			this.ContinueButton.TriggerOverflowX = (float)Screen.width * PureCamera.Instance.AspectDPI;
-			this.ContinueButton.TriggerOverflowY = (float)Screen.height * PureCamera.Instance.AspectDPI;
+			this.ContinueButton.TriggerOverflowX = Screen.width * PureCamera.Instance.AspectDPI;
+			this.ContinueButton.TriggerOverflowY = Screen.height * PureCamera.Instance.AspectDPI;
 			this.ContinueButton.TriggerOffsetY = -(this.ContinueButton.Transform.Y + this.TextGroup.Transform.Y);
 			this.ContinueButton.TriggerOffsetX = -this.ContinueButton.Transform.X;
 		}

@@ -72,7 +72,7 @@ public class GatlingTowerViewController : EffectsControllerBase
 			if(m_TraceParticleSystemsList.Count > 0)
 			{
 				// Calculate delay between emitters
-				float delay = 1f / ((float) (m_TraceParticleSystemsList.Count) * m_TraceParticleSystemsList[0].emissionRate);
+				float delay = 1f / (m_TraceParticleSystemsList.Count * m_TraceParticleSystemsList[0].emissionRate);
 				// Update particle system
 				float currentDelay = 0;
 				foreach(var particles in m_TraceParticleSystemsList)

@@ -22,7 +22,7 @@ public class HitpointsBubble : MonoBehaviour
 	/// part is the health fraction 0..1 and also scales the bar width; forceColor wins over hero
 	/// and unit colouring.
 	/// </summary>
-	public void UpdateProgress(float part, bool is_unit, int heroLevel = 0, bool myHero = false, Color? forceColor = (Color?)null)
+	public void UpdateProgress(float part, bool is_unit, int heroLevel = 0, bool myHero = false, Color? forceColor = null)
 	{
 		if (_progressSpriteInitialWidth == null)
 			_progressSpriteInitialWidth = ProgressSprite.Transform.Width;

@@ -338,7 +338,7 @@ public class IconValueCostCounter : PureWidget
         {
             // Picks whichever of label or icon sits further left, then turns its anchor point into
             // a left edge.
-            var finalWidget = ActiveIcon == null || ValueCounter.Transform.X < ActiveIcon.Transform.X ? (PureWidget)ValueCounter : (PureWidget)ActiveIcon;
+            var finalWidget = ActiveIcon == null || ValueCounter.Transform.X < ActiveIcon.Transform.X ? ValueCounter : (PureWidget)ActiveIcon;
             var label = finalWidget as PureFXFLabelWidget;
             var sprite = finalWidget as PureSprite;
             float offset = 0;
@@ -366,7 +366,7 @@ public class IconValueCostCounter : PureWidget
                     case exPlane.Anchor.MidCenter:
                     case exPlane.Anchor.BotCenter:
                         {
-                            offset = (sprite.NormalState.Sprite as exSpriteBase).Size.x / 2; break;
+                            offset = sprite.NormalState.Sprite.Size.x / 2; break;
                         }
 
                     case exPlane.Anchor.TopLeft:
@@ -380,7 +380,7 @@ public class IconValueCostCounter : PureWidget
                     case exPlane.Anchor.MidRight:
                     case exPlane.Anchor.BotRight:
                         {
-                            offset = (sprite.NormalState.Sprite as exSpriteBase).Size.x; break;
+                            offset = sprite.NormalState.Sprite.Size.x; break;
                         }
                 }
             }

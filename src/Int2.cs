@@ -69,7 +69,7 @@ public class Int2
 	public static Int2 GetRandomPosOnRange(Int2 pos, int minRange, int maxRange)
 	{
 		float angle = Random.Range(0f, Mathf.PI * 2f);
-		float distance = Random.Range((float)Mathf.Min(minRange, maxRange), (float)Mathf.Max(minRange, maxRange));
+		float distance = Random.Range(Mathf.Min(minRange, maxRange), (float)Mathf.Max(minRange, maxRange));
 		return new Int2(pos.x + Mathf.RoundToInt(Mathf.Cos(angle) * distance),
 		                pos.y + Mathf.RoundToInt(Mathf.Sin(angle) * distance));
 	}

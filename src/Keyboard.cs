@@ -609,7 +609,7 @@ public class Keyboard : MonoBehaviour
 
     static bool CharIsControl(char in_char)
     {
-        int _char = (int)in_char;
+        int _char = in_char;
         // Codes 0-31 and DEL (127) count as control characters.
         return _char < 32 || _char == 127;
     }

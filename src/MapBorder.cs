@@ -488,9 +488,9 @@ public class MapBorder {
                 // (4.1,0.05,6.1) outside, and (3,0.05,6) and (4,0.05,6) on the top edge. An Inner
                 // first end moves the first point to x 3.1.
                 if (brd.firstPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[0] = new Vector3((float)brd.cellInfo.x + BorderWidth/*right*/, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
+                    mesh.vertices[0] = new Vector3(brd.cellInfo.x + BorderWidth/*right*/, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
                 } else {
-                    mesh.vertices[0] = new Vector3((float)brd.cellInfo.x - BorderWidth/*left*/, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
+                    mesh.vertices[0] = new Vector3(brd.cellInfo.x - BorderWidth/*left*/, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
                 }
 
                 if (brd.secondPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
@@ -499,7 +499,7 @@ public class MapBorder {
                     mesh.vertices[2] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
                 }
 
-                mesh.vertices[1] = new Vector3((float)brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y + CellSize);
+                mesh.vertices[1] = new Vector3(brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y + CellSize);
                 mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, (float)brd.cellInfo.y + CellSize);
                 return mesh;
 
@@ -507,19 +507,19 @@ public class MapBorder {
                 // The bottom edge works the same way. Indexes 1 and 3 are the outer points at z =
                 // y - 0.1, and 0 and 2 lie on z = y.
                 if (brd.firstPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[1] = new Vector3((float)brd.cellInfo.x + BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[1] = new Vector3(brd.cellInfo.x + BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 } else {
-                    mesh.vertices[1] = new Vector3((float)brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[1] = new Vector3(brd.cellInfo.x - BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 }
 
                 if (brd.secondPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize - BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize - BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 } else {
-                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 }
 
-                mesh.vertices[0] = new Vector3((float)brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y);
-                mesh.vertices[2] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, (float)brd.cellInfo.y);
+                mesh.vertices[0] = new Vector3(brd.cellInfo.x, 0.05f, brd.cellInfo.y);
+                mesh.vertices[2] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, brd.cellInfo.y);
                 return mesh;
 
             case BorderType.VerticalLeft:
@@ -527,19 +527,19 @@ public class MapBorder {
                 // On vertical strips the second corner is the upper end (index 0) and the first is
                 // the lower end (index 1). The ends shift along z instead of x.
                 if (brd.secondPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[0] = new Vector3((float)brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y + CellSize - BorderWidth);
+                    mesh.vertices[0] = new Vector3(brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y + CellSize - BorderWidth);
                 } else {
-                    mesh.vertices[0] = new Vector3((float)brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
+                    mesh.vertices[0] = new Vector3(brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y + CellSize + BorderWidth);
                 }
 
                 if (brd.firstPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[1] = new Vector3((float)brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y + BorderWidth);
+                    mesh.vertices[1] = new Vector3(brd.cellInfo.x - BorderWidth, 0.05f, brd.cellInfo.y + BorderWidth);
                 } else {
-                    mesh.vertices[1] = new Vector3((float)brd.cellInfo.x - BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[1] = new Vector3(brd.cellInfo.x - BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 }
 
-                mesh.vertices[2] = new Vector3((float)brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y + CellSize);
-                mesh.vertices[3] = new Vector3((float)brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y);
+                mesh.vertices[2] = new Vector3(brd.cellInfo.x, 0.05f, (float)brd.cellInfo.y + CellSize);
+                mesh.vertices[3] = new Vector3(brd.cellInfo.x, 0.05f, brd.cellInfo.y);
                 return mesh;
 
             case BorderType.VerticalRight:
@@ -553,13 +553,13 @@ public class MapBorder {
                 }
 
                 if (brd.firstPointCornerType == BorderWichSizeIsOne.CornerType.Inner) {
-                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, (float)brd.cellInfo.y + BorderWidth);
+                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, brd.cellInfo.y + BorderWidth);
                 } else {
-                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, (float)brd.cellInfo.y - BorderWidth);
+                    mesh.vertices[3] = new Vector3((float)brd.cellInfo.x + CellSize + BorderWidth, 0.05f, brd.cellInfo.y - BorderWidth);
                 }
 
                 mesh.vertices[0] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, (float)brd.cellInfo.y + CellSize);
-                mesh.vertices[1] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, (float)brd.cellInfo.y);
+                mesh.vertices[1] = new Vector3((float)brd.cellInfo.x + CellSize, 0.05f, brd.cellInfo.y);
                 return mesh;
         }
 
@@ -594,9 +594,9 @@ public class MapBorder {
                 // An end cell listed in innerCornerCellsInfosIndexes is pulled in by BorderWidth
                 // instead of extended. The same vertex layout is used as for the size-one strips.
                 if (innerCornerCellsInfosIndexes.Contains(ciStart.OrderIndex)) {
-                    partOfBorderMesh.vertices[0] = new Vector3((float)ciStart.x + BorderWidth/*right*/, 0.05f, (float)ciStart.y + CellSize + BorderWidth);
+                    partOfBorderMesh.vertices[0] = new Vector3(ciStart.x + BorderWidth/*right*/, 0.05f, (float)ciStart.y + CellSize + BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[0] = new Vector3((float)ciStart.x - BorderWidth/*left*/, 0.05f, (float)ciStart.y + CellSize + BorderWidth);
+                    partOfBorderMesh.vertices[0] = new Vector3(ciStart.x - BorderWidth/*left*/, 0.05f, (float)ciStart.y + CellSize + BorderWidth);
                 }
 
                 if (innerCornerCellsInfosIndexes.Contains(ciEnd.OrderIndex)) {
@@ -605,26 +605,26 @@ public class MapBorder {
                     partOfBorderMesh.vertices[2] = new Vector3((float)ciEnd.x + CellSize + BorderWidth, 0.05f, (float)ciEnd.y + CellSize + BorderWidth);
                 }
 
-                partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x, 0.05f, (float)ciStart.y + CellSize);
+                partOfBorderMesh.vertices[1] = new Vector3(ciStart.x, 0.05f, (float)ciStart.y + CellSize);
                 partOfBorderMesh.vertices[3] = new Vector3((float)ciEnd.x + CellSize, 0.05f, (float)ciEnd.y + CellSize);
                 
                 return partOfBorderMesh;
 
             case BorderType.HorizontalDown:
                 if (innerCornerCellsInfosIndexes.Contains(ciStart.OrderIndex)) {
-                    partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x + BorderWidth, 0.05f, (float)ciStart.y - BorderWidth);
+                    partOfBorderMesh.vertices[1] = new Vector3(ciStart.x + BorderWidth, 0.05f, ciStart.y - BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x - BorderWidth, 0.05f, (float)ciStart.y - BorderWidth);
+                    partOfBorderMesh.vertices[1] = new Vector3(ciStart.x - BorderWidth, 0.05f, ciStart.y - BorderWidth);
                 }
 
                 if (innerCornerCellsInfosIndexes.Contains(ciEnd.OrderIndex)) {
-                    partOfBorderMesh.vertices[3] = new Vector3((float)ciEnd.x + CellSize - BorderWidth, 0.05f, (float)ciEnd.y - BorderWidth);
+                    partOfBorderMesh.vertices[3] = new Vector3((float)ciEnd.x + CellSize - BorderWidth, 0.05f, ciEnd.y - BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[3] = new Vector3((float)ciEnd.x + CellSize + BorderWidth, 0.05f, (float)ciEnd.y - BorderWidth);
+                    partOfBorderMesh.vertices[3] = new Vector3((float)ciEnd.x + CellSize + BorderWidth, 0.05f, ciEnd.y - BorderWidth);
                 }
 
-                partOfBorderMesh.vertices[0] = new Vector3((float)ciStart.x, 0.05f, (float)ciStart.y);
-                partOfBorderMesh.vertices[2] = new Vector3((float)ciEnd.x + CellSize, 0.05f, (float)ciEnd.y);
+                partOfBorderMesh.vertices[0] = new Vector3(ciStart.x, 0.05f, ciStart.y);
+                partOfBorderMesh.vertices[2] = new Vector3((float)ciEnd.x + CellSize, 0.05f, ciEnd.y);
 
                 return partOfBorderMesh;
 
@@ -633,19 +633,19 @@ public class MapBorder {
             case BorderType.VerticalLeft:
 
                 if (innerCornerCellsInfosIndexes.Contains(ciEnd.OrderIndex)) {
-                    partOfBorderMesh.vertices[0] = new Vector3((float)ciEnd.x - BorderWidth, 0.05f, (float)ciEnd.y + CellSize - BorderWidth);
+                    partOfBorderMesh.vertices[0] = new Vector3(ciEnd.x - BorderWidth, 0.05f, (float)ciEnd.y + CellSize - BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[0] = new Vector3((float)ciEnd.x - BorderWidth, 0.05f, (float)ciEnd.y + CellSize + BorderWidth);
+                    partOfBorderMesh.vertices[0] = new Vector3(ciEnd.x - BorderWidth, 0.05f, (float)ciEnd.y + CellSize + BorderWidth);
                 }
 
                 if (innerCornerCellsInfosIndexes.Contains(ciStart.OrderIndex)) {
-                    partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x - BorderWidth, 0.05f, (float)ciStart.y + BorderWidth);
+                    partOfBorderMesh.vertices[1] = new Vector3(ciStart.x - BorderWidth, 0.05f, ciStart.y + BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x - BorderWidth, 0.05f, (float)ciStart.y - BorderWidth);
+                    partOfBorderMesh.vertices[1] = new Vector3(ciStart.x - BorderWidth, 0.05f, ciStart.y - BorderWidth);
                 }
 
-                partOfBorderMesh.vertices[2] = new Vector3((float)ciEnd.x, 0.05f, (float)ciEnd.y + CellSize);
-                partOfBorderMesh.vertices[3] = new Vector3((float)ciStart.x, 0.05f, (float)ciStart.y);
+                partOfBorderMesh.vertices[2] = new Vector3(ciEnd.x, 0.05f, (float)ciEnd.y + CellSize);
+                partOfBorderMesh.vertices[3] = new Vector3(ciStart.x, 0.05f, ciStart.y);
 
                 return partOfBorderMesh;
 
@@ -658,13 +658,13 @@ public class MapBorder {
                 }
 
                 if (innerCornerCellsInfosIndexes.Contains(ciStart.OrderIndex)) {
-                    partOfBorderMesh.vertices[3] = new Vector3((float)ciStart.x + CellSize + BorderWidth, 0.05f, (float)ciStart.y + BorderWidth);
+                    partOfBorderMesh.vertices[3] = new Vector3((float)ciStart.x + CellSize + BorderWidth, 0.05f, ciStart.y + BorderWidth);
                 } else {
-                    partOfBorderMesh.vertices[3] = new Vector3((float)ciStart.x + CellSize + BorderWidth, 0.05f, (float)ciStart.y - BorderWidth);
+                    partOfBorderMesh.vertices[3] = new Vector3((float)ciStart.x + CellSize + BorderWidth, 0.05f, ciStart.y - BorderWidth);
                 }
 
                 partOfBorderMesh.vertices[0] = new Vector3((float)ciEnd.x + CellSize, 0.05f, (float)ciEnd.y + CellSize);
-                partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x + CellSize, 0.05f, (float)ciStart.y);
+                partOfBorderMesh.vertices[1] = new Vector3((float)ciStart.x + CellSize, 0.05f, ciStart.y);
 
                 return partOfBorderMesh;
         }

@@ -214,7 +214,7 @@ public class MapObject
 				return _classId;
 			}
 
-			_classId = (int)DictionaryUtils.GetValueOrDefault(Properties, "class_id", (object)0);
+			_classId = (int)DictionaryUtils.GetValueOrDefault(Properties, "class_id", 0);
 
 			return _classId;
 		}
@@ -527,11 +527,11 @@ public class MapObject
 			return;
 		}
 
-        int codeToUse = (ObjState is BuildingProcessState) && (UpgradeOrUpgShipClass()) ? (int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", (object)0) : Code;
+        int codeToUse = (ObjState is BuildingProcessState) && (UpgradeOrUpgShipClass()) ? (int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", 0) : Code;
 
 		Dictionary<string, object> props = LibProcessor.GetConfigItemByCode(codeToUse);
 		MapObjectType type = GetObjectType ();
-		int level = (int)DictionaryUtils.GetValueOrDefault(props, "level", (object)0);
+		int level = (int)DictionaryUtils.GetValueOrDefault(props, "level", 0);
 
 		bool showLevel = (level > 0 && type != MapObjectType.Obstacle && type != MapObjectType.Decor && type != MapObjectType.Statue && ClassId != 60200);
 
@@ -588,7 +588,7 @@ public class MapObject
 			}
 			
 			_isFlyingInited = true;
-			_isFlying = (bool)DictionaryUtils.GetValueOrDefault(Properties, "IsFlying", (object)false);
+			_isFlying = (bool)DictionaryUtils.GetValueOrDefault(Properties, "IsFlying", false);
 			
 			return _isFlying;
 		}
@@ -611,7 +611,7 @@ public class MapObject
 				return _width;
 			}
 			
-			_width = (int)DictionaryUtils.GetValueOrDefault(Properties, "Width", (object)1);
+			_width = (int)DictionaryUtils.GetValueOrDefault(Properties, "Width", 1);
 			
 			return _width;
 		}
@@ -626,7 +626,7 @@ public class MapObject
 				return _height;
 			}
 			
-			_height = (int)DictionaryUtils.GetValueOrDefault(Properties, "Height", (object)1);
+			_height = (int)DictionaryUtils.GetValueOrDefault(Properties, "Height", 1);
 			
 			return _height;
 		}
@@ -693,7 +693,7 @@ public class MapObject
 		}
 		if (_damageEffectExist)
 		{
-			_dmgProp.TurnOnEffectsByValue((float)(HPMax - HP)/(float)HPMax);
+			_dmgProp.TurnOnEffectsByValue((HPMax - HP)/(float)HPMax);
 		}
 	}
 
@@ -3790,10 +3790,10 @@ public class MapObject
 					return;
 				}
 				
-                float max = (int)DictionaryUtils.GetValueOrDefault(hBBrocken.LinkedHero.Properties, "FullRegenTime", (object)0);
+                float max = (int)DictionaryUtils.GetValueOrDefault(hBBrocken.LinkedHero.Properties, "FullRegenTime", 0);
                 if (this.BoostTill > 0)
                 {
-					max /= (int)DictionaryUtils.GetValueOrDefault(Properties, "boost_amp", (object)1);	// speeds up regen time
+					max /= (int)DictionaryUtils.GetValueOrDefault(Properties, "boost_amp", 1);	// speeds up regen time
 				}
 
 				if(max > 0)
@@ -3812,7 +3812,7 @@ public class MapObject
 					return;
 				}
 				
-                float max = (int)DictionaryUtils.GetValueOrDefault(hBWorking.LinkedHero.Properties, "UpgradeTime", (object)0);
+                float max = (int)DictionaryUtils.GetValueOrDefault(hBWorking.LinkedHero.Properties, "UpgradeTime", 0);
 				
 				if(max > 0)
 				{
@@ -3822,7 +3822,7 @@ public class MapObject
 		}
 		else if(GetObjectType() == MapObjectType.Obstacle && ObjState is WorkingProcessState)
 		{
-			float max = (int)DictionaryUtils.GetValueOrDefault(Properties, "gather_time", (object)0);
+			float max = (int)DictionaryUtils.GetValueOrDefault(Properties, "gather_time", 0);
 
 			if(max > 0)
 			{
@@ -3855,11 +3855,11 @@ public class MapObject
 				Dictionary<string, object> res = LibProcessor.GetConfigUnitByCode(upgradeCode);
 				if(res != null)
 				{
-					float max = (int)DictionaryUtils.GetValueOrDefault(res, "BuildTime", (object)0);
+					float max = (int)DictionaryUtils.GetValueOrDefault(res, "BuildTime", 0);
 
                     if (this.BoostTill > 0)
                     {
-                        max /= (int)DictionaryUtils.GetValueOrDefault(Properties, "boost_amp", (object)1);	// speeds up create time
+                        max /= (int)DictionaryUtils.GetValueOrDefault(Properties, "boost_amp", 1);	// speeds up create time
                     }
 
 					if(max > 0)
@@ -3870,11 +3870,11 @@ public class MapObject
 			}
 			else if(Array.IndexOf(this.Classes, "ship") != -1)
 			{
-				float max = (int)DictionaryUtils.GetValueOrDefault(this.Properties, "recharge_time", (object)0);
+				float max = (int)DictionaryUtils.GetValueOrDefault(this.Properties, "recharge_time", 0);
 
 				if(this.BoostTill > 0)
 				{
-					max /= (int)DictionaryUtils.GetValueOrDefault(this.Properties, "boost_amp", (object)1);	// speeds up create time
+					max /= (int)DictionaryUtils.GetValueOrDefault(this.Properties, "boost_amp", 1);	// speeds up create time
 				}
 					
 				if(max > 0)
@@ -3896,7 +3896,7 @@ public class MapObject
 				
 				if(res != null)
 				{	
-					float max = (int)DictionaryUtils.GetValueOrDefault(res, "UpgradeTime", (object)0);
+					float max = (int)DictionaryUtils.GetValueOrDefault(res, "UpgradeTime", 0);
 					
 					if(max > 0)
 					{
@@ -3921,7 +3921,7 @@ public class MapObject
 			
 			if(max > 0)
 			{
-				percent = 1.0f - (float)timeLeft/(float)max;
+				percent = 1.0f - timeLeft/(float)max;
 			}
 		}
 	}
@@ -4103,7 +4103,7 @@ public class MapObject
 
     public static MapObject CreateBuilding(Dictionary<string, object> objData, int objId)
     {
-        int code = int.Parse(DictionaryUtils.GetValueOrDefault(objData, "code", (object)0).ToString());
+        int code = int.Parse(DictionaryUtils.GetValueOrDefault(objData, "code", 0).ToString());
         Dictionary<string, object> props = LibProcessor.GetConfigItemByCode(code);
 
 		if(props == null)
@@ -5225,7 +5225,7 @@ public class MapObject
         {
             return;
         }
-        int level = (int)DictionaryUtils.GetValueOrDefault(cfg, "level", (object)0);
+        int level = (int)DictionaryUtils.GetValueOrDefault(cfg, "level", 0);
         if(level >= ConfigConstants.min_cc_lvl_base_edit && Feature.EditMode())
         {
             actions.Add("edit_base");
@@ -5493,7 +5493,7 @@ public class MapObject
     void SetHPBuff()
     {
         int hpBase = HPMax;
-		int upgradeFromCode = (int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", (object)(-1));
+		int upgradeFromCode = (int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", -1);
         if(ObjState is BuildingProcessState && upgradeFromCode != -1)
         {
             Dictionary<string, object> oldCfg = LibProcessor.GetConfigItemByCode(upgradeFromCode);
@@ -5800,7 +5800,7 @@ public class MapObject
         }
         ResourceType result = ResourceType.uranium;
 
-        if (EnumUtils.TryParse(DictionaryUtils.GetValueOrDefault(props, "Resource", (object)ResourceType.uranium), out result))
+        if (EnumUtils.TryParse(DictionaryUtils.GetValueOrDefault(props, "Resource", ResourceType.uranium), out result))
         {
             return result;
         }
@@ -6043,7 +6043,7 @@ public class MapObject
             type = 8;
         }
 
-        int sort_id = (int)DictionaryUtils.GetValueOrDefault(Properties, "shop_sort_id", (object)0);
+        int sort_id = (int)DictionaryUtils.GetValueOrDefault(Properties, "shop_sort_id", 0);
         // Concatenated as a string, so ordering is lexical. The group digit sorts first, but sort
         // ids of different lengths do not compare numerically.
         return string.Format("{0}{1}{2}", type.ToString(), sort_id.ToString(), this.Code.ToString());
@@ -6091,10 +6091,10 @@ public class MapObject
 		
 		if(ObjState is BuildingProcessState && UpgradeOrUpgShipClass())
 		{
-			codeData = LibProcessor.GetConfigItemByCode((int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", (object)0));
+			codeData = LibProcessor.GetConfigItemByCode((int)DictionaryUtils.GetValueOrDefault(Properties, "UpgradeFrom", 0));
 		}
 
-		int level = (int)DictionaryUtils.GetValueOrDefault(codeData, "level", (object)0);
+		int level = (int)DictionaryUtils.GetValueOrDefault(codeData, "level", 0);
 
 		string levelString = ClassId != 60200 && level > 0 ? string.Format(" " + GlobalConstants.ShopStrings.LevelFormat, level.ToString()) : string.Empty;
 

@@ -43,7 +43,7 @@ public class MapSensingPerk : Perk
 						keyValuePair.Value.LastActionAt = time;
 						// The damage effect lasts battle_time * 10 / 1000 seconds; for example
 						// battle_time 300 gives 3 seconds.
-						this.InstantiateDamageEffect(MapObject.GetFixedPosition(keyValuePair.Value.Position, keyValuePair.Value.Width, keyValuePair.Value.Height), keyValuePair.Value.Width, keyValuePair.Value.ObjectId, null, (float)ConfigConstants.battle_time * 10f / 1000f);
+						this.InstantiateDamageEffect(MapObject.GetFixedPosition(keyValuePair.Value.Position, keyValuePair.Value.Width, keyValuePair.Value.Height), keyValuePair.Value.Width, keyValuePair.Value.ObjectId, null, ConfigConstants.battle_time * 10f / 1000f);
 						keyValuePair.Value.Reveal();
 						// long.MinValue for both times hands the timing to DeactivatedState's own
 						// defaults.

@@ -118,7 +118,7 @@ public partial class MapView : MonoBehaviour
 		{
 			return;
 		}
-		MasterAudio.PlaySound(soundName, 1f, (float?)null, 0f, null, false, false);
+		MasterAudio.PlaySound(soundName, 1f, null, 0f, null, false, false);
 	}
 
 	#region Main log
@@ -5734,7 +5734,7 @@ public partial class MapView : MonoBehaviour
 		int meshI;
 		foreach (Int2 coord in cells)
 		{
-			meshI = (int) _meshCellIndices[coord];
+			meshI = _meshCellIndices[coord];
 			cell = CellInfo.CellsInfoDicByMeshIndexes[meshI];
 		    cell.IsBusy = val;
 		}

@@ -201,8 +201,8 @@ public class MilitaryBaseBuilderMapObject : BuilderMapObject
 
 	protected override Vector3 GetUpgradeBubblePosition()
 	{
-		float num = (float)this.Width;
-		float num2 = (float)this.Height;
+		float num = this.Width;
+		float num2 = this.Height;
 		float z = 0f;
 		if (this.GameObject != null)
 		{

@@ -45,7 +45,7 @@ public class ParticleRingExplosion : MonoBehaviour
 		float angle = 0f;
 		// Step in radians; with 20 particles it is 18 degrees. ParticleCount of zero divides by
 		// zero.
-		float angleStep = 360f / (float)ParticleCount * ((float)Math.PI / 180f);
+		float angleStep = 360f / ParticleCount * ((float)Math.PI / 180f);
 		float magnitude = original.velocity.magnitude;
 		float size = original.size;
 		ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ParticleCount];

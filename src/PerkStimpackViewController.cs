@@ -216,10 +216,10 @@ public class PerkStimpackViewController : MonoBehaviour
 		item.subMeshIndex = 0;
 		// Angles use SegmentCount even when fewer are built, so a partial ring keeps each segment
 		// in its full-ring slot.
-		float angleStep = -360f / (float)SegmentCount;
+		float angleStep = -360f / SegmentCount;
 		for (int i = 0; i < in_segmentCount; i++)
 		{
-			Quaternion rotation = Quaternion.AngleAxis(angleStep * (float)i + 180f, Vector3.up);
+			Quaternion rotation = Quaternion.AngleAxis(angleStep * i + 180f, Vector3.up);
 			item.transform = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
 			list.Add(item);
 		}
@@ -248,7 +248,7 @@ public class PerkStimpackViewController : MonoBehaviour
 	public void SetSegmentCountByValue(float in_value, bool in_withSound)
 	{
 		// Truncates toward zero; a value of 0.99 with 10 segments shows 9.
-		int in_count = (int)((float)SegmentCount * in_value);
+		int in_count = (int)(SegmentCount * in_value);
 		SetSegmentCount(in_count, in_withSound);
 	}
 }

@@ -199,7 +199,7 @@ public class PushManager : MonoSingleton<PushManager>
                             Dictionary<string, object> unit_config = LibProcessor.GetConfigUnitByCode(level);
                             // The next unit code comes from UpgradeTo, and the notice names that
                             // unit and its level.
-                            int upgrade_to = (int)unit_config.GetValueOrDefault<string, object>("UpgradeTo", (int) 0);
+                            int upgrade_to = (int)unit_config.GetValueOrDefault<string, object>("UpgradeTo", 0);
 
                             Dictionary<string, object> upgrade_config = LibProcessor.GetConfigUnitByCode(upgrade_to);
                             if (!upgrade_config.ContainsKey("Name"))

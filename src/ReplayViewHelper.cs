@@ -212,7 +212,7 @@ public class ReplayViewHelper : BattleViewHelperBase
 				(unit as HeroPerk).PerkHero = battleMapView.AttackerHeroes.Find((MapObject h) => h.ObjectId == deployData.HeroId);
 			}
 		}
-		(unit as Unit).SetState(new DeployWaitingState(unit, battleMapView.BattleStartedTime + (long)deployData.DeployTime, deployData.DeployPosition), false);
+		(unit as Unit).SetState(new DeployWaitingState(unit, battleMapView.BattleStartedTime + deployData.DeployTime, deployData.DeployPosition), false);
 		(unit as Unit).DeployScheduled = true;
 		// Squad units are not added to the player's deployed units.
 		if (!deployData.SquadUnit)

@@ -105,7 +105,7 @@ public class SelectObjectTool : ToolBase
             // rather than the camera.
             CameraCallbacksHere = _isMoving;
 
-            var formSelectedObject = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var formSelectedObject = FindForm<FormSelectedObject>();
             var isDroneBay = SelectedObject.IsDroneBay();
 
             if (_isMoving)
@@ -469,20 +469,20 @@ public class SelectObjectTool : ToolBase
     {
         if (type == typeof (FormMessageBoxYesNo).Name)
         {
-            _yesNoDialog = GUIBehaviour.Instance.FindForm<FormMessageBoxYesNo>() as FormMessageBoxYesNo;
+            _yesNoDialog = GUIBehaviour.Instance.FindForm<FormMessageBoxYesNo>();
             _yesNoDialog.YesCallback += YesHandler;
             _yesNoDialog.NoCallback += NoHandler;
         }
         else if (type == typeof (FormSelectedObject).Name)
         {
-            var form = GUIBehaviour.Instance.FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = GUIBehaviour.Instance.FindForm<FormSelectedObject>();
             form.OnButtonClickedCallback += ActionClickedHandler;
             Forms.Add(form);
             ShowFormAndUpdate();
         }
         else if (type == typeof(FormMessageBox).Name)
         {
-            _messageBoxDialog = GUIBehaviour.Instance.FindForm<FormMessageBox>() as FormMessageBox;
+            _messageBoxDialog = GUIBehaviour.Instance.FindForm<FormMessageBox>();
             _messageBoxDialog.OnClose += CloseMessageBoxHandler;
             _messageBoxDialog.OnOk += OnOkMessageBoxHandler;
             Forms.Add(_messageBoxDialog);
@@ -507,7 +507,7 @@ public class SelectObjectTool : ToolBase
         var form = FindForm<FormSelectedObject>();
         if (form != null)
         {
-            (form as FormSelectedObject).OnButtonClickedCallback -= ActionClickedHandler;
+            form.OnButtonClickedCallback -= ActionClickedHandler;
         }
 
         if (_yesNoDialog != null)
@@ -1046,7 +1046,7 @@ public class SelectObjectTool : ToolBase
         var heroplace = SelectedObject as HeroplaceBuilderMapObject;
         if (heroplace != null && _availableActions.Contains("upgrade"))
         {
-            if (heroplace.LinkedHero == null || (int)DictionaryUtils.GetValueOrDefault(heroplace.LinkedHero.Properties, "UpgradeTo", (object)0) == 0)
+            if (heroplace.LinkedHero == null || (int)DictionaryUtils.GetValueOrDefault(heroplace.LinkedHero.Properties, "UpgradeTo", 0) == 0)
             {
                 _availableActions.Remove("upgrade");
             }
@@ -1149,7 +1149,7 @@ public class SelectObjectTool : ToolBase
                     SelectedObject.Code, 
                     SelectedObject.State,
                     SelectedObject.ObjectId,
-                    (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", (object)0));
+                    (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", 0));
                 string errors = repairAction.Execute();
                 if (!string.IsNullOrEmpty(errors) && repairAction.ErrorCode(repairAction.GetFirstError()) != "insufficient_resource")
                 {
@@ -1166,7 +1166,7 @@ public class SelectObjectTool : ToolBase
     /// </summary>
     private void UpdateButtons()
     {
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form != null)
         {
             if (!IsMoving)
@@ -1179,7 +1179,7 @@ public class SelectObjectTool : ToolBase
                 var upgradeFrom = SelectedObject.Properties;
                 if ((SelectedObject.ObjState is BuildingProcessState) && SelectedObject.UpgradeOrUpgShipClass())
                 {
-                    upgradeFrom = LibProcessor.GetConfigItemByCode((int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeFrom", (object)0));
+                    upgradeFrom = LibProcessor.GetConfigItemByCode((int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeFrom", 0));
                 }
                 var level = SelectedObject.GetStringLevel();
                 var objName = L10N.GetLocalizedL10NInfoClassIdOrCode(SelectedObject.ClassId.ToString(), SelectedObject.Code.ToString(), "shop_item_");
@@ -1225,7 +1225,7 @@ public class SelectObjectTool : ToolBase
             if (SelectedObject is HeroplaceBuilderMapObject)
             {
                 var heroplace = SelectedObject as HeroplaceBuilderMapObject;
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     var isSwitchedOn = heroplace.IsDefendState();
@@ -1239,7 +1239,7 @@ public class SelectObjectTool : ToolBase
             else if (SelectedObject is IonCannon)
             {
                 var ionCannon = SelectedObject as IonCannon;
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     var isSwitchedOn = ionCannon.CanAttackAll();
@@ -1251,7 +1251,7 @@ public class SelectObjectTool : ToolBase
             else if (SelectedObject is TrapWithUnitsBattleMapObject)
             {
                 var trap = SelectedObject as TrapWithUnitsBattleMapObject;
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     var isSwitchedOn = trap.CanAttackAir();
@@ -1263,7 +1263,7 @@ public class SelectObjectTool : ToolBase
             else if (SelectedObject is PrismaticRay)
             {
                 var ray = SelectedObject as PrismaticRay;
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     var isSwitchedOn = ray.IsMultitargetingEnabled();
@@ -1279,7 +1279,7 @@ public class SelectObjectTool : ToolBase
     {
         if (action == "create")
         {
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 var obj = SelectedObject as TechLabBuilderMapObject;
@@ -1303,11 +1303,11 @@ public class SelectObjectTool : ToolBase
 
             _reloadCost = reloadAction.ResourceNeeded;
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 // reload_res falls back to uranium when missing or unparsable.
-                if (!EnumUtils.TryParse(DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "reload_res", (object)ResourceType.uranium), out _reloadRes))
+                if (!EnumUtils.TryParse(DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "reload_res", ResourceType.uranium), out _reloadRes))
                 {
                     _reloadRes = ResourceType.uranium;
                 }
@@ -1336,7 +1336,7 @@ public class SelectObjectTool : ToolBase
                 _rechargeAllCost = rechAllAction.Cost;
                 // Throws when the object has no recharge_res property.
                 _rechargeRes = (ResourceType)System.Enum.Parse(typeof (ResourceType), SelectedObject.Properties["recharge_res"].ToString());
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     form.SetResourcesForAction("recharge_all", _rechargeAllCost, _rechargeRes);
@@ -1371,7 +1371,7 @@ public class SelectObjectTool : ToolBase
                     _energyRecharge = 0;
                 }
 
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     form.SetResourcesForAction("recharge", _rechargeCost, _rechargeRes);
@@ -1409,7 +1409,7 @@ public class SelectObjectTool : ToolBase
                     _requestCost = requestAction.RequestCost.Value;
                 }
 
-                var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+                var form = FindForm<FormSelectedObject>();
                 if (form != null)
                 {
                     bool lastRequestTimeGtZero = lastRequestTime > 0;
@@ -1438,7 +1438,7 @@ public class SelectObjectTool : ToolBase
             return;
         }
 
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form != null)
         {
             var fulled = paladinFactory.Full();
@@ -1471,7 +1471,7 @@ public class SelectObjectTool : ToolBase
             // _boostResource, minerals at first.
             if (Array.IndexOf(SelectedObject.Classes, "collector") != -1)
             {
-                var wh = DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "Resource", (object)ResourceType.none).ToString();
+                var wh = DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "Resource", ResourceType.none).ToString();
                 if (wh == ResourceType.minerals.ToString())
                 {
                     _boostResource = ResourceType.minerals;
@@ -1486,7 +1486,7 @@ public class SelectObjectTool : ToolBase
                 }
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 var boostTill = SelectedObject.BoostTill;
@@ -1513,7 +1513,7 @@ public class SelectObjectTool : ToolBase
                 _statueBoostResource = new CrystalCost(0, CrystalType.none);
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 var boostTill = SelectedObject.BoostTill;
@@ -1541,7 +1541,7 @@ public class SelectObjectTool : ToolBase
                 _rearmRes = (ResourceType)System.Enum.Parse(typeof(ResourceType), SelectedObject.Properties["BuildResource"].ToString());
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 form.SetResourcesForAction("rearm", _rearmCost, _rearmRes);
@@ -1592,7 +1592,7 @@ public class SelectObjectTool : ToolBase
                 }
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 form.SetResourcesForAction("rearm_all", _rearmAllCost, _rearmAllResource);
@@ -1626,7 +1626,7 @@ public class SelectObjectTool : ToolBase
                 _upgradeRes = (ResourceType) System.Enum.Parse(typeof (ResourceType), upgradeTo["BuildResource"].ToString());
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 var upgradeText = GlobalConstants.FormSelectedObjectConstants.ButtonTextUpgrade;
@@ -1664,11 +1664,11 @@ public class SelectObjectTool : ToolBase
             {
                 // The fallback shows half of sell_cost. sell_res defaults to a boxed 0, which is
                 // then parsed as a ResourceType value.
-                value = (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "sell_cost", (object)0) / 2;
-                type = (ResourceType)System.Enum.Parse(typeof(ResourceType), DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "sell_res", (object)0).ToString());
+                value = (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "sell_cost", 0) / 2;
+                type = (ResourceType)System.Enum.Parse(typeof(ResourceType), DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "sell_res", 0).ToString());
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 form.SetResourcesForAction("sell", value, type);
@@ -1685,7 +1685,7 @@ public class SelectObjectTool : ToolBase
                 SelectedObject.Code, 
                 SelectedObject.State, 
                 SelectedObject.ObjectId,
-                (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", (object)0));
+                (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", 0));
             repairAction.Execute();
 
             int value = 0;
@@ -1701,7 +1701,7 @@ public class SelectObjectTool : ToolBase
                 type = (ResourceType)System.Enum.Parse(typeof(ResourceType), SelectedObject.Properties["BuildResource"].ToString());
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 form.SetResourcesForAction("repair", value, type);
@@ -1730,7 +1730,7 @@ public class SelectObjectTool : ToolBase
                 type = (ResourceType)System.Enum.Parse(typeof(ResourceType), SelectedObject.Properties["gather_res"].ToString());
             }
 
-            var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+            var form = FindForm<FormSelectedObject>();
             if (form != null)
             {
                 form.SetResourcesForAction("gather", value, type);
@@ -1975,7 +1975,7 @@ public class SelectObjectTool : ToolBase
         {
             return;
         }
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form == null)
         {
             return;
@@ -2011,7 +2011,7 @@ public class SelectObjectTool : ToolBase
         {
             return;
         }
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form == null)
         {
             return;
@@ -2136,7 +2136,7 @@ public class SelectObjectTool : ToolBase
 
         UpdateAvailableActions();
 
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form != null && _availableActions.Count == 0)
         {
             form.SetTextForSelectedObject(string.Empty);
@@ -2498,7 +2498,7 @@ public class SelectObjectTool : ToolBase
             SelectedObject.Code, 
             SelectedObject.State, 
             SelectedObject.ObjectId,
-            (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", (object)0));
+            (int)DictionaryUtils.GetValueOrDefault(SelectedObject.Properties, "UpgradeTo", 0));
         if (View.ActiveTool is MainBuilderTool)
         {
             (View.ActiveTool as MainBuilderTool).ExecuteActionWithChecksAndPrompts(repairAction, null, null);
@@ -2511,7 +2511,7 @@ public class SelectObjectTool : ToolBase
                                             PureTextHelper.ToDigitNumber(_rechargeCost), 
                                             L10N.GetPluralOfResorceTypeEnum(_rechargeCost, _rechargeRes, true),
                                             PureTextHelper.ToDigitNumber(_energyRecharge), 
-                                            L10N.GetPluralOfResorceTypeEnum((int)_energyRecharge, ResourceType.energy, true, true)
+                                            L10N.GetPluralOfResorceTypeEnum(_energyRecharge, ResourceType.energy, true, true)
                                           );
 
         _messageBoxDialog.SetupForm(GlobalConstants.DialogStrings.Recharge, messageText, string.Empty, false, "recharge",
@@ -2803,7 +2803,7 @@ public class SelectObjectTool : ToolBase
             var baseState = BaseEditorHelper.GetBaseEditState();
             if (baseState != null)
             {
-                var savedTimestamp = (int)DictionaryUtils.GetValueOrDefault(baseState, "base_editor_state", (object)0);
+                var savedTimestamp = (int)DictionaryUtils.GetValueOrDefault(baseState, "base_editor_state", 0);
                 if (savedTimestamp > 0 && savedTimestamp > LibModel.Instance.Get("user", "other", "last_edit_at"))
                 {
                     _yesNoDialog.SetMessage(GlobalConstants.DialogStrings.LoadSavedEditStateQuestion,
@@ -3327,12 +3327,12 @@ public class SelectObjectTool : ToolBase
 
             // workaround to prevent objects from going outside the bounds while moving too fast
             hit.x = Mathf.Clamp(hit.x + _distanceToCenterOfObject.x,
-                                 (float)(MapView.LeftOuterBorder + MapView.MapOffset + halfX),
-                                 (float)(MapView.MapSize - MapView.RightOuterBorder + MapView.MapOffset - halfX - restX)) -
+                                 MapView.LeftOuterBorder + MapView.MapOffset + halfX,
+                                 MapView.MapSize - MapView.RightOuterBorder + MapView.MapOffset - halfX - restX) -
                      _distanceToCenterOfObject.x;
             hit.z = Mathf.Clamp(hit.z + _distanceToCenterOfObject.z,
-                                 (float)(MapView.LeftOuterBorder + MapView.MapOffset + halfZ),
-                                 (float)(MapView.MapSize - MapView.RightOuterBorder + MapView.MapOffset - halfZ - restZ)) -
+                                 MapView.LeftOuterBorder + MapView.MapOffset + halfZ,
+                                 MapView.MapSize - MapView.RightOuterBorder + MapView.MapOffset - halfZ - restZ) -
                      _distanceToCenterOfObject.z;
 
             var pos = new Int2(hit.x, hit.z);
@@ -3451,7 +3451,7 @@ public class SelectObjectTool : ToolBase
             return;
         }
 
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form != null)
         {
             var widgetName = EnableHighlight(form, false);
@@ -3725,7 +3725,7 @@ public class SelectObjectTool : ToolBase
             return;
         }
 
-        var form = FindForm<FormSelectedObject>() as FormSelectedObject;
+        var form = FindForm<FormSelectedObject>();
         if (form != null)
         {
             View.ResetHighlightClassAndAction();

@@ -210,7 +210,7 @@ public class ShopItemWidget : PureScrollItem
 					RedLineSale.Color = ((!(DeviceFeatures.SaleType == "fb")) ? HalloweenSaleLineColor : FBSaleLineColor);
 					// The strike line is wider than the old price by RedLineOversize, so it
 					// overhangs both ends.
-					RedLineSale.Transform.Width = CounterGemsSaleOld.Back.Transform.Width + (float)RedLineOversize;
+					RedLineSale.Transform.Width = CounterGemsSaleOld.Back.Transform.Width + RedLineOversize;
 					RedLineSale.Transform.UpdateTransform();
 				}
 			}

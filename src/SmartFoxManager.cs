@@ -60,7 +60,7 @@ public class SmartFoxManager : MonoSingleton<SmartFoxManager> {
     /// <summary>
     /// Returns NaN before the first PING_PONG, because the count is zero.
     /// </summary>
-    public float AverageLag { get { return (float)sumLag / (float)lagMeasureCount; } }
+    public float AverageLag { get { return sumLag / (float)lagMeasureCount; } }
     
 	protected override void OnDestroy() {
 		Disconnect();

@@ -178,7 +178,7 @@ using UnityEngine;
                 while (Time.time - _timer < SmoothTime)
                 {
                     value -= delta * PureTimer.DeltaTime;
-                    value = _oldValue < _newValue ? Mathf.Clamp(value, (float)_oldValue, (float)_newValue) : Mathf.Clamp(value, (float)_newValue, (float)_oldValue);
+                    value = _oldValue < _newValue ? Mathf.Clamp(value, _oldValue, _newValue) : Mathf.Clamp(value, _newValue, _oldValue);
                     ivalue = Mathf.RoundToInt(value);
                     // Tracked per frame so a new value set mid-count starts from the number on
                     // screen.

@@ -57,7 +57,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 		
 		public override string ToString() {
 			return string.Format ("[SendSocialStatusResponse: action={0},users={1}]", 
-						(object)action, (object)users);
+action, users);
 		}
 	};
 	
@@ -1181,7 +1181,7 @@ public class SocialAPI : MonoSingleton< SocialAPI > {
 
 				// A type that parses to 0 is reported too, alongside achievements.
 				if (questType != QuestType.achievement &&
-					(int)questType != 0)
+questType != 0)
 				{
 					continue;
 				}

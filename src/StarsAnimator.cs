@@ -135,7 +135,7 @@ using PureGUI;
             }
 
             float startedAt = Time.realtimeSinceStartup;
-            float delaySeconds = ((float)Delay / 1000f);
+            float delaySeconds = (Delay / 1000f);
             while (Time.realtimeSinceStartup - startedAt < delaySeconds)
             {
                 yield return null;

@@ -364,7 +364,7 @@ public class StatUtils : MonoSingleton<StatUtils>
 		// "1.99". A value of zero or below leaves the value empty, so the event is counted without
 		// an amount.
 		if( stat.value > 0 )
-			value = ( (float)stat.value / 100f ).ToString();
+			value = (stat.value / 100f ).ToString();
 
 		AppsFlyerWrapper.sendEvent (name, value);
 	}
@@ -418,7 +418,7 @@ public class StatUtils : MonoSingleton<StatUtils>
 			// A zero value is sent without a value argument, so the Facebook event carries only
 			// its parameters.
 			if(stat.value != 0) {
-				MonoSingleton<SocialAPI>.get.logFbEvent( event_name, (double)stat.value, stat.parameters);
+				MonoSingleton<SocialAPI>.get.logFbEvent( event_name, stat.value, stat.parameters);
 			} else {
 				MonoSingleton<SocialAPI>.get.logFbEvent( event_name, parameters: stat.parameters);
 			}
@@ -1560,7 +1560,7 @@ public class StatUtils : MonoSingleton<StatUtils>
 				"app",
 				"game",
 				"actions_in_queue_after_world",
-				(int)MonoSingleton<SyncQueue>.get.actionQueueCount(),
+MonoSingleton<SyncQueue>.get.actionQueueCount(),
 				string.Empty,
 				new List<StatFlag>() { StatFlag.GA }
 			)

@@ -304,7 +304,7 @@ public class SyncQueue : MonoSingleton<SyncQueue>
       List<Dictionary<string, object>> actions_to_send = new List<Dictionary<string, object>>();
       for (int i = 0; i < req_actions.Count; i++)
       {
-        Dictionary<string, object> action = (Dictionary<string, object>)req_actions[i];
+        Dictionary<string, object> action = req_actions[i];
         string cmd = action["cmd"] as string;
         bool tutorialBattleAction = (bool)DictionaryUtils.GetValueOrDefault(action, "tutorial_battle", false);
 

@@ -225,7 +225,7 @@ public class TaskItemWidget : PureScrollItem
         if (item.value_progress > 0)
         {
             // Example: 3 of 10 gives 0.3, so the bar is 30% of the measured width.
-            progress = (float)item.value_progress / (float)item.value_target;
+            progress = item.value_progress / (float)item.value_target;
         }
         AchievementProgress.Transform.Width = _progressWidth * progress;
         AchievementProgress.Transform.UpdateTransform();

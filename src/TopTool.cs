@@ -722,7 +722,7 @@ public class TopTool : ToolBase
 		// Server time is in milliseconds and started_at uses the same unit, so dividing by 1000
 		// gives elapsed seconds.
 		MonoSingleton<TopHelper>.get.TopSquads.squad_challenge_current_time = ( int )( ( MonoSingleton<SyncQueue>.get.serverTime - MonoSingleton<TopHelper>.get.TopSquads.started_at ) / 1000L );
-		float progress = Mathf.Clamp01( ( float )MonoSingleton<TopHelper>.get.TopSquads.squad_challenge_current_time / ( float )MonoSingleton<TopHelper>.get.TopSquads.squad_challenge_total_time );
+		float progress = Mathf.Clamp01(MonoSingleton<TopHelper>.get.TopSquads.squad_challenge_current_time / ( float )MonoSingleton<TopHelper>.get.TopSquads.squad_challenge_total_time );
 		FormTop form = FindForm<FormTop>();
 
 		if( form != null )

@@ -94,7 +94,7 @@ public class TowerWithLimitedShots : AttackerBattleMapObject
 	{
 		// Shots remaining over the buffed maximum, e.g. (6 - 2) / 8 = 0.5. A zero maximum gives a
 		// float infinity or NaN, not an exception.
-		return (float)this.AttacksLeftInBattle() / (float)this.MaxAttacks();
+		return this.AttacksLeftInBattle() / (float)this.MaxAttacks();
 	}
 
 	public void UpdateFillLevel(bool in_smooth)

@@ -49,7 +49,7 @@ public class Track
         var startPercent = GameCamera.get.heightControl.Percent;
         var startAngle = GameCamera.get.viewControl.LookAngle;
         // Statuses above medium (low performance) step to the target and the rest ease quadratically.
-        var easing = PerformanceMonitor.get.CurrentStatus > (int)QualitySetting.medium ? EasingType.Step : EasingType.Quadratic;
+        var easing = PerformanceMonitor.get.CurrentStatus > QualitySetting.medium ? EasingType.Step : EasingType.Quadratic;
 
         _time = SyncQueue.get.serverTime;
 
@@ -58,7 +58,7 @@ public class Track
         while (SyncQueue.isInstantinated && TimeFromStart() <= _targetTime)
         {
             // A zero interval jumps straight to the target, which also avoids dividing by zero.
-            _frac = _interval == 0 ? 1 : (float)progressTime / (float)_interval;
+            _frac = _interval == 0 ? 1 : progressTime / (float)_interval;
             // The fraction is taken before the time advances, so the first frame always draws the
             // start pose.
             progressTime += DeltaTime();

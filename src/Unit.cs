@@ -647,7 +647,7 @@ public class Unit : AttackerBattleMapObject {
 
     public void UpdatePositionOffset(bool deploy = true) {
         // Heroes and perks keep a zero offset so they stand at the cell centre.
-        if (this is Perk || (this as Unit).IsHero())
+        if (this is Perk || this.IsHero())
             return;
 
         var drone = this as Drone;

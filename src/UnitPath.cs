@@ -402,7 +402,7 @@ public class UnitPath
                     UnityEngine.GameObject gameObject = UnityEngine.GameObject.CreatePrimitive(PrimitiveType.Cube);
                     gameObject.renderer.material.shader = UnityEngine.Shader.Find("Mobile/Transparent/Vertex Color");
                     gameObject.transform.localScale = scale;
-                    gameObject.transform.position = new Vector3((float)(j + this.MapOffset) + 0.5f, 0f, (float)(k + this.MapOffset) + 0.5f);
+                    gameObject.transform.position = new Vector3(j + this.MapOffset + 0.5f, 0f, k + this.MapOffset + 0.5f);
                     Color color = Color.black;
                     switch (nodeColor)
                     {
@@ -550,7 +550,7 @@ public class UnitPath
 
     public static void CreateCubeVisualDebug(int posX, int posY, string val, int offset, List<UnityEngine.GameObject> bubbles, List<UnityEngine.GameObject> cubes)
     {
-        Vector3 position = new Vector3((float)(posX + offset) + 0.5f, 0f, (float)(posY + offset) + 0.5f);
+        Vector3 position = new Vector3(posX + offset + 0.5f, 0f, posY + offset + 0.5f);
         UnityEngine.GameObject gameObject = null;
         if (cubes != null)
         {
@@ -604,7 +604,7 @@ public class UnitPath
     {
         List<Int2> list = new List<Int2>();
         int halfSize = size >> 1;
-        double radius = (double)this._range + (double)halfSize + 0.5;
+        double radius = this._range + (double)halfSize + 0.5;
         int radiusSquared = (int)System.Math.Floor(radius * radius);
         int oddSize = size & 1;
         // The upper bound adds oddSize so odd widths stay symmetric around the centre cell, while
@@ -729,7 +729,7 @@ public class UnitPath
                 // high bits give y.
                 ushort posX = (ushort)(i & this.PathFinder.GridXMinus1);
                 ushort posY = (ushort)(i >> this.PathFinder.GridYLog2);
-                UnitPath.CreateCubeVisualDebug((int)posX, (int)posY, string.Format("{0}", this.PathFinder.calcGrid[i].F.ToString()), this.MapOffset, this._bubbles, null);
+                UnitPath.CreateCubeVisualDebug(posX, posY, string.Format("{0}", this.PathFinder.calcGrid[i].F.ToString()), this.MapOffset, this._bubbles, null);
             }
         }
         foreach (CoordWeightMapObj wavePoint in this._wavePoints)

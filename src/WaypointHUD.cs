@@ -36,18 +36,18 @@ public class WaypointHUD : MonoSingleton<WaypointHUD>
 		{
 			return;
 		}
-		if (GUI.Button(new Rect((float)this._left, (float)this._top, (float)this._width, (float)this._height), "Snap waypoint"))
+		if (GUI.Button(new Rect(this._left, this._top, this._width, this._height), "Snap waypoint"))
 		{
 			fxLog.Debug(this, string.Format("[Snap waypoint] {0}", CameraPlayer.GetCurrentWaypoint()));
 		}
 		if (this.IsFlyBy)
 		{
-			if (GUI.Button(new Rect((float)(this._left + this._width + 20), (float)this._top, (float)this._width, (float)this._height), "Snap animation curves"))
+			if (GUI.Button(new Rect(this._left + this._width + 20, this._top, this._width, this._height), "Snap animation curves"))
 			{
 				MonoSingleton<FlyBy>.get.SnapAnimationCurves();
 			}
 			// The width is fixed at 100, unlike the other buttons.
-			if (GUI.Button(new Rect((float)(this._left + this._width * 2 + 30), (float)this._top, 100f, (float)this._height), "Fly"))
+			if (GUI.Button(new Rect(this._left + this._width * 2 + 30, this._top, 100f, this._height), "Fly"))
 			{
 				MonoSingleton<FlyBy>.get.Play();
 			}

@@ -27,37 +27,37 @@ namespace PureGUI
 			{
 			case PureAnchorAlign.Left:
 				{
-					vAlign.x -= (float)(fScreenWidht / 2);
+					vAlign.x -= fScreenWidht / 2;
 					break;
 				}
 			case PureAnchorAlign.Right:
 				{
-					vAlign.x += (float)(fScreenWidht / 2);
+					vAlign.x += fScreenWidht / 2;
 					break;
 				}
 			// Top subtracts and Bottom adds, so y here grows downward. Example: height 600 at
 			// AspectDPI 1 puts Top at y -300.
 			case PureAnchorAlign.Top:
-				vAlign.y -= (float)(fScreenHeight / 2);
+				vAlign.y -= fScreenHeight / 2;
 				break;
 			case PureAnchorAlign.Bottom:
-				vAlign.y += (float)(fScreenHeight / 2);
+				vAlign.y += fScreenHeight / 2;
 				break;
 			case PureAnchorAlign.TopLeft:
-				vAlign.x -= (float)(fScreenWidht / 2);
-				vAlign.y -= (float)(fScreenHeight / 2);
+				vAlign.x -= fScreenWidht / 2;
+				vAlign.y -= fScreenHeight / 2;
 				break;
 			case PureAnchorAlign.TopRight:
-				vAlign.x += (float)(fScreenWidht / 2);
-				vAlign.y -= (float)(fScreenHeight / 2);
+				vAlign.x += fScreenWidht / 2;
+				vAlign.y -= fScreenHeight / 2;
 				break;
 			case PureAnchorAlign.BottomLeft:
-				vAlign.x -= (float)(fScreenWidht / 2);
-				vAlign.y += (float)(fScreenHeight / 2);
+				vAlign.x -= fScreenWidht / 2;
+				vAlign.y += fScreenHeight / 2;
 				break;
 			case PureAnchorAlign.BottomRight:
-				vAlign.x += (float)(fScreenWidht / 2);
-				vAlign.y += (float)(fScreenHeight / 2);
+				vAlign.x += fScreenWidht / 2;
+				vAlign.y += fScreenHeight / 2;
 				break;
 			}			
 			return vAlign;

@@ -379,7 +379,7 @@ namespace PureGUI
 			{
 				// Example: interfaceDPI 300, screen height 1280, TargetScreenHeight 640 gives
 				// screenDPI 600, i.e. aspectDPI 0.5, so the canvas stays 640 units high.
-				screenDPI = (int)(((float)interfaceDPI) * (((float)screenHeight)/TargetScreenHeight));
+				screenDPI = (int)(interfaceDPI * (screenHeight/TargetScreenHeight));
 				float ScreenAspectRatio =screenWidth / screenHeight;
 				// Example: a 960x1280 screen has ratio 0.75 < 1.5, so screenDPI 600 becomes 600 *
 				// 0.75 / 1.5 = 300, halving the density so the interface fits by width.
@@ -745,8 +745,8 @@ namespace PureGUI
 			}
 			
 			_isOverGUICheckIntervalInSec = PlatformHelper.IsMobilePlatform
-											? ((float)ConfigConstants.is_over_gui_check_interval_mobile_mc) / 1000.0f
-											: ((float)ConfigConstants.is_over_gui_check_interval_canvas_mc) / 1000.0f;
+											? ConfigConstants.is_over_gui_check_interval_mobile_mc / 1000.0f
+											: ConfigConstants.is_over_gui_check_interval_canvas_mc / 1000.0f;
 			
 			_isOverGUICheckIntervalInitialized = true;
 		}

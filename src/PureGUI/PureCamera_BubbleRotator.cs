@@ -216,7 +216,7 @@ public class PureCamera_BubbleRotator
 				// With no sortable bubbles numBubbles is 0 and depthStep is infinite, but the loop
 				// does not run.
 				_bubblesListForSort.Sort();
-				float numBubbles = (float)_bubblesListForSort.Count;
+				float numBubbles = _bubblesListForSort.Count;
 				
 				float depthStep = (START_DEPTH - END_DEPTH) / numBubbles;
 				float currDepth = END_DEPTH;

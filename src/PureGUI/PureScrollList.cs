@@ -1601,11 +1601,11 @@ namespace PureGUI
             {
                 // Vertical position is flipped to top-down screen coordinates, so its sign matches
                 // how the release routine applies it.
-                float mousePos = (float)Screen.height - touchControl.mousePosition.y;
+                float mousePos = Screen.height - touchControl.mousePosition.y;
                 while (m_isDragged)
                 {
-                    float delta = (float)Screen.height - touchControl.mousePosition.y - mousePos;
-                    mousePos = (float)Screen.height - touchControl.mousePosition.y;
+                    float delta = Screen.height - touchControl.mousePosition.y - mousePos;
+                    mousePos = Screen.height - touchControl.mousePosition.y;
                     m_inertion = m_inertion + delta * 0.1f;
                     m_inertion = m_inertion * 0.9f;
                     yield return StartCoroutine(PureTimer.Wait(0.01f));
