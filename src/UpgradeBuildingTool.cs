@@ -901,8 +901,8 @@ public class UpgradeBuildingTool : ToolBase
 
 				ClassSingleton<LibModel>.Get.ExecuteOnWorld(objWorld, () =>
 				{
-                    // The squad list is always read from the player's world, even when objWorld is
-                    // the visited world.
+                    // ExecuteOnWorld makes objWorld the model's world here, so the squad list is the
+                    // visited base's while visiting.
                     Dictionary<string, object> squad = DictionaryUtils.GetValueOrDefault(ClassSingleton<LibModel>.Get.world, "squad_army", null) as Dictionary<string, object>;
                     if (squad != null)
                     {
