@@ -288,8 +288,8 @@ public class FormDebugPanel : PureForm
   /// </summary>
   private void ThrowException()
   {
-    int[] numArray = new int[1];
-    int num = numArray[2];
+    int[] oneElement = new int[1];
+    int pastTheEnd = oneElement[2];
   }
 
   private void ShowHideGUIHandler()
@@ -413,19 +413,19 @@ public class FormDebugPanel : PureForm
 
   private void AddVisualDebug(string groupLayer)
   {
-    List<int> intList = new List<int>();
-    intList.AddRange(GlobalConstants.UnitCLassIds.IdsList);
-    intList.AddRange(GlobalConstants.HeroesClassIds.IdsList);
-    for (int index = 0; index < intList.Count; ++index)
+    List<int> classIds = new List<int>();
+    classIds.AddRange(GlobalConstants.UnitCLassIds.IdsList);
+    classIds.AddRange(GlobalConstants.HeroesClassIds.IdsList);
+    for (int index = 0; index < classIds.Count; ++index)
     {
       // The config is looked up at id + 1, but the callback receives the class id itself. That id
       // is also what BattleVisualDebugHelper tracks paths by.
-      int num1 = intList[index];
-      int num2 = num1 + 1;
-      Dictionary<string, object> canditate = LibProcessor.GetConfigAllUnitsByCode(num2);
+      int classId = classIds[index];
+      int configCode = classId + 1;
+      Dictionary<string, object> canditate = LibProcessor.GetConfigAllUnitsByCode(configCode);
       if (canditate == null)
       {
-        canditate = LibProcessor.GetConfigHeroByCode(num2);
+        canditate = LibProcessor.GetConfigHeroByCode(configCode);
         // The first id with neither a unit config nor a hero config ends the whole loop. Ids after
         // it get no row.
         if (canditate == null)
@@ -433,10 +433,10 @@ public class FormDebugPanel : PureForm
       }
       // Only the name is used; the level argument does not appear in the format string.
       string str = string.Format("{0}", canditate["Name"].ToString(), canditate["level"].ToString());
-      DebugPanelElement debugPanelElement = new DebugPanelElement(str, groupLayer, this.AddVisualDebugCallback, num1, true);
+      DebugPanelElement debugPanelElement = new DebugPanelElement(str, groupLayer, this.AddVisualDebugCallback, classId, true);
       // Seeded from the helper so the ticks reflect the paths already enabled when the list is
       // built.
-      debugPanelElement.CurrentCheckState = BattleVisualDebugHelper.PathEnabledForUnit(num1);
+      debugPanelElement.CurrentCheckState = BattleVisualDebugHelper.PathEnabledForUnit(classId);
       this._totalScrollElements.Add(debugPanelElement);
     }
     DebugPanelElement debugPanelElement1 = new DebugPanelElement("Show Turret Target", groupLayer, this.ShowTurretTargetCallback, true);
@@ -549,10 +549,10 @@ public class FormDebugPanel : PureForm
       return;
     ClassSingleton<LibModel>.get.ExecuteOnWorld(world, () =>
     {
-      int num = ClassSingleton<LibModel>.get.Get("buffs", code, "value");
-      ClassSingleton<LibModel>.get.Set("buffs", code, "value", num + val);
+      int buffValue = ClassSingleton<LibModel>.get.Get("buffs", code, "value");
+      ClassSingleton<LibModel>.get.Set("buffs", code, "value", buffValue + val);
       ClassSingleton<LibModel>.get.ClearLogTEST();
-      this.ShowMessage(string.Format(msg, num + val), MessageDetailsType.Normal);
+      this.ShowMessage(string.Format(msg, buffValue + val), MessageDetailsType.Normal);
     });
     // In a replay, the attacker's buffs are written into the last response's deployed units. The
     // re-received response then carries the new values instead of the ones recorded in the replay.
@@ -581,25 +581,25 @@ public class FormDebugPanel : PureForm
   /// </summary>
   private void AddUnits(string groupLayer, CallbackObject cb)
   {
-    for (int index1 = 0; index1 < GlobalConstants.UnitCLassIds.IdsList.Count; ++index1)
+    for (int classIndex = 0; classIndex < GlobalConstants.UnitCLassIds.IdsList.Count; ++classIndex)
     {
-      Dictionary<string, object> configUnitByCode = LibProcessor.GetConfigUnitByCode(GlobalConstants.UnitCLassIds.IdsList[index1] + 1);
+      Dictionary<string, object> configUnitByCode = LibProcessor.GetConfigUnitByCode(GlobalConstants.UnitCLassIds.IdsList[classIndex] + 1);
       if (configUnitByCode != null)
       {
-        string str1 = string.Format("#G[{0}]##", configUnitByCode["Name"].ToString());
-        string str2 = string.Format("{0}/{1}", groupLayer, configUnitByCode["Name"].ToString());
-        this._totalScrollElements.Add(new DebugPanelElement(str1, groupLayer, this.OpenGroupCallback, str2, false));
+        string title = string.Format("#G[{0}]##", configUnitByCode["Name"].ToString());
+        string groupPath = string.Format("{0}/{1}", groupLayer, configUnitByCode["Name"].ToString());
+        this._totalScrollElements.Add(new DebugPanelElement(title, groupLayer, this.OpenGroupCallback, groupPath, false));
       }
-      // The loop bound is inclusive, so index2 takes the 11 values 0..10.
-      for (int index2 = 0; index2 <= 10; ++index2)
+      // The loop bound is inclusive, so levelOffset takes the 11 values 0..10.
+      for (int levelOffset = 0; levelOffset <= 10; ++levelOffset)
       {
-        int num = GlobalConstants.UnitCLassIds.IdsList[index1] + 1 + index2;
-        Dictionary<string, object> canditate = LibProcessor.GetConfigUnitByCode(num);
+        int unitCode = GlobalConstants.UnitCLassIds.IdsList[classIndex] + 1 + levelOffset;
+        Dictionary<string, object> canditate = LibProcessor.GetConfigUnitByCode(unitCode);
         if (canditate != null)
         {
-          string str1 = string.Format("{0} (lvl {1})", canditate["Name"].ToString(), canditate["level"].ToString());
-          string str2 = string.Format("{0}/{1}", groupLayer, canditate["Name"].ToString());
-          this._totalScrollElements.Add(new DebugPanelElement(str1, str2, cb, num, false));
+          string title = string.Format("{0} (lvl {1})", canditate["Name"].ToString(), canditate["level"].ToString());
+          string parentPath = string.Format("{0}/{1}", groupLayer, canditate["Name"].ToString());
+          this._totalScrollElements.Add(new DebugPanelElement(title, parentPath, cb, unitCode, false));
         }
       }
     }
@@ -664,33 +664,33 @@ public class FormDebugPanel : PureForm
   /// </summary>
   private static int AddEnergy(int energyToAdd)
   {
-    Dictionary<string, object> dictionary1 = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
-    if (dictionary1 == null)
+    Dictionary<string, object> user = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
+    if (user == null)
     {
-      dictionary1 = new Dictionary<string, object>();
-      ClassSingleton<LibModel>.get.our_world["user"] = dictionary1;
+      user = new Dictionary<string, object>();
+      ClassSingleton<LibModel>.get.our_world["user"] = user;
     }
-    Dictionary<string, object> dictionary2 = dictionary1["buildings"] as Dictionary<string, object>;
-    if (dictionary2 == null)
+    Dictionary<string, object> buildings = user["buildings"] as Dictionary<string, object>;
+    if (buildings == null)
     {
-      dictionary2 = new Dictionary<string, object>();
-      dictionary1["buildings"] = dictionary2;
+      buildings = new Dictionary<string, object>();
+      user["buildings"] = buildings;
     }
-    dictionary2[90100.ToString()] = 1;
-    Dictionary<string, object> dictionary3 = dictionary1["upgrades"] as Dictionary<string, object>;
-    if (dictionary3 == null)
+    buildings[90100.ToString()] = 1;
+    Dictionary<string, object> upgrades = user["upgrades"] as Dictionary<string, object>;
+    if (upgrades == null)
     {
-      dictionary3 = new Dictionary<string, object>();
-      dictionary1["upgrades"] = dictionary3;
+      upgrades = new Dictionary<string, object>();
+      user["upgrades"] = upgrades;
     }
-    dictionary3[90100.ToString()] = 90106;
-    Dictionary<string, object> dictionary4 = dictionary1["resources"] as Dictionary<string, object>;
-    if (dictionary4 == null)
+    upgrades[90100.ToString()] = 90106;
+    Dictionary<string, object> resources = user["resources"] as Dictionary<string, object>;
+    if (resources == null)
     {
-      dictionary4 = new Dictionary<string, object>();
-      dictionary1["resources"] = dictionary4;
+      resources = new Dictionary<string, object>();
+      user["resources"] = resources;
     }
-    dictionary4["energy"] = energyToAdd;
+    resources["energy"] = energyToAdd;
     return energyToAdd;
   }
 
@@ -810,29 +810,26 @@ public class FormDebugPanel : PureForm
   {
     this.CloseForm();
     string key = ((int) unitCode).ToString();
-    Dictionary<string, object> dictionary1 = DictionaryUtils.GetValueOrDefault<string, object>(ClassSingleton<LibModel>.get.our_world, "army", null) as Dictionary<string, object>;
-    if (dictionary1 == null)
+    Dictionary<string, object> army = DictionaryUtils.GetValueOrDefault<string, object>(ClassSingleton<LibModel>.get.our_world, "army", null) as Dictionary<string, object>;
+    if (army == null)
     {
-      dictionary1 = new Dictionary<string, object>();
-      ClassSingleton<LibModel>.get.our_world["army"] = dictionary1;
+      army = new Dictionary<string, object>();
+      ClassSingleton<LibModel>.get.our_world["army"] = army;
     }
-    Dictionary<string, object> dictionary2 = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
-    if (!dictionary2.ContainsKey("upgrades"))
-      dictionary2["upgrades"] = new Dictionary<string, object>();
-    Dictionary<string, object> dictionary3 = dictionary2["upgrades"] as Dictionary<string, object>;
+    Dictionary<string, object> user = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
+    if (!user.ContainsKey("upgrades"))
+      user["upgrades"] = new Dictionary<string, object>();
+    Dictionary<string, object> upgrades = user["upgrades"] as Dictionary<string, object>;
     // Throws if the code has no unit config. Codes come from AddUnits, which creates entries only
     // for codes that have one.
     string s = LibProcessor.GetConfigUnitByCode((int) unitCode)["class_id"].ToString();
-    string str = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, s, key).ToString();
-    if (dictionary1.ContainsKey(str))
-      dictionary1.Remove(str);
-    Dictionary<string, object> dictionary4 = dictionary1;
-    string str1 = key;
-    Dictionary<string, object> dictionary5 = new Dictionary<string, object>();
-    dictionary5.Add("count", this._numberOfUnitsToDeploy);
-    Dictionary<string, object> dictionary6 = dictionary5;
-    dictionary4[str1] = dictionary6;
-    dictionary3[s] = (int) unitCode;
+    string str = DictionaryUtils.GetValueOrDefault<string, object>(upgrades, s, key).ToString();
+    if (army.ContainsKey(str))
+      army.Remove(str);
+    Dictionary<string, object> unitEntry = new Dictionary<string, object>();
+    unitEntry.Add("count", this._numberOfUnitsToDeploy);
+    army[key] = unitEntry;
+    upgrades[s] = (int) unitCode;
     if (MonoSingleton<App>.get.AppState == AppState.Battle)
       MonoSingleton<App>.get.ReReceiveLastResponse(false, false);
     else
@@ -846,34 +843,32 @@ public class FormDebugPanel : PureForm
   /// </summary>
   private bool AddFakeUnitsToSquad(Dictionary<string, object> world, int unitCode)
   {
-    Dictionary<string, object> dictionary1 = world["user"] as Dictionary<string, object>;
-    Dictionary<string, object> dictionary2 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary1, "buildings", null) as Dictionary<string, object>;
-    if (dictionary2 == null)
+    Dictionary<string, object> user = world["user"] as Dictionary<string, object>;
+    Dictionary<string, object> buildings = DictionaryUtils.GetValueOrDefault<string, object>(user, "buildings", null) as Dictionary<string, object>;
+    if (buildings == null)
     {
       this.ShowMessage("Buildings is null", MessageDetailsType.Critical);
       return false;
     }
-    int num1 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary2, "45200", 0);
-    if (num1 == 0)
+    if ((int) DictionaryUtils.GetValueOrDefault<string, object>(buildings, "45200", 0) == 0)
     {
       this.ShowMessage("There's no squad here", MessageDetailsType.Normal);
       return false;
     }
     string key = unitCode.ToString();
-    Dictionary<string, object> dictionary3 = DictionaryUtils.GetValueOrDefault<string, object>(world, "squad_army", null) as Dictionary<string, object>;
-    if (dictionary3 == null)
+    Dictionary<string, object> squadArmy = DictionaryUtils.GetValueOrDefault<string, object>(world, "squad_army", null) as Dictionary<string, object>;
+    if (squadArmy == null)
     {
-      dictionary3 = new Dictionary<string, object>();
-      world["squad_army"] = dictionary3;
+      squadArmy = new Dictionary<string, object>();
+      world["squad_army"] = squadArmy;
     }
-    Dictionary<string, object> dictionary4 = DictionaryUtils.GetValueOrDefault<string, object>(dictionary3, key, null) as Dictionary<string, object>;
-    if (dictionary4 == null)
+    Dictionary<string, object> unitEntry = DictionaryUtils.GetValueOrDefault<string, object>(squadArmy, key, null) as Dictionary<string, object>;
+    if (unitEntry == null)
     {
-      dictionary4 = new Dictionary<string, object>();
-      dictionary3[key] = dictionary4;
+      unitEntry = new Dictionary<string, object>();
+      squadArmy[key] = unitEntry;
     }
-    int num2 = (int) DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "count", 0) + this._unitsMultiplier;
-    dictionary4["count"] = num2;
+    unitEntry["count"] = (int) DictionaryUtils.GetValueOrDefault<string, object>(unitEntry, "count", 0) + this._unitsMultiplier;
     return true;
   }
 
@@ -1030,7 +1025,7 @@ public class FormDebugPanel : PureForm
   {
     AskForReviewSupport.ReadAskForReviewPrefs(data =>
     {
-      string str1 = string.Empty;
+      string description = string.Empty;
       PopupParameters popupParameters = new PopupParameters();
       popupParameters.popup_type = "custom";
       popupParameters.title = "Rate Me Info";
@@ -1038,20 +1033,20 @@ public class FormDebugPanel : PureForm
       popupParameters.window_width = new int?(600);
       // Whole days come from TimeSpan.Days. For example, 90000 s since install gives 1 day. The
       // stored install time must parse as an integer.
-      str1 = !PlayerPrefsManager.HasKey(StatUtils.PREFS_KEY_INSTALLED_FOR_RATE) ? "Just Installed" : "Game installed  " + new TimeSpan(0, 0, DateTimeUtils.GetCurrentUNIXTimestamp() - int.Parse(PlayerPrefsManager.GetString(StatUtils.PREFS_KEY_INSTALLED_FOR_RATE))).Days + " days ago.\n";
+      description = !PlayerPrefsManager.HasKey(StatUtils.PREFS_KEY_INSTALLED_FOR_RATE) ? "Just Installed" : "Game installed  " + new TimeSpan(0, 0, DateTimeUtils.GetCurrentUNIXTimestamp() - int.Parse(PlayerPrefsManager.GetString(StatUtils.PREFS_KEY_INSTALLED_FOR_RATE))).Days + " days ago.\n";
       if (data == null)
       {
-        str1 += "Last 'Rate me' was shown 0 days ago.\n";
-        str1 += "User Choice - None";
+        description += "Last 'Rate me' was shown 0 days ago.\n";
+        description += "User Choice - None";
       }
       else
       {
-        str1 = str1 + "Last 'Rate me' was shown " + new TimeSpan(0, 0, DateTimeUtils.GetCurrentUNIXTimestamp() - data.lastAskDate).Days.ToString() + " days ago.\n";
+        description = description + "Last 'Rate me' was shown " + new TimeSpan(0, 0, DateTimeUtils.GetCurrentUNIXTimestamp() - data.lastAskDate).Days.ToString() + " days ago.\n";
         // Precedence: "never" wins over "already reviewed". A zero ask count means no choice was
         // made yet; anything else is reported as "Later".
-        str1 = str1 + "User Choice - " + (data.never_chosen ? "No, thx" : (data.already_reviewed ? "Rate now" : (data.ask_count == 0 ? "None" : "Later")));
+        description = description + "User Choice - " + (data.never_chosen ? "No, thx" : (data.already_reviewed ? "Rate now" : (data.ask_count == 0 ? "None" : "Later")));
       }
-      popupParameters.description = str1;
+      popupParameters.description = description;
       MonoSingleton<App>.get.ShowPopups(new PopupParameters[1]
       {
         popupParameters
