@@ -90,16 +90,16 @@ public class ReplayViewHelper : BattleViewHelperBase
 		{
 			return 0;
 		}
-		int num = 0;
+		int total = 0;
 		using (Dictionary<T, int>.Enumerator enumerator = LostUnits.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				KeyValuePair<T, int> current = enumerator.Current;
-				num += current.Value;
+				total += current.Value;
 			}
 		}
-		return num;
+		return total;
 	}
 
 	public override void SaveDataBeforeBattleAndStartMusic(BattleMapView battleMapView)
@@ -251,9 +251,9 @@ public class ReplayViewHelper : BattleViewHelperBase
 	public override void InitForBattleBeforeViewInitBase(BattleMapView battleMapView, Dictionary<string, object> mapObjectsWorld, Dictionary<string, object> unitsWorld)
 	{
 		this.ClearAllPlannedData();
-		int num = this._lastAt;
+		int newLastAt = this._lastAt;
 		Dictionary<int, int> dictionary = new Dictionary<int, int>();
-		Dictionary<int, int> dictionary2 = new Dictionary<int, int>();
+		Dictionary<int, int> squadUnits = new Dictionary<int, int>();
 		// The armies are emptied only on the first pass; later passes add onto the counts already
 		// there.
 		if (!this._worldInited)
@@ -273,27 +273,27 @@ public class ReplayViewHelper : BattleViewHelperBase
 		{
 			foreach (KeyValuePair<string, SyncData.DeployAction[]> current in ClassSingleton<LibModel>.get.DeployedUnits)
 			{
-				int num3;
+				int code;
 				// Non numeric keys fail to parse; such entries can still be squad effects, but
 				// never plain unit deploys.
-				bool flag = int.TryParse(current.Key, out num3);
+				bool isNumericKey = int.TryParse(current.Key, out code);
 				SyncData.DeployAction[] value = current.Value;
 				for (int i = 0; i < value.Length; i++)
 				{
 					SyncData.DeployAction deployAction = value[i];
 					if (current.Key == BattleAction.ATTACKER_LIMITS_KEY)
 					{
-						Dictionary<string, object> dictionary3 = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
+						Dictionary<string, object> user = ClassSingleton<LibModel>.get.our_world["user"] as Dictionary<string, object>;
 						if (deployAction.ContainsKey("limits"))
 						{
-							dictionary3["limits"] = deployAction["limits"];
+							user["limits"] = deployAction["limits"];
 							MonoSingleton<UserInfo>.get.uraniumLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "uranium");
 							MonoSingleton<UserInfo>.get.mineralsLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "minerals");
 							MonoSingleton<UserInfo>.get.goldOreLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "gold_ore");
 						}
 						else if (deployAction.ContainsKey("resources"))
 						{
-							dictionary3["resources"] = deployAction["resources"];
+							user["resources"] = deployAction["resources"];
 							MonoSingleton<UserInfo>.get.minerals = ClassSingleton<LibModel>.get.Get("user", "resources", "minerals");
 							MonoSingleton<UserInfo>.get.uranium = ClassSingleton<LibModel>.get.Get("user", "resources", "uranium");
 							MonoSingleton<UserInfo>.get.gold_ore = ClassSingleton<LibModel>.get.Get("user", "resources", "gold_ore");
@@ -323,60 +323,59 @@ public class ReplayViewHelper : BattleViewHelperBase
 					{
 						// On the offset example: with _lastAt 500, actions at 500 or earlier are
 						// skipped and one at 700 moves the new mark to 700.
-						int num4 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "at", 0);
-						if (this._lastAt < num4)
+						int deployAt = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "at", 0);
+						if (this._lastAt < deployAt)
 						{
-							if (num4 > num)
+							if (deployAt > newLastAt)
 							{
-								num = num4;
+								newLastAt = deployAt;
 							}
-							bool flag2 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "this_is_squad", 0) == 1;
-							if (flag2)
+							if ((int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "this_is_squad", 0) == 1)
 							{
 								int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "period", 0);
-								Dictionary<string, object> dictionary4 = DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "badge", null) as Dictionary<string, object>;
+								Dictionary<string, object> badgeData = DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "badge", null) as Dictionary<string, object>;
 								// A squad entry without a badge is skipped and shows no effect.
-								if (dictionary4 == null)
+								if (badgeData == null)
 								{
 									continue;
 								}
 								int valueOrDefault2 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "x", 0);
 								int valueOrDefault3 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "y", 0);
 								SyncData.Badge badge = new SyncData.Badge();
-								object backValue = DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "b", string.Empty);
+								object backValue = DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "b", string.Empty);
 								badge.back = ((backValue != null) ? backValue.ToString() : string.Empty);
-								object decorValue = DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "d", string.Empty);
+								object decorValue = DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "d", string.Empty);
 								badge.decor = ((decorValue != null) ? decorValue.ToString() : string.Empty);
-								object imageValue = DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "i", string.Empty);
+								object imageValue = DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "i", string.Empty);
 								badge.image = ((imageValue != null) ? imageValue.ToString() : string.Empty);
-								badge.back_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "bc", 0);
-								badge.decor_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "dc", 0);
-								badge.image_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(dictionary4, "ic", 0);
+								badge.back_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "bc", 0);
+								badge.decor_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "dc", 0);
+								badge.image_color = (int)DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "ic", 0);
 								// The parsed key is the squad code; it is 0 when the key was not
 								// numeric.
-								battleMapView.AttackerSquadCode = num3;
-								battleMapView.InstantiateSquadDeployEffect(num4, badge, valueOrDefault, new Int2(valueOrDefault2, valueOrDefault3));
+								battleMapView.AttackerSquadCode = code;
+								battleMapView.InstantiateSquadDeployEffect(deployAt, badge, valueOrDefault, new Int2(valueOrDefault2, valueOrDefault3));
 							}
 							else
 							{
 								// A break, not a continue: the first ignored or non numeric entry
 								// ends processing of the rest of this key's list.
-								if (!flag || (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "ignore", 0) == 1)
+								if (!isNumericKey || (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "ignore", 0) == 1)
 								{
 									break;
 								}
-								this.AddDeployData(deployAction, num3, dictionary, dictionary2);
+								this.AddDeployData(deployAction, code, dictionary, squadUnits);
 							}
 						}
 					}
 				}
 			}
 			this.AddUnitsToWorld(unitsWorld, dictionary, "army");
-			this.AddUnitsToWorld(unitsWorld, dictionary2, "squad_army");
+			this.AddUnitsToWorld(unitsWorld, squadUnits, "squad_army");
 		}
 		// Stored only after all keys are read, so the comparison above uses the mark from the
 		// previous pass throughout this one.
-		this._lastAt = num;
+		this._lastAt = newLastAt;
 		this._worldInited = true;
 	}
 
@@ -400,14 +399,14 @@ public class ReplayViewHelper : BattleViewHelperBase
 		{
 			string key = current.Key.ToString();
 			// After the first pass the existing count is reused, e.g. 3 stored plus 2 new gives 5.
-			Dictionary<string, object> dictionary2 = (!this._worldInited) ? new Dictionary<string, object>() : (DictionaryUtils.GetValueOrDefault<string, object>(dictionary, key, null) as Dictionary<string, object>);
-			if (dictionary2 == null)
+			Dictionary<string, object> unitEntry = (!this._worldInited) ? new Dictionary<string, object>() : (DictionaryUtils.GetValueOrDefault<string, object>(dictionary, key, null) as Dictionary<string, object>);
+			if (unitEntry == null)
 			{
-				dictionary2 = new Dictionary<string, object>();
+				unitEntry = new Dictionary<string, object>();
 			}
-			int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(dictionary2, "count", 0);
-			dictionary2["count"] = valueOrDefault + current.Value;
-			dictionary[key] = dictionary2;
+			int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(unitEntry, "count", 0);
+			unitEntry["count"] = valueOrDefault + current.Value;
+			dictionary[key] = unitEntry;
 		}
 	}
 
