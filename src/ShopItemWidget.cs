@@ -155,11 +155,11 @@ public class ShopItemWidget : PureScrollItem
 		_limitReached = (item.BuildingsCount >= item.MaxBuildingsCurrentLevel);
 		_maxLimitReached = (item.BuildingsCount >= item.MaxBuildingsMaxLevel);
 		_insufficientUserLevel = (item.RequiredUserLevel > UserInfo.get.level);
-		bool flag = !LibModel.get.ItemEnabled(item.ItemCode.ToString());
+		bool disabledInLibrary = !LibModel.get.ItemEnabled(item.ItemCode.ToString());
 		// The tile is locked if any single condition holds: disabled in the library, command
 		// center too low, user level too low, either building limit reached, or the item flagged
 		// disabled.
-		IsLocked = (flag || item.RequiredLevel > item.CurrentCommandCenterLevel || _insufficientUserLevel || _limitReached || _maxLimitReached || item.Disabled);
+		IsLocked = (disabledInLibrary || item.RequiredLevel > item.CurrentCommandCenterLevel || _insufficientUserLevel || _limitReached || _maxLimitReached || item.Disabled);
 		TitleNormal.Text = item.ItemName;
 		TitleLocked.Text = item.ItemName;
 		TitleInfo.Text = item.ItemName;
@@ -169,9 +169,9 @@ public class ShopItemWidget : PureScrollItem
 		InfoItemsGroup.Active = false;
 		LockedItemsGroup.Active = false;
 		// Decorations, resource packs and shields get no info button.
-		bool flag2 = item.OpenedShopCategory != ShopCategory.Decorations && item.OpenedShopCategory != ShopCategory.Req && item.OpenedShopCategory != ShopCategory.Shield;
-		InfoButton.Active = flag2;
-		InfoButtonLockedGroup.Active = flag2;
+		bool hasInfoButton = item.OpenedShopCategory != ShopCategory.Decorations && item.OpenedShopCategory != ShopCategory.Req && item.OpenedShopCategory != ShopCategory.Shield;
+		InfoButton.Active = hasInfoButton;
+		InfoButtonLockedGroup.Active = hasInfoButton;
 		AvailableGroup.Active = true;
 		TimerGroup.Active = true;
 		PriceGroup.Active = true;
@@ -181,7 +181,7 @@ public class ShopItemWidget : PureScrollItem
 		CounterBuyResources.Active = false;
 		// Any non-empty sale type turns on the sale layout. "fb" picks one sprite, font and line
 		// colour; every other value picks the Halloween set.
-		bool flag3 = !string.IsNullOrEmpty(DeviceFeatures.SaleType);
+		bool isSale = !string.IsNullOrEmpty(DeviceFeatures.SaleType);
 		if (item.OpenedShopCategory == ShopCategory.Shield)
 		{
 			AvailableGroup.Active = false;
@@ -198,10 +198,10 @@ public class ShopItemWidget : PureScrollItem
 			{
 				BuyGemsGroup.Active = true;
 				GemsAmountBack.Active = true;
-				CounterGemsGroupNotSale.Active = !flag3;
+				CounterGemsGroupNotSale.Active = !isSale;
 				CounterGems.CounterValue = item.ResourceAmount;
-				CounterGemsSaleOldGroup.Active = flag3;
-				if (flag3)
+				CounterGemsSaleOldGroup.Active = isSale;
+				if (isSale)
 				{
 					FormUtility.SetImageFromAtlas(SaleSprite.NormalState.Sprite, (!(DeviceFeatures.SaleType == "fb")) ? "icon_shop_sale_helloween" : "fb_sale_sml");
 					CounterGemsSaleNew.FontStyle = ((!(DeviceFeatures.SaleType == "fb")) ? HalloweenSaleNewPriceFontStyle : FBSaleNewPriceFontStyle);
@@ -237,7 +237,7 @@ public class ShopItemWidget : PureScrollItem
 			GemsAmountBack.Active = false;
 			// Centres the gem group. With a back width of 100 and a sale sprite width of 40, X =
 			// -(100 - 20) / 2 = -40.
-			BuyGemsGroup.Transform.X = (0f - (GemsAmountBack.Transform.Width - ((!flag3) ? 0f : (SaleSprite.Transform.Width / 2f))))  / 2f;
+			BuyGemsGroup.Transform.X = (0f - (GemsAmountBack.Transform.Width - ((!isSale) ? 0f : (SaleSprite.Transform.Width / 2f))))  / 2f;
 			if (item.ItemCost.Type == ResourceType.currency)
 			{
 				CostLocalized.Active = true;
@@ -292,7 +292,7 @@ public class ShopItemWidget : PureScrollItem
 		// Picks the locked-reason text in priority order: library-disabled first, then the item's
 		// disabled flag, then max limit, current limit, user level, and finally command center
 		// level.
-		if (flag)
+		if (disabledInLibrary)
 		{
 			LockedText1.Text = GlobalConstants.ShopStrings.NotAvailable;
 			LockedText2.Text = GlobalConstants.ShopStrings.ItemIsLockedNow;
@@ -387,8 +387,8 @@ public class ShopItemWidget : PureScrollItem
 		{
 			SetResourcesEnough(item.ItemCost.Value, AvailableCostGroup, UnavailableCostGroup, item.ItemCost.Type);
 			// Centres the price group on a red back plus 20 units of padding.
-			float num = 20f + CostRedBack.Transform.Width;
-			PriceGroup.Transform.X = (0f - num) / 2f;
+			float priceWidth = 20f + CostRedBack.Transform.Width;
+			PriceGroup.Transform.X = (0f - priceWidth) / 2f;
 		}
 		ShopButton.Content.ContentString = item.ItemCode.ToString();
 		if (GlobalConstants.ShowShopIcons)
@@ -480,19 +480,19 @@ public class ShopItemWidget : PureScrollItem
 	{
 		if (item != null)
 		{
-			float num;
+			float yAngle;
 			if (EnablePingPongRotation)
 			{
 				// Wrapping the time at 360 causes a jump in the angle each time it wraps.
-				float num2 = UnityEngine.Time.realtimeSinceStartup % 360f;
-				num2 = ((item.OpenedShopCategory != ShopCategory.Shield) ? (num2 * PingPongRotationSpeed) : (num2 * 0.5f));
-				num = Mathf.Sin(num2) * PingPongRotationAngle;
+				float phase = UnityEngine.Time.realtimeSinceStartup % 360f;
+				phase = ((item.OpenedShopCategory != ShopCategory.Shield) ? (phase * PingPongRotationSpeed) : (phase * 0.5f));
+				yAngle = Mathf.Sin(phase) * PingPongRotationAngle;
 			}
 			else
 			{
-				num = UnityEngine.Time.realtimeSinceStartup % 360f * m_iconTurnCacheSpeed;
+				yAngle = UnityEngine.Time.realtimeSinceStartup % 360f * m_iconTurnCacheSpeed;
 			}
-			Quaternion quaternion = Quaternion.Euler(0f, num, 0f);
+			Quaternion quaternion = Quaternion.Euler(0f, yAngle, 0f);
 			IconRoot.transform.localRotation = m_localAngleRotation * quaternion;
 		}
 	}
