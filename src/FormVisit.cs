@@ -66,17 +66,17 @@ public class FormVisit : PureForm
 	public override void UpdateWidgets()
 	{
 		int fromOurWorldNoDry = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "resources", "minerals");
-		int num = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "minerals");
+		int mineralsLimit = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "minerals");
 		int fromOurWorldNoDry1 = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "resources", "uranium");
-		int num1 = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "uranium");
+		int uraniumLimit = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "limits", "uranium");
 		// Values are clamped to 0..limit so the counter never shows more than the storage allows;
 		// the bar gets the raw value with the same range.
-		this.CounterMinerals.CounterValue = Mathf.Clamp(fromOurWorldNoDry, 0, num);
-		this.CounterUranium.CounterValue = Mathf.Clamp(fromOurWorldNoDry1, 0, num1);
+		this.CounterMinerals.CounterValue = Mathf.Clamp(fromOurWorldNoDry, 0, mineralsLimit);
+		this.CounterUranium.CounterValue = Mathf.Clamp(fromOurWorldNoDry1, 0, uraniumLimit);
 		// The limit shows in the short digit format unless the flag for it is turned off.
-		this.CounterMineralsMax.Text = (!this.CounterMineralsMaxToDigitNumber ? num.ToString() : PureTextHelper.ToDigitNumber(num));
-		this.CounterUraniumMax.Text = (!this.CounterUraniumMaxToDigitNumber ? num1.ToString() : PureTextHelper.ToDigitNumber(num1));
-		this.MineralsScale.SetValue(fromOurWorldNoDry, 0f, num);
-		this.UraniumScale.SetValue(fromOurWorldNoDry1, 0f, num1);
+		this.CounterMineralsMax.Text = (!this.CounterMineralsMaxToDigitNumber ? mineralsLimit.ToString() : PureTextHelper.ToDigitNumber(mineralsLimit));
+		this.CounterUraniumMax.Text = (!this.CounterUraniumMaxToDigitNumber ? uraniumLimit.ToString() : PureTextHelper.ToDigitNumber(uraniumLimit));
+		this.MineralsScale.SetValue(fromOurWorldNoDry, 0f, mineralsLimit);
+		this.UraniumScale.SetValue(fromOurWorldNoDry1, 0f, uraniumLimit);
 	}
 }
