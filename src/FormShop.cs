@@ -96,19 +96,19 @@ public class FormShop : PureForm
         foreach (PureWidget category in this.Categories)
         {
             int valueOrDefault = DictionaryUtils.GetValueOrDefault<ShopCategory, int>(this.AvailableItemsPerCategory, (ShopCategory) shopCat, 0);
-            int num = 0;
-            // num tracks the index into NewBuildingsSpriteGroups so the counter label at the same
-            // index is updated; both arrays must line up.
+            int groupIndex = 0;
+            // groupIndex tracks the index into NewBuildingsSpriteGroups so the counter label at the
+            // same index is updated; both arrays must line up.
             foreach (PureWidget shopingGroup in this.NewBuildingsSpriteGroups)
             {
                 if (category.Content.ContentString == shopingGroup.Content.ContentString)
                 {
                     // A zero count hides the badge, though the counter text still becomes "0".
                     shopingGroup.Active = valueOrDefault > 0;
-                    this.NewBuildingsSpriteCounters_[num].Text = valueOrDefault.ToString();
+                    this.NewBuildingsSpriteCounters_[groupIndex].Text = valueOrDefault.ToString();
                     break;
                 }
-                ++num;
+                ++groupIndex;
             }
             category.Enabled = ClassSingleton<LibModel>.get.CategoryEnabled(category.Content.ContentString);
             Color color = this.CategoriesIcons[shopCat].Color;
@@ -156,12 +156,12 @@ public class FormShop : PureForm
             {
                 // The scroll position is only reset when the category changes, so refreshing the
                 // same category keeps the user's place.
-                bool flag = this.currentCategory != shopCategory;
+                bool categoryChanged = this.currentCategory != shopCategory;
                 this.currentCategory = shopCategory;
                 this.TitleText.Text = L10N.GetLocalizedEnumTypeValueShopCategory(this.currentCategory);
                 foreach (ShopItemDetails shopItemDetails in shopItems[shopCategory])
                     shopItemDetails.Disabled = shopItemDetails.DisableAction != null && shopItemDetails.DisableAction(shopItemDetails);
-                if (flag)
+                if (categoryChanged)
                     this.SubCategoryScroll.ResetScrollPosAndBaseItem();
                 this.LoadingText.Active = true;
                 this.SubCategoryScroll.Refresh(new List<IScrollItemData>(Enumerable.Cast<IScrollItemData>(shopItems[shopCategory].ToArray())));
