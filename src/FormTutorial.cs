@@ -223,10 +223,9 @@ public class FormTutorial : FormWithParams
 			{
 				this.AvatarSprite.NormalState.Sprite.HFlip();
 			}
-			string str1 = string.Concat(str, this.Avatar.ToString());
-			string str2 = str1;
-			this.NPCEffect.IconEffect.Icon.ResourceUri = str1;
-			this.AvatarSprite.ResourceUri = str2;
+			string avatarUri = string.Concat(str, this.Avatar.ToString());
+			this.NPCEffect.IconEffect.Icon.ResourceUri = avatarUri;
+			this.AvatarSprite.ResourceUri = avatarUri;
 			this.AvatarSprite.Active = true;
 			this.NPCEffect.gameObject.SetActive(true);
 			// Sound plays only when the form is already visible; OnEnable plays it when the form
