@@ -27,22 +27,22 @@ public class FormDebugFormatTable : PureForm
 
 	void EnableClicked_PureMessage(object sender)
 	{
-		bool flag = (sender as PureCheckBox).IsChecked;
+		bool isChecked = (sender as PureCheckBox).IsChecked;
 
 		foreach (var obj in sprites)
 		{
 			// Switching the box applies or clears the table on every label already created.
-			obj.Sprite.NormalState.SpriteFont.fontFormatTable = flag ? FormatTable : null;
+			obj.Sprite.NormalState.SpriteFont.fontFormatTable = isChecked ? FormatTable : null;
 		}
 	}
 
 	void AnimateClicked_PureMessage(object sender)
 	{
-		bool flag = (sender as PureCheckBox).IsChecked;
+		bool isChecked = (sender as PureCheckBox).IsChecked;
 
 		foreach (var obj in sprites)
 		{
-			obj.UseAnimation(flag);
+			obj.UseAnimation(isChecked);
 		}
 	}
 
