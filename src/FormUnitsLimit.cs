@@ -201,8 +201,8 @@ public class FormUnitsLimit : PureForm
 		base.UpdateWidgets();
 		// Counters show "built/limit", e.g. "12/40"; UnitsBuilt and MaxEnergy must be set by the
 		// caller before this runs.
-		int num = ClassSingleton<LibModel>.get.Get("user", "limits", "units");
-		this.UnitsLimitCounter.Text = string.Format("{0}/{1}", this.UnitsBuilt, num);
+		int unitsLimit = ClassSingleton<LibModel>.get.Get("user", "limits", "units");
+		this.UnitsLimitCounter.Text = string.Format("{0}/{1}", this.UnitsBuilt, unitsLimit);
 		this.ShipEnegryCounter.Text = string.Format("{0}/{1}", MonoSingleton<UserInfo>.get.energy, this.MaxEnergy);
 	}
 
