@@ -38,8 +38,8 @@ public class ActionsQueueTimer : MonoSingleton<ActionsQueueTimer>
 		{
 			// Time left on the running timer; a shorter or equal request than what remains is
 			// ignored, so ResetTimer only ever extends the deadline.
-			float num = _waitTime + _lastTimer - Time.realtimeSinceStartup;
-			if (num >= seconds)
+			float timeLeft = _waitTime + _lastTimer - Time.realtimeSinceStartup;
+			if (timeLeft >= seconds)
 			{
 				return;
 			}
