@@ -46,26 +46,26 @@ public class BubblesRotationForm : MonoBehaviour
 		vector.y = 0f;
 		vector.Normalize();
 		vector *= zoom_scale[width - 1];
-		Vector3 vector2 = obj_transform.position;
-		vector2.y = 0f;
-		Vector3 vector3 = GameCamera.get.viewControl.mainCamera.WorldToScreenPoint(vector2 + vector);
-		vector3.y -= finalOffsetY / PureCamera.Instance.AspectDPI;
+		Vector3 groundPosition = obj_transform.position;
+		groundPosition.y = 0f;
+		Vector3 screenPoint = GameCamera.get.viewControl.mainCamera.WorldToScreenPoint(groundPosition + vector);
+		screenPoint.y -= finalOffsetY / PureCamera.Instance.AspectDPI;
 		// A point behind the camera is parked far off screen.
-		if (vector3.z < 0f)
+		if (screenPoint.z < 0f)
 		{
-			vector3.x = -10000f;
-			vector3.y = -10000f;
+			screenPoint.x = -10000f;
+			screenPoint.y = -10000f;
 		}
-		else if (vector3.y < 0f)
+		else if (screenPoint.y < 0f)
 		{
 			vector *= -1f;
-			vector3 = GameCamera.get.viewControl.mainCamera.WorldToScreenPoint(vector2 + vector);
+			screenPoint = GameCamera.get.viewControl.mainCamera.WorldToScreenPoint(groundPosition + vector);
 		}
 		Obj.transform.localScale = _initialScale * finalScaleAmp;
 		// Screen pixels are converted to widget coordinates centred on the screen, with Y pointing
 		// up.
-		Obj.Transform.X = (vector3.x - PureCamera.Instance.ScreenWidth / 2f) * PureCamera.Instance.AspectDPI;
-		Obj.Transform.Y = (PureCamera.Instance.ScreenHeight / 2f - vector3.y) * PureCamera.Instance.AspectDPI;
+		Obj.Transform.X = (screenPoint.x - PureCamera.Instance.ScreenWidth / 2f) * PureCamera.Instance.AspectDPI;
+		Obj.Transform.Y = (PureCamera.Instance.ScreenHeight / 2f - screenPoint.y) * PureCamera.Instance.AspectDPI;
 		Obj.Transform.UpdateTransform();
 	}
 }
