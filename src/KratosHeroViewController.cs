@@ -82,26 +82,26 @@ public class KratosHeroViewController : DefenceBuildingEffectControllerBase
 	{
 		TryInit();
 		float deltaTime = Time.deltaTime;
-		float num = m_currentShieldValue;
+		float shieldValue = m_currentShieldValue;
 		if (m_wrathStateEnable)
 		{
 			// The shield value moves toward 1 in wrath and toward 0 otherwise. Example: at speed
 			// 0.5 a full change takes 2 s.
-			num += deltaTime * ShildScaleSpeedInSecond;
-			if (num > 1f)
+			shieldValue += deltaTime * ShildScaleSpeedInSecond;
+			if (shieldValue > 1f)
 			{
-				num = 1f;
+				shieldValue = 1f;
 			}
 		}
 		else
 		{
-			num -= deltaTime * ShildScaleSpeedInSecond;
-			if (num < 0f)
+			shieldValue -= deltaTime * ShildScaleSpeedInSecond;
+			if (shieldValue < 0f)
 			{
-				num = 0f;
+				shieldValue = 0f;
 			}
 		}
-		SetEffectValue(num);
+		SetEffectValue(shieldValue);
 		if (m_effectObjectEnable)
 		{
 			// The halo is turned to face the camera each frame while shown.
@@ -126,13 +126,13 @@ public class KratosHeroViewController : DefenceBuildingEffectControllerBase
 			}
 			if (m_effectObjectEnable)
 			{
-				float num = LocalShieldScaleCurveX.Evaluate(in_value);
-				Vector3 localScale = new Vector3(num, 1f, LocalShieldScaleCurveZ.Evaluate(in_value));
+				float scaleX = LocalShieldScaleCurveX.Evaluate(in_value);
+				Vector3 localScale = new Vector3(scaleX, 1f, LocalShieldScaleCurveZ.Evaluate(in_value));
 				m_armShieldTransformLeft.localScale = localScale;
 				m_armShieldTransformRight.localScale = localScale;
 				Color color = HeroSkinWrathRimColor;
 				// The halo's alpha follows the X scale curve, not the raw value.
-				color.a = num;
+				color.a = scaleX;
 				m_OreolShieldMat.SetColor(m_tintColorShaderPropID, color);
 			}
 		}
