@@ -18,8 +18,8 @@ public class AirStrikePerk : Perk
 	{
 		// A strike fires only on the exact tick stored in TimePairCoords. A tick that is never
 		// passed exactly is skipped. With Rnd null the list stays empty, so nothing ever fires.
-		int num = this.TimePairCoords.FindIndex((AtCoordPair c) => c.At == time);
-		if (this.Rnd != null && num != -1)
+		int strikeIndex = this.TimePairCoords.FindIndex((AtCoordPair c) => c.At == time);
+		if (this.Rnd != null && strikeIndex != -1)
 		{
 			foreach (MapObject obj in this.BuildingsTargets.Values)
 			{
@@ -32,7 +32,7 @@ public class AirStrikePerk : Perk
 				{
 					continue;
 				}
-				if (obj.CoordIsInsideObject(this.TimePairCoords[num].Coord, true))
+				if (obj.CoordIsInsideObject(this.TimePairCoords[strikeIndex].Coord, true))
 				{
 					this.Target = obj;
 					break;
@@ -40,15 +40,15 @@ public class AirStrikePerk : Perk
 			}
 			// Adding _strikeNumber gives every strike its own unit index, which keeps their
 			// effects apart.
-			base.AttackCurrentTarget(time, this.UnitIndex + this._strikeNumber, this.TimePairCoords[num].Coord);
+			base.AttackCurrentTarget(time, this.UnitIndex + this._strikeNumber, this.TimePairCoords[strikeIndex].Coord);
 			this.Target = null;
 			if (ConfigConstants.splash_air_strike == 1 && this.SplashRadius > 0)
 			{
-				base.DealSplashDamageForDefenders(time, this.TimePairCoords[num].Coord);
+				base.DealSplashDamageForDefenders(time, this.TimePairCoords[strikeIndex].Coord);
 			}
 			else
 			{
-				base.AttackDefendersAtPosition(time, this.TimePairCoords[num].Coord);
+				base.AttackDefendersAtPosition(time, this.TimePairCoords[strikeIndex].Coord);
 			}
 			this._strikeNumber++;
 			this.Target = null;
@@ -59,14 +59,14 @@ public class AirStrikePerk : Perk
 	{
 		if (this.Rnd != null)
 		{
-			// Next's upper bound is exclusive. With RandomRadius 5, num is 2 and num2 is 1, so
+			// Next's upper bound is exclusive. With RandomRadius 5, halfRadius is 2 and radiusRemainder is 1, so
 			// offsets run from -2 to 2 (5 values). With RandomRadius 4 they run from -2 to 1.
-			int num = this.RandomRadius / 2;
-			int num2 = this.RandomRadius % 2;
+			int halfRadius = this.RandomRadius / 2;
+			int radiusRemainder = this.RandomRadius % 2;
 			for (int i = 0; i < this.AttacksBeforeDie; i++)
 			{
-				int x = this.Rnd.Next(-num, num + num2);
-				int y = this.Rnd.Next(-num, num + num2);
+				int x = this.Rnd.Next(-halfRadius, halfRadius + radiusRemainder);
+				int y = this.Rnd.Next(-halfRadius, halfRadius + radiusRemainder);
 				Int2 coord = new Int2(this.Position.x + x, this.Position.y + y);
 				// Strikes are spaced AttackSpeed apart after activation. For example, LastActionAt
 				// 1000, ActivationTime 500 and AttackSpeed 200 give 1700, 1900, 2100.
