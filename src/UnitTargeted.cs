@@ -162,10 +162,10 @@ public class UnitTargeted : Unit
 	{
 		// Starts at int.MaxValue so the first candidate always counts as closer; each call passes
 		// the running minimum on.
-		int num = 2147483647;
-		num = base.SetMinDistanceTarget(num, this.UnitsTargets);
-		num = base.SetMinDistanceTarget(num, this.SquadUnitsTargets);
-		num = base.SetMinDistanceTargetLIST(num, this.AttackerHeroes);
+		int minDistance = 2147483647;
+		minDistance = base.SetMinDistanceTarget(minDistance, this.UnitsTargets);
+		minDistance = base.SetMinDistanceTarget(minDistance, this.SquadUnitsTargets);
+		minDistance = base.SetMinDistanceTargetLIST(minDistance, this.AttackerHeroes);
 	}
 
 	/// <summary>
@@ -229,16 +229,16 @@ public class UnitTargeted : Unit
 				UnitPath pathMap = UnitPath.GetPathMap(100000);
 				for (int i = 0; i < 8; i++)
 				{
-					int num = this.Position.x + PathFinderFixed.Directions[i, 0];
-					int num2 = this.Position.y + PathFinderFixed.Directions[i, 1];
-					int i2 = num - pathMap.MapOffset;
-					int j = num2 - pathMap.MapOffset;
+					int neighbourX = this.Position.x + PathFinderFixed.Directions[i, 0];
+					int neighbourY = this.Position.y + PathFinderFixed.Directions[i, 1];
+					int i2 = neighbourX - pathMap.MapOffset;
+					int j = neighbourY - pathMap.MapOffset;
 					if (!pathMap.OutBoundsForOriginalMap(i2, j))
 					{
 						MapObjectType mapObjectType = pathMap.OriginalMap[i2, j];
 						if (UnitPath.WalkableType(mapObjectType) || mapObjectType == MapObjectType.Wall)
 						{
-							this._nextPoint = new Int2(num, num2);
+							this._nextPoint = new Int2(neighbourX, neighbourY);
 							return this._nextPoint;
 						}
 					}
