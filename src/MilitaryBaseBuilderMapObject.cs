@@ -176,10 +176,10 @@ public class MilitaryBaseBuilderMapObject : BuilderMapObject
 	/// </summary>
 	private bool Full()
 	{
-		int num = ClassSingleton<LibModel>.get.Get("map", this.ObjectId.ToString(), "factory_id");
-		int num2 = ClassSingleton<LibModel>.get.Get("map", num.ToString(), "limit");
-		int num3 = ClassSingleton<LibModel>.get.Get("factory_units", num.ToString(), "total");
-		return num3 >= num2;
+		int factoryId = ClassSingleton<LibModel>.get.Get("map", this.ObjectId.ToString(), "factory_id");
+		int unitLimit = ClassSingleton<LibModel>.get.Get("map", factoryId.ToString(), "limit");
+		int unitTotal = ClassSingleton<LibModel>.get.Get("factory_units", factoryId.ToString(), "total");
+		return unitTotal >= unitLimit;
 	}
 
 	public void UpdateAllUnitsCoords()
@@ -201,22 +201,22 @@ public class MilitaryBaseBuilderMapObject : BuilderMapObject
 
 	protected override Vector3 GetUpgradeBubblePosition()
 	{
-		float num = this.Width;
-		float num2 = this.Height;
+		float width = this.Width;
+		float height = this.Height;
 		float z = 0f;
 		if (this.GameObject != null)
 		{
 			SpaceportHeight component = this.GameObject.GetComponent<SpaceportHeight>();
 			if (component != null)
 			{
-				num2 = component.Height;
+				height = component.Height;
 				z = component.OffsetY;
 			}
 		}
-		// The bubble is centred over the width; a SpaceportHeight component changes num2 and z,
+		// The bubble is centred over the width; a SpaceportHeight component changes height and z,
 		// but neither is used in the position.
 		Vector3 fixedPosition = MapObject.GetFixedPosition(this.Position, this.Width, this.Height);
-		fixedPosition.x += num / 2f - 0.5f;
+		fixedPosition.x += width / 2f - 0.5f;
 		fixedPosition.y = MapObject.UPGRADE_BUBBLE_HEIGHT;
 		fixedPosition.z += this.BubbleOffset.z;
 		return fixedPosition;
