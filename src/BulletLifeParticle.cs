@@ -97,9 +97,9 @@ public class BulletLifeParticle : MonoBehaviour
 			return;
 		}
 		long serverTime = MonoSingleton<SyncQueue>.get.serverTime;
-		long num = serverTime + in_delay;
+		long createAt = serverTime + in_delay;
 		BulletInfo bulletInfo = new BulletInfo();
-		bulletInfo._createAt = num;
+		bulletInfo._createAt = createAt;
 		bulletInfo._at = in_at;
 		bulletInfo._currentPosition = in_currentPosition;
 		bulletInfo._shotTransform = in_shotTransform;
@@ -107,9 +107,9 @@ public class BulletLifeParticle : MonoBehaviour
 		bulletInfo._targetTransform = in_targetTransform;
 		// The flight time is shortened by the speed coefficient. For example, a 1000 flight with a
 		// coefficient of 0.2 becomes 800, counted from the creation time.
-		long num2 = (long)((bulletInfo._at - bulletInfo._createAt) * Mathf.Clamp01(1f - m_bulletSpeedMul));
-		bulletInfo.bulletLifeTime = num2;
-		bulletInfo._at = bulletInfo._createAt + num2;
+		long lifeTime = (long)((bulletInfo._at - bulletInfo._createAt) * Mathf.Clamp01(1f - m_bulletSpeedMul));
+		bulletInfo.bulletLifeTime = lifeTime;
+		bulletInfo._at = bulletInfo._createAt + lifeTime;
 		// Delayed bullets wait in a queue; the others start at once.
 		if (in_delay > 0)
 		{
@@ -146,11 +146,11 @@ public class BulletLifeParticle : MonoBehaviour
 	private void UpdateParticleByInfo(BulletInfo in_bulletInfo)
 	{
 		long serverTime = MonoSingleton<SyncQueue>.get.serverTime;
-		long num = in_bulletInfo._at - in_bulletInfo._createAt;
-		long num2 = serverTime - in_bulletInfo._createAt;
+		long flightTime = in_bulletInfo._at - in_bulletInfo._createAt;
+		long elapsedTime = serverTime - in_bulletInfo._createAt;
 		// The progress runs from 0 at creation to 1 at the hit time. A flight time of 0 divides by
 		// zero.
-		float t = num2 / (float)num;
+		float t = elapsedTime / (float)flightTime;
 		in_bulletInfo.particle.position = Vector3.Lerp(in_bulletInfo._currentPosition, in_bulletInfo._destination, t);
 		float angle;
 		Vector3 axis;
