@@ -91,24 +91,24 @@ public class LaserShotEffectController : DefenceBuildingEffectControllerBase
 		{
 			return;
 		}
-		float num = Time.deltaTime;
+		float deltaTime = Time.deltaTime;
 		// While targeting, time runs at AnimationSpeedMulOnTargeting times normal.
-		m_currentAttackTime += ((!is_targetingNow) ? num : (num * m_propHolder.AnimationSpeedMulOnTargeting));
+		m_currentAttackTime += ((!is_targetingNow) ? deltaTime : (deltaTime * m_propHolder.AnimationSpeedMulOnTargeting));
 		if (m_currentAttackTime > m_propHolder.AttackTimeInterval)
 		{
 			m_currentAttackTime -= m_propHolder.AttackTimeInterval;
 		}
 		// Curve time is counted from the delay point and wrapped into the interval. Example:
 		// interval 1, delay 0.3, attack time 0.1 gives 0.8.
-		float num2 = m_currentAttackTime - m_propHolder.EffectAnimationDelayFromStartAttack;
-		if (num2 < 0f)
+		float curveTime = m_currentAttackTime - m_propHolder.EffectAnimationDelayFromStartAttack;
+		if (curveTime < 0f)
 		{
-			num2 += m_propHolder.AttackTimeInterval;
+			curveTime += m_propHolder.AttackTimeInterval;
 		}
 		if (m_effectState == LASER_TOWER_ATTACK_STATE_ENUM.WAIT_FOR_FIRST_ATTACK && m_currentAttackTime >= m_propHolder.EffectAnimationDelayFromStartAttack)
 		{
 			m_effectState = LASER_TOWER_ATTACK_STATE_ENUM.ATTACK;
-			num2 = 0f;
+			curveTime = 0f;
 			m_laserEffectTransform.SetActive(true);
 		}
 		// After continuous attack ends, the current shot plays until the timer passes the delay
@@ -127,7 +127,7 @@ public class LaserShotEffectController : DefenceBuildingEffectControllerBase
 		}
 		if (m_effectState == LASER_TOWER_ATTACK_STATE_ENUM.ATTACK || m_effectState == LASER_TOWER_ATTACK_STATE_ENUM.PLAY_ATTACK_TO_END)
 		{
-			SetAnimationValue(num2);
+			SetAnimationValue(curveTime);
 			TransformHelper.RotateLaserGroupBillboard(m_laserRayTransform, m_cameraTransform);
 			TransformHelper.RotateBillboard(m_transformHolder.GlowGroupTransform, m_cameraTransform);
 		}
