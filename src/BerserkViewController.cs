@@ -69,23 +69,23 @@ public class BerserkViewController : EffectsControllerBase
 				return;
 			}
 			// The target scale is 1 when turning on and 0 when turning off.
-			float num = (!m_targetStateIsTurnOn) ? 0f : 1f;
+			float targetScale = (!m_targetStateIsTurnOn) ? 0f : 1f;
 			if (m_scaleTimeLeft > 0f)
 			{
 				// In GUI mode, unscaled time keeps the blade moving while the game is paused or
 				// time scale is 0.
-				float num2 = ((!m_forGUIMode) ? Time.deltaTime : Time.unscaledDeltaTime);
-				m_scaleTimeLeft -= num2;
+				float dt = ((!m_forGUIMode) ? Time.deltaTime : Time.unscaledDeltaTime);
+				m_scaleTimeLeft -= dt;
 				// The fraction goes from 1 down to 0, so the scale runs from the start scale to
 				// the target. For example, with a length of 0.2 and 0.05 left, the scale is a
 				// quarter of the way back from the target toward the start. A length of 0 never
 				// reaches this branch, because the time left would also be 0.
-				SetScale(Mathf.Lerp(num, m_startBladeScale, m_scaleTimeLeft / m_bladeScaleTimeLenght));
+				SetScale(Mathf.Lerp(targetScale, m_startBladeScale, m_scaleTimeLeft / m_bladeScaleTimeLenght));
 			}
 			else
 			{
 				m_scaleDone = true;
-				SetScale(num);
+				SetScale(targetScale);
 			}
 		}
 
@@ -180,8 +180,8 @@ public class BerserkViewController : EffectsControllerBase
 		// state, so the trace stays in step with the body.
 		if (m_attackAnimationIndex >= 0)
 		{
-			float num = m_attackStateList[m_attackAnimationIndex].time;
-			TraceAttackObj[m_attackAnimationIndex].SampleAnimation(PropHolder.TraceAttackClip[m_attackAnimationIndex], num);
+			float stateTime = m_attackStateList[m_attackAnimationIndex].time;
+			TraceAttackObj[m_attackAnimationIndex].SampleAnimation(PropHolder.TraceAttackClip[m_attackAnimationIndex], stateTime);
 		}
 	}
 
