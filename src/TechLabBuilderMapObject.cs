@@ -40,20 +40,20 @@ public class TechLabBuilderMapObject : BuilderMapObject
 	/// </summary>
 	public StatueItemData GetCurrentStatue()
 	{
-		int num;
+		int statueCode;
 		if (MonoSingleton<App>.Get.AppState == AppState.Visit)
 		{
-			num = ClassSingleton<LibModel>.Get.GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), "statue");
+			statueCode = ClassSingleton<LibModel>.Get.GetFromVisitWorldNoDry("map", this.ObjectId.ToString(), "statue");
 		}
 		else if (MonoSingleton<App>.Get.BattleOrReplay())
 		{
-			num = ClassSingleton<LibModel>.Get.GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), "statue");
+			statueCode = ClassSingleton<LibModel>.Get.GetFromOpponentWorldNoDry("map", this.ObjectId.ToString(), "statue");
 		}
 		else
 		{
-			num = ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "statue");
+			statueCode = ClassSingleton<LibModel>.Get.Get("map", this.ObjectId.ToString(), "statue");
 		}
-		StatueItemData statueDataByCode = AllStatues.GetStatueDataByCode(num, null);
+		StatueItemData statueDataByCode = AllStatues.GetStatueDataByCode(statueCode, null);
 		int buffCode = this.GetBuffCode();
 		int buffValue = this.GetBuffValue();
 		// Buff texts are only filled in when the buff code resolves to a config item; otherwise
