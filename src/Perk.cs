@@ -26,8 +26,8 @@ public class Perk : Unit
 
 	protected virtual void InstantiateAttackEffectPerk()
 	{
-		int num = this.Code + GlobalConstants.PerkEffectCodeOffset;
-		ObjectsPool.instance.request_effect_instantiation(num.ToString(), "1", this.Position.ToVector3_XZ(), Quaternion.identity, this.UnitIndex, null, string.Format("{0}.{1}", this.ClassId, "activation"), 0f);
+		int effectCode = this.Code + GlobalConstants.PerkEffectCodeOffset;
+		ObjectsPool.instance.request_effect_instantiation(effectCode.ToString(), "1", this.Position.ToVector3_XZ(), Quaternion.identity, this.UnitIndex, null, string.Format("{0}.{1}", this.ClassId, "activation"), 0f);
 	}
 
 	/// <summary>
@@ -38,12 +38,12 @@ public class Perk : Unit
 	{
 		this._affectedPositions.Clear();
 		this._affectedPositions.Add(new Int2(this.Position));
-		int num = this.SplashRadius * this.SplashRadius;
+		int radiusSquared = this.SplashRadius * this.SplashRadius;
 		for (int i = -this.SplashRadius; i <= this.SplashRadius; i++)
 		{
 			for (int j = -this.SplashRadius; j <= this.SplashRadius; j++)
 			{
-				if (square || i * i + j * j <= num)
+				if (square || i * i + j * j <= radiusSquared)
 				{
 					this._affectedPositions.Add(new Int2(this.Position.x + i, this.Position.y + j));
 				}
