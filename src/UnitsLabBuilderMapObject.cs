@@ -178,11 +178,11 @@ public class UnitsLabBuilderMapObject : BuilderMapObject
 		}
 		// A lab that is not upgraded renders as its UpgradeTo code, falling back to its own code
 		// when that is 0.
-		int num = (int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "UpgradeTo", 0);
-		if (num == 0)
+		int upgradeTo = (int)DictionaryUtils.GetValueOrDefault<string, object>(this.Properties, "UpgradeTo", 0);
+		if (upgradeTo == 0)
 		{
 			return this.Code;
 		}
-		return num;
+		return upgradeTo;
 	}
 }
