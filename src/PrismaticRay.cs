@@ -265,9 +265,9 @@ public class PrismaticRay : TowerWithLimitedShots
 			MapObject mapObject = this.Target;
 			// Hits up to MaxTargets targets from the front of the list; with MaxTargets 0, nothing
 			// is hit.
-			int num = Math.Min(this.Targets.Count, this.MaxTargets);
+			int targetCount = Math.Min(this.Targets.Count, this.MaxTargets);
 			HashSet<MapObject> hashSet = new HashSet<MapObject>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < targetCount; i++)
 			{
 				// DealDamage may shrink Targets while looping, so the index is checked again.
 				if (this.Targets.Count <= i)
