@@ -39,18 +39,18 @@ public class Maverick : Unit
 	{
 		// Wall status is read before moving, so leaving a wall can be told apart from never having
 		// been on one.
-		bool flag = false;
+		bool wasOnWall = false;
 		UnitPath pathMap = UnitPath.GetPathMap(this.Code);
 		if (pathMap != null)
 		{
-			flag = pathMap.IsPositionOfType(this.Position, MapObjectType.Wall);
+			wasOnWall = pathMap.IsPositionOfType(this.Position, MapObjectType.Wall);
 		}
 		base.MoveToNextPoint(time);
 		if (pathMap != null && !pathMap.IsPositionOfType(this.Position, MapObjectType.Wall))
 		{
 			this._aboveWall = false;
 			// The animation restarts only when the unit drops from a wall to the ground.
-			if (flag)
+			if (wasOnWall)
 			{
 				this.RestartAnimation();
 			}
