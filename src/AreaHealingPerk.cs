@@ -34,12 +34,12 @@ public class AreaHealingPerk : FriendlySplashPerk
 				for (int i = 0; i < this._targetsCoords[coord].Count; i++)
 				{
 					MapObject mapObject = this._targetsCoords[coord][i];
-					int num = this._splashCoords[coord];
+					int amount = this._splashCoords[coord];
 					if (favouriteTarget == mapObject.GetObjectType())
 					{
 						// A unit of the favourite type gets the base amount multiplied by
 						// PreferedTargetDamageMod.
-						num *= this.PreferedTargetDamageMod;
+						amount *= this.PreferedTargetDamageMod;
 					}
 					// Objects without a DamagePoint still take the amount. Only the visual effect
 					// is skipped.
@@ -49,7 +49,7 @@ public class AreaHealingPerk : FriendlySplashPerk
 						base.Target = mapObject;
 						base.InstantiateDamageEffect(mapObject.DamagePoint.position, mapObject.Width, unitIndex, mapObject.DamagePoint, 0f);
 					}
-					(mapObject as BattleMapObject).ReceiveDamage(num, time, true, this.Code, this.IsItAttacker());
+					(mapObject as BattleMapObject).ReceiveDamage(amount, time, true, this.Code, this.IsItAttacker());
 				}
 			}
 		}
