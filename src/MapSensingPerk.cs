@@ -9,7 +9,7 @@ public class MapSensingPerk : Perk
 			// Circular area: false means only cells within SplashRadius by Euclidean distance
 			// count.
 			this.FillAffectedPositions(false);
-			int num = 0;
+			int revealedBombCount = 0;
 			System.Collections.Generic.List<MapObject> list = new System.Collections.Generic.List<MapObject>();
 			foreach (System.Collections.Generic.KeyValuePair<int, MapObject> keyValuePair in this.BuildingsTargets)
 			{
@@ -49,7 +49,7 @@ public class MapSensingPerk : Perk
 						// defaults.
 						keyValuePair.Value.SetState(new DeactivatedState(keyValuePair.Value, long.MinValue, long.MinValue), false);
 						list.Add(keyValuePair.Value);
-						num++;
+						revealedBombCount++;
 					}
 				}
 			}
