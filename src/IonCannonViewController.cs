@@ -173,8 +173,7 @@ public class IonCannonViewController : DefenceBuildingEffectControllerBase
 	private void SetupBulletParticle(Vector3 in_position)
 	{
 		ParticleSystem particleSystem = ParticleObjL.particleSystem;
-		float num = Vector3.Distance(ParticleObjL.transform.position, in_position);
-		float startLifetime = num / particleSystem.startSpeed;
+		float startLifetime = Vector3.Distance(ParticleObjL.transform.position, in_position) / particleSystem.startSpeed;
 		particleSystem.startLifetime = startLifetime;
 		ParticleObjR.particleSystem.startLifetime = startLifetime;
 	}
