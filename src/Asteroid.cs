@@ -163,11 +163,11 @@ public class Asteroid : BuilderMapObject
 	public ActionBase GetAsteroidOnClickAction()
 	{
 		this.InitGuiParamsAction();
-		string valueOrDefault = DictionaryUtils.GetValueOrDefault<string, object>(this._guiParamsAction.Parameters, "on_click", string.Empty).ToString();
-		if (string.IsNullOrEmpty(valueOrDefault))
+		string onClick = DictionaryUtils.GetValueOrDefault<string, object>(this._guiParamsAction.Parameters, "on_click", string.Empty).ToString();
+		if (string.IsNullOrEmpty(onClick))
 		{
 			return null;
 		}
-		return new BasicAction(base.Code, this.ObjectId, this.State, this._guiParamsAction.Parameters, valueOrDefault);
+		return new BasicAction(base.Code, this.ObjectId, this.State, this._guiParamsAction.Parameters, onClick);
 	}
 }

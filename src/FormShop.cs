@@ -95,7 +95,7 @@ public class FormShop : PureForm
             categoryTitle.Text = L10N.GetLocalizedEnumTypeValueShopCategory(categoryTitle.Content.ContentString);
         foreach (PureWidget category in this.Categories)
         {
-            int valueOrDefault = DictionaryUtils.GetValueOrDefault<ShopCategory, int>(this.AvailableItemsPerCategory, (ShopCategory) shopCat, 0);
+            int availableItems = DictionaryUtils.GetValueOrDefault<ShopCategory, int>(this.AvailableItemsPerCategory, (ShopCategory) shopCat, 0);
             int groupIndex = 0;
             // groupIndex tracks the index into NewBuildingsSpriteGroups so the counter label at the
             // same index is updated; both arrays must line up.
@@ -104,8 +104,8 @@ public class FormShop : PureForm
                 if (category.Content.ContentString == shopingGroup.Content.ContentString)
                 {
                     // A zero count hides the badge, though the counter text still becomes "0".
-                    shopingGroup.Active = valueOrDefault > 0;
-                    this.NewBuildingsSpriteCounters_[groupIndex].Text = valueOrDefault.ToString();
+                    shopingGroup.Active = availableItems > 0;
+                    this.NewBuildingsSpriteCounters_[groupIndex].Text = availableItems.ToString();
                     break;
                 }
                 ++groupIndex;

@@ -121,14 +121,14 @@ public class ReplayViewHelper : BattleViewHelperBase
 	/// </summary>
 	private void AddDeployData(SyncData.DeployAction action, int unitCode, Dictionary<int, int> units, Dictionary<int, int> squadUnits)
 	{
-		int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "at", 0);
-		int valueOrDefault2 = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "x", 0);
-		int valueOrDefault3 = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "y", 0);
+		int at = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "at", 0);
+		int x = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "x", 0);
+		int y = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "y", 0);
 		bool isSquadUnit = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "squad", 0) == 1;
 		bool isHero = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "hero", 0) == 1;
-		int valueOrDefault4 = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "hero_id", 0);
-		int valueOrDefault5 = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "perk_unit_code", 0);
-		int valueOrDefault6 = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "target_id", 0);
+		int heroId = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "hero_id", 0);
+		int perkUnitCode = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "perk_unit_code", 0);
+		int targetId = (int)DictionaryUtils.GetValueOrDefault<string, object>(action, "target_id", 0);
 		if (!isHero)
 		{
 			Dictionary<int, int> dictionary = isSquadUnit ? squadUnits : units;
@@ -138,7 +138,7 @@ public class ReplayViewHelper : BattleViewHelperBase
 			}
 			dictionary[unitCode]++;
 		}
-		this._deployData.Add(new ReplayViewHelper.DeployData(unitCode, valueOrDefault, new Int2(valueOrDefault2, valueOrDefault3), isHero, valueOrDefault4, valueOrDefault5, valueOrDefault6, isSquadUnit));
+		this._deployData.Add(new ReplayViewHelper.DeployData(unitCode, at, new Int2(x, y), isHero, heroId, perkUnitCode, targetId, isSquadUnit));
 	}
 
 	/// <summary>
@@ -157,10 +157,10 @@ public class ReplayViewHelper : BattleViewHelperBase
 			else
 			{
 				SortedDictionary<int, List<MapObject>> dictionary = (!this._deployData[i].SquadUnit) ? battleMapView.Units : battleMapView.SquadUnits;
-				List<MapObject> valueOrDefault = DictionaryUtils.GetValueOrDefault<int, List<MapObject>>(dictionary, this._deployData[i].Code, null);
-				if (valueOrDefault != null)
+				List<MapObject> unitsOfCode = DictionaryUtils.GetValueOrDefault<int, List<MapObject>>(dictionary, this._deployData[i].Code, null);
+				if (unitsOfCode != null)
 				{
-					MapObject mapObject = valueOrDefault.Find(delegate(MapObject u)
+					MapObject mapObject = unitsOfCode.Find(delegate(MapObject u)
 					{
 						Unit unit;
 						return (unit = (u as Unit)) != null && !unit.DeployScheduled;
@@ -332,15 +332,15 @@ public class ReplayViewHelper : BattleViewHelperBase
 							}
 							if ((int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "this_is_squad", 0) == 1)
 							{
-								int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "period", 0);
+								int period = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "period", 0);
 								Dictionary<string, object> badgeData = DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "badge", null) as Dictionary<string, object>;
 								// A squad entry without a badge is skipped and shows no effect.
 								if (badgeData == null)
 								{
 									continue;
 								}
-								int valueOrDefault2 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "x", 0);
-								int valueOrDefault3 = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "y", 0);
+								int x = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "x", 0);
+								int y = (int)DictionaryUtils.GetValueOrDefault<string, object>(deployAction, "y", 0);
 								SyncData.Badge badge = new SyncData.Badge();
 								object backValue = DictionaryUtils.GetValueOrDefault<string, object>(badgeData, "b", string.Empty);
 								badge.back = ((backValue != null) ? backValue.ToString() : string.Empty);
@@ -354,7 +354,7 @@ public class ReplayViewHelper : BattleViewHelperBase
 								// The parsed key is the squad code; it is 0 when the key was not
 								// numeric.
 								battleMapView.AttackerSquadCode = code;
-								battleMapView.InstantiateSquadDeployEffect(deployAt, badge, valueOrDefault, new Int2(valueOrDefault2, valueOrDefault3));
+								battleMapView.InstantiateSquadDeployEffect(deployAt, badge, period, new Int2(x, y));
 							}
 							else
 							{
@@ -404,8 +404,8 @@ public class ReplayViewHelper : BattleViewHelperBase
 			{
 				unitEntry = new Dictionary<string, object>();
 			}
-			int valueOrDefault = (int)DictionaryUtils.GetValueOrDefault<string, object>(unitEntry, "count", 0);
-			unitEntry["count"] = valueOrDefault + current.Value;
+			int count = (int)DictionaryUtils.GetValueOrDefault<string, object>(unitEntry, "count", 0);
+			unitEntry["count"] = count + current.Value;
 			dictionary[key] = unitEntry;
 		}
 	}

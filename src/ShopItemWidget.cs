@@ -315,8 +315,8 @@ public class ShopItemWidget : PureScrollItem
 			else if (item.OpenedShopCategory == ShopCategory.Req)
 			{
 				Dictionary<string, object> configItemByCode = LibProcessor.GetConfigItemByCode(item.ItemCode);
-				string valueOrDefault = (configItemByCode != null) ? (string)DictionaryUtils.GetValueOrDefault<string, object>(configItemByCode, "Resource", string.Empty) : string.Empty;
-				if (valueOrDefault == ResourceType.gold_ore.ToString())
+				string resource = (configItemByCode != null) ? (string)DictionaryUtils.GetValueOrDefault<string, object>(configItemByCode, "Resource", string.Empty) : string.Empty;
+				if (resource == ResourceType.gold_ore.ToString())
 				{
 					LockedText1.Text = string.Empty;
 					// For gold ore, owning none of building 30600 gives the "storage needed" text
