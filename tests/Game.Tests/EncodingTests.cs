@@ -49,13 +49,15 @@ public class EncodingTests : IDisposable
     }
 
     /// <summary>A link with the dip flag, in the game started as its user runs it: the debug panel's edge swipe gets
-    /// its handler.</summary>
-    [Fact]
-    public void TheUrlSchemeDipFlagTurnsOnTheDebugPanelsSwipe()
+    /// its handler; also when the link names another parameter twice.</summary>
+    [Theory]
+    [InlineData("")]
+    [InlineData("ref=a&ref=b&")]
+    public void TheUrlSchemeDipFlagTurnsOnTheDebugPanelsSwipe(string otherParameters)
     {
         using (GameServer.Start("{\"user\":{\"tutor\":{\"completed\":1}},\"map\":{}}"))
         {
-            URLSchemeManager.get.update(URLSchemeManager.APP_URL_SCHEME + "://open?data=" + DataParam("{\"flags\":{\"dip\":true}}"));
+            URLSchemeManager.get.update(URLSchemeManager.APP_URL_SCHEME + "://open?" + otherParameters + "data=" + DataParam("{\"flags\":{\"dip\":true}}"));
 
             Assert.NotNull(((DebugInfoInitializer)UnityEngine.Object.FindObjectOfType(typeof(DebugInfoInitializer))).OpenFormCallback);
         }
