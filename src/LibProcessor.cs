@@ -1111,7 +1111,7 @@ public class LibProcessor : ClassSingleton<LibProcessor>
 
     public int cc_level()
     {
-		int ccCode = ClassSingleton<LibModel>.instance.GetFromOurWorldNoDry("user", "upgrades", "40100");
+		int ccCode = ClassSingleton<LibModel>.instance.GetUnitCodeByClass(40100);
 		return (int)GetConfigItemByCode(ccCode)["level"];
     }
 
