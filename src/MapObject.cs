@@ -5219,7 +5219,7 @@ public class MapObject
 			return;
 		}
 
-        int base_level_code = ClassSingleton<LibModel>.get.GetFromOurWorldNoDry("user", "upgrades", 40100.ToString());
+        int base_level_code = ClassSingleton<LibModel>.get.GetUnitCodeByClass(40100);
         Dictionary<string, object> cfg = LibProcessor.GetConfigItemByCode(base_level_code);
         if(cfg == null)
         {
