@@ -151,11 +151,15 @@ public class AnimationCurves : MonoBehaviour
         float lastUpdateTime = Time.realtimeSinceStartup;
 
         // Continues while at least one curve still has keys at or after the current time; it ends
-        // once time passes the last key of the longest curve.
-        while (GetAnimationValues(time, XOffset, YOffset,
-            out scale, out scaleX, out scaleY, out opacity, out x, out y, 
-            out xEulerAngle, out yEulerAngle, out zEulerAngle))
+        // once time passes the last key of the longest curve. That last call reports each curve's
+        // final key value, which is applied before the loop ends.
+        bool running = true;
+        while (running)
         {
+            running = GetAnimationValues(time, XOffset, YOffset,
+                out scale, out scaleX, out scaleY, out opacity, out x, out y, 
+                out xEulerAngle, out yEulerAngle, out zEulerAngle);
+
             SetScaleAndOpacity(target, sprite, fxfSprite,
                 scale.HasValue ? scale : scaleX, scale.HasValue ? scale : scaleY, opacity);
 
@@ -168,24 +172,14 @@ public class AnimationCurves : MonoBehaviour
                 GotCurveValueOpacity(opacity.Value);
             }
 
-            yield return null;
+            if (running)
+            {
+                yield return null;
 
-            deltaTime = Time.realtimeSinceStartup - lastUpdateTime;
-            lastUpdateTime = Time.realtimeSinceStartup;
-            time += deltaTime;
-        }
-
-        // The last call reported each curve's final key value; apply it once more.
-        SetScaleAndOpacity(target, sprite, fxfSprite,
-            scale.HasValue ? scale : scaleX, scale.HasValue ? scale : scaleY, opacity);
-
-        SetOffsets(target, x, y);
-
-        SetRotationEulerAnglesValues(target, xEulerAngle, yEulerAngle, zEulerAngle);
-
-        if (opacity.HasValue && GotCurveValueOpacity != null)
-        {
-            GotCurveValueOpacity(opacity.Value);
+                deltaTime = Time.realtimeSinceStartup - lastUpdateTime;
+                lastUpdateTime = Time.realtimeSinceStartup;
+                time += deltaTime;
+            }
         }
     }
 
