@@ -731,19 +731,7 @@ public class GuiTests : IDisposable
     public void A_scroll_list_binds_the_visible_rows_to_the_data_and_reports_a_row_click()
     {
         Scene();
-        var row = new GameObject("Row").AddComponent<TestRow>();
-        row.IsTriggerEnable = true;
-        row.Transform.Height = 50f;
-        row.RootWidget = row;
-        row.gameObject.SetActive(false);
-        var list = new GameObject("List");
-        list.SetActive(false);
-        var scroll = list.AddComponent<PureScrollList>();
-        scroll.Item = row;
-        scroll.ScrollOrientation = PureScrollStyle.Vertical;
-        scroll.Transform.Height = 120f;
-        list.SetActive(true);
-        var data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        var scroll = ScrollListOfFiveRows(out var data);
         IScrollItemData clicked = null;
         scroll.OnSelectedItemChanged += s => clicked = scroll.SelectedItem;
 
@@ -766,18 +754,7 @@ public class GuiTests : IDisposable
     public void A_scroll_list_reports_the_offset_of_the_value_it_scrolled_to()
     {
         Scene();
-        var row = new GameObject("Row").AddComponent<TestRow>();
-        row.Transform.Height = 50f;
-        row.RootWidget = row;
-        row.gameObject.SetActive(false);
-        var list = new GameObject("List");
-        list.SetActive(false);
-        var scroll = list.AddComponent<PureScrollList>();
-        scroll.Item = row;
-        scroll.ScrollOrientation = PureScrollStyle.Vertical;
-        scroll.Transform.Height = 120f;
-        list.SetActive(true);
-        var data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        var scroll = ScrollListOfFiveRows(out var data);
         scroll.Refresh(data);
         Assert.True(TestHost.StepUntil(() => scroll.Initialized));
         float offset = -1f;
@@ -806,6 +783,25 @@ public class GuiTests : IDisposable
         // Frames of 0.1 s never land on the last key at 0.25 s.
         Assert.True(TestHost.StepUntil(() => done, 30, 0.1f));
         Assert.Equal(2f, widget.transform.localScale.x);
+    }
+
+    /// <summary>A vertical list 120 high of rows 50 high (clickable), and five messages for it.</summary>
+    static PureScrollList ScrollListOfFiveRows(out List<IScrollItemData> data)
+    {
+        var row = new GameObject("Row").AddComponent<TestRow>();
+        row.IsTriggerEnable = true;
+        row.Transform.Height = 50f;
+        row.RootWidget = row;
+        row.gameObject.SetActive(false);
+        var list = new GameObject("List");
+        list.SetActive(false);
+        var scroll = list.AddComponent<PureScrollList>();
+        scroll.Item = row;
+        scroll.ScrollOrientation = PureScrollStyle.Vertical;
+        scroll.Transform.Height = 120f;
+        list.SetActive(true);
+        data = Enumerable.Range(0, 5).Select(i => (IScrollItemData)new SyncData.ChatMessage { message = "m" + i }).ToList();
+        return scroll;
     }
 
     class TestRow : PureScrollItem

@@ -223,15 +223,24 @@ public class PlayerJobTests
         Assert.Equal(10000, LibModel.get.GetFromOpponentWorldNoDry("user", "resources", "minerals"));
     }
 
-    [Fact]
-    public void PvP_RealBattleTakesTheLootFromTheOpponentAndMovesFame()
+    /// <summary>
+    /// The rules world in a battle where a win gives us 12 fame and costs the opponent opponentLoses; the battle
+    /// command that destroys the command centre (1) and damages the storage (2).
+    /// </summary>
+    static Dictionary<string, object> PvPBattle(int opponentLoses)
     {
         RulesWorld.Start(AppState.Battle);
-        LibModel.get.battle_trophies = new Dictionary<string, int> { { "win_2", 12 }, { "win_opponent_lose_2", 8 } };
-        var cmd = new Dictionary<string, object> {
+        LibModel.get.battle_trophies = new Dictionary<string, int> { { "win_2", 12 }, { "win_opponent_lose_2", opponentLoses } };
+        return new Dictionary<string, object> {
             { "object_id", 1 }, { "at", 1000 }, { "battle_started_at", 1000000L },
             { "damage_done", new Dictionary<string, int> { { "1", 1000 }, { "2", 250 } } },
             { "deployed_units", new Dictionary<string, List<SyncData.DeployAction>>() } };
+    }
+
+    [Fact]
+    public void PvP_RealBattleTakesTheLootFromTheOpponentAndMovesFame()
+    {
+        var cmd = PvPBattle(8);
 
         // The way the in-game processor tests run a recorded battle: Exec without sending, then the changes.
         Assert.Empty(LibProcessor.get.Exec(40101, "battle", -1, cmd, false));
@@ -246,13 +255,8 @@ public class PlayerJobTests
     [Fact]
     public void PvP_RealBattleThatFailsOnTheOpponentsFameLeavesTheModelOnOurWorld()
     {
-        RulesWorld.Start(AppState.Battle);
         // The opponent has 20 fame and would lose 30.
-        LibModel.get.battle_trophies = new Dictionary<string, int> { { "win_2", 12 }, { "win_opponent_lose_2", 30 } };
-        var cmd = new Dictionary<string, object> {
-            { "object_id", 1 }, { "at", 1000 }, { "battle_started_at", 1000000L },
-            { "damage_done", new Dictionary<string, int> { { "1", 1000 }, { "2", 250 } } },
-            { "deployed_units", new Dictionary<string, List<SyncData.DeployAction>>() } };
+        var cmd = PvPBattle(30);
 
         var error = LibProcessor.get.Exec(40101, "battle", -1, cmd, false)["0"] as Dictionary<string, object>;
 
