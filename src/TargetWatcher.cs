@@ -16,7 +16,6 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
     float _speed = DEFAULT_SPEED;
 
     bool _targetIsTransform = false;
-    bool _startRequested = false;
 
     Vector3 _targetPosition;
     Transform _target;
@@ -104,8 +103,7 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
 
         if (shouldStart)
         {
-            _startRequested = true;
-            Start();
+            StartWatching();
         }
     }
 
@@ -118,16 +116,15 @@ public class TargetWatcher : MonoSingleton<TargetWatcher>
         _targetIsTransform = false;
         if (shouldStart)
         {
-            _startRequested = true;
-            Start();
+            StartWatching();
         }
     }
 
-    void Start()
+    // Not named Start, so the engine does not begin a follow on its own when the component starts.
+    void StartWatching()
     {
-        if (_job == null && _startRequested)
+        if (_job == null)
         {
-            _startRequested = false;
             // Non-persistent follows are cancelled by any touch through AnyTouchHandler.
             if (!_persistent)
             {
