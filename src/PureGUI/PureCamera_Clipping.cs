@@ -26,7 +26,6 @@ namespace PureGUI
 			if(clippings.Count == 0)
 			{
 				camera.enabled = false;
-				clippings.Clear();
 			}
 		}
 		
