@@ -21,10 +21,9 @@ public class FXF_Font
 
     public void RebuildAllText()
     {
-        m_textSet.RemoveWhere(t => t == null);
         foreach (FXF_Text text in m_textSet)
         {
-            // Entries that compare equal to null are skipped.
+            // Entries that compare equal to null are skipped; the next AddText drops them.
             if (text != null)
                 text.OnNotifyWhatFontTextureWasRebuilt();
         }
