@@ -347,23 +347,22 @@ public class BuilderToolsTests : IDisposable
     {
         BuilderMapView view = Started(c => At(c, "constants")["allow_save_editor_state"] = Step("value", 1));
         FormBaseEditor editor = GUIBehaviour.get.FindForm<FormBaseEditor>();
-        FormMessageBoxYesNo ask = GUIBehaviour.get.FindForm<FormMessageBoxYesNo>();
         Tap(view, 1);
         Press("edit_base");
-        GuiTests.Click(ask.YesButton);
+        GuiTests.Confirm();
         Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Widget.Active, 10));
         GuiTests.Click(editor.EraseModeButton);
         GameCamera.get.raycastControl.OnTouch(new Vector3(1, 0, 1));
         Assert.True(view.FindObjectById(6).Deleted);
         GuiTests.Click(editor.SaveButton);
-        GuiTests.Click(ask.YesButton);
+        GuiTests.Confirm();
         Assert.True(TestServer.Pump(() => App.get.CityMapView != view && App.get.CityMapView.ActiveTool is MainBuilderTool, 0.1f, 100));
 
         view = (BuilderMapView)App.get.CityMapView;
         Tap(view, 1);
         Press("edit_base");
-        GuiTests.Click(ask.YesButton);
-        GuiTests.Click(ask.YesButton);
+        GuiTests.Confirm();
+        GuiTests.Confirm();
         Assert.True(TestHost.StepUntil(() => view.ActiveTool is BaseEditorTool && editor.Scroll.ItemsData.Count > 0, 10));
         Assert.True(view.FindObjectById(6).Deleted);
         Assert.False(view.FindObjectById(1).Deleted);
