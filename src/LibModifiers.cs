@@ -1207,7 +1207,7 @@ public class LibModifiers : ClassSingleton<LibModifiers>
 
     public Dictionary<string, object> register_push(Dictionary<string, object> params_, Dictionary<string, object> cmd, Dictionary<string, object> item)
     {
-        if(ClassSingleton<LibModel>.get.DryMode == true)
+        if(ClassSingleton<LibModel>.get.DryMode == false)
         {
             ClassSingleton<LibProcessor>.get.RegisterPush(params_);
         }

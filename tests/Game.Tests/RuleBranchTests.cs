@@ -141,6 +141,25 @@ public class RuleBranchTests
         Assert.Equal(15, LibProcessor.get.fame());
     }
 
+    [Theory]
+    [InlineData(false, true)]
+    [InlineData(true, false)]
+    public void RegisterPush_OnlyARealRunSchedulesItsNotificationForWhenTheAppGoesToTheBackground(bool preview, bool scheduled)
+    {
+        RulesWorld.Start();
+        var log = new List<string>();
+
+        // A preview is a dry run; the real tick after it releases whatever the runs queued.
+        if (preview) new BasicAction(40101, 1, -1, null, "remind").Execute(true);
+        RulesWorld.Run(new BasicAction(40101, 1, -1, null, preview ? "tick" : "remind"));
+        UnityEngine.Application.RegisterLogCallback((message, stack, type) => log.Add(message));
+        UnityEngine.Host.Pause(true);
+        UnityEngine.Application.RegisterLogCallback(null);
+
+        Assert.Contains(log, l => l.Contains("Scheduled local notifications"));
+        Assert.Equal(scheduled, log.Exists(l => l.Contains("Scheduled local notifications") && l.Contains("Your base misses you")));
+    }
+
     [Fact]
     public void ListingAnObjectsActions_LeavesTheConfigsStateCommandsAsTheyWere()
     {
