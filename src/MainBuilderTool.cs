@@ -3992,9 +3992,9 @@ public class MainBuilderTool : ToolBase
                 int rewardedIndex = listToUpdate.FindIndex(delegate (QuestDetails a){
                     return a == rewarded;
                 });
-                // FindIndex returns -1 when the rewarded entry is absent. Count > -1 is always
-                // true, so the assignment then indexes -1 and throws.
-                if (listToUpdate.Count > rewardedIndex)
+                // FindIndex returns -1 when the rewarded entry is absent; the list is then left
+                // as it is.
+                if (rewardedIndex >= 0)
                 {
                     listToUpdate[rewardedIndex] = nextNotRewarded;
                     achievementFoundAndUpdated = true;
