@@ -16,9 +16,9 @@ public class HintBubble : MonoBehaviour
 		HintSprite.TextWithColor = text;
 
 		bool has_icon	= Icon != null;
-		// Skips re-placing the icon when the name is unchanged; then it is hidden, so repeating
-		// the same icon hides it.
-		bool show_icon	= has_icon && _cashed_icon_name != icon_name && !string.IsNullOrEmpty(icon_name) && !string.IsNullOrEmpty(text);
+		// The icon shows whenever both a name and a text are given; an unchanged name keeps the
+		// sprite already set.
+		bool show_icon	= has_icon && !string.IsNullOrEmpty(icon_name) && !string.IsNullOrEmpty(text);
 
 		if (has_icon)
 		{
@@ -31,7 +31,10 @@ public class HintBubble : MonoBehaviour
 			return;
 		}
 
-		FormUtility.SetIcon(ref Icon, icon_name, "PureGUI", true);
+		if (_cashed_icon_name != icon_name)
+		{
+			FormUtility.SetIcon(ref Icon, icon_name, "PureGUI", true);
+		}
 
 		// Repositions only when the text changed, placing the icon just right of the text with
 		// AdditionalIconSpace between.
