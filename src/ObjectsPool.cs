@@ -287,8 +287,8 @@ private struct DisableEffectData {
     }
 
     /// <summary>
-    /// Only cancels the timer and drops its bookkeeping; the effect is not returned to the pool and
-    /// its copy count is not lowered here.
+    /// Cancels the timer, drops its bookkeeping and returns the effect to the pool at once, lowering
+    /// its copy count as the timer would have.
     /// </summary>
     public void disable_effect_immediate(GameObject effect) {
         if (effect == null)
@@ -306,6 +306,7 @@ private struct DisableEffectData {
         if (job_i >= 0 && !string.IsNullOrEmpty(code)) {
             if (!disable_effect_jobs.ContainsKey(job_i)) return; 
             JobHelper.kill_job(disable_effect_jobs[job_i]);
+            return_effect(effect, code, disable_effects_data[job_i].target_id);
             disable_effect_jobs.Remove(job_i);
 
             if (disable_effects_data.ContainsKey(job_i))
